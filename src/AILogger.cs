@@ -1,0 +1,5 @@
+public class AILogger : LoggerSingleton<AILogger> {
+    public AILogger() {
+        SetLoggerName("AI");
+    }
+}

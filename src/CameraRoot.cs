@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CameraRoot : MonoBehaviour {
+
+	public void Start () {
+
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class DailyBonusReward : MonoBehaviour
+{
+    public GameObject TodaysBonusIconOffset;
+    public SpriteText TodaysBonusNumber;
+
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+public class EnemiesManagerLogger : LoggerSingleton<EnemiesManagerLogger>
+{
+	public EnemiesManagerLogger()
+	{
+		
+		SetLoggerName("App.EnemiesManager");
+		
+	}
+}

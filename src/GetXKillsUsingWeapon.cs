@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System;
+
+public class GetXKillsUsingWeapon : Challenge
+{
+	public List<int> WeaponIds;
+
+	public override int GetProgress()
+	{
+		int num = 0;
+		using (List<int>.Enumerator enumerator = WeaponIds.GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				int current = enumerator.Current;
+				num += Singleton.Stats.GetWeaponKills(current);
+			}
+		}
+		return num - InitialValue;
+	}
+
+	protected override void SetSpecificData(string data)
+	{
+		WeaponIds = new List<int>();
+		string[] array = data.Split(' ', ',');
+		foreach (string str in array)
+		{
+			WeaponIds.Add(Convert.ToInt32(str));
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+public class GetXMeleeKillsUsingWeapon : Challenge
+{
+	public List<string> WeaponIds;
+
+	public override int GetProgress()
+	{
+		int num = 0;
+		using (List<string>.Enumerator enumerator = WeaponIds.GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				string current = enumerator.Current;
+				num += Singleton.Stats.GetMeleeKills(current);
+			}
+		}
+		return num - InitialValue;
+	}
+
+	protected override void SetSpecificData(string data)
+	{
+		WeaponIds = new List<string>();
+		string[] array = data.Split(' ', ',');
+		foreach (string item in array)
+		{
+			WeaponIds.Add(item);
+		}
+	}
+}

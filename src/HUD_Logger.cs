@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HUD_Logger : LoggerSingleton<HUD_Logger> {
+    public HUD_Logger() {
+        SetLoggerName("HUD");
+    }
+}

@@ -1,0 +1,7 @@
+public class InputLogger : LoggerSingleton<InputLogger>
+{
+    public InputLogger()
+    {
+        SetLoggerName("Input");
+    }
+}

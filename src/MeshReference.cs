@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MeshReference : MonoBehaviour
+{
+	public MeshBundle MeshBundle;
+
+	public MeshBundle.Mesh Mesh;
+}

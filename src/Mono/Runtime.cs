@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+
+namespace Mono
+{
+    public class Runtime
+    {
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        private static extern void mono_runtime_install_handlers(); //pretending we have access to that method
+
+        public static void InstallSignalHandlers()
+        {
+            mono_runtime_install_handlers();
+        }
+    }
+}

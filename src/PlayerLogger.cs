@@ -1,0 +1,7 @@
+public class PlayerLogger : LoggerSingleton<PlayerLogger> 
+{
+    public PlayerLogger()
+    {
+		SetLoggerName("App.Player");
+    }
+}

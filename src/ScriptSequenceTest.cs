@@ -1,0 +1,11 @@
+using LitJson;
+using UnityEngine;
+
+public class ScriptSequenceTest : MonoBehaviour {
+    
+
+	// Use this for initialization
+	void Start () {
+	
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[ProjectConfigSection]
+public class Settings : ScriptableObject
+{
+	
+	public bool TestSound = false;
+
+}

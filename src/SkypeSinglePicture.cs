@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SkypeSinglePicture : SkypeScene
+{
+	public override void SetData(SkypeData data, bool canAbort)
+	{
+	}
+}

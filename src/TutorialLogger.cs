@@ -1,0 +1,7 @@
+public class TutorialLogger : LoggerSingleton<TutorialLogger>
+{	
+	public TutorialLogger()
+	{
+        SetLoggerName("Tutorial");
+	}
+}
