@@ -69,7 +69,7 @@ public static class AnalyticsKontagent
 
 	}
 
-	public static void LogIAP(string eventName, CurrencyShopItem item, bool? inGame) 
+	public static void LogIAP(string eventName, CurrencyShopItem item, bool? inGame = null) 
 	{
 		Dictionary<string, string> data = null;
 

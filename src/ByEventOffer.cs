@@ -439,7 +439,7 @@ public class ByEventOffer : OtOffer
     {
       return;
     }
-    if ( Singleton.MissionManager.LastMissionObjectiveResult != default( MissionObjective.ObjectiveResult ) )
+    if ( Singleton.MissionManager.LastMissionObjectiveResult != default( ObjectiveResult ) )
     {
       return;
     }

@@ -1002,7 +1002,7 @@ public class EnemiesManager
 			    && !unit.IsDuringNeutralization
 			    && unit.GetNavi().TargetNode != null
 			    && unit.GetNavi().TargetNode.Front == World.NavNodeManager.Front
-			    && unit.GetNavi().TargetNode.CoverType == NavigationCoverType.Left)
+			    && unit.GetNavi().TargetNode.CoverType == NavigationNode.NodeCoverType.None)
 			{
 				return true;
 			}

@@ -599,7 +599,7 @@ public class HUD_Controls : MonoBehaviour
 		}
 	}
 	
-	public void Show( string name , bool isVisible )
+	public void Show( string name , bool isVisible = true )
 	{
 		DeleteRemovedElements();
 		
@@ -619,7 +619,7 @@ public class HUD_Controls : MonoBehaviour
 		}
 	}
 	
-	public void Show(bool isVisible)
+	public void Show(bool isVisible = true)
 	{
 		this._totalVisibility = isVisible;
 		

@@ -35,7 +35,7 @@ public static class KontagentHelper
         }
 
         [Conditional ("KONTAGENT_ENABLED")]
-		public static void LogEvent(string eventName, string st1, string st2, string st3, int? level, int? val, Dictionary<string, string> data)
+		public static void LogEvent(string eventName, string st1, string st2, string st3, int? level, int? val = null, Dictionary<string, string> data = null)
         {
             Zenmetor.ABTesting.Resolution resolution = DynamicContent.ABTestingResolution;
 
@@ -55,7 +55,7 @@ public static class KontagentHelper
 
 
         [Conditional ("KONTAGENT_ENABLED")]
-        public static void LogEvent(string eventName, string st1, string st2, int? level, int? val, Dictionary<string, string> data)
+        public static void LogEvent(string eventName, string st1, string st2, int? level, int? val = null, Dictionary<string, string> data = null)
         {
             LogEvent(eventName, st1, st2, null, level, val, data);
         }

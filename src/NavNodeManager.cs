@@ -278,7 +278,7 @@ public class NavNodeManager
             nodesList =
                 nodesList.FindAll(
                     node =>
-                    !node.IsOccupied() && thisFront == node.Front && floor == node.Floor && node.CoverType == CoverType.NoCover &&
+                    !node.IsOccupied() && thisFront == node.Front && floor == node.Floor && node.CoverType == NavigationNode.NodeCoverType.None &&
                     !visitedNodes.Contains(node));
             if (nodesList.Count > 0)
             {

@@ -85,7 +85,7 @@ public class PlayerPointsTags : MonoBehaviour
 	        var point = tag.GetComponent<PlayerPoint>();
 	        if (PlayerPoint.EReachableType.Reachable == point.ReachableType)
 	        {
-	            World.PlayerController.FindPathAndMoveTo(point, PlayerPointTag.EState.Unsafe == tag.State && PlayerPointTag.CanShowUnsafeState());
+	            World.PlayerController.FindPathAndMoveTo(point, TagState.Unsafe == tag.State && PlayerPointTag.CanShowUnsafeState());
 		        AudioClip sound = World.HUD.MoveToCoverSound;
 		        if (null != sound)
 		        {

@@ -18,12 +18,12 @@ public static class PopupsManager
 		return window;
 	}
 
-	public static PopupWindow CreateOKPopupWindow(string title, string customText, System.Action onOK, bool large)
+	public static PopupWindow CreateOKPopupWindow(string title, string customText, System.Action onOK, bool large = false)
 	{
 		return CreatePopupWindow(title, customText, null, onOK, large);
 	}
 	
-	public static PopupWindow CreateOKPopupWindow(string title, GameObject content, System.Action onOK, bool large)
+	public static PopupWindow CreateOKPopupWindow(string title, GameObject content, System.Action onOK = null, bool large = true)
 	{
 		return CreatePopupWindow(title, string.Empty, content, onOK, large);
 	}

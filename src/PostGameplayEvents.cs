@@ -53,8 +53,8 @@ public class PostGameplayEvents : MonoBehaviour
     {   
 		// Daily bonus
 		List<PopupWindow> dailyBoards = null;
-        if (MissionObjectiveResult.NONE == Singleton.MissionManager.LastMissionObjectiveResult 
-			&& EndLessModeType.NONE == Singleton.MissionManager.LastMissionEndlessType)
+        if (default(ObjectiveResult) == Singleton.MissionManager.LastMissionObjectiveResult 
+			&& EndLessMissionType.None == Singleton.MissionManager.LastMissionEndlessType)
 		{
 			dailyBoards = DailyBonusManager.CheckToGetDailyBonus();
         }

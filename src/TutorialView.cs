@@ -1,12 +1,4 @@
-using EventHandlers;
-using Common;
-using Meta.MissionWindow;
-using Meta;
 using Zenmetor.Localization;
-using Player;
-using Store;
-using Store.Catalogs;
-using Tools;
 using UnityEngine;
 
 public class TutorialView : MonoBehaviour {

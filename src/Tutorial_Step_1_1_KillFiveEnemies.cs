@@ -1,7 +1,5 @@
 using UnityEngine;
 using Zenmetor.Localization;
-using Player;
-using Store.Catalogs;
 
 public class Tutorial_Step_1_1_KillFiveEnemies : TutorialStep {
 	int _state;

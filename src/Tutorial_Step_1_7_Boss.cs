@@ -1,4 +1,3 @@
-using AI;
 using UnityEngine;
 using NAI;
 

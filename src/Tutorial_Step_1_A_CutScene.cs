@@ -1,5 +1,4 @@
 using UnityEngine;
-using Player;
 
 public class Tutorial_Step_1_A_CutScene : TutorialStep {
 	bool _isFinished;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Zenmetor.Localization;
-using Player;
-using Store.Catalogs;
 
 public class Tutorial_Step_2_3_UseMedkit : TutorialStep {
     private const int FRAMES_BEFORE_ARROW_INIT = 3;

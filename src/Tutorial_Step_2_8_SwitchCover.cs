@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Zenmetor.Localization;
-using Player;
-using Store.Catalogs;
 
 public class Tutorial_Step_2_8_SwitchCover : TutorialStep {
 	private bool playerMove = false;

@@ -1,4 +1,3 @@
-using Story;
 using UnityEngine;
 
 public class Tutorial_Step_2_C_KillWave : TutorialStep

@@ -408,7 +408,7 @@ public partial class Unit : MonoBehaviour, IHitTarget, IHitTargetHuman
     }
 
     //----------------------------------------------------
-    public string Shot(int shotsInSeries, bool isLeftShot, bool isFakeShot)
+    public string Shot(int shotsInSeries, bool isLeftShot, bool isFakeShot = false)
     {
         World.Instance.AlertAllEnemies();
 

@@ -608,7 +608,7 @@ public class World : MonoBehaviour
 		bool	attackButtonVisible = HUD_Controls.AttackButtonsManager.IsVisible;
 		if (attackButton && !attackButtonVisible) {
 			HUD_Controls.AttackButtonsManager.Mode = knifeKillButton ?
-				HUD_ThrowAttack.EMode.Knife : HUD_ThrowAttack.EMode.Grenade;
+				HUD_ThrowAttack.EMode.KNIFE : HUD_ThrowAttack.EMode.FRAG_GRENADE;
 			HUD_Controls.AttackButtonsManager.Show();
 		}
 		else if (!attackButton && attackButtonVisible) {

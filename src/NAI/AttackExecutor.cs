@@ -186,7 +186,7 @@ namespace NAI
         protected bool CheckDistanceToNode()
         {
             // spin positions
-            if (_mind.GetUnit().GetNavi().CurrentNode.CoverType == CoverType.FullCover)
+            if (_mind.GetUnit().GetNavi().CurrentNode.CoverType >= NavigationNode.NodeCoverType.StandLeft)
             {
                 Vector3 leftNodePos = _mind.GetUnit().GetNavi().CurrentNode.GetSpinPos(NavigationNode.SpinType.Left);
                 Vector3 rightNodePos = _mind.GetUnit().GetNavi().CurrentNode.GetSpinPos(NavigationNode.SpinType.Right);
@@ -372,7 +372,7 @@ namespace NAI
                 AskForShootPermission();
             }
             
-            if (_showGesture && _mind.GetUnit().GetNavi().CurrentNode.CoverType == CoverType.FullCover) {
+            if (_showGesture && _mind.GetUnit().GetNavi().CurrentNode.CoverType >= NavigationNode.NodeCoverType.StandLeft) {
                 _activeAnimation = _mind.GetUnit().GetBodyHuman().PlayGestureAnimation();
             }
             else 

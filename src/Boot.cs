@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class Boot : MonoBehaviour
+{
+    public void OnLoadComplete()
+    {
+        ExternalComponents.Init();
+        ExternalComponents.InitAssetMapping();
+        if (!Singleton.Created)
+        {
+            Singleton.Create();
+        }
+        Loading.Load("GUI");
+    }
+}

@@ -1,0 +1,8 @@
+public enum EndLessMissionType
+{
+    None,
+    Ground,
+    Sniper,
+    Combined,
+    Special
+}

@@ -1,0 +1,7 @@
+public interface IHitTarget
+{
+    void OnHit(HitParams hitParams);
+    void OnHitMissed();
+    void OnStun(int sourceGUID);
+    void OnBlow(HitParams hitParams);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public interface IHitTargetHuman
+{
+    void OnTagged();
+    float HealthNormalized();
+    bool HealthPivotPresent();
+    Vector3 HealthBarPosition();
+}

@@ -1,0 +1,7 @@
+public static class Integrity
+{
+    public static bool IsJailbroken()
+    {
+        return AJavaTools.DeviceInfo.IsDeviceRooted();
+    }
+}

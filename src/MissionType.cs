@@ -1,0 +1,8 @@
+public enum MissionType
+{
+    Story,
+    TryBeforeBuy,
+    Bonus,
+    Optional,
+    ChokePoint
+}

@@ -1,0 +1,9 @@
+namespace NAI
+{
+    public enum ExecutorResult
+    {
+        OK,
+        AttackWasCanceled,
+        PeaceTimeEnded
+    }
+}

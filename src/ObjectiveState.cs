@@ -1,0 +1,7 @@
+public enum ObjectiveState
+{
+    None,
+    InGame,
+    ResultWithDelay,
+    Ended
+}

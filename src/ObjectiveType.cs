@@ -1,0 +1,12 @@
+public enum ObjectiveType
+{
+    Assassinate,
+    KillAll,
+    Bomber,
+    Survival,
+    Ghost,
+    Terrorize,
+    Defuse,
+    Script,
+    EndLess
+}

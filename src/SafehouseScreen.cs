@@ -1,0 +1,93 @@
+using UnityEngine;
+using Zenmetor.Localization;
+
+public class SafehouseScreen : ScreenBase
+{
+    private const string CHALLENGES_NEW_ICON = "ChallengesNewIcon";
+    private const string FACEBOOK_CHAT_BUTTON = "FacebookChatButton";
+    private const string FACEBOOK_LOGGED_IN_KEY = "Facebook.WasLoggedIn";
+
+    private static SafehouseScreen _instance;
+    private static bool _isFacebookChatAvailable;
+
+    public override string Name
+    {
+        get { return Strings.GetString("SAFEHOUSE"); }
+    }
+
+    public override BottomType Bottom
+    {
+        get { return BottomType.HEAVY; }
+    }
+
+    void Awake()
+    {
+        _instance = this;
+    }
+
+    void OnDestroy()
+    {
+        if (_instance == this)
+        {
+            _instance = null;
+        }
+    }
+
+    protected override void OnShow()
+    {
+        ResetNewIcons();
+        if (_isFacebookChatAvailable || StorageHelper.ReadBool(FACEBOOK_LOGGED_IN_KEY, false))
+        {
+            ShowFacebookChat();
+        }
+    }
+
+    public static void ResetNewIcons()
+    {
+        if (_instance == null)
+        {
+            return;
+        }
+
+        Transform newIcon = FindChildRecursive(_instance.transform, CHALLENGES_NEW_ICON);
+        if (newIcon != null)
+        {
+            newIcon.gameObject.SetActiveRecursively(ChallengesScreen.GetNewChallenges().Count > 0);
+        }
+    }
+
+    public static void ShowFacebookChat()
+    {
+        _isFacebookChatAvailable = true;
+        if (_instance == null)
+        {
+            return;
+        }
+
+        Transform chatButton = FindChildRecursive(_instance.transform, FACEBOOK_CHAT_BUTTON);
+        if (chatButton == null)
+        {
+            return;
+        }
+        chatButton.gameObject.SetActiveRecursively(true);
+        GUIUtils.HookButton(chatButton.GetComponent<UIButton>(), FacebookManager.Chat);
+    }
+
+    private static Transform FindChildRecursive(Transform parent, string childName)
+    {
+        for (int i = 0; i < parent.childCount; ++i)
+        {
+            Transform child = parent.GetChild(i);
+            if (child.name == childName)
+            {
+                return child;
+            }
+            Transform found = FindChildRecursive(child, childName);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+}

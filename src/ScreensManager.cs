@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ScreensManager : MonoBehaviour
+{
+    private const string COMMON_GUI_NAME = "CommonGUI";
+
+    public static ScreensManager Instance { get; private set; }
+
+    private readonly List<ScreenBase> _screens = new List<ScreenBase>();
+    private readonly Stack<ScreenBase> _history = new Stack<ScreenBase>();
+
+    public ScreenBase CurrentScreen { get; private set; }
+
+    void Awake()
+    {
+        Instance = this;
+
+        if (transform.FindChild(COMMON_GUI_NAME) == null)
+        {
+            GameObject commonGUI = new GameObject(COMMON_GUI_NAME);
+            commonGUI.transform.parent = transform;
+            commonGUI.transform.localPosition = Vector3.zero;
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    void Update()
+    {
+        if (CurrentScreen != null)
+        {
+            CurrentScreen.UpdateScreen();
+        }
+    }
+
+    public T FindScreen<T>() where T : ScreenBase
+    {
+        _screens.RemoveAll(s => s == null);
+        foreach (ScreenBase screen in _screens)
+        {
+            T result = screen as T;
+            if (result != null)
+            {
+                return result;
+            }
+        }
+
+        for (int i = 0; i < transform.childCount; ++i)
+        {
+            T result = transform.GetChild(i).GetComponent<T>();
+            if (result != null)
+            {
+                _screens.Add(result);
+                return result;
+            }
+        }
+        return null;
+    }
+
+    public void InitScreen<T>() where T : ScreenBase
+    {
+        InitScreen<T>(null);
+    }
+
+    public void InitScreen<T>(Action<ScreenBase> onInit) where T : ScreenBase
+    {
+        _history.Clear();
+        Show(GetOrCreateScreen<T>(), onInit);
+    }
+
+    public void InitScreen<T, TBack>() where T : ScreenBase where TBack : ScreenBase
+    {
+        _history.Clear();
+        ScreenBase back = GetOrCreateScreen<TBack>();
+        if (back != CurrentScreen)
+        {
+            back.HideScreen();
+        }
+        _history.Push(back);
+        Show(GetOrCreateScreen<T>(), null);
+    }
+
+    public void SwitchScreen<T>(Action<ScreenBase> onSwitch) where T : ScreenBase
+    {
+        ScreenBase next = GetOrCreateScreen<T>();
+        if (CurrentScreen != null && CurrentScreen != next)
+        {
+            _history.Push(CurrentScreen);
+        }
+        Show(next, onSwitch);
+    }
+
+    public void Back()
+    {
+        while (_history.Count > 0)
+        {
+            ScreenBase previous = _history.Pop();
+            if (previous != null)
+            {
+                Show(previous, null);
+                return;
+            }
+        }
+    }
+
+    private void Show(ScreenBase screen, Action<ScreenBase> onShow)
+    {
+        if (CurrentScreen != null && CurrentScreen != screen)
+        {
+            CurrentScreen.HideScreen();
+        }
+        CurrentScreen = screen;
+
+        if (onShow != null)
+        {
+            onShow(screen);
+        }
+        screen.ShowScreen();
+    }
+
+    private T GetOrCreateScreen<T>() where T : ScreenBase
+    {
+        T screen = FindScreen<T>();
+        if (screen != null)
+        {
+            return screen;
+        }
+
+        GameObject screenObject = new GameObject(typeof(T).Name);
+        screenObject.transform.parent = transform;
+        screenObject.transform.localPosition = Vector3.zero;
+        screenObject.layer = gameObject.layer;
+        screen = screenObject.AddComponent<T>();
+        _screens.Add(screen);
+        return screen;
+    }
+}

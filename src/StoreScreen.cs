@@ -1,0 +1,131 @@
+using UnityEngine;
+using Zenmetor.Localization;
+
+public class StoreScreen : ScreenBase
+{
+    private string _selectedGroupId;
+    private InventoryShopItem _selectedItem;
+    private bool _comboRequested = true;
+    private CK2DVStoreFrontItemContainer _container;
+
+    public string PreviousScreenName { get; set; }
+    public bool WasAddTapped { get; set; }
+
+    public bool IsComboRequested
+    {
+        get { return _comboRequested; }
+    }
+
+    public override string Name
+    {
+        get { return Strings.GetString("STORE"); }
+    }
+
+    public override BottomType Bottom
+    {
+        get { return BottomType.HEAVY; }
+    }
+
+    private void Awake()
+    {
+        PreviousScreenName = string.Empty;
+        _container = GetComponentInChildren<CK2DVStoreFrontItemContainer>();
+        if (_container == null)
+        {
+            GameObject containerObject = new GameObject("ItemContainer");
+            containerObject.transform.parent = transform;
+            containerObject.transform.localPosition = Vector3.zero;
+            _container = containerObject.AddComponent<CK2DVStoreFrontItemContainer>();
+        }
+    }
+
+    public string GetSelectedGroupId()
+    {
+        return _selectedGroupId ?? string.Empty;
+    }
+
+    public void Init(string groupId)
+    {
+        _selectedItem = null;
+        SelectGroup(groupId);
+    }
+
+    public void Init(InventoryShopItem item)
+    {
+        _selectedItem = item;
+        string groupId = FindGroupOf(item);
+        SelectGroup(groupId ?? _selectedGroupId);
+    }
+
+    public void RequestCombo(bool request)
+    {
+        _comboRequested = request;
+    }
+
+    public void SelectGroup(string groupId)
+    {
+        if (groupId == null)
+        {
+            return;
+        }
+        _selectedGroupId = groupId;
+        Analytics.LogStoreFilterSelected(groupId);
+        if (IsShown)
+        {
+            Refresh();
+        }
+    }
+
+    private static string FindGroupOf(InventoryShopItem item)
+    {
+        if (item == null || Singleton.ShopConfig == null)
+        {
+            return null;
+        }
+        foreach (ShopConfigGroup group in Singleton.ShopConfig.groups)
+        {
+            if (group.rawItemRefs != null && group.rawItemRefs.Exists(r => r.itemId == item.id))
+            {
+                return group.id;
+            }
+        }
+        ShopConfigGroup raw = Singleton.ShopConfig.rawGroups.Find(g => g.rawItemRefs != null && g.rawItemRefs.Exists(r => r.itemId == item.id));
+        return raw != null ? raw.id : null;
+    }
+
+    private void Refresh()
+    {
+        if (string.IsNullOrEmpty(_selectedGroupId) && Singleton.ShopConfig != null)
+        {
+            ShopConfigGroup first = Singleton.ShopConfig.groups.Find(g => g.id != "gifts");
+            if (first != null)
+            {
+                _selectedGroupId = first.id;
+            }
+        }
+        _container.GroupId = _selectedGroupId;
+        _container.UpdateGroup();
+
+        if (_selectedItem != null)
+        {
+            InventoryStoreFrontItemPlate plate = _container.Plates.Find(p => p.Item == _selectedItem);
+            if (plate != null)
+            {
+                _container.ScrollToItem(plate);
+            }
+        }
+    }
+
+    protected override void OnShow()
+    {
+        Refresh();
+    }
+
+    protected override void OnHide()
+    {
+        _container.Clear();
+        _selectedItem = null;
+        _comboRequested = true;
+        WasAddTapped = false;
+    }
+}

@@ -1,0 +1,7 @@
+public enum TagState
+{
+    Safe,
+    Unsafe,
+    Danger,
+    Blocked
+}

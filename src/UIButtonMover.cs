@@ -1,0 +1,4 @@
+public static class UIButtonMover
+{
+    public static bool _needAnimation;
+}

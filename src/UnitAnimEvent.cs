@@ -1,0 +1,9 @@
+public enum UnitAnimEvent
+{
+    MoveBackShot,
+    StepSound,
+    FakeShot,
+    ThrowingGrenade,
+    ShootMuzzle,
+    LaunchRocket
+}

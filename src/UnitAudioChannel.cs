@@ -1,0 +1,18 @@
+public enum UnitAudioChannel
+{
+    Step,
+    Injured,
+    Death,
+    Shot,
+    KnifeHit,
+    CriticalShot,
+    LegShot,
+    BodyShot,
+    HeadShot,
+    Reloading,
+    TargetArrives,
+    Suspicious,
+    Stunned,
+    Wartime,
+    Alerted
+}

@@ -1,0 +1,12 @@
+public enum UnitMindType
+{
+    Dummy,
+    Grunt,
+    Commando,
+    Sergeant,
+    SergeantSniper,
+    Heli,
+    Special,
+    Boss,
+    BonusTarget
+}

@@ -1,0 +1,9 @@
+public interface WeaponActionListener
+{
+    void OnShot(Weapon weapon);
+    void ZoomInFinished();
+    void ZoomOutFinished();
+    void ReloadFinished();
+    void DrawingOutFinished();
+    void DrawingInFinished();
+}

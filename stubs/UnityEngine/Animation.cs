@@ -1,0 +1,440 @@
+// Stand-in for legacy UnityEngine.Animation: clips and states that play in game time and fire their AnimationEvents; nothing moves.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public sealed class AnimationEvent
+    {
+        public string functionName = "";
+        public string stringParameter = "";
+        public float floatParameter;
+        public int intParameter;
+        public Object objectReferenceParameter;
+        public float time;
+        public AnimationState animationState { get; internal set; }
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        private readonly List<AnimationEvent> _events = new List<AnimationEvent>();
+        internal float _length;
+
+        public AnimationClip()
+        {
+        }
+
+        public float frameRate = 30f;
+        public WrapMode wrapMode;
+
+        public float length
+        {
+            get
+            {
+                float last = _events.Count == 0 ? 0f : _events.Max(e => e.time);
+                return Math.Max(_length, last);
+            }
+        }
+
+        internal List<AnimationEvent> Events { get { return _events; } }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            _events.Add(evt);
+            _events.Sort((a, b) => a.time.CompareTo(b.time));
+        }
+    }
+
+    public sealed class AnimationState
+    {
+        private readonly Animation _owner;
+        private float _time;
+        private double _lastGameTime;
+        private int _startFrame;
+        private bool _playing;
+
+        internal AnimationState(Animation owner, string name, AnimationClip clip)
+        {
+            _owner = owner;
+            this.name = name;
+            this.clip = clip;
+            wrapMode = clip.wrapMode;
+        }
+
+        public string name { get; set; }
+        public AnimationClip clip { get; private set; }
+        public float speed { get; set; } = 1f;
+        public float weight { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public int layer { get; set; }
+        public float length { get { return clip.length; } }
+
+        public bool enabled
+        {
+            get { return _playing; }
+            set
+            {
+                if (value && !_playing)
+                {
+                    Start();
+                }
+                _playing = value;
+            }
+        }
+
+        public float time
+        {
+            get
+            {
+                Advance();
+                return _time;
+            }
+            set
+            {
+                Advance();
+                _time = value;
+            }
+        }
+
+        public float normalizedTime
+        {
+            get { return length > 0f ? time / length : 0f; }
+            set { time = value * length; }
+        }
+
+        internal bool Loops
+        {
+            get
+            {
+                WrapMode mode = wrapMode == WrapMode.Default ? _owner.wrapMode : wrapMode;
+                return mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever;
+            }
+        }
+
+        internal bool IsPlaying
+        {
+            get
+            {
+                Advance();
+                return _playing;
+            }
+        }
+
+        internal void Start()
+        {
+            _playing = true;
+            _time = speed < 0f ? length : 0f;
+            _lastGameTime = Time._time;
+            _startFrame = Time._frameCount;
+            weight = 1f;
+            FireEvents(-1f, _time);
+        }
+
+        internal void Stop()
+        {
+            _playing = false;
+            _time = 0f;
+            weight = 0f;
+        }
+
+        internal void Advance()
+        {
+            if (!_playing)
+            {
+                _lastGameTime = Time._time;
+                return;
+            }
+            float delta = (float)(Time._time - _lastGameTime) * speed;
+            _lastGameTime = Time._time;
+            if (delta == 0f)
+            {
+                return;
+            }
+            float from = _time;
+            float to = _time + delta;
+            float clipLength = length;
+            if (Loops && clipLength > 0f)
+            {
+                for (int guard = 0; to > clipLength && guard < 100; guard++)
+                {
+                    FireEvents(from, clipLength);
+                    from = -1f;
+                    to -= clipLength;
+                }
+                FireEvents(from, to);
+                _time = to;
+                return;
+            }
+            FireEvents(from, Math.Min(to, clipLength));
+            _time = to;
+            if (!Loops && _startFrame != Time._frameCount && (to >= clipLength || to < 0f))
+            {
+                _playing = false;
+                _time = 0f;
+                weight = 0f;
+            }
+        }
+
+        private void FireEvents(float after, float upTo)
+        {
+            foreach (AnimationEvent evt in clip.Events.ToArray())
+            {
+                if (evt.time > after && evt.time <= upTo)
+                {
+                    evt.animationState = this;
+                    _owner.SendEvent(evt);
+                }
+            }
+        }
+    }
+
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        private readonly List<AnimationState> _states = new List<AnimationState>();
+
+        public AnimationClip clip;
+        public bool playAutomatically = true;
+        public bool animatePhysics;
+        public WrapMode wrapMode;
+
+        public AnimationState this[string name]
+        {
+            get { return GetState(name, true); }
+        }
+
+        private AnimationState GetState(string name, bool create)
+        {
+            if (name == null)
+            {
+                return null;
+            }
+            AnimationState state = _states.FirstOrDefault(s => s.name == name);
+            if (state == null && create)
+            {
+                AnimationClip stateClip = !ReferenceEquals(clip, null) && clip.name == name ? clip : new AnimationClip { name = name };
+                state = new AnimationState(this, name, stateClip);
+                _states.Add(state);
+            }
+            return state;
+        }
+
+        public bool isPlaying
+        {
+            get { return _states.Any(s => s.IsPlaying); }
+        }
+
+        public bool IsPlaying(string name)
+        {
+            AnimationState state = GetState(name, false);
+            return state != null && state.IsPlaying;
+        }
+
+        public int GetClipCount()
+        {
+            return _states.Count;
+        }
+
+        public AnimationClip GetClip(string name)
+        {
+            return GetState(name, true).clip;
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            _states.Add(new AnimationState(this, newName, clip));
+        }
+
+        public void RemoveClip(string clipName)
+        {
+            _states.RemoveAll(s => s.name == clipName);
+        }
+
+        public bool Play()
+        {
+            return ReferenceEquals(clip, null) ? false : Play(clip.name);
+        }
+
+        public bool Play(PlayMode mode)
+        {
+            return Play();
+        }
+
+        public bool Play(string animation)
+        {
+            return Play(animation, PlayMode.StopSameLayer);
+        }
+
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState state = GetState(animation, true);
+            foreach (AnimationState other in _states)
+            {
+                if (other != state && (mode == PlayMode.StopAll || other.layer == state.layer))
+                {
+                    other.Stop();
+                }
+            }
+            state.Start();
+            return true;
+        }
+
+        public void CrossFade(string animation)
+        {
+            Play(animation);
+        }
+
+        public void CrossFade(string animation, float fadeLength)
+        {
+            Play(animation);
+        }
+
+        public void CrossFade(string animation, float fadeLength, PlayMode mode)
+        {
+            Play(animation, mode);
+        }
+
+        public AnimationState PlayQueued(string animation)
+        {
+            AnimationState state = GetState(animation, true);
+            if (!isPlaying)
+            {
+                Play(animation);
+            }
+            return state;
+        }
+
+        public void Blend(string animation, float targetWeight, float fadeLength)
+        {
+            AnimationState state = GetState(animation, true);
+            if (targetWeight > 0f && !state.IsPlaying)
+            {
+                state.Start();
+            }
+            state.weight = targetWeight;
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState state in _states)
+            {
+                state.Stop();
+            }
+        }
+
+        public void Stop(string name)
+        {
+            AnimationState state = GetState(name, false);
+            if (state != null)
+            {
+                state.Stop();
+            }
+        }
+
+        public void Rewind()
+        {
+            foreach (AnimationState state in _states)
+            {
+                state.time = 0f;
+            }
+        }
+
+        public void Sample()
+        {
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _states.ToArray().GetEnumerator();
+        }
+
+        internal void Tick()
+        {
+            foreach (AnimationState state in _states.ToArray())
+            {
+                state.Advance();
+            }
+        }
+
+        internal void SendEvent(AnimationEvent evt)
+        {
+            if (ReferenceEquals(_gameObject, null) || _destroyed || !_gameObject._inScene || !_gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            bool received = false;
+            foreach (Component component in _gameObject._components.ToArray())
+            {
+                if (!(component is MonoBehaviour behaviour) || behaviour._destroyed)
+                {
+                    continue;
+                }
+                foreach (MethodInfo method in EngineLoop.GetMethods(behaviour.GetType(), evt.functionName))
+                {
+                    ParameterInfo[] parameters = method.GetParameters();
+                    object argument;
+                    if (parameters.Length == 0)
+                    {
+                        argument = null;
+                    }
+                    else if (parameters.Length != 1)
+                    {
+                        continue;
+                    }
+                    else
+                    {
+                        Type type = parameters[0].ParameterType;
+                        if (type == typeof(AnimationEvent))
+                        {
+                            argument = evt;
+                        }
+                        else if (type == typeof(int) || type.IsEnum)
+                        {
+                            argument = type.IsEnum ? Enum.ToObject(type, evt.intParameter) : (object)evt.intParameter;
+                        }
+                        else if (type == typeof(float))
+                        {
+                            argument = evt.floatParameter;
+                        }
+                        else if (type == typeof(string))
+                        {
+                            argument = evt.stringParameter;
+                        }
+                        else if (typeof(Object).IsAssignableFrom(type))
+                        {
+                            argument = evt.objectReferenceParameter;
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                    }
+                    received = true;
+                    EngineLoop.Call(behaviour, method, argument);
+                    break;
+                }
+            }
+            if (!received)
+            {
+                Debug.LogError("AnimationEvent '" + evt.functionName + "' has no receiver! Are you missing a component?");
+            }
+        }
+
+        internal override void CopyStateFrom(Component source)
+        {
+            Animation original = (Animation)source;
+            _states.Clear();
+            foreach (AnimationState state in original._states)
+            {
+                AnimationState copy = new AnimationState(this, state.name, state.clip);
+                copy.speed = state.speed;
+                copy.wrapMode = state.wrapMode;
+                copy.layer = state.layer;
+                _states.Add(copy);
+            }
+        }
+    }
+}

@@ -1,0 +1,406 @@
+// Stand-in for UnityEngine.GameObject: a named, tagged, activatable holder of components in the running scene.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> _components = new List<Component>();
+        internal readonly Transform _transform;
+        internal bool _activeSelf = true;
+        internal bool _inScene;
+        internal bool _dontDestroyOnLoad;
+        private string _tag = "Untagged";
+
+        public int layer;
+        public bool isStatic;
+
+        public GameObject()
+            : this("New Game Object", true)
+        {
+        }
+
+        public GameObject(string name)
+            : this(name, true)
+        {
+        }
+
+        public GameObject(string name, params Type[] components)
+            : this(name, true)
+        {
+            foreach (Type type in components)
+            {
+                AddComponent(type);
+            }
+        }
+
+        internal GameObject(string name, bool inScene)
+        {
+            this.name = name;
+            _transform = new Transform();
+            _transform._gameObject = this;
+            _components.Add(_transform);
+            if (inScene)
+            {
+                EngineLoop.RegisterGameObject(this);
+            }
+        }
+
+        public GameObject gameObject { get { return this; } }
+        public Transform transform { get { return _transform; } }
+
+        public string tag
+        {
+            get { return _tag; }
+            set { _tag = value ?? "Untagged"; }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return _tag == tag;
+        }
+
+        public bool activeSelf { get { return _activeSelf; } }
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (!_activeSelf)
+                {
+                    return false;
+                }
+                Transform parent = _transform._parent;
+                return ReferenceEquals(parent, null) || parent._gameObject.activeInHierarchy;
+            }
+        }
+
+        public bool active
+        {
+            get { return activeInHierarchy; }
+            set { SetActive(value); }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (_activeSelf == value || _destroyed)
+            {
+                return;
+            }
+            _activeSelf = value;
+            EngineLoop.RefreshHierarchy(this);
+        }
+
+        public void SetActiveRecursively(bool state)
+        {
+            if (_destroyed)
+            {
+                return;
+            }
+            SetFlagsRecursively(_transform, state);
+            EngineLoop.RefreshHierarchy(this);
+        }
+
+        private static void SetFlagsRecursively(Transform t, bool state)
+        {
+            t._gameObject._activeSelf = state;
+            foreach (Transform child in t._children)
+            {
+                SetFlagsRecursively(child, state);
+            }
+        }
+
+        public Component AddComponent(Type componentType)
+        {
+            if (componentType == typeof(Transform))
+            {
+                return _transform;
+            }
+            if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+            {
+                Debug.LogError("AddComponent asking for invalid type " + componentType);
+                return null;
+            }
+            foreach (object attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                RequireComponent require = (RequireComponent)attribute;
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                {
+                    if (required != null && GetComponent(required) == null)
+                    {
+                        AddComponent(required);
+                    }
+                }
+            }
+            Component component = (Component)Activator.CreateInstance(componentType, true);
+            component._gameObject = this;
+            _components.Add(component);
+            if (component is MonoBehaviour behaviour && _inScene)
+            {
+                EngineLoop.RegisterBehaviour(behaviour);
+                EngineLoop.Refresh(behaviour);
+            }
+            return component;
+        }
+
+        public Component AddComponent(string className)
+        {
+            Type type = EngineLoop.FindTypeByName(className);
+            return type == null ? null : AddComponent(type);
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)AddComponent(typeof(T));
+        }
+
+        public Component GetComponent(Type type)
+        {
+            if (type == null)
+            {
+                return null;
+            }
+            foreach (Component component in _components)
+            {
+                if (!component._destroyed && type.IsInstanceOfType(component))
+                {
+                    return component;
+                }
+            }
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component component in _components)
+            {
+                if (component._destroyed)
+                {
+                    continue;
+                }
+                for (Type t = component.GetType(); t != null; t = t.BaseType)
+                {
+                    if (t.Name == type || t.FullName == type)
+                    {
+                        return component;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (Component component in _components)
+            {
+                if (!component._destroyed && component is T found)
+                {
+                    return found;
+                }
+            }
+            return default(T);
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            List<Component> result = new List<Component>();
+            foreach (Component component in _components)
+            {
+                if (!component._destroyed && type.IsInstanceOfType(component))
+                {
+                    result.Add(component);
+                }
+            }
+            return result.ToArray();
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> result = new List<T>();
+            foreach (Component component in _components)
+            {
+                if (!component._destroyed && component is T found)
+                {
+                    result.Add(found);
+                }
+            }
+            return result.ToArray();
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return GetComponentInChildren(type, false);
+        }
+
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                return null;
+            }
+            Component own = GetComponent(type);
+            if (own != null)
+            {
+                return own;
+            }
+            foreach (Transform child in _transform._children)
+            {
+                Component found = child._gameObject.GetComponentInChildren(type, includeInactive);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return GetComponentInChildren<T>(false);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            object found = GetComponentInChildren(typeof(T), includeInactive);
+            return found == null ? default(T) : (T)found;
+        }
+
+        public Component[] GetComponentsInChildren(Type type)
+        {
+            return GetComponentsInChildren(type, false);
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            List<Component> result = new List<Component>();
+            CollectInChildren(type, includeInactive, result);
+            return result.ToArray();
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return GetComponentsInChildren<T>(false);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<Component> found = new List<Component>();
+            CollectInChildren(typeof(T), includeInactive, found);
+            T[] result = new T[found.Count];
+            for (int i = 0; i < found.Count; i++)
+            {
+                result[i] = (T)(object)found[i];
+            }
+            return result;
+        }
+
+        private void CollectInChildren(Type type, bool includeInactive, List<Component> result)
+        {
+            if (!includeInactive && !_activeSelf)
+            {
+                return;
+            }
+            foreach (Component component in _components)
+            {
+                if (!component._destroyed && type.IsInstanceOfType(component))
+                {
+                    result.Add(component);
+                }
+            }
+            foreach (Transform child in _transform._children)
+            {
+                child._gameObject.CollectInChildren(type, includeInactive, result);
+            }
+        }
+
+        public void SendMessage(string methodName)
+        {
+            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            SendMessage(methodName, null, options);
+        }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = EngineLoop.SendMessageTo(this, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public void BroadcastMessage(string methodName)
+        {
+            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void BroadcastMessage(string methodName, object parameter)
+        {
+            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options)
+        {
+            BroadcastMessage(methodName, null, options);
+        }
+
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            bool received = Broadcast(this, methodName, parameter);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        private static bool Broadcast(GameObject go, string methodName, object parameter)
+        {
+            bool received = EngineLoop.SendMessageTo(go, methodName, parameter);
+            foreach (Transform child in go._transform._children.ToArray())
+            {
+                received |= Broadcast(child._gameObject, methodName, parameter);
+            }
+            return received;
+        }
+
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
+        public Camera camera { get { return GetComponent<Camera>(); } }
+        public Animation animation { get { return GetComponent<Animation>(); } }
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
+        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+        public Collider collider { get { return GetComponent<Collider>(); } }
+        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+        public Light light { get { return GetComponent<Light>(); } }
+
+        public static GameObject Find(string name)
+        {
+            return EngineLoop.FindGameObject(name);
+        }
+
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            GameObject[] found = EngineLoop.FindGameObjectsWithTag(tag);
+            return found.Length > 0 ? found[0] : null;
+        }
+
+        public static GameObject FindWithTag(string tag)
+        {
+            return FindGameObjectWithTag(tag);
+        }
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            return EngineLoop.FindGameObjectsWithTag(tag);
+        }
+    }
+}
