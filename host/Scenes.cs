@@ -12,6 +12,7 @@ namespace ContractKillerHost
             public string Name;
             public string[] Components;
             public string Tag;
+            public Root[] Children = new Root[0];
 
             public Root(string name, params string[] components)
             {
@@ -23,7 +24,17 @@ namespace ContractKillerHost
         public static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>>
         {
             Scene("Boot",
-                new Root("BootPopup", "Popup"),
+                new Root("BootPopup", "Popup")
+                {
+                    Children = new[]
+                    {
+                        new Root("Shadow"),
+                        new Root("TitleText", "SpriteText"),
+                        new Root("CustomText", "SpriteText"),
+                        new Root("OKButton", "UIButton", "CompositeButton"),
+                        new Root("CloseButton", "UIButton"),
+                    }
+                },
                 new Root("Boot", "Boot", "BootDevice")),
         };
 
@@ -42,11 +53,13 @@ namespace ContractKillerHost
             }
         }
 
-        static void Build(Root[] roots)
+        static void Build(Root[] roots, Transform parent = null)
         {
             foreach (Root root in roots)
             {
                 GameObject gameObject = new GameObject(root.Name);
+                gameObject.transform.parent = parent;
+                Build(root.Children, gameObject.transform);
                 if (root.Tag != null)
                 {
                     gameObject.tag = root.Tag;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Facebook.MiniJSON;
 using Zenmetor.AssetBundles;
 using Zenmetor.Broadcasting;
 using Zenmetor.Localization;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using UnityEngine;
 using Zenmetor.DynamicContentPipeline;
 using Zenmetor.ABTesting;
-using AStats;
+using static AStats;
 
 public static class KontagentHelper
     {

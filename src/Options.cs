@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Plugins.AJavaTools_Private;
 
 [RequireComponent(typeof(OptionsDevUnlock))]

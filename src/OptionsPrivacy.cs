@@ -1,5 +1,5 @@
 using UnityEngine;
-using AJavaTools;
+using static AJavaTools;
 
 public class OptionsPrivacy : MonoBehaviour
 {

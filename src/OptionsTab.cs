@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using AJavaTools;
+using static AJavaTools;
 
 public class OptionsTab : MonoBehaviour
 {

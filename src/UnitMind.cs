@@ -23,6 +23,7 @@ public class UnitMind
     private float _destinationRetryTimeLeft = -1.0f;
     private int _requestedFront = -1;
     private int _visitedNodesCount;
+    private int _immediateTasksInRow;
 
     private NavigationNode _patrolFrom;
     private NavigationNode _patrolTo;
@@ -165,6 +166,7 @@ public class UnitMind
 
         if (_isScripted)
         {
+            _immediateTasksInRow = 0;
             _sequence.NextTask();
             RunCurrentTask();
             return;
@@ -565,14 +567,24 @@ public class UnitMind
 
     private void RunCurrentTask()
     {
+        _immediateTasksInRow++;
+        if (_immediateTasksInRow > _sequence.TaskCount)
+        {
+            _immediateTasksInRow = 0;
+            StartExecutor(() => new TutorialGuardExecutor(this, -1.0f));
+            return;
+        }
+
         ScriptSequence.Task task = _sequence.CurrentTask;
         if (task == null)
         {
-            _isScripted = false;
             if (World.PeaceTime)
-                StartPeaceBehaviour();
-            else
-                GoToWar(false);
+            {
+                StartExecutor(() => new TutorialGuardExecutor(this, -1.0f));
+                return;
+            }
+            _isScripted = false;
+            GoToWar(false);
             return;
         }
 
@@ -593,10 +605,10 @@ public class UnitMind
             case "wait":
             case "idle":
                 float timeSec = task.Value != null ? float.Parse(task.Value, System.Globalization.CultureInfo.InvariantCulture) : -1.0f;
-                StartExecutor(() => new IdleExecutor(this, -1, timeSec));
+                StartExecutor(() => new TutorialGuardExecutor(this, timeSec));
                 break;
             case "guard":
-                StartExecutor(() => new TutorialGuardExecutor(this));
+                StartExecutor(() => new TutorialGuardExecutor(this, -1.0f));
                 break;
             case "alert":
                 _isScripted = false;

@@ -9,7 +9,13 @@ namespace Mono
 
         public static void InstallSignalHandlers()
         {
-            mono_runtime_install_handlers();
+            try
+            {
+                mono_runtime_install_handlers();
+            }
+            catch (System.Security.SecurityException)
+            {
+            }
         }
     }
 }

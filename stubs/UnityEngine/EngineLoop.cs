@@ -827,10 +827,10 @@ namespace UnityEngine
 
         private static void RunPendingLoads()
         {
-            while (_loadRequests.Count > 0)
+            LoadRequest[] requests = _loadRequests.ToArray();
+            _loadRequests.Clear();
+            foreach (LoadRequest request in requests)
             {
-                LoadRequest request = _loadRequests[0];
-                _loadRequests.RemoveAt(0);
                 PerformLoad(request);
             }
         }
@@ -839,6 +839,11 @@ namespace UnityEngine
         {
             if (ReferenceEquals(target, null) || target._destroyed || target._destroying)
             {
+                return;
+            }
+            if (IsAsset(target))
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.");
                 return;
             }
             if (target is GameObject go)
@@ -857,6 +862,16 @@ namespace UnityEngine
             {
                 target._destroyed = true;
             }
+        }
+
+        private static bool IsAsset(Object target)
+        {
+            GameObject go = target as GameObject;
+            if (ReferenceEquals(go, null) && target is Component component)
+            {
+                go = component._gameObject;
+            }
+            return !ReferenceEquals(go, null) && !go._inScene;
         }
 
         private static void DestroyGameObject(GameObject root)

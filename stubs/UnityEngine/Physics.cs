@@ -158,6 +158,20 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public CollisionDetectionMode collisionDetectionMode;
+
+        public Vector3 position
+        {
+            get { return transform.position; }
+            set { transform.position = value; }
+        }
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position)
+        {
+            if (!isKinematic)
+            {
+                velocity += force / Math.Max(mass, 1E-06f) * Time.fixedDeltaTime;
+            }
+        }
     }
 
     public struct ContactPoint

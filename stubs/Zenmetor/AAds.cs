@@ -1,0 +1,51 @@
+// Stand-in for the AAds ads plug-in (KInvite, ChartBoost, Tapjoy): no ad network here; records Tapjoy actions and logs.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class AAds
+{
+    private static bool _initialized;
+
+    public static bool IsInitialized
+    {
+        get { return _initialized; }
+    }
+
+    public static void Init(object gameObject)
+    {
+        _initialized = true;
+        Debug.Log("AAds: initialized (stand-in, no ads)");
+    }
+
+    public static class KInvite
+    {
+        public static void Init()
+        {
+            Debug.Log("KInvite: initialized (stand-in)");
+        }
+    }
+
+    public static class ChartBoost
+    {
+        public static void Init()
+        {
+            Debug.Log("ChartBoost: initialized (stand-in, no ads)");
+        }
+    }
+
+    public static class Tapjoy
+    {
+        public static readonly List<string> CompletedActions = new List<string>();
+
+        public static void ActionComplete(string actionId)
+        {
+            if (string.IsNullOrEmpty(actionId))
+            {
+                Debug.Log("Tapjoy: no action id");
+                return;
+            }
+            CompletedActions.Add(actionId);
+            Debug.Log("Tapjoy: action complete " + actionId);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the AStats analytics plug-in (Flurry, MobileAppTracking, Kontagent sessions): records what it is given and logs it.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class AStats
+{
+    private static bool _initialized;
+
+    public static bool IsInitialized
+    {
+        get { return _initialized; }
+    }
+
+    public static void Init()
+    {
+        _initialized = true;
+        Debug.Log("AStats: initialized (stand-in)");
+    }
+
+    public static class Flurry
+    {
+        public static readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
+        private static int _sessionsStarted;
+
+        public static int SessionsStarted
+        {
+            get { return _sessionsStarted; }
+        }
+
+        public static void SetExtras(string[] keysAndValues)
+        {
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+            {
+                Extras[keysAndValues[i]] = keysAndValues[i + 1];
+            }
+            Debug.Log("Flurry: extras " + string.Join(",", keysAndValues));
+        }
+
+        public static void StartSession()
+        {
+            _sessionsStarted++;
+            Debug.Log("Flurry: session started");
+        }
+    }
+
+    public static class MobileAppTracking
+    {
+        public static readonly List<string> Actions = new List<string>();
+        private static bool _initialized;
+
+        public static bool IsInitialized
+        {
+            get { return _initialized; }
+        }
+
+        public static void Init()
+        {
+            _initialized = true;
+        }
+
+        public static void TrackAction(string action)
+        {
+            Actions.Add(action);
+            Debug.Log("MobileAppTracking: " + action);
+        }
+    }
+
+    public static class Kontagent
+    {
+        private static bool _sessionActive;
+
+        public static bool SessionActive
+        {
+            get { return _sessionActive; }
+        }
+
+        public static void StartSession()
+        {
+            _sessionActive = true;
+            Debug.Log("Kontagent: session started");
+        }
+
+        public static void EndSession()
+        {
+            _sessionActive = false;
+            Debug.Log("Kontagent: session ended");
+        }
+    }
+}
