@@ -13,6 +13,7 @@ namespace ContractKillerHost
             public string[] Components;
             public string Tag;
             public Root[] Children = new Root[0];
+            public Action<GameObject> Fields;
 
             public Root(string name, params string[] components)
             {
@@ -36,7 +37,20 @@ namespace ContractKillerHost
                     }
                 },
                 new Root("Boot", "Boot", "BootDevice")),
+            Scene("GUI",
+                new Root("GUI_Camera", "Camera"),
+                new Root("GUI_Manager", "GUIManager"),
+                new Root("Music", "Music", "MusicManager")
+                {
+                    Fields = music => music.GetComponent<Music>().SourceClips = new[] { Clip("Assets/Sounds/Music/menu_theme") }
+                },
+                new Root("SafeHouseScene", "SafeHouseScene")),
         };
+
+        static AudioClip Clip(string path)
+        {
+            return (AudioClip)Resources.Placeholder(path, typeof(AudioClip));
+        }
 
         static KeyValuePair<string, Root[]> Scene(string name, params Root[] roots)
         {
@@ -74,12 +88,16 @@ namespace ContractKillerHost
                     }
                     gameObject.AddComponent(type);
                 }
+                if (root.Fields != null)
+                {
+                    root.Fields(gameObject);
+                }
             }
         }
 
         public static Type FindType(string name)
         {
-            Type found = Type.GetType(name + ", ContractKiller") ?? Type.GetType(name + ", Stubs");
+            Type found = Type.GetType(name + ", ContractKiller") ?? Type.GetType(name + ", Stubs") ?? Type.GetType("UnityEngine." + name + ", Stubs");
             if (found != null)
             {
                 return found;

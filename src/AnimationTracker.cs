@@ -123,7 +123,9 @@ public class AnimationTracker
         {
             return null;
         }
-        return new Track(name, speed, isReverse, state.wrapMode == WrapMode.Loop, state.length);
+        WrapMode mode = state.wrapMode == WrapMode.Default ? _animation.wrapMode : state.wrapMode;
+        bool loop = mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever;
+        return new Track(name, speed, isReverse, loop, state.length);
     }
 
     private void Start(Track track)

@@ -7,6 +7,9 @@ public class ChallengesScreen : ScreenBase
 
     public static Challenge LastCompleteChallenge { get; set; }
 
+    private ChallengeContainer _container;
+    private ChallengeInfoPanel _infoPanel;
+
     public override string Name
     {
         get { return Strings.GetString("CHALLENGES"); }
@@ -44,8 +47,51 @@ public class ChallengesScreen : ScreenBase
         return result;
     }
 
+    void Awake()
+    {
+        _container = GetComponentInChildren<ChallengeContainer>();
+        _infoPanel = GetComponentInChildren<ChallengeInfoPanel>();
+        if (_container != null && _infoPanel != null)
+        {
+            _container.AddActiveChallengeChangedAction(_infoPanel.UpdateInfo);
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (_container != null && _infoPanel != null)
+        {
+            _container.RemoveActiveChallengeChangedAction(_infoPanel.UpdateInfo);
+        }
+    }
+
+    protected override void OnShow()
+    {
+        if (_container != null)
+        {
+            _container.OnShow();
+        }
+        if (_infoPanel != null)
+        {
+            _infoPanel.OnShow();
+        }
+    }
+
+    protected override void OnUpdate()
+    {
+        if (LastCompleteChallenge != null && _infoPanel != null)
+        {
+            _infoPanel.UpdateInfo(LastCompleteChallenge);
+            LastCompleteChallenge = null;
+        }
+    }
+
     protected override void OnHide()
     {
+        if (_infoPanel != null)
+        {
+            _infoPanel.OnHide();
+        }
         MarkChallengesAsSeen();
         SafehouseScreen.ResetNewIcons();
     }

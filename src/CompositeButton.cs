@@ -78,7 +78,16 @@ public class CompositeButton : MonoBehaviour
         {
             _caption = GetComponentInChildren<SpriteText>();
         }
-        if (_caption != null)
+        if (_caption == null)
+        {
+            return;
+        }
+        LocalizationComponent localization = _caption.GetComponent<LocalizationComponent>();
+        if (localization != null)
+        {
+            localization.SetString(text);
+        }
+        else
         {
             _caption.Text = text;
         }

@@ -301,8 +301,8 @@ public static class GUIUtils
         }
 
         int pagesCount = Mathf.Max(1, row.MaxValue);
-        int page = list.Count > 1 ? Mathf.RoundToInt(index * (pagesCount - 1) / (float)(list.Count - 1)) : 0;
-        row.CurrentValue = Mathf.Clamp(page, 0, pagesCount - 1);
+        int itemsPerPage = Mathf.Max(1, (list.Count + pagesCount - 1) / pagesCount);
+        row.CurrentValue = Mathf.Clamp(index / itemsPerPage, 0, pagesCount - 1);
     }
 
     public static void ShowUpgradesGroup(ShopConfig shopConfig)

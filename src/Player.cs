@@ -714,11 +714,11 @@ public class Player : MonoBehaviour
 
         if (count - 1 == 0)
         {
-            foreach (KeyValuePair<string, int> pair in _grenades)
+            foreach (string id in new string[] { GrenadeType.GRENADE_ID_FRAGMENTATION, GrenadeType.GRENADE_ID_FLASHBANG })
             {
-                if (pair.Value > 0)
+                if (GetGrenadesCount(id) > 0)
                 {
-                    _grenadeId = pair.Key;
+                    _grenadeId = id;
                     StorageManagerCached.WriteCached(KEY_GRENADE, _grenadeId);
                     break;
                 }
@@ -890,7 +890,7 @@ public class Player : MonoBehaviour
             Analytics.LogConsumableUsed("reactix", "consumable");
         }
 
-        _reactixTimeLeft = _isReactixMode ? Mathf.Max(_reactixTimeLeft, seconds) : seconds;
+        _reactixTimeLeft = _isReactixMode ? _reactixTimeLeft + seconds : seconds;
         if (!_isReactixMode)
         {
             _isReactixMode = true;
@@ -910,6 +910,10 @@ public class Player : MonoBehaviour
         }
         _isReactixMode = false;
         _reactixTimeLeft = 0.0f;
+        if (Time.timeScale > 0.0f)
+        {
+            Time.timeScale = 1.0f;
+        }
         if (Singleton.Stats != null)
         {
             Singleton.Stats.RegisterReactixUsage(false);

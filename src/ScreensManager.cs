@@ -4,6 +4,7 @@ using UnityEngine;
 
 public class ScreensManager : MonoBehaviour
 {
+    private const string SCREENS_PATH = "Assets/GUI/Prefabs/Screens/";
     private const string COMMON_GUI_NAME = "CommonGUI";
 
     public static ScreensManager Instance { get; private set; }
@@ -134,11 +135,12 @@ public class ScreensManager : MonoBehaviour
             return screen;
         }
 
-        GameObject screenObject = new GameObject(typeof(T).Name);
+        GameObject screenObject = Utils.LoadAndInstantiateFromAssetBundles(SCREENS_PATH + typeof(T).Name + ".prefab");
+        screenObject.name = typeof(T).Name;
         screenObject.transform.parent = transform;
         screenObject.transform.localPosition = Vector3.zero;
         screenObject.layer = gameObject.layer;
-        screen = screenObject.AddComponent<T>();
+        screen = screenObject.GetComponent<T>() ?? screenObject.AddComponent<T>();
         _screens.Add(screen);
         return screen;
     }

@@ -44,7 +44,7 @@ public static class Utils
                 return child;
             }
         }
-        return null;
+        return root.Find(name);
     }
 
     public static GameObject FindObject(GameObject root, string name, bool includeInactive = false)

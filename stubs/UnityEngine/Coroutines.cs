@@ -48,10 +48,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool _isDone;

@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _inScene;
         internal bool _dontDestroyOnLoad;
+        internal bool _placeholder;
         private string _tag = "Untagged";
 
         public int layer;
@@ -45,6 +46,17 @@ namespace UnityEngine
             {
                 EngineLoop.RegisterGameObject(this);
             }
+        }
+
+        // A blank placeholder grows each child the code looks up by name, itself a placeholder.
+        internal Transform GrowPlaceholderChild(string childName)
+        {
+            GameObject child = new GameObject(childName, _inScene);
+            child._placeholder = true;
+            child.layer = layer;
+            child._transform._parent = _transform;
+            _transform._children.Add(child._transform);
+            return child._transform;
         }
 
         public GameObject gameObject { get { return this; } }
@@ -168,7 +180,17 @@ namespace UnityEngine
                     return component;
                 }
             }
-            return null;
+            return GrowPlaceholderComponent(type);
+        }
+
+        // A blank placeholder (missing prefab or model) has none of the art's components: it grows each one the code asks for.
+        internal Component GrowPlaceholderComponent(Type type)
+        {
+            if (!_placeholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform) || type.GetConstructor(Type.EmptyTypes) == null)
+            {
+                return null;
+            }
+            return AddComponent(type);
         }
 
         public Component GetComponent(string type)
@@ -199,7 +221,8 @@ namespace UnityEngine
                     return found;
                 }
             }
-            return default(T);
+            Component grown = GrowPlaceholderComponent(typeof(T));
+            return grown is T grownComponent ? grownComponent : default(T);
         }
 
         public Component[] GetComponents(Type type)

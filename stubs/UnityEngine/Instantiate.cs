@@ -81,6 +81,7 @@ namespace UnityEngine
             copy.isStatic = sourceObject.isStatic;
             copy._activeSelf = sourceObject._activeSelf;
             copy.hideFlags = sourceObject.hideFlags;
+            copy._placeholder = sourceObject._placeholder;
             created.Add(copy);
             map[sourceObject] = copy;
             map[source] = copy._transform;

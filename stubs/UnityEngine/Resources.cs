@@ -116,6 +116,7 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(GameObject)) || type == typeof(Transform))
             {
                 GameObject prefab = new GameObject(LastSegment(path), false);
+                prefab._placeholder = true;
                 return type == typeof(Transform) ? (Object)prefab.transform : prefab;
             }
             if (type == typeof(AudioClip))

@@ -129,7 +129,11 @@ namespace UnityEngine
                 }
                 if (ReferenceEquals(next, null))
                 {
-                    return null;
+                    if (!current._gameObject._placeholder)
+                    {
+                        return null;
+                    }
+                    next = current._gameObject.GrowPlaceholderChild(part);
                 }
                 current = next;
             }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Bounds, Ray and Plane: boxes, rays and planes in world space.
+// Stand-in for UnityEngine.Bounds and Ray: boxes and rays in world space.
 using System;
 using System.Globalization;
 
@@ -83,50 +83,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", _origin, _direction);
-        }
-    }
-
-    public struct Plane
-    {
-        private Vector3 _normal;
-        private float _distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            _normal = inNormal.normalized;
-            _distance = -Vector3.Dot(_normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            _normal = inNormal.normalized;
-            _distance = d;
-        }
-
-        public Vector3 normal { get { return _normal; } set { _normal = value; } }
-        public float distance { get { return _distance; } set { _distance = value; } }
-
-        public float GetDistanceToPoint(Vector3 inPt)
-        {
-            return Vector3.Dot(_normal, inPt) + _distance;
-        }
-
-        public bool GetSide(Vector3 inPt)
-        {
-            return GetDistanceToPoint(inPt) > 0f;
-        }
-
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vdot = Vector3.Dot(ray.direction, _normal);
-            float ndot = -Vector3.Dot(ray.origin, _normal) - _distance;
-            if (Math.Abs(vdot) < 1E-06f)
-            {
-                enter = 0f;
-                return false;
-            }
-            enter = ndot / vdot;
-            return enter > 0f;
         }
     }
 }
