@@ -119,7 +119,9 @@ public static class Utils
     public static XmlDocument LoadXMLConfigFromAssetBundleAsXML(string name)
     {
         XmlDocument document = new XmlDocument();
-        document.Load(Path.Combine(Application.dataPath, "Configs", "XML", name + ".xml"));
+        string path = Path.Combine(Application.dataPath, "Configs", "XML", name + ".xml");
+        document.Load(path);
+        Debug.Log("Config " + name + " loaded from " + path);
         return document;
     }
 
@@ -132,6 +134,7 @@ public static class Utils
         }
         XmlDocument document = new XmlDocument();
         document.Load(cachePath);
+        Debug.Log("Config " + name + " loaded from the downloaded content " + cachePath);
         return document;
     }
 

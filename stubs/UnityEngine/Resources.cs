@@ -44,7 +44,7 @@ namespace UnityEngine
             {
                 if (_assetsFolder == null || !Directory.Exists(_assetsFolder))
                 {
-                    _assetsFolder = FindAssetsFolder(Directory.GetCurrentDirectory()) ?? FindAssetsFolder(AppContext.BaseDirectory) ?? Path.Combine(Directory.GetCurrentDirectory(), "Assets");
+                    _assetsFolder = Environment.GetEnvironmentVariable("CK2_ASSETS") ?? FindAssetsFolder(Directory.GetCurrentDirectory()) ?? FindAssetsFolder(AppContext.BaseDirectory) ?? Path.Combine(Directory.GetCurrentDirectory(), "Assets");
                 }
                 return _assetsFolder;
             }
