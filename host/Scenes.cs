@@ -32,20 +32,282 @@ namespace ContractKillerHost
                         new Root("Shadow"),
                         new Root("TitleText", "SpriteText"),
                         new Root("CustomText", "SpriteText"),
-                        new Root("OKButton", "UIButton", "CompositeButton"),
+                        new Root("OKButton", "UIButton", "CompositeButton") { Children = new[] { new Root("Caption", "SpriteText") } },
                         new Root("CloseButton", "UIButton"),
                     }
                 },
                 new Root("Boot", "Boot", "BootDevice")),
             Scene("GUI",
+                new Root("GUI_Camera", "Camera") { Tag = "MainCamera" },
+                new Root("GUI_Manager", "GUIManager"),
+                new Root("Music", "Music", "MusicManager")
+                {
+                    Fields = music => music.GetComponent<Music>().SourceClips = new[] { Clip("Assets/Sounds/Music/menu_theme") }
+                },
+                new Root("SafeHouseScene", "SafeHouseScene"),
+                new Root("ArrowController")),
+            Scene("TutorialSequence",
+                new Root("TutorialSequence", "TutorialSequence")),
+            Scene("PostGameplayEvents",
+                new Root("Main Camera", "Camera", "Music", "PostGameplayEvents")
+                {
+                    Tag = "MainCamera",
+                    Fields = camera => camera.GetComponent<Music>().SourceClips = new[] { Clip("Assets/Sounds/Music/menu_theme") }
+                }),
+            Scene("TutorialStore",
                 new Root("GUI_Camera", "Camera"),
                 new Root("GUI_Manager", "GUIManager"),
                 new Root("Music", "Music", "MusicManager")
                 {
                     Fields = music => music.GetComponent<Music>().SourceClips = new[] { Clip("Assets/Sounds/Music/menu_theme") }
                 },
-                new Root("SafeHouseScene", "SafeHouseScene")),
+                new Root("ArrowController")),
+            Scene("Skype",
+                new Root("Skype_Camera", "Camera"),
+                new Root("Fader", "MeshRenderer", "HUD_Fader"),
+                new Root("Subs Label", "SpriteText"),
+                new Root("Skype", "AudioSource", "Skype")),
+            Scene("SkypeMovieScene",
+                new Root("SkypeMovie", "SkypeMovie")),
+            Scene("SkypeSinglePictureScene",
+                new Root("SkypeSinglePicture", "SkypeSinglePicture")),
+            Scene("SkypeSlideShowScene",
+                new Root("LiveReport"),
+                new Root("SkypeSlideShow", "MeshRenderer", "SimpleSprite", "SkypeSlideShow")),
+            Scene("SkypeDialogScene",
+                new Root("SkypeDialogExample", "SkypeDialogExample")),
+            Scene("HUD",
+                new Root("HUD")
+                {
+                    Fields = holder =>
+                    {
+                        GameObject Prefab(string name) => (GameObject)Resources.Placeholder(name, typeof(GameObject));
+                        GameObject hud = (GameObject)UnityEngine.Object.Instantiate(Resources.Placeholder("HUD_Camera", typeof(GameObject)));
+                        hud.name = "HUD_Camera";
+                        hud.transform.parent = holder.transform;
+                        Transform sectors = hud.transform.Find("TimerPanel/Sectors");
+                        for (int i = 0; i < 12; i++)
+                        {
+                            new GameObject("Sector" + i).transform.parent = sectors;
+                        }
+                        hud.transform.Find("TimerPanel").GetComponent<HUD_MissionTime>().AlertSound = Clip("Assets/Sounds/HUD/timer_alert");
+                        HUD_HitDirection hitDirection = hud.transform.Find("HitDirection").GetComponent<HUD_HitDirection>();
+                        hitDirection.Arrow = hud.transform.Find("HitDirection/Arrow").GetComponent<PackedSprite>();
+                        hitDirection.Blood = hud.transform.Find("HitDirection/Blood").GetComponent<PackedSprite>();
+                        foreach (string part in new[] { "MeleeKillMarker", "MeleeKillButton", "MeleeKillSkullIcon" })
+                        {
+                            hud.transform.Find("MeleeKill/" + part);
+                        }
+                        hud.transform.Find("MeleeKill").gameObject.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new Vector3[66], uv = new Vector2[66] };
+                        hud.transform.Find("MeleeKill").GetComponent<HUD_MeleeKill>();
+                        HUD_UnitTags tags = hud.transform.Find("UnitTags").GetComponent<HUD_UnitTags>();
+                        tags.ScaredPrefab = Prefab("ScaredTag");
+                        tags.LastUnitPrefab = Prefab("LastUnitTag");
+                        tags.SymbolPrefab = Prefab("SymbolTag");
+                        tags.XPSymbolPrefab = Prefab("XPSymbolTag");
+                        hud.transform.Find("MissionObjectTags").GetComponent<HUD_MissionObjects>().MissionTagPrefab = Prefab("MissionTag");
+                        hud.AddComponent<Camera>();
+                        hud.AddComponent<UIManager>();
+                        hud.AddComponent<HUD_GestureRecognizer>();
+                        HUD_ThrowAttack attack = hud.AddComponent<HUD_ThrowAttack>();
+                        attack._knifeKillButton = Prefab("KnifeKillButton");
+                        attack._grenadeKillButton = Prefab("GrenadeKillButton");
+                        HUD_Controls controls = hud.AddComponent<HUD_Controls>();
+                        controls.ButtonPressSound = Clip("Assets/Sounds/HUD/button_press");
+                        controls.CoverButtonSound = Clip("Assets/Sounds/HUD/cover_button");
+                        controls.FireButtonReleasedSound = Clip("Assets/Sounds/HUD/fire_button_released");
+                        controls.MoveToCoverSound = Clip("Assets/Sounds/HUD/move_to_cover");
+                        controls.OnBuySound = Clip("Assets/Sounds/HUD/buy");
+                        controls.OnUseMedkitSound = Clip("Assets/Sounds/HUD/use_medkit");
+                        controls.OnMeleeWeaponDestroyedSounds = new[] { Clip("Assets/Sounds/HUD/melee_weapon_destroyed") };
+                        controls.OnArmorDestroyedSounds = new[] { Clip("Assets/Sounds/HUD/armor_destroyed") };
+                    }
+                }),
+            Scene("Chinatown", Location("chinatown", Zone(1), Zone(2), Zone(3, true))),
+            Scene("Docks", Location("docks", Zone(1), Zone(2), Zone(3, true))),
+            Scene("Compound", Location("compound", Zone(1), Zone(2, true))),
         };
+
+        // A location scene: World, the player points' controller, the GlobalForward marker, the skybox camera and the zones "ZoneNN".
+        static Root[] Location(string location, params Root[] zones)
+        {
+            List<Root> roots = new List<Root>
+            {
+                new Root("World", "World")
+                {
+                    Fields = world =>
+                    {
+                        World component = world.GetComponent<World>();
+                        component.AmbientSoundClip = Clip("Assets/Sounds/Locations/" + location + "_ambient");
+                        component.PeaceTimeSoundClip = Clip("Assets/Sounds/Music/" + location + "_peace");
+                        component.WarTimeSoundClip = Clip("Assets/Sounds/Music/" + location + "_war");
+                        ((GameObject)Resources.Load("Camera/MainCamera")).tag = "MainCamera";
+                        Transform player = ((GameObject)Resources.Load("PlayerController")).transform;
+                        foreach (string camera in new[] { "1stPersonCamera", "3rdPersonCamera", "SeatLeftCamera", "SeatRightCamera", "SeatCenterCamera", "StandLeftCamera", "StandRightCamera" })
+                        {
+                            player.Find("CameraContainer/" + camera).GetComponent<Camera>();
+                        }
+                    }
+                },
+                new Root("PlayerPointsController", "PlayerPointsController"),
+                new Root("GlobalForward") { Tag = "GlobalForward" },
+                new Root("Skybox") { Children = new[] { new Root("SkyboxCamera", "Camera", "SkyboxCamera") } },
+            };
+            roots.AddRange(zones);
+            return roots.ToArray();
+        }
+
+        // A zone: enemy fire and exit nodes on fronts 1-4, two spawn sets and the shared scripted set, player points on fronts 1-3
+        // (spawn, covers and the objective points: Bomb, Cover, Defuse, Final, FinalGhost), or a single sniper point.
+        static Root Zone(int number, bool sniper = false)
+        {
+            NavigationNode.NodeType fire = NavigationNode.NodeType.Fire, spawn = NavigationNode.NodeType.Spawn;
+            Root[] points = sniper
+                ? new[] { Point("SniperPoint", PlayerPoint.EType.Spawn, 1, 0, 0) }
+                : new[]
+                {
+                    Point("PlayerSpawn", PlayerPoint.EType.Spawn, 1, 0, 0),
+                    Point("Cover_1a", PlayerPoint.EType.Attack, 1, -3, 7),
+                    Point("Cover_1b", PlayerPoint.EType.Attack, 1, 3, 7),
+                    Point("Bomb_2", PlayerPoint.EType.Attack, 2, -3, 17, PlayerPoint.EObjectiveType.Bomb),
+                    Point("Defuse_2", PlayerPoint.EType.Attack, 2, 3, 17, PlayerPoint.EObjectiveType.Defuse),
+                    Point("Detonate_3", PlayerPoint.EType.Attack, 3, -3, 27, PlayerPoint.EObjectiveType.Cover),
+                    Point("Final_3", PlayerPoint.EType.Attack, 3, 3, 27, PlayerPoint.EObjectiveType.Final),
+                    Point("Ghost_3", PlayerPoint.EType.Attack, 3, 0, 30, PlayerPoint.EObjectiveType.FinalGhost),
+                };
+            return new Root(string.Format("Zone{0:D2}", number), "GameZone")
+            {
+                Children = new[]
+                {
+                    new Root("FirePoints", "NavigationPath")
+                    {
+                        Children = new[]
+                        {
+                            Node("Fire_1a", fire, 1, -4, 12, intro: true), Node("Fire_1b", fire, 1, 4, 12),
+                            Node("Fire_2a", fire, 2, -4, 22), Node("Fire_2b", fire, 2, 4, 22),
+                            Node("Fire_3a", fire, 3, -4, 32), Node("Fire_3b", fire, 3, 4, 32),
+                            Node("Fire_4a", fire, 4, -4, 42), Node("Fire_4b", fire, 4, 4, 42),
+                            Node("Exit", NavigationNode.NodeType.Exit, 4, 0, 55),
+                        }
+                    },
+                    new Root("Sets")
+                    {
+                        Children = new[]
+                        {
+                            new Root("Set01", "NavigationPath")
+                            {
+                                Children = new[]
+                                {
+                                    Node("Stealth_2", spawn, 2, -6, 24, stealth: true), Node("Stealth_3", spawn, 3, 6, 34, stealth: true),
+                                    Node("Target_3", spawn, 3, 0, 36, stealth: true, assassinate: true),
+                                    Node("Attack_4a", spawn, 4, -8, 50), Node("Attack_4b", spawn, 4, 8, 50),
+                                }
+                            },
+                            new Root("Set02", "NavigationPath")
+                            {
+                                Children = new[]
+                                {
+                                    Node("Stealth_2", spawn, 2, 6, 24, stealth: true), Node("Stealth_3", spawn, 3, -6, 34, stealth: true),
+                                    Node("Target_3", spawn, 3, 0, 38, stealth: true, assassinate: true),
+                                    Node("Attack_4a", spawn, 4, -6, 52), Node("Attack_4b", spawn, 4, 6, 52),
+                                }
+                            },
+                            new Root("Shared", "NavigationPath") { Children = new[] { Node("Script_4", spawn, 4, 0, 50) } },
+                        }
+                    },
+                    new Root("PlayerPoints", "PlayerPointsTags")
+                    {
+                        Children = points,
+                        Fields = holder =>
+                        {
+                            GameObject tag = (GameObject)Resources.Placeholder("PlayerPointTag", typeof(GameObject));
+                            foreach (string part in new[] { "Circle", "Arrow", "ArrowDanger", "Blocked" })
+                            {
+                                tag.transform.Find(part).GetComponent<MeshRenderer>();
+                            }
+                            holder.GetComponent<PlayerPointsTags>().TagObjectPrefab = tag;
+                            PlayerPoint[] all = holder.GetComponentsInChildren<PlayerPoint>();
+                            foreach (PlayerPoint a in all)
+                            {
+                                foreach (PlayerPoint b in all)
+                                {
+                                    if (a != b && a.Type != PlayerPoint.EType.Spawn && b.Type != PlayerPoint.EType.Spawn && Mathf.Abs(a.Front - b.Front) <= 1)
+                                    {
+                                        a.AddLinkedPoint(b);
+                                    }
+                                }
+                            }
+                            if (all.Length > 1)
+                            {
+                                all[0].AddLinkedPoint(all[1]);
+                                all[0].AddLinkedPoint(all[2]);
+                            }
+                        }
+                    },
+                },
+                Fields = zone =>
+                {
+                    zone.GetComponent<GameZone>().VisibleObjects = new List<GameObject>();
+                    NavigationNode[] nodes = zone.GetComponentsInChildren<NavigationNode>();
+                    for (int i = 0; i < nodes.Length; i++)
+                    {
+                        for (int j = 0; j < nodes.Length; j++)
+                        {
+                            NavigationNode a = nodes[i], b = nodes[j];
+                            if (a == b || Mathf.Abs(a.Front - b.Front) > 1)
+                            {
+                                continue;
+                            }
+                            if (a.transform.parent == b.transform.parent && i < j)
+                            {
+                                a.AddLinkedNode(b);
+                            }
+                            else if (a.transform.parent.name != "FirePoints" && b.transform.parent.name == "FirePoints")
+                            {
+                                a.m_linkedNodes.Add(b);
+                            }
+                        }
+                    }
+                }
+            };
+        }
+
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false)
+        {
+            return new Root(name, "NavigationNode")
+            {
+                Fields = go =>
+                {
+                    go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                    NavigationNode node = go.GetComponent<NavigationNode>();
+                    node.m_nodeType = type;
+                    node.Front = front;
+                    node.Stealth = stealth;
+                    node.AssasinateSpawn = assassinate;
+                    node.UseAsMissionIntro = intro;
+                    node.m_nodeCoverType = type != NavigationNode.NodeType.Fire ? NavigationNode.NodeCoverType.None : x < 0 ? NavigationNode.NodeCoverType.SitLeft : NavigationNode.NodeCoverType.SitRight;
+                }
+            };
+        }
+
+        static Root Point(string name, PlayerPoint.EType type, int front, float x, float z, PlayerPoint.EObjectiveType? objective = null)
+        {
+            return new Root(name, "PlayerPoint")
+            {
+                Children = new[] { new Root("Camera", "Camera") },
+                Fields = go =>
+                {
+                    go.transform.position = new Vector3(x, 0f, z);
+                    PlayerPoint point = go.GetComponent<PlayerPoint>();
+                    point.Type = type;
+                    point.Front = front;
+                    point.IsObjective = objective.HasValue;
+                    point.ObjectiveType = objective ?? PlayerPoint.EObjectiveType.Cover;
+                    point.CoverType = x < 0 ? PlayerPoint.ECoverType.Sitting_left : PlayerPoint.ECoverType.Sitting_right;
+                }
+            };
+        }
 
         static AudioClip Clip(string path)
         {

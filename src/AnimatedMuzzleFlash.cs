@@ -30,10 +30,15 @@ public class AnimatedMuzzleFlash : MuzzleFlash
         }
     }
 
-    public override void Flash()
+    protected void ShowFor(float seconds)
     {
         SetVisible(true);
-        _showTimeLeft = DEFAULT_FLASH_TIME;
+        _showTimeLeft = seconds;
+    }
+
+    public override void Flash()
+    {
+        ShowFor(DEFAULT_FLASH_TIME);
 
         Animation anim = animation;
         if (anim == null || anim.clip == null)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Zenmetor.Localization;
 
 public class ChallengesScreen : ScreenBase
@@ -49,8 +50,8 @@ public class ChallengesScreen : ScreenBase
 
     void Awake()
     {
-        _container = GetComponentInChildren<ChallengeContainer>();
-        _infoPanel = GetComponentInChildren<ChallengeInfoPanel>();
+        _container = GetComponentsInChildren<ChallengeContainer>(true).FirstOrDefault();
+        _infoPanel = GetComponentsInChildren<ChallengeInfoPanel>(true).FirstOrDefault();
         if (_container != null && _infoPanel != null)
         {
             _container.AddActiveChallengeChangedAction(_infoPanel.UpdateInfo);

@@ -37,11 +37,19 @@ public class CurrencyShopItem : IAPShopConfigItem
 
     public override void Buy()
     {
-        if (state == State.AvailableForPurchase)
+        if (state != State.AvailableForPurchase)
         {
-            Analytics.LogIAPBuyClicked(this);
+            return;
         }
-        base.Buy();
+        Analytics.LogIAPBuyClicked(this);
+        if (Singleton.IAPLoading != null)
+        {
+            Singleton.IAPLoading.ShowIAPBuyConfirmation(this);
+        }
+        else
+        {
+            RequestPurchase();
+        }
     }
 
     public override void Deliver()

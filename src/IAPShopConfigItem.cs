@@ -30,6 +30,11 @@ public class IAPShopConfigItem : ShopConfigItem
         {
             return;
         }
+        RequestPurchase();
+    }
+
+    protected void RequestPurchase()
+    {
         state = State.Purchasing;
         AInAppPurchase.PurchasePending += OnPurchaseResolved;
         AInAppPurchase.PurchaseFailed += OnPurchaseResolved;

@@ -79,6 +79,7 @@ public class MissionItem : MonoBehaviour
 		case "Tutorial 3":
 			{
 				Singleton.Tutorial.PartToPlay = 3;
+				Singleton.GUIInitializationAction = GUIUtils.InitTutorialStore;
 				Application.LoadLevel("TutorialStore");
 				return;
 			}

@@ -343,6 +343,10 @@ public class Player : MonoBehaviour
                 if (_primaryWeapon != null)
                 {
                     _primaryWeapon.SetEquiped(true);
+                    if (!_primaryWeapon.Purchased)
+                    {
+                        _primaryWeapon.Purchase();
+                    }
                 }
             }
             return _primaryWeapon;
@@ -379,6 +383,10 @@ public class Player : MonoBehaviour
                 if (_secondaryWeapon != null)
                 {
                     _secondaryWeapon.SetEquiped(true);
+                    if (!_secondaryWeapon.Purchased)
+                    {
+                        _secondaryWeapon.Purchase();
+                    }
                 }
             }
             return _secondaryWeapon;

@@ -6,6 +6,8 @@ public class SafehouseScreen : ScreenBase
     private const string CHALLENGES_NEW_ICON = "ChallengesNewIcon";
     private const string FACEBOOK_CHAT_BUTTON = "FacebookChatButton";
     private const string FACEBOOK_LOGGED_IN_KEY = "Facebook.WasLoggedIn";
+    private const string OPTIONS_BUTTON = "OptionsButton";
+    private const string OPTIONS_PREFAB_PATH = "Assets/GUI/Prefabs/Options/Settings.prefab";
 
     private static SafehouseScreen _instance;
     private static bool _isFacebookChatAvailable;
@@ -36,10 +38,16 @@ public class SafehouseScreen : ScreenBase
     protected override void OnShow()
     {
         ResetNewIcons();
+        GUIUtils.HookButton(Utils.FindComponent<UIButton>(transform, OPTIONS_BUTTON), ShowOptions);
         if (_isFacebookChatAvailable || StorageHelper.ReadBool(FACEBOOK_LOGGED_IN_KEY, false))
         {
             ShowFacebookChat();
         }
+    }
+
+    public static void ShowOptions()
+    {
+        Utils.LoadAndInstantiateFromAssetBundles(OPTIONS_PREFAB_PATH).GetComponent<Options>().Init();
     }
 
     public static void ResetNewIcons()

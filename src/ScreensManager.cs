@@ -56,7 +56,7 @@ public class ScreensManager : MonoBehaviour
 
         for (int i = 0; i < transform.childCount; ++i)
         {
-            T result = transform.GetChild(i).GetComponent<T>();
+            T result = transform.GetChild(i).GetComponent(typeof(T).Name) as T;
             if (result != null)
             {
                 _screens.Add(result);

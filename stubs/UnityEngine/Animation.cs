@@ -50,6 +50,8 @@ namespace UnityEngine
 
     public sealed class AnimationState
     {
+        // A state of a clip that the (blank) art lacks: usable, but it compares equal to null as a missing clip's state does.
+        internal bool _grown;
         private readonly Animation _owner;
         private float _time;
         private double _lastGameTime;
@@ -62,6 +64,34 @@ namespace UnityEngine
             this.name = name;
             this.clip = clip;
             wrapMode = clip.wrapMode;
+        }
+
+        public static bool operator ==(AnimationState a, AnimationState b)
+        {
+            if (ReferenceEquals(b, null))
+            {
+                return ReferenceEquals(a, null) || a._grown;
+            }
+            if (ReferenceEquals(a, null))
+            {
+                return b._grown;
+            }
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(AnimationState a, AnimationState b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return ReferenceEquals(this, obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
         }
 
         public string name { get; set; }
@@ -212,10 +242,11 @@ namespace UnityEngine
                 return null;
             }
             AnimationState state = _states.FirstOrDefault(s => s.name == name);
-            if (state == null && create)
+            if (ReferenceEquals(state, null) && create)
             {
-                AnimationClip stateClip = !ReferenceEquals(clip, null) && clip.name == name ? clip : new AnimationClip { name = name };
-                state = new AnimationState(this, name, stateClip);
+                bool known = !ReferenceEquals(clip, null) && clip.name == name;
+                state = new AnimationState(this, name, known ? clip : new AnimationClip { name = name });
+                state._grown = !known;
                 _states.Add(state);
             }
             return state;
@@ -229,7 +260,7 @@ namespace UnityEngine
         public bool IsPlaying(string name)
         {
             AnimationState state = GetState(name, false);
-            return state != null && state.IsPlaying;
+            return !ReferenceEquals(state, null) && state.IsPlaying;
         }
 
         public int GetClipCount()
@@ -239,7 +270,8 @@ namespace UnityEngine
 
         public AnimationClip GetClip(string name)
         {
-            return GetState(name, true).clip;
+            AnimationState state = GetState(name, true);
+            return state._grown ? null : state.clip;
         }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -328,7 +360,7 @@ namespace UnityEngine
         public void Stop(string name)
         {
             AnimationState state = GetState(name, false);
-            if (state != null)
+            if (!ReferenceEquals(state, null))
             {
                 state.Stop();
             }
@@ -433,6 +465,7 @@ namespace UnityEngine
                 copy.speed = state.speed;
                 copy.wrapMode = state.wrapMode;
                 copy.layer = state.layer;
+                copy._grown = state._grown;
                 _states.Add(copy);
             }
         }

@@ -150,7 +150,10 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return EngineLoop.FindObjects(type, false);
+            Object[] found = EngineLoop.FindObjects(type, false);
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -38,7 +38,7 @@ namespace Zenmetor.Localization
 
         public static string GetStringFormat(string id, params object[] args)
         {
-            return string.Format(Lookup(null, id), args);
+            return string.Format(Lookup(null, id) ?? string.Empty, args);
         }
 
         public static string GetParticularString(string context, string id)
@@ -48,7 +48,7 @@ namespace Zenmetor.Localization
 
         public static string GetParticularStringFormat(string context, string id, params object[] args)
         {
-            return string.Format(Lookup(context, id), args);
+            return string.Format(Lookup(context, id) ?? string.Empty, args);
         }
 
         public static void Reload()

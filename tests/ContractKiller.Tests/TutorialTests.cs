@@ -1,0 +1,248 @@
+using System;
+using System.Linq;
+using ContractKillerHost;
+using UnityEngine;
+using Xunit;
+
+namespace ContractKiller.Tests
+{
+    public class TutorialTests : EngineTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 0);
+            StorageManagerCached.Write("TutorialSteps", "no_started");
+            MissionsScreen.ShouldSpawnMessage = MissionsScreen.ShouldPlayButtonBlink = false;
+            Dispose();
+        }
+
+        static void Boot()
+        {
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            EngineLoop.Frame();
+            Singleton.Tutorial.PartToPlay = 0;
+        }
+
+        static void WireBadgePrefab()
+        {
+            GameObject prefab = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Store/ItemPlates/Parts/SaleBadge.prefab");
+            SaleBadgeHandler badge = prefab.GetComponent<SaleBadgeHandler>();
+            badge.BadgeSpritesParent = prefab.transform.Find("Sprites").gameObject;
+            PackedSprite Sprite(string name) => prefab.transform.Find("Sprites/" + name).GetComponent<PackedSprite>();
+            badge.BadgeBlueSprite = badge.BadgeCyanSprite = badge.BadgeGreenSprite = Sprite("Blue");
+            badge.BadgeOrangeSprite = badge.BadgeRedSprite = badge.BadgeVioletSprite = Sprite("Orange");
+            badge.BadgeNewSprite = Sprite("New");
+        }
+
+        static Tutorial_Step_3_BuyWindow OpenTutorialStore(string savedStep)
+        {
+            Boot();
+            WireBadgePrefab();
+            StorageManagerCached.Write("TutorialSteps", savedStep);
+            StartSequenceAt(2);
+            RunUntilLevel("GUI", 2);
+            RunSeconds(0.2f);
+            return (Tutorial_Step_3_BuyWindow)UnityEngine.Object.FindObjectOfType(typeof(Tutorial_Step_3_BuyWindow));
+        }
+
+        static void Buy(Tutorial_Step_3_BuyWindow window, int offer, float seconds)
+        {
+            window.transform.Find("Offset/Offer" + offer + "/BuyOffset").GetComponentInChildren<BuyEquipEquippedHandler>().BuyButton.Press();
+            RunSeconds(seconds);
+        }
+
+        static void StartSequenceAt(int storedPart)
+        {
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", storedPart);
+            EngineLoop.LoadLevel("TutorialSequence");
+            EngineLoop.Frame();
+        }
+
+        static bool HeadedTo(string scene)
+        {
+            Loading loading = (Loading)UnityEngine.Object.FindObjectOfType(typeof(Loading));
+            return Application.loadedLevelName == scene || (loading != null && loading.SceneName == scene);
+        }
+
+        static void RunUntilLevel(string level, float seconds)
+        {
+            for (int frame = 0; frame < seconds * 30 && Application.loadedLevelName != level; frame++)
+            {
+                EngineLoop.Frame();
+            }
+        }
+
+        static Mission TemplateMission(string id)
+        {
+            MissionTemplateManager templates = new MissionTemplateManager();
+            templates.Init(new TryBeforeBuyManager());
+            Mission mission = new Mission();
+            mission.InitByTemplate(Singleton.MissionManager, templates.Template.Concat(templates.Story).First(t => t.id == id), string.Empty, 0);
+            mission.SetActive();
+            return mission;
+        }
+
+        [Fact]
+        public void TheSequencePlaysTheSavedPartWithTheNewsMovieBeforePartTwo()
+        {
+            Boot();
+            Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
+            StartSequenceAt(0);
+            Assert.Equal(1, Singleton.Tutorial.PartToPlay);
+            Assert.Equal("tutorial_1", Singleton.MissionManager.ActiveMission.ID);
+            Assert.Equal(1, Singleton.Player.Level);
+            Assert.True(HeadedTo("Chinatown"));
+
+            Boot();
+            StartSequenceAt(1);
+            Assert.Equal("SkypeMovieScene", Application.loadedLevelName);
+            EngineLoop.Frame();
+            Assert.Equal("TutorialSequence", Application.loadedLevelName);
+            EngineLoop.Frame();
+            Assert.Equal(2, Singleton.Tutorial.PartToPlay);
+            Assert.Equal("tutorial_2", Singleton.MissionManager.ActiveMission.ID);
+            Assert.True(HeadedTo("Chinatown"));
+        }
+
+        [Fact]
+        public void PartOneStartsAfterTheIntroWithTheTutorialRiflesAndTheClubOneStarShort()
+        {
+            Boot();
+            StartSequenceAt(0);
+            RunUntilLevel("Chinatown", 1);
+            RunSeconds(11f);
+            Assert.Equal(16, World.PlayerController.ActiveWeapon.Id);
+            Assert.Equal(17, World.PlayerController.InactiveWeapon.Id);
+            Assert.False(World.PeaceTime);
+            FrequentKillerClub club = Singleton.FrequentKillerClub;
+            Assert.Equal(club.GetStarsForNextRank() - 1, club.GetNormalizedStarsCount());
+            Assert.Equal(1, Singleton.Tutorial.PartToPlay);
+        }
+
+        [Fact]
+        public void SightLinesLockTheControlsUntilTheSwitchIsTappedOnlyInTheFirstMission()
+        {
+            foreach (string missionId in new[] { "1", "c2_m4" })
+            {
+                Boot();
+                if (missionId != "1")
+                {
+                    TemplateMission(missionId);
+                }
+                Singleton.Tutorial.TutorialSpecialType = TutorialController.GetTutorialTypeForMission("Sight Lines");
+                Singleton.MissionManager.LoadActiveMission();
+                RunSeconds(12f);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<Tutorial_SightLines>());
+                Assert.True(World.HUD.isButtonLocked("FireButton"));
+                World.HUD.ElementByName("SwitchWeaponButton").GetComponent<UIButton>().Press();
+                EngineLoop.Frame();
+                Assert.Equal(missionId != "1", World.HUD.isButtonLocked("FireButton"));
+                Assert.Equal(missionId != "1", World.HUD.isButtonLocked("SwitchWeaponButton"));
+            }
+        }
+
+        [Fact]
+        public void TutorialStoreSellsAWeaponThenAnUpgradeAndEndsTheTutorial()
+        {
+            Tutorial_Step_3_BuyWindow window = OpenTutorialStore("no_started");
+            Assert.Equal(2, Singleton.Player.Level);
+            Assert.Equal("rewards_added", StorageHelper.ReadString("TutorialSteps", ""));
+            int hard = Singleton.Player.HardCurrency;
+            Singleton.Player.AddSoftCurrency(2000, Player.CurrencySource.Tutorial, "test", "CREDIT_SC", null);
+            AStats.MobileAppTracking.Actions.Clear();
+
+            Buy(window, 1, 0.2f);
+            Assert.Same(Singleton.WeaponManager.GetWeaponById(7), Singleton.Player.SecondaryWeapon);
+            Assert.Equal(hard + 60, Singleton.Player.HardCurrency);
+            Assert.Equal("goto_tutorialbuy_step2_1", StorageHelper.ReadString("TutorialSteps", ""));
+
+            Buy(window, 1, 1.5f);
+            Assert.Equal(hard + 30, Singleton.Player.HardCurrency);
+            Assert.Equal("is_finished", StorageHelper.ReadString("TutorialSteps", ""));
+            Assert.Equal(3, TutorialSequence.StoredTutorialPart);
+            Assert.False(Singleton.Tutorial.InProgress);
+            Assert.Contains("tutorial_complete", AStats.MobileAppTracking.Actions);
+            Assert.IsType<MissionsScreen>(ScreensManager.Instance.CurrentScreen);
+        }
+
+        [Fact]
+        public void TutorialStoreResumesFromTheSavedStep()
+        {
+            Tutorial_Step_3_BuyWindow window = OpenTutorialStore("goto_tutorialbuy_step2_3");
+            Assert.False(window.transform.Find("Title/TitleText").gameObject.activeSelf);
+            Singleton.Player.AddSoftCurrency(2000, Player.CurrencySource.Tutorial, "test", "CREDIT_SC", null);
+            int soft = Singleton.Player.SoftCurrency;
+            Buy(window, 1, 1.5f);
+            Assert.Equal(soft - 700, Singleton.Player.SoftCurrency);
+            Assert.Equal(3, TutorialSequence.StoredTutorialPart);
+
+            OpenTutorialStore("is_finished");
+            Assert.Equal(3, TutorialSequence.StoredTutorialPart);
+            Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(TutorialStore)));
+        }
+
+        [Fact]
+        public void BriefingCallPlaysItsLinesOnceAndGoesBackToTheMissions()
+        {
+            Boot();
+            Skype.Show("Skype_Mission1", Skype.SkypeAbortPermission.NEEDCHECK);
+            EngineLoop.Frame();
+            Assert.Equal("Skype", Application.loadedLevelName);
+            EngineLoop.Frame();
+            EngineLoop.Frame();
+            Assert.IsType<SkypeSinglePicture>(UnityEngine.Object.FindObjectOfType(typeof(SkypeScene)));
+            Assert.Equal("Lee Chang collects for the Triad. He will not be missed.", GameObject.Find("Subs Label").GetComponent<SpriteText>().Text);
+            RunUntilLevel("GUI", 5);
+            RunSeconds(0.2f);
+            Assert.IsType<MissionsScreen>(ScreensManager.Instance.CurrentScreen);
+            Assert.True(StorageHelper.ReadBool("SkypeAlreadyShown.Skype_Mission1", false));
+
+            Skype.Show("Skype_Mission1", Skype.SkypeAbortPermission.NEEDCHECK);
+            RunSeconds(0.2f);
+            Assert.Equal("GUI", Application.loadedLevelName);
+
+            Skype.Show(string.Empty, Skype.SkypeAbortPermission.CANABORT);
+            Assert.True(HeadedTo("Chinatown"));
+        }
+
+        [Fact]
+        public void TutorialBriefingShowsTheSlidesAndGoesOnToTheMission()
+        {
+            Boot();
+            Singleton.Tutorial.PartToPlay = 2;
+            Singleton.MissionManager.GetTutorialMission(2).SetActive();
+            Skype.Show("Skype_Tutorial2", Skype.SkypeAbortPermission.CANABORT);
+            RunSeconds(0.2f);
+            SkypeSlideShow slides = (SkypeSlideShow)UnityEngine.Object.FindObjectOfType(typeof(SkypeSlideShow));
+            Material background = slides.GetComponent<MeshRenderer>().material;
+            Assert.Equal("sammy_wu_1", background.mainTexture.name);
+            Assert.NotNull(GameObject.Find("LiveReport"));
+            RunSeconds(0.4f);
+            Assert.Null(GameObject.Find("LiveReport"));
+            RunSeconds(1f);
+            Assert.True(HeadedTo("Chinatown"));
+        }
+
+        [Fact]
+        public void AnimatedCallHangsUpOnATapAndEndsTheBriefing()
+        {
+            Boot();
+            Skype.Show(TemplateMission("c1_choke").Skype, Skype.SkypeAbortPermission.CANABORT);
+            RunSeconds(0.5f);
+            SkypeScene dialog = (SkypeScene)UnityEngine.Object.FindObjectOfType(typeof(SkypeScene));
+            Assert.IsType<SkypeDialogExample>(dialog);
+            RunSeconds(1f);
+            Assert.False(dialog.IsComplete());
+            UnityEngine.Object.FindObjectOfType<AnimatedSkype>().transform.Find("FullScreenButton").GetComponent<UIButton>().Press();
+            RunSeconds(1.2f);
+            Assert.True(dialog.IsComplete());
+            RunUntilLevel("GUI", 2);
+            Assert.Equal("GUI", Application.loadedLevelName);
+        }
+    }
+}
