@@ -55,7 +55,7 @@ namespace ContractKillerHost
                     Fields = camera => camera.GetComponent<Music>().SourceClips = new[] { Clip("Assets/Sounds/Music/menu_theme") }
                 }),
             Scene("TutorialStore",
-                new Root("GUI_Camera", "Camera"),
+                new Root("GUI_Camera", "Camera") { Tag = "MainCamera" },
                 new Root("GUI_Manager", "GUIManager"),
                 new Root("Music", "Music", "MusicManager")
                 {

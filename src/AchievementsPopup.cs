@@ -216,11 +216,11 @@ public class AchievementsPopup : MonoBehaviour
   }
   void Terminating()
   {
-    _currentID++;
     Destroy(gameObject);
   }
   void OnDestroy()
   {
+    _currentID++;
     RankIcon = null;
     AchievementNameSprite = null;
     AchievementDescriptionSprite = null;

@@ -129,6 +129,10 @@ public class Player : MonoBehaviour
     public void Awake()
     {
         Load();
+        if (PrimaryWeapon == null || SecondaryWeapon == null)
+        {
+            Debug.LogError("Player: unknown loadout weapon " + _primaryWeaponId + "/" + _secondaryWeaponId);
+        }
     }
 
     public void Update()

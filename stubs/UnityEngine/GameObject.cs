@@ -262,12 +262,6 @@ namespace UnityEngine
             {
                 return null;
             }
-            List<Component> existing = new List<Component>();
-            CollectInChildren(type, includeInactive, existing);
-            if (existing.Count > 0)
-            {
-                return existing[0];
-            }
             Component own = GetComponent(type);
             if (own != null)
             {

@@ -14,6 +14,7 @@ namespace ContractKiller.Tests
         {
             EngineLoop.Reset();
             EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "ck2-tests-" + Guid.NewGuid().ToString("N"));
+            StorageManagerCached.Reload();
         }
 
         protected static void RunSeconds(float seconds)
