@@ -166,10 +166,12 @@ public class AchievementsPopup : MonoBehaviour
   }
   void CheckAwaiting()
   {
-      if (_currentID == ID)
+      foreach (AchievementsPopup other in FindObjectsOfType(typeof(AchievementsPopup)))
       {
-          _showStage = ShowStage.Opening;              
+          if (other.ID < ID)
+              return;
       }
+      _showStage = ShowStage.Opening;
   }
   void Moving()
   {
@@ -216,11 +218,11 @@ public class AchievementsPopup : MonoBehaviour
   }
   void Terminating()
   {
+    _currentID++;
     Destroy(gameObject);
   }
   void OnDestroy()
   {
-    _currentID++;
     RankIcon = null;
     AchievementNameSprite = null;
     AchievementDescriptionSprite = null;

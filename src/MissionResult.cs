@@ -63,6 +63,11 @@ public class MissionResult : MonoBehaviour
             return;
 
         _isClosed = true;
+        if (RateMePopupWindow.ShouldShow())
+        {
+            RateMePopupWindow.Show(Singleton.Objective.End);
+            return;
+        }
         Singleton.Objective.End();
     }
 }

@@ -39,6 +39,7 @@ public class SafehouseScreen : ScreenBase
     {
         ResetNewIcons();
         GUIUtils.HookButton(Utils.FindComponent<UIButton>(transform, OPTIONS_BUTTON), ShowOptions);
+        FacebookManager.CheckRewardForFirstLogin();
         if (_isFacebookChatAvailable || StorageHelper.ReadBool(FACEBOOK_LOGGED_IN_KEY, false))
         {
             ShowFacebookChat();

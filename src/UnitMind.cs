@@ -388,7 +388,6 @@ public class UnitMind
         if (_mindType == UnitMindType.Heli)
         {
             _isInWar = true;
-            _unit.MarkInWar();
             StartExecutor(() => new HeliExecutor(this, node));
             return;
         }

@@ -262,6 +262,15 @@ namespace UnityEngine
             {
                 return null;
             }
+            if (typeof(MonoBehaviour).IsAssignableFrom(type))
+            {
+                List<Component> existing = new List<Component>();
+                CollectInChildren(type, includeInactive, existing);
+                if (existing.Count > 0)
+                {
+                    return existing[0];
+                }
+            }
             Component own = GetComponent(type);
             if (own != null)
             {

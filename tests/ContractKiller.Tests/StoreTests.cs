@@ -1,0 +1,324 @@
+using System.Linq;
+using ContractKillerHost;
+using UnityEngine;
+using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
+using Zenmetor.Kontagent;
+
+namespace ContractKiller.Tests
+{
+    public class StoreTests : EngineTest
+    {
+        static Player Boot()
+        {
+            StorageManagerCached.Reload();
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            EngineLoop.Frame();
+            WirePrefabs();
+            return Singleton.Player;
+        }
+
+        static T Prefab<T>(string path, string child) where T : Component
+        {
+            Transform root = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/" + path + ".prefab")).transform;
+            return (child == null ? root : root.Find(child)).GetComponent<T>();
+        }
+
+        // The inspector links and ids that the prefab files hold.
+        static void WirePrefabs()
+        {
+            SaleBadgeHandler badge = Prefab<SaleBadgeHandler>("Store/ItemPlates/Parts/SaleBadge", null);
+            badge.BadgeSpritesParent = badge.transform.Find("Sprites").gameObject;
+            PackedSprite Sprite(string name) => badge.transform.Find("Sprites/" + name).GetComponent<PackedSprite>();
+            badge.BadgeBlueSprite = Sprite("Blue");
+            badge.BadgeCyanSprite = Sprite("Cyan");
+            badge.BadgeGreenSprite = Sprite("Green");
+            badge.BadgeOrangeSprite = Sprite("Orange");
+            badge.BadgeRedSprite = Sprite("Red");
+            badge.BadgeVioletSprite = Sprite("Violet");
+            badge.BadgeNewSprite = Sprite("New");
+            Prefab<PackedSprite>("Store/ItemPlates/Parts/Durability", "Fill").width = 100f;
+            foreach (string funds in new[] { "Store/InsufficientFunds", "Common/InMissionInsufficientFunds" })
+            {
+                Prefab<LocalizationComponent>(funds, "DoYouWant").Id = "DO YOU WANT {0} {1}?";
+                foreach (string offer in new[] { "Offer", "Offer1", "Offer2" })
+                {
+                    Prefab<LocalizationComponent>(funds, "Offers/" + offer + "/NCurrency").Id = "{0}{1}";
+                }
+            }
+        }
+
+        static StoreScreen OpenStore(string group)
+        {
+            ScreensManager.Instance.SwitchScreen<StoreScreen>(s => ((StoreScreen)s).Init(group));
+            EngineLoop.Frame();
+            return (StoreScreen)ScreensManager.Instance.CurrentScreen;
+        }
+
+        static InventoryStoreFrontItemPlate Plate(ScreenBase screen, string itemId)
+        {
+            return screen.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.First(p => p.GetItemId() == itemId);
+        }
+
+        static UIButton Button(InventoryStoreFrontItemPlate plate, string part)
+        {
+            Transform t = plate.transform.FindTransform(part);
+            UIButton button = t == null ? null : (part == "BuyButton" ? t.GetComponent<BuyEquipEquippedHandler>().BuyButton : t.FindTransform("Button").GetComponent<UIButton>());
+            return button == null ? null : button;
+        }
+
+        static T[] Parts<T>(InventoryStoreFrontItemPlate plate) where T : Component
+        {
+            return plate.GetComponentsInChildren<T>(true);
+        }
+
+        static void Tap(UIButton button)
+        {
+            button.Press();
+            EngineLoop.Frame();
+        }
+
+        static T Find<T>() where T : Object
+        {
+            return Object.FindObjectOfType(typeof(T)) as T;
+        }
+
+        static string[] PopupTitles()
+        {
+            return Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>()
+                .Select(p => p.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text).ToArray();
+        }
+
+        [Fact]
+        public void BuyingAWeaponOnItsPlateDebitsTheCashSavesOwnershipAndOffersEquip()
+        {
+            Player player = Boot();
+            player.AddSoftCurrency(2000, Player.CurrencySource.None, "test", "test", null);
+            InventoryStoreFrontItemPlate plate = Plate(OpenStore("sniper_rifle"), "Bronson");
+            Weapon bronson = Singleton.WeaponManager.GetWeaponById(7);
+
+            Tap(Button(plate, "BuyButton"));
+
+            Assert.Equal(500, player.SoftCurrency);
+            Assert.True(bronson.Purchased);
+            Assert.True(StorageHelper.ReadBool("Weapon7.Purchased", false));
+            Assert.True(bronson.IsMagazinePurchased(2) && bronson.IsScopePurchased(8));
+            Assert.Contains(bronson, Singleton.WeaponManager.GetObtainedWeaponsList());
+            Assert.True(Singleton.WeaponManager.GetObtainedWeaponsList()[0].Equiped);
+            Assert.Null(Button(plate, "BuyButton"));
+            Assert.True(plate.transform.FindTransform("EquipButton").FindTransform("Button").gameObject.activeSelf);
+
+            Tap(plate.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>());
+            Assert.NotNull(Find<WeaponEquipSelect>());
+        }
+
+        [Fact]
+        public void WithoutEnoughCashTheBuyOpensInsufficientFundsWithCoveringPacksThatClosesOnceCovered()
+        {
+            Player player = Boot();
+            player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            InventoryStoreFrontItemPlate plate = Plate(OpenStore("sniper_rifle"), "M390");
+
+            Tap(Button(plate, "BuyButton"));
+
+            InsufficientFunds popup = Find<InsufficientFunds>();
+            Assert.NotNull(popup);
+            Assert.Contains("YOU NEED 1,500 MORE CASH", PopupTitles());
+            Assert.Equal(1000, player.SoftCurrency);
+            Assert.False(Singleton.WeaponManager.GetWeaponById(16).Purchased);
+            string[] packs = new[] { "Offer", "Offer1", "Offer2" }.Select(o => popup.transform.FindTransform(o))
+                .Where(o => o.gameObject.activeSelf).Select(o => o.FindTransform("NCurrency").GetComponent<SpriteText>().Text).ToArray();
+            Assert.Equal(new[] { "5,000", "30,000", "70,000" }, packs);
+            Assert.True(popup.transform.FindTransform("GetFreeButton").gameObject.activeSelf);
+
+            player.AddSoftCurrency(1500, Player.CurrencySource.None, "test", "test", null);
+            RunSeconds(0.2f);
+            Assert.Null(Find<InsufficientFunds>());
+            Tap(Button(plate, "BuyButton"));
+            Assert.True(Singleton.WeaponManager.GetWeaponById(16).Purchased);
+            Assert.Equal(0, player.SoftCurrency);
+        }
+
+        [Fact]
+        public void ALackBeyondEveryPackOffersOnlyTheBiggestPackOfThatCurrency()
+        {
+            Player player = Boot();
+            ((InventoryShopItem)Singleton.ShopConfig.FindItemById("XSR50")).price = 500;
+            Tap(Button(Plate(OpenStore("sniper_rifle"), "XSR50"), "BuyButton"));
+
+            InsufficientFunds popup = Find<InsufficientFunds>();
+            Assert.Contains("YOU NEED 500 MORE CREDITS", PopupTitles());
+            Assert.Equal("140", popup.transform.FindTransform("Offer").FindTransform("NCurrency").GetComponent<SpriteText>().Text);
+            Assert.False(popup.transform.FindTransform("Offer1", true).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ACreditsPackIsCreditedOnlyWhenTheBillingCompletesThePurchase()
+        {
+            Player player = Boot();
+            InventoryStoreFrontItemPlate plate = Plate(OpenStore("credits"), "credits_2");
+            AInAppPurchase.RequestedPurchases.Clear();
+            AJavaTools.UI.Alerts.Clear();
+
+            Tap(Button(plate, "BuyButton"));
+            Assert.Empty(AJavaTools.UI.Alerts);
+            Assert.Contains("NO NETWORK CONNECTION", PopupTitles());
+
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            try
+            {
+            Tap(Button(plate, "BuyButton"));
+            AJavaTools.UI.Alert confirmation = AJavaTools.UI.Alerts.Single();
+            Assert.Empty(AInAppPurchase.RequestedPurchases);
+            GameObject.Find(confirmation.GameObjectName).SendMessage(confirmation.CallbackMethod, "-1");
+            EngineLoop.Frame();
+
+            Assert.Equal(new[] { "ck2_credits_2" }, AInAppPurchase.RequestedPurchases);
+            Assert.Equal(0, player.HardCurrency);
+            Assert.DoesNotContain("ERROR", PopupTitles());
+            Assert.DoesNotContain("LOADING...", PopupTitles());
+
+            AInAppPurchase.CompletePurchaseForTest("ck2_credits_2");
+            EngineLoop.Frame();
+
+            Assert.Equal(60, player.HardCurrency);
+            Assert.Contains(Kontagent.Events, e => e.St2 == "IAP_SUCCESS" && e.Name == "POUCH_OF_CREDITS");
+            Assert.Contains("iap:ck2_credits_2:Buy", PlayHavenHelper.Requests);
+            Assert.Contains("SUCCESS", PopupTitles());
+            }
+            finally
+            {
+                Application.internetReachability = NetworkReachability.NotReachable;
+            }
+        }
+
+        [Fact]
+        public void TheUpgradeBadgeCountsBuyableAttachmentsAndTheUpgradesScreenBuysAndFitsOne()
+        {
+            Player player = Boot();
+            player.AddXp(300);
+            player.AddSoftCurrency(2000, Player.CurrencySource.None, "test", "test", null);
+            StoreScreen store = OpenStore("sniper_rifle");
+            Weapon rifle = Singleton.WeaponManager.GetWeaponById(999);
+            UpgradeButtonHandler upgrade = Parts<UpgradeButtonHandler>(Plate(store, "Hunting_Rifle")).Single();
+
+            Assert.Equal(2, player.Level);
+            Assert.Empty(Parts<UpgradeButtonHandler>(Plate(store, "Bronson")));
+            Assert.True(upgrade.transform.Find("AvailCountOffset/RedBadge1").gameObject.activeSelf);
+            Assert.Equal("1", upgrade.transform.Find("AvailCountOffset/RedBadge1/AvailableCount1").GetComponent<SpriteText>().Text);
+
+            Tap(upgrade.transform.FindTransform("Button").GetComponent<UIButton>());
+            UpgradesScreen upgrades = Assert.IsType<UpgradesScreen>(ScreensManager.Instance.CurrentScreen);
+            InventoryStoreFrontItemPlate telescopic = Plate(upgrades, "Telescopic");
+            Tap(Button(telescopic, "BuyButton"));
+
+            Assert.Equal(800, player.SoftCurrency);
+            Assert.True(rifle.IsScopePurchased(9));
+            Assert.Equal(0, rifle.GetAvailableUpgradesCount());
+            Assert.Contains(9, StorageHelper.ReadXml<System.Collections.Generic.List<int>>("Weapon999.PurchasedScopes"));
+            Tap(telescopic.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>());
+            Assert.Equal(9, rifle.CurrentScopeId);
+            Assert.Equal(9, StorageHelper.ReadInt("Weapon999.CurrentScopeId", -1));
+        }
+
+        [Fact]
+        public void ConsumablesAreBoughtAgainAndAgainWhileArmorIsBoughtOnceUntilItWearsOut()
+        {
+            Player player = Boot();
+            player.AddXp(300);
+            player.AddSoftCurrency(3000, Player.CurrencySource.None, "test", "test", null);
+            int medkits = player.MedkitsAmount, grenades = player.GetCurrentGrenadesCount();
+            StoreScreen store = OpenStore("consumables");
+
+            Tap(Button(Plate(store, "medkits_3"), "BuyButton"));
+            Tap(Button(Plate(store, "medkits_3"), "BuyButton"));
+            Tap(Button(Plate(store, "grenades_3"), "BuyButton"));
+            Assert.Equal(medkits + 6, player.MedkitsAmount);
+            Assert.Equal(grenades + 3, player.GetCurrentGrenadesCount());
+            Assert.Equal(2100, player.SoftCurrency);
+
+            store.SelectGroup("armor");
+            EngineLoop.Frame();
+            InventoryStoreFrontItemPlate armor = Plate(store, "armor_light");
+            DurabilityHandler bar = Parts<DurabilityHandler>(armor).Single();
+            Assert.False(bar.gameObject.activeSelf);
+            Tap(Button(armor, "BuyButton"));
+            Assert.Equal(1400, player.SoftCurrency);
+            Assert.Equal(player.CurrArmor.MaxUsesCount, player.CurrArmor.UsesCount);
+            Assert.Null(Button(armor, "BuyButton"));
+            Assert.True(bar.gameObject.activeSelf);
+            Assert.Equal(100f, bar.transform.FindTransform("Fill").GetComponent<PackedSprite>().width);
+            Assert.False(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+
+            player.CurrArmor.UsesCount--;
+            Assert.True(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+        }
+
+        [Fact]
+        public void SaleBadgesShowTheColourTextCountdownOrNewAndGoAwayOnPurchaseOrWhenTheSaleEnds()
+        {
+            Player player = Boot();
+            player.AddHardCurrency(100, Player.CurrencySource.None, "test", "test");
+            StoreScreen store = OpenStore("consumables");
+            Assert.True(Parts<SaleBadgeHandler>(Plate(store, "knives_20")).Single().BadgeNewSprite.gameObject.activeSelf);
+            player.AddXp(300);
+            store = OpenStore("consumables");
+            InventoryStoreFrontItemPlate knives = Plate(store, "knives_20");
+            SaleBadgeHandler sale = Parts<SaleBadgeHandler>(knives).Single();
+            EngineLoop.Frame();
+
+            Assert.True(sale.BadgeRedSprite.gameObject.activeSelf);
+            Assert.Equal("SALE", sale.BadgeRedSprite.transform.FindTransform("SaleText").GetComponent<SpriteText>().text);
+            Assert.Matches(@"^\d{2,}:\d{2}:\d{2}$", sale.BadgeRedSprite.transform.FindTransform("SaleTimer").GetComponent<SpriteText>().Text);
+            Assert.Equal("7", Button(knives, "BuyButton").transform.Find("PriceParent/Price").GetComponent<SpriteText>().Text);
+            Assert.Equal("10", Button(knives, "BuyButton").transform.Find("OldPriceParent/Price").GetComponent<SpriteText>().Text);
+
+            Tap(Button(knives, "BuyButton"));
+            Assert.Equal(93, player.HardCurrency);
+            Assert.True(sale != null);
+
+            Singleton.ShopConfig.FindItemById("knives_20").overrideEnd = System.DateTime.UtcNow.AddDays(-1);
+            RunSeconds(0.1f);
+            Assert.True(sale == null);
+
+            store.SelectGroup("armor");
+            EngineLoop.Frame();
+            Assert.True(Parts<SaleBadgeHandler>(Plate(store, "armor_light")).Single().BadgeNewSprite.gameObject.activeSelf);
+            store.SelectGroup("sniper_rifle");
+            EngineLoop.Frame();
+            InventoryStoreFrontItemPlate xsr = Plate(store, "XSR50");
+            Assert.True(Parts<SaleBadgeHandler>(xsr).Single().BadgeOrangeSprite.gameObject.activeSelf);
+            Tap(Button(xsr, "BuyButton"));
+            Assert.Empty(Parts<SaleBadgeHandler>(xsr));
+        }
+
+        [Fact]
+        public void TheStatsButtonComparesAWeaponShowsAnItemsInfoAndABundlesContentsClosedByItsPurchase()
+        {
+            Player player = Boot();
+            player.AddHardCurrency(20, Player.CurrencySource.None, "test", "test");
+            StoreScreen store = OpenStore("sniper_rifle");
+            Tap(Button(Plate(store, "M390"), "StatsButton"));
+            CompareItemsScreen compare = Assert.IsType<CompareItemsScreen>(ScreensManager.Instance.CurrentScreen);
+            Assert.Equal(Singleton.WeaponManager.GetWeaponById(16), compare.TappedWeaponItem.Weapon);
+
+            store = OpenStore("consumables");
+            Tap(Button(Plate(store, "medkits_5"), "StatsButton"));
+            Assert.Contains("MEDKITS", PopupTitles());
+
+            store = OpenStore("bundles");
+            InventoryStoreFrontItemPlate bundle = Plate(store, "starter_pack");
+            Tap(Button(bundle, "StatsButton"));
+            BundlePackDialog dialog = Find<BundlePackDialog>();
+            Assert.NotNull(dialog);
+            Tap(Button(bundle, "BuyButton"));
+            Assert.True(dialog == null);
+            Assert.Equal(5, player.HardCurrency);
+        }
+    }
+}
