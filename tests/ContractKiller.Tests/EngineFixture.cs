@@ -56,7 +56,7 @@ namespace ContractKiller.Tests
                     {
                         _initiallyEmptyLists.Add(list);
                     }
-                    else if (!field.IsInitOnly && (field.FieldType.IsValueType || value is string || value is Delegate))
+                    else if (!field.IsInitOnly && (field.FieldType.IsValueType || field.FieldType == typeof(string) || typeof(Delegate).IsAssignableFrom(field.FieldType)))
                     {
                         _initialStatics.Add(new KeyValuePair<FieldInfo, object>(field, value));
                     }

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+using Zenmetor.Kontagent;
+using Zenmetor.Plugins.AAds;
+
+namespace ContractKiller.Tests
+{
+    public class SocialTests : EngineTest
+    {
+        // What the code logs while `action` runs (the sign-in, portal and share stand-ins only log).
+        static string Logged(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
+        static T Find<T>() where T : UnityEngine.Object
+        {
+            return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
+        }
+
+        static UIButton Button(GameObject prefab, string name)
+        {
+            return prefab.transform.Find(name).GetComponent<UIButton>();
+        }
+
+        // A story mission made from template `templateId` under the id `missionId`, played on a fresh (seeded) profile.
+        static void LoadMission(string templateId, string missionId, Action seed = null)
+        {
+            ProgressionTests.BootToMenu(seed);
+            XmlElement node = (XmlElement)Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + templateId + "']");
+            node.SetAttribute("id", missionId);
+            Mission mission = new Mission();
+            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
+            Singleton.MissionManager.ActiveMission = mission;
+            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
+            Singleton.MissionManager.LoadActiveMission();
+            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+        }
+
+        [Fact]
+        public void HomeScreenButtonsSignInOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
+        {
+            GameObject home = ProgressionTests.Prefab("Assets/GUI/Prefabs/Screens/SafehouseScreen.prefab");
+            home.transform.Find("GGN").GetComponent<GGNBehavior>()._ggnClick = Button(home, "GGN");
+            home.transform.Find("GPO").GetComponent<GPOBehavior>()._gpClick = Button(home, "GPO");
+            home.transform.Find("Gift").GetComponent<GiftingBehavior>()._giftClick = Button(home, "Gift");
+            SSMBehavior sessionM = home.transform.Find("SSM").GetComponent<SSMBehavior>();
+            sessionM._smbClick = Button(home, "SSM");
+            sessionM._ssmTextObject = home.transform.Find("SSM/Badge").gameObject;
+            sessionM._ssmCountText = sessionM._ssmTextObject.GetComponent<SpriteText>();
+            ProgressionTests.BootToMenu();
+            RunSeconds(0.1f);
+            Transform screen = ScreensManager.Instance.CurrentScreen.transform;
+            UIButton Tap(string name) => screen.Find(name).GetComponent<UIButton>();
+
+            Assert.Contains("PlayGameServices: sign-in unavailable", Logged(() => Tap("GGN").Press()));
+            Assert.Contains("SessionM: no portal here", Logged(() => Tap("SSM").Press()));
+            Assert.False(screen.Find("SSM/Badge").gameObject.activeSelf);
+
+            Tap("GPO").Press();
+            PopupWindow options = Find<PopupWindow>();
+            Assert.Contains("no achievements to show", Logged(() => Utils.FindComponent<UIButton>(options.transform, "AButton").Press()));
+            RunSeconds(1f);
+            Assert.True(options == null);
+            Tap("GPO").Press();
+            Utils.FindComponent<UIButton>(Find<PopupWindow>().transform, "CButton").Press();
+            Assert.Contains(FlurryCache.SentEvents, e => e.Name.Contains("ICLOUD") || e.Name.Contains("CLOUD"));
+
+            int launches = Gifting.LaunchCount;
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Tap("Gift").Press();
+            Assert.Equal(launches, Gifting.LaunchCount);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Tap("Gift").Press();
+            Assert.Equal(launches + 1, Gifting.LaunchCount);
+        }
+
+        [Fact]
+        public void TheTenthContractWonToastsItsAchievementTellsSessionMAndLogsTheMissionEvents()
+        {
+            ProgressionTests.WireAchievementToast();
+            LoadMission("c1_m2", "7", () =>
+            {
+                StorageManagerCached.WriteCached("Social.ContractsCompleted", 9);
+                StorageManagerCached.WriteCached("Social.ContractsCompleted_Session_M", 9);
+            });
+            int kontagent = Kontagent.Events.Count;
+
+            string log = Logged(() => Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN));
+
+            Assert.Equal(10, StorageHelper.ReadInt("Social.ContractsCompleted", 0));
+            Assert.NotNull(Find<AchievementsPopup>());
+            Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF", SessionMFacade.LoggedActions);
+            Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF_SESSION_M", SessionMFacade.LoggedActions);
+            Assert.DoesNotContain("not signed in, progress", log);
+            Assert.Equal("MISSION_COMPLETED", FlurryCache.SentEvents.Last(e => e.Name.StartsWith("MISSION")).Name);
+            Assert.Contains(Kontagent.Events.Skip(kontagent), e => e.St1 == "MISSION_COMPLETED" && e.Level == 7 && e.Data["AB_GROUP"] == "default");
+        }
+
+        [Fact]
+        public void AShareAsksForTheNetworkThenForALoginKeepsThePostAndWaitsFiveSecondsBetweenRequests()
+        {
+            ProgressionTests.Prefab("Assets/GUI/Prefabs/LevelUp/LevelUpPopup.prefab").GetComponent<LevelUpPopup>();
+            ProgressionTests.BootToMenu();
+            Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
+            PopupWindow levelUp = PopupsManager.ShowLevelUpPopup();
+            UIButton share = Utils.FindComponent<UIButton>(levelUp.transform, "FacebookShareButton");
+            FacebookManager.post_caption = string.Empty;
+
+            Application.internetReachability = NetworkReachability.NotReachable;
+            share.Press();
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType(typeof(PopupWindow)).Length);
+            Assert.Equal(string.Empty, FacebookManager.post_caption);
+
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Assert.Contains("Facebook: login unavailable", Logged(share.Press));
+            Assert.True(Singleton.FBlogin);
+            Assert.NotEqual(string.Empty, FacebookManager.post_caption);
+            FacebookManager.post_caption = string.Empty;
+            share.Press();
+            Assert.Equal(string.Empty, FacebookManager.post_caption);
+            RunSeconds(5.2f);
+            share.Press();
+            Assert.NotEqual(string.Empty, FacebookManager.post_caption);
+
+            FacebookManager.Chat();
+            Assert.Null(EngineLoop.LastOpenedUrl);
+        }
+
+        [Fact]
+        public void AfterContractSixteenTheRatePromptPaysOnceOpensTheStoreAndIsNotAskedAgain()
+        {
+            ProgressionTests.Prefab("Assets/GUI/Prefabs/RateMe/RateMePopupWindow.prefab").GetComponent<RateMePopupWindow>();
+            LoadMission("c1_m2", "16");
+            int hc = Singleton.Player.HardCurrency;
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.FORFEITED);
+            Utils.FindComponent<UIButton>(Find<MissionResult>().transform.parent, "OKButton").Press();
+            RunSeconds(0.2f);
+
+            RateMePopupWindow prompt = Find<RateMePopupWindow>();
+            Utils.FindComponent<UIButton>(prompt.transform.parent, "RateNowButton").Press();
+            Assert.Equal(hc + 5, Singleton.Player.HardCurrency);
+            Assert.True(Singleton.GameOptions.GameRated.Get());
+            Assert.Equal(AJavaTools.Internet.GetGameURL(), EngineLoop.LastOpenedUrl);
+            RunSeconds(2f);
+            Assert.Equal("GUI", Application.loadedLevelName);
+            Assert.False(RateMePopupWindow.ShouldShow());
+        }
+    }
+}
