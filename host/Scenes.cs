@@ -147,6 +147,14 @@ namespace ContractKillerHost
                         {
                             player.Find("CameraContainer/" + camera).GetComponent<Camera>();
                         }
+                        Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
+                        rocket.Speed = 15f;
+                        rocket.ExplosiveObject = (GameObject)Resources.Load("Particles/Explosion_big");
+                        Animation enemy = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Enemies/Animations/Enemy.fbx")).GetComponent<Animation>();
+                        foreach (string clip in new[] { "grenade_stand", "grenade_sit" })
+                        {
+                            enemy.AddClip(new AnimationClip { name = clip }, clip);
+                        }
                     }
                 },
                 new Root("PlayerPointsController", "PlayerPointsController"),
@@ -157,7 +165,7 @@ namespace ContractKillerHost
             return roots.ToArray();
         }
 
-        // A zone: enemy fire and exit nodes on fronts 1-4, two spawn sets and the shared scripted set, player points on fronts 1-3
+        // A zone: enemy fire nodes on fronts 1-4 (left ones behind cover, right ones open) and the exit, two spawn sets and the shared scripted set, player points on fronts 1-3
         // (spawn, covers and the objective points: Bomb, Cover, Defuse, Final, FinalGhost), or a single sniper point.
         static Root Zone(int number, bool sniper = false)
         {
@@ -199,7 +207,10 @@ namespace ContractKillerHost
                                 Children = new[]
                                 {
                                     Node("Stealth_2", spawn, 2, -6, 24, stealth: true), Node("Stealth_3", spawn, 3, 6, 34, stealth: true),
+                                    Node("Stealth_2b", spawn, 2, 6, 26, stealth: true), Node("Stealth_3b", spawn, 3, -6, 36, stealth: true),
+                                    Node("Stealth_4", spawn, 4, 0, 44, stealth: true),
                                     Node("Target_3", spawn, 3, 0, 36, stealth: true, assassinate: true),
+                                    Node("Target_3b", spawn, 3, -3, 38, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 38, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -8, 50), Node("Attack_4b", spawn, 4, 8, 50),
                                 }
                             },
@@ -208,13 +219,18 @@ namespace ContractKillerHost
                                 Children = new[]
                                 {
                                     Node("Stealth_2", spawn, 2, 6, 24, stealth: true), Node("Stealth_3", spawn, 3, -6, 34, stealth: true),
+                                    Node("Stealth_2b", spawn, 2, -6, 26, stealth: true), Node("Stealth_3b", spawn, 3, 6, 36, stealth: true),
+                                    Node("Stealth_4", spawn, 4, 0, 46, stealth: true),
                                     Node("Target_3", spawn, 3, 0, 38, stealth: true, assassinate: true),
+                                    Node("Target_3b", spawn, 3, -3, 40, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 40, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -6, 52), Node("Attack_4b", spawn, 4, 6, 52),
                                 }
                             },
                             new Root("Shared", "NavigationPath") { Children = new[] { Node("Script_4", spawn, 4, 0, 50) } },
                         }
                     },
+                    new Root("BombTarget"),
+                    new Root("BombExplosionPosition"),
                     new Root("PlayerPoints", "PlayerPointsTags")
                     {
                         Children = points,
@@ -241,6 +257,15 @@ namespace ContractKillerHost
                             {
                                 all[0].AddLinkedPoint(all[1]);
                                 all[0].AddLinkedPoint(all[2]);
+                                PlayerPoint bomb = holder.transform.Find("Bomb_2").GetComponent<PlayerPoint>();
+                                bomb.ExplosionScenePath = "Assets/Locations/Prefabs/BombExplosion.prefab";
+                                bomb.ExplosionTime = 1f;
+                                bomb.DestroyingSceneObject = holder.transform.parent.Find("BombTarget").gameObject;
+                                bomb.ExplosionPosition = holder.transform.parent.Find("BombExplosionPosition").gameObject;
+                                GameObject explosion = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load(bomb.ExplosionScenePath);
+                                explosion.transform.Find("target");
+                                explosion.transform.Find("Camera01");
+                                explosion.GetComponent<Animation>().clip = explosion.animation.clip ?? new AnimationClip { name = "Explosion" };
                             }
                         }
                     },
@@ -286,7 +311,7 @@ namespace ContractKillerHost
                     node.Stealth = stealth;
                     node.AssasinateSpawn = assassinate;
                     node.UseAsMissionIntro = intro;
-                    node.m_nodeCoverType = type != NavigationNode.NodeType.Fire ? NavigationNode.NodeCoverType.None : x < 0 ? NavigationNode.NodeCoverType.SitLeft : NavigationNode.NodeCoverType.SitRight;
+                    node.m_nodeCoverType = type == NavigationNode.NodeType.Fire && x < 0 ? NavigationNode.NodeCoverType.SitLeft : NavigationNode.NodeCoverType.None;
                 }
             };
         }

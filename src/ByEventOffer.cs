@@ -257,6 +257,11 @@ public class ByEventOffer : OtOffer
 
   private void ShowOfferPopup()
   {
+    if ( !IsOfferValide( _offerForPopup ) )
+    {
+      _offerForPopup = null;
+      return;
+    }
     if ( !IsEventBehind( _offerForPopup ) ) 
     {
       SetEventBehind( _offerForPopup );

@@ -48,6 +48,15 @@ public class EndlessScreen : ScreenBase
 		}
 		
 		_endlessManager.TryToGiftRewardedGun();
+		
+		if ( _endlessManager.SpecialEvent != null )
+		{
+			PopupWindow special = PopupsManager.CreateSpecialPopupWindow( Strings.GetString( _endlessManager.SpecialEvent.NameId ), Singleton.StartSpecialEvent );
+			if ( special.GetComponent<EndlessSpecialPopup>() == null )
+			{
+				special.gameObject.AddComponent<EndlessSpecialPopup>();
+			}
+		}
 	}
 	
 	protected override void OnShow()

@@ -46,6 +46,7 @@ public class GUIManager : MonoBehaviour
         {
             ScreensManager.Instance.InitScreen<SafehouseScreen>();
         }
+        OtOffer.RaiseGUILoaded();
     }
 
     void Update()

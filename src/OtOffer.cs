@@ -47,9 +47,17 @@ public class OtOffer : MonoBehaviour
     {
         foreach (OtOffer offer in _offers.ToArray())
         {
-            if (offer != null)
+            if (offer == null)
+            {
+                continue;
+            }
+            try
             {
                 hook(offer);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
     }

@@ -988,6 +988,7 @@ public class Player : MonoBehaviour
         if (total > GetBestScore(type))
         {
             StorageManagerCached.WriteCached(KEY_BEST_SCORE + type, total);
+            SocialHelper_KillingSpree.ScoreChanged();
         }
     }
 

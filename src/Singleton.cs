@@ -124,12 +124,19 @@ public class Singleton : MonoBehaviour
         DynamicConfig.Load();
         EndlessSpecial.Load();
         _missionManager = gameObject.AddComponent<MissionManager>();
+        ByEventOffer.Create(transform);
+        Donates.Create(transform);
         RequiredAfterShopConfigLoading();
 
         _challenges = ChallengeManager.Create();
         DontDestroyOnLoad(_challenges.gameObject);
         _challenges.Init();
         _iapLoading = gameObject.AddComponent<IAPLoading>();
+    }
+
+    private void OnApplicationPause(bool pause)
+    {
+        OtOffer.RaisePause(pause);
     }
 
     private void OnDestroy()
@@ -159,6 +166,7 @@ public class Singleton : MonoBehaviour
             endless.SpecialEvent.ApplyDiscounts();
             endless.CreateSpecialMission();
         }
+        OtOffer.RaiseShopConfigLoaded();
     }
 
     public void MainReset()

@@ -117,6 +117,7 @@ public class SocialHelper
             {
                 CheckAchievements();
                 CheckLeaderBoards();
+                BufferLeaderBoards();
                 InvokeEvent(onSuccess);
             }
             else

@@ -321,6 +321,7 @@ namespace UnityEngine
 
         public void CrossFade(string animation, float fadeLength)
         {
+            _states.ForEach(s => s.Advance());
             Play(animation);
         }
 

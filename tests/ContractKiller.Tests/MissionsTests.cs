@@ -1,14 +1,16 @@
+using System;
+using System.Linq;
 using System.Xml;
 using ContractKillerHost;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace ContractKiller.Tests
 {
     public class MissionsTests : EngineTest
     {
-        // Boots through the host's scenes to the menu, makes the story mission of template `id` active with its objective, loads its location and runs until World is ready.
-        public static void LoadMission(string id, int tutorialPart = 0)
+        static void BootToMenu()
         {
             Scenes.Register();
             EngineLoop.LoadLevel(0);
@@ -16,12 +18,25 @@ namespace ContractKiller.Tests
             {
                 EngineLoop.Frame();
             }
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
+        }
+
+        // Boots through the host's scenes to the menu, makes the mission of template `id` active with its objective, loads its location and runs until World is ready.
+        internal static void LoadMission(string id, int tutorialPart = 0, Action beforeLoad = null)
+        {
+            BootToMenu();
+            bool trial = id.StartsWith("tbb_");
+            XmlNode node = trial
+                ? Utils.LoadDynamicContentXmlDocument("TryBeforeBuy").SelectSingleNode("data/missionTemplate[@id='" + id + "']")
+                : Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
             Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
+            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, trial), "Lee Chang", 0);
             Singleton.MissionManager.ActiveMission = mission;
             Singleton.Tutorial.PartToPlay = tutorialPart;
             Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
+            if (beforeLoad != null)
+            {
+                beforeLoad();
+            }
             Singleton.MissionManager.LoadActiveMission();
             for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
             {
@@ -29,22 +44,298 @@ namespace ContractKiller.Tests
             }
         }
 
+        static void SkipIntro()
+        {
+            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+            EngineLoop.Frame();
+        }
+
+        static void MoveTo(string point)
+        {
+            World.PlayerController.FindPathAndMoveTo(World.PlayerPointsController.GetPointWithName(point), true);
+            RunSeconds(8);
+        }
+
+        static void Press(string hudButton)
+        {
+            Utils.FindComponent<UIButton>(World.HUD.transform, hudButton, true).Press();
+        }
+
+        static ObjectiveResult RunToResult(float seconds = 400)
+        {
+            for (int s = 0; s < seconds && !Singleton.Objective.WasMissionResultSetted; s++)
+            {
+                RunSeconds(1);
+            }
+            Assert.True(Singleton.Objective.WasMissionResultSetted);
+            return Singleton.MissionManager.LastMissionObjectiveResult;
+        }
+
+        static void ContinueFromResult()
+        {
+            RunSeconds(2);
+            MissionResult result = (MissionResult)Object.FindObjectOfType(typeof(MissionResult));
+            Utils.FindComponent<UIButton>(result.transform.parent.gameObject, "OKButton").Press();
+            RunSeconds(3);
+        }
+
+        [Fact]
+        public void MissionDataGivesTheLocationsAndTheChapterContractsAndACompletedContractLeavesTheList()
+        {
+            BootToMenu();
+            MissionManager missions = Singleton.MissionManager;
+
+            Assert.Equal(new[] { "Chinatown", "Docks", "Compound" }, missions.LocationsInfo.Select(l => l.Scene));
+            Assert.Equal(new[] { "1", "c1_m2", "c1_m3", "c1_bonus" }, MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.Equal("1", missions.ActiveMission.ID);
+
+            missions.ActiveMission.IsCompleted = true;
+            missions.MakeConsistent();
+
+            Assert.DoesNotContain("1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.NotEqual("1", missions.ActiveMission.ID);
+        }
+
+        // The missions screen with its contract list, the calendar already seen today and the sale badge's inspector links, as the art holds them.
+        static MissionsScreen OpenMissionsScreen(Action seed = null)
+        {
+            BootToMenu();
+            if (seed != null)
+            {
+                seed();
+            }
+            StorageManagerCached.WriteCached("DailyBonusDayForInformationScreen", DateTime.UtcNow.Year * 1000 + DateTime.UtcNow.DayOfYear);
+            ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Screens/MissionsScreen.prefab")).transform.Find("MissionContainer").GetComponent<MissionContainer>();
+            SaleBadgeHandler badge = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Store/ItemPlates/Parts/SaleBadge.prefab")).GetComponent<SaleBadgeHandler>();
+            badge.BadgeSpritesParent = badge.transform.Find("Sprites").gameObject;
+            badge.BadgeNewSprite = badge.BadgeRedSprite = badge.BadgeBlueSprite = badge.BadgeCyanSprite = badge.BadgeGreenSprite = badge.BadgeOrangeSprite = badge.BadgeVioletSprite = badge.transform.Find("Sprites/Badge").GetComponent<PackedSprite>();
+            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
+            RunSeconds(1);
+            return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
+        }
+
+        static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
+        {
+            Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
+            RunSeconds(1);
+            return (RecommendedWeaponDialog)Object.FindObjectOfType(typeof(RecommendedWeaponDialog));
+        }
+
+        [Fact]
+        public void AContractTappedOnTheMissionsScreenStartsAfterTheRecommendedItemDialog()
+        {
+            MissionsScreen screen = OpenMissionsScreen();
+            MissionItem item = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m2");
+            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+
+            Assert.Equal("c1_m2", Singleton.MissionManager.ActiveMission.ID);
+            Assert.Equal(ObjectiveType.KillAll, Singleton.Objective.Type);
+            RecommendedWeaponDialog dialog = TapPlay(screen);
+            Assert.NotNull(dialog);
+            Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
+            for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+
+            Assert.Equal("Docks", Application.loadedLevelName);
+            Assert.Equal("Zone01", World.Gameplay.Zone.name);
+        }
+
+        [Fact]
+        public void ANewBonusContractWaitsOutItsCooldownAndIgnoresATap()
+        {
+            MissionsScreen screen = OpenMissionsScreen(() =>
+            {
+                MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_bonus").IsCompleted = true;
+                Singleton.MissionManager.MakeConsistent();
+            });
+            string active = Singleton.MissionManager.ActiveMission.ID;
+            MissionItem bonus = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_bonus");
+            Assert.InRange(bonus.GetMission().GetRemainingCooldownTime(), 1, Singleton.CommonConfig.BonusMissionCooldownTimerSec);
+
+            Utils.FindComponent<UIButton>(bonus.transform, "ContractUnselected").Press();
+
+            Assert.Equal(active, Singleton.MissionManager.ActiveMission.ID);
+            Assert.StartsWith("Next contract", Utils.FindComponent<SpriteText>(bonus.transform, "ContractSelectedName", true).Text);
+        }
+
+        [Fact]
+        public void ATerrorizeContractWithoutASilencerAsksForOneInsteadOfStarting()
+        {
+            MissionsScreen screen = OpenMissionsScreen();
+            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='c1_m4']");
+            Mission mission = new Mission();
+            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), string.Empty, 0);
+            Singleton.MissionManager.ActiveMission = mission;
+            screen.UpdateActiveMissionInfo();
+            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            RunSeconds(2);
+
+            Assert.Equal("GUI", Application.loadedLevelName);
+            Assert.Contains(Object.FindObjectsOfType(typeof(Transform)), t => t.name.StartsWith("SilencerNeeded"));
+        }
+
         [Theory]
-        [InlineData("c1_m2", "Docks", "Zone01")]
-        [InlineData("1", "Chinatown", "Zone01")]
-        [InlineData("c1_m4", "Docks", "Zone03")]
-        [InlineData("c1_bonus", "Compound", "Zone01")]
-        [InlineData("c2_m1", "Docks", "Zone02")]
-        [InlineData("c2_m2", "Compound", "Zone01")]
         [InlineData("c2_m3", "Chinatown", "Zone02")]
-        public void AStoryMissionLoadsItsLocationAndZone(string id, string scene, string zone)
+        [InlineData("c1_m4", "Docks", "Zone03")]
+        public void TheLocationKeepsTheMissionZoneAndSpawnsThePlayerOnItsPoint(string id, string scene, string zone)
         {
             LoadMission(id);
 
             Assert.Equal(scene, Application.loadedLevelName);
-            Assert.True(World.Ready);
             Assert.Equal(zone, World.Gameplay.Zone.name);
-            RunSeconds(20);
+            Assert.Single(Object.FindObjectsOfType(typeof(GameZone)));
+            bool sniper = Singleton.MissionManager.ActiveMission.IsSniper();
+            Assert.Equal(sniper ? "SniperPoint" : "PlayerSpawn", World.PlayerController.CurrentPlayerPoint.name);
+            Assert.Equal(4, World.Gameplay.MaxFront);
+            Assert.DoesNotContain(World.Gameplay.Zone.EnemyPoints.Nodes, n => n.name == "Script_4");
+            Assert.True(World.MissionIntro.IsActive());
+            Assert.True(World.PlayerInputLocked);
+
+            SkipIntro();
+
+            Assert.True(World.MissionIntro.IsFinished());
+            Assert.False(World.PlayerInputLocked);
+        }
+
+        [Fact]
+        public void DefusingTheBombWinsAndRewardsTheWinAndTheTimeBonus()
+        {
+            LoadMission("c2_m2");
+            SkipIntro();
+            MoveTo("Defuse_2");
+            Press("DefuseButton");
+
+            Assert.Equal(ObjectiveResult.WIN, RunToResult());
+            Mission mission = Singleton.Objective.ActiveMissionForResult;
+            Assert.True(mission.IsCompleted);
+            Assert.Equal(mission.ScRewardWin + mission.ScTimerBonus, Singleton.Player.SoftCurrency);
+            Assert.True(mission.ScTimerBonus > 0);
+            Assert.Equal(mission.XpRewardWin, Singleton.Player.XP);
+
+            ContinueFromResult();
+            Assert.Equal("GUI", Application.loadedLevelName);
+        }
+
+        [Theory]
+        [InlineData(true, ObjectiveResult.WIN)]
+        [InlineData(false, ObjectiveResult.COVER_TIME_UP)]
+        public void PlantingTheBombAndReachingTheDetonatePointWinsWhileStayingPutBlowsThePlayerUp(bool detonate, ObjectiveResult expected)
+        {
+            LoadMission("c2_m1");
+            SkipIntro();
+            MoveTo("Bomb_2");
+            Press("PlantBombButton");
+            RunSeconds(5);
+            if (detonate)
+            {
+                MoveTo("Detonate_3");
+            }
+
+            Assert.Equal(expected, RunToResult());
+        }
+
+        [Fact]
+        public void ReachingTheEscapePointWinsSurvival()
+        {
+            LoadMission("c1_bonus");
+            SkipIntro();
+            MoveTo("Final_3");
+
+            Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
+        }
+
+        [Theory]
+        [InlineData("c2_m3", ObjectiveResult.PLAYER_DETECTED)]
+        [InlineData("c1_m2", ObjectiveResult.TIME_UP)]
+        [InlineData("c1_m2", ObjectiveResult.PLAYER_KILLED)]
+        public void BeingSpottedKilledOrOutOfTimeFailsTheMissionWithTheLoseReward(string id, ObjectiveResult expected)
+        {
+            LoadMission(id);
+            SkipIntro();
+            if (expected == ObjectiveResult.PLAYER_DETECTED)
+            {
+                World.Instance.AlertAllEnemies();
+            }
+            if (expected == ObjectiveResult.PLAYER_KILLED)
+            {
+                World.PlayerController.ReceiveDamage(1000f);
+            }
+
+            Assert.Equal(expected, RunToResult());
+            Assert.Equal(Singleton.Objective.ActiveMissionForResult.ScRewardLose, Singleton.Player.SoftCurrency);
+            Assert.Equal(0, Singleton.Player.XP);
+            ContinueFromResult();
+            Assert.Equal("GUI", Application.loadedLevelName);
+        }
+
+        [Theory]
+        [InlineData("1")]
+        [InlineData("c1_m4")]
+        public void NeutralizingTheMarkedTargetsWinsAssassinateAndTerrorize(string id)
+        {
+            LoadMission(id);
+            GameObject xpTag = new GameObject("XPSymbolTag");
+            xpTag.AddComponent<AutoTag>();
+            new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
+            xpTag.SetActive(false);
+            World.HUD.UnitTags.XPSymbolPrefab = xpTag;
+            SkipIntro();
+            int targets = 0;
+            for (int s = 0; s < 300 && !Singleton.Objective.WasMissionResultSetted; s++)
+            {
+                RunSeconds(1);
+                targets = Math.Max(targets, World.EnemiesManager.Units.Count(u => u.IsTarget));
+                foreach (Unit unit in World.EnemiesManager.LiveUnits.ToArray())
+                {
+                    unit.OnHit(new HitParams { Damage = 100000 });
+                }
+            }
+
+            Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
+            Assert.Equal(id == "1" ? 1 : 2, targets);
+        }
+
+        [Fact]
+        public void ATrialMissionHandsTheTrialWeaponAndAForfeitedTrialCountsAsCompletedWithTheWeaponsBack()
+        {
+            int own = -1;
+            LoadMission("tbb_m390", 0, () => own = Singleton.Player.PrimaryWeapon.Id);
+            SkipIntro();
+            Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb_m390").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
+            Assert.NotEqual(own, World.PlayerController.ActiveWeapon.Id);
+
+            Forfeit();
+
+            Assert.Equal(own, World.PlayerController.ActiveWeapon.Id);
+            Assert.Equal(own, Singleton.Player.PrimaryWeapon.Id);
+            Assert.True(Singleton.Objective.ActiveMissionForResult.IsCompleted);
+            Assert.Contains("tbb_m390", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
+        }
+
+        static void Forfeit()
+        {
+            Press("PauseButton");
+            RunSeconds(1);
+            Options options = (Options)Object.FindObjectOfType(typeof(Options));
+            Utils.FindComponent<UIButton>(options.transform, "ForfeitButton").Press();
+            RunSeconds(1);
+        }
+
+        [Fact]
+        public void ForfeitingFromThePauseWindowEndsTheMissionWithoutRewardAndTheResultIsSetOnce()
+        {
+            LoadMission("c1_m2");
+            SkipIntro();
+            Forfeit();
+
+            Assert.Equal(ObjectiveResult.FORFEITED, RunToResult(5));
+            Assert.True(Singleton.Objective.ActiveMissionForResult.IsForfeited);
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
+            Assert.Equal(ObjectiveResult.FORFEITED, Singleton.MissionManager.LastMissionObjectiveResult);
+            Assert.False(Singleton.Objective.ActiveMissionForResult.IsCompleted);
+            Assert.Equal(0, Singleton.Player.SoftCurrency);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace ContractKiller.Tests
             Assert.True(options == null);
             Tap("GPO").Press();
             Utils.FindComponent<UIButton>(Find<PopupWindow>().transform, "CButton").Press();
-            Assert.Contains(FlurryCache.SentEvents, e => e.Name.Contains("ICLOUD") || e.Name.Contains("CLOUD"));
+            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "HOMESCREEN_ICLOUD_PRESSED");
 
             int launches = Gifting.LaunchCount;
             Application.internetReachability = NetworkReachability.NotReachable;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ContractKillerHost;
 using UnityEngine;
 using Xunit;
@@ -16,7 +17,7 @@ namespace ContractKiller.Tests
         {
             StorageManagerCached.Reload();
             ForcedUpdate.State = ForcedUpdateState.None;
-            DynamicContent.SimulateFailure = false;
+            DynamicContent.SimulatedFailure = "";
         }
 
         static bool BootToMenu(int frames = 120)
@@ -48,14 +49,20 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void ContentFailureShowsTheConnectionPopupAndClosingItRetriesTheBoot()
+        public void ContentFailureShowsNoSpaceOrConnectionPopupAndClosingItRetriesTheBoot()
         {
-            DynamicContent.SimulateFailure = true;
+            DynamicContent.SimulatedFailure = "nospace";
             Assert.False(BootToMenu(20));
-            Assert.Equal("INTERNET CONNECTION IS LOST", Text("TitleText").Text);
+            Assert.Equal("NO SPACE", Text("TitleText").Text);
             Assert.Null(GameObject.Find("CloseButton"));
 
-            DynamicContent.SimulateFailure = false;
+            DynamicContent.SimulatedFailure = "offline";
+            Press("OKButton");
+            RunSeconds(0.5f);
+            Assert.Equal("Boot", Application.loadedLevelName);
+            Assert.Equal("INTERNET CONNECTION IS LOST", Text("TitleText").Text);
+
+            DynamicContent.SimulatedFailure = "";
             Press("OKButton");
             for (int frame = 0; frame < 60 && Application.loadedLevelName != "GUI"; frame++)
             {
@@ -462,6 +469,95 @@ namespace ContractKiller.Tests
             Options options = UnityEngine.Object.FindObjectOfType<Options>();
             Assert.False(Utils.FindComponent<UIButton>(options.transform, "ForfeitButton", true).gameObject.activeSelf);
             Assert.Equal(Strings.GetString("SETTINGS"), Utils.FindComponent<SpriteText>(options.transform, "TitleText").Text);
+        }
+
+        static string[] SoundsPlaying()
+        {
+            return Singleton.Sound.GetComponents<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).ToArray();
+        }
+
+        [Fact]
+        public void MissionMusicCrossfadesPeaceAndWarAndStopsForReactixAndAtTheEnd()
+        {
+            StartMissionAndFindPause();
+            float music = Singleton.GameOptions.GameMusicVolume.Get();
+            AudioSource ambient = GameObject.Find("Ambient").GetComponent<AudioSource>();
+            AudioSource[] emotion = GameObject.Find("Emotion").GetComponents<AudioSource>();
+            RunSeconds(2f);
+            Assert.True(ambient.isPlaying && ambient.loop);
+            Assert.Equal(Singleton.GameOptions.SoundVolume.Get(), ambient.volume);
+            Singleton.GameOptions.SoundVolume.Set(0.5f);
+            Assert.Equal(0.5f, ambient.volume);
+            Assert.Equal(0.6f * music, emotion[0].volume, 3);
+            Assert.False(emotion[1].isPlaying);
+
+            World.Instance.AlertAllEnemies();
+            RunSeconds(0.5f);
+            Assert.True(emotion[0].isPlaying && emotion[1].isPlaying && emotion[1].volume < 0.9f * music);
+            RunSeconds(0.6f);
+            Assert.False(emotion[0].isPlaying);
+            Assert.Equal(0.9f * music, emotion[1].volume, 3);
+
+            World.Instance.StartUsingReactix(5, true);
+            Assert.False(emotion[0].isPlaying || emotion[1].isPlaying);
+            World.Instance.StopUsingReactix();
+            RunSeconds(1.1f);
+            Assert.Equal(0.9f * music, emotion[1].volume, 3);
+
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.PLAYER_KILLED);
+            Assert.Contains("mission_failure", SoundsPlaying());
+            Assert.False(emotion[1].isPlaying || ambient.isPlaying);
+            Assert.Null(World.LocationSounds.GetSoundNameSet(UnitAudioChannel.HeadShot));
+        }
+
+        [Theory]
+        [InlineData("1", AndroidQuality.DROID_N2, "triad", 1, 2, 2)]
+        [InlineData("c1_m3", AndroidQuality.DROID_N2, "triad", 0, 2, 0)]
+        [InlineData("c1_bonus", AndroidQuality.DROID_N2, "cartel", 0, 0, 2)]
+        [InlineData("c1_m2", AndroidQuality.FASTEST, null, 0, 0, 0)]
+        public void EnemyVoicesComeFromTheLocationWithinTheMissionsLimitsAndQuality(string id, AndroidQuality quality, string gang, int targetArrives, int suspicious, int stunned)
+        {
+            AndroidQualitySettings.OverrideQualitySetting(quality);
+            StartMissionAndFindPause(id);
+            LocationSounds sounds = World.LocationSounds;
+            Func<UnitAudioChannel, int> count = channel => sounds.GetSoundNameSet(channel) == null ? 0 : sounds.GetSoundNameSet(channel).GetClipsCount();
+            Assert.Equal(new[] { targetArrives, suspicious, stunned, gang == null ? 0 : 2 }, new[] { count(UnitAudioChannel.TargetArrives), count(UnitAudioChannel.Suspicious), count(UnitAudioChannel.Stunned), count(UnitAudioChannel.Injured) });
+            if (gang != null)
+            {
+                SoundNameSet injured = sounds.GetSoundNameSet(UnitAudioChannel.Injured);
+                Assert.All(new[] { 0, 1 }, i => Assert.Contains(injured.GetClipByIndex(i), new[] { 1, 2 }.Select(n => Zenmetor.AssetBundles.AssetBundles.Load("Assets/Sounds/VoiceOver/" + gang + "/injured_" + n + ".wav"))));
+            }
+            Assert.Equal(3, count(UnitAudioChannel.HeadShot));
+            World.PlayerController.Sound.PlayEnterCoverSound();
+            Assert.Equal(id != "c1_m3", SoundsPlaying().Contains("cover_enter"));
+            World.Instance.AlertAllEnemies();
+            Assert.Equal(0, count(UnitAudioChannel.Suspicious));
+        }
+
+        [Fact]
+        public void UnitHitsSoundByZoneWithoutRepeatingAVoiceWithinFourSeconds()
+        {
+            StartMissionAndFindPause("1");
+            Unit unit = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => !u.IsNeutralized());
+            string heard = null;
+            foreach (var (zone, clip) in new[] { (HitTargetHuman.HitZone.Regular, "legshot"), (HitTargetHuman.HitZone.Vital, "bodyshot"), (HitTargetHuman.HitZone.Killed, "headshot") })
+            {
+                unit.OnHit(new HitParams { Damage = 0.01f, HitZone = zone });
+                heard = Assert.Single(SoundsPlaying(), c => c.StartsWith(clip));
+                EngineLoop.Frame();
+            }
+
+            for (int i = 0; i < 3; i++)
+            {
+                unit.GetSound().Play(UnitAudioChannel.HeadShot);
+            }
+            string[] heads = SoundsPlaying().Where(c => c.StartsWith("headshot")).ToArray();
+            Assert.Equal(2, heads.Distinct().Count());
+            Assert.Equal(2, heads.Length);
+            Assert.DoesNotContain(heard, heads);
+            RunSeconds(4.1f);
+            unit.GetSound().Play(UnitAudioChannel.HeadShot);
+            Assert.Single(SoundsPlaying(), c => c.StartsWith("headshot"));
         }
     }
 }

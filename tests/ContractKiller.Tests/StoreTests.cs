@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml;
 using ContractKillerHost;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,41 @@ namespace ContractKiller.Tests
             EngineLoop.Frame();
             WirePrefabs();
             return Singleton.Player;
+        }
+
+        static Player Play(string missionId)
+        {
+            Player player = Boot();
+            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + missionId + "']");
+            Mission mission = new Mission();
+            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
+            Singleton.MissionManager.ActiveMission = mission;
+            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
+            Singleton.MissionManager.LoadActiveMission();
+            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+            for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            return player;
+        }
+
+        static void ReloadGUI()
+        {
+            Loading.Load("GUI");
+            RunSeconds(3f);
+        }
+
+        static PopupWindow OfferPopup(string title)
+        {
+            ByEventOfferPopup offer = Find<ByEventOfferPopup>();
+            PopupWindow popup = offer == null ? null : offer.transform.parent.GetComponent<PopupWindow>();
+            Assert.True(popup != null && popup.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text == title);
+            return popup;
         }
 
         static T Prefab<T>(string path, string child) where T : Component
@@ -51,6 +87,10 @@ namespace ContractKiller.Tests
                     Prefab<LocalizationComponent>(funds, "Offers/" + offer + "/NCurrency").Id = "{0}{1}";
                 }
             }
+            ByEventOfferPopup oneTime = Prefab<ByEventOfferPopup>("OneTimeOffers/ByEvent/OneTimeOffer", null);
+            oneTime._storeItemPlateOffset = oneTime.transform.Find("PlateOffset");
+            oneTime._OfferText = oneTime.transform.Find("OfferText").GetComponent<SpriteText>();
+            oneTime._mcWidget = oneTime.transform.Find("Currency").GetComponent<MulticurrencyWidget>();
         }
 
         static StoreScreen OpenStore(string group)
@@ -187,6 +227,7 @@ namespace ContractKiller.Tests
             EngineLoop.Frame();
 
             Assert.Equal(60, player.HardCurrency);
+            Assert.True(StorageHelper.ReadBool("ByEventOfferSaves_HardCurrencyPurchased", false));
             Assert.Contains(Kontagent.Events, e => e.St2 == "IAP_SUCCESS" && e.Name == "POUCH_OF_CREDITS");
             Assert.Contains("iap:ck2_credits_2:Buy", PlayHavenHelper.Requests);
             Assert.Contains("SUCCESS", PopupTitles());
@@ -319,6 +360,142 @@ namespace ContractKiller.Tests
             Tap(Button(bundle, "BuyButton"));
             Assert.True(dialog == null);
             Assert.Equal(5, player.HardCurrency);
+        }
+
+        [Fact]
+        public void AnEmptyMedkitButtonPausesTheMissionForAStoreOfThreeMedkitPacksThatBuysAndUnpausesOnClose()
+        {
+            Player player = Play("c1_m2");
+            player.AddMedkits(-player.MedkitsAmount);
+            player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            Tap(Utils.FindComponent<UIButton>(World.HUD.transform, "MedkitButton", true));
+
+            InMissionStore store = Find<InMissionStore>();
+            Assert.True(World.IsPaused);
+            Assert.Contains("BUY MEDKITS", PopupTitles());
+            Transform Offer(int offer) => Utils.FindObject(store.gameObject, "Offer" + offer).transform;
+            string Text(int offer, string part) => Offer(offer).FindTransform(part).GetComponent<SpriteText>().Text;
+            UIButton Buy(int offer) => Offer(offer).FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton;
+            Assert.Equal(new[] { "3 MEDKITS", "5 MEDKITS", "10 MEDKITS" }, Enumerable.Range(0, 3).Select(i => Text(i, "Name")));
+            Assert.Equal("0", Text(0, "AmountCount"));
+            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "INGAME_STORE_CONSUMABLE_CLICKED" && (string)e.Parameters["Item name"] == "medkit");
+
+            Tap(Buy(0));
+            Assert.Equal(3, player.MedkitsAmount);
+            Assert.Equal(700, player.SoftCurrency);
+            Assert.Equal("3", Text(2, "AmountCount"));
+            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "INGAME_STORE_CONSUMABLE_PURCHASED" && (string)e.Parameters["Item name"] == "MEDKITS");
+
+            Tap(Buy(2));
+            Assert.NotNull(Find<InsufficientFunds>());
+            Assert.Equal(3, player.MedkitsAmount);
+            Assert.Equal(0, player.HardCurrency);
+
+            Tap(Utils.FindComponent<UIButton>(store.transform.parent.gameObject, "CloseButton"));
+            RunSeconds(0.2f);
+            Assert.True(store == null);
+            Assert.False(World.IsPaused);
+        }
+
+        [Fact]
+        public void ALevelUpOfferPopsUpOnTheReturnToTheMenuSellsItsItemAtTheDiscountOnceAndLetsTheNextOfferFollow()
+        {
+            Player player = Boot();
+            player.AddXp(1100);
+            player.AddSoftCurrency(1500 - player.SoftCurrency, Player.CurrencySource.None, "test", "test", null);
+            GUIUtils.WasLevelUp = true;
+            Singleton.MissionManager.LastCompletedMissionId = "c1_m2";
+            ReloadGUI();
+
+            Assert.Equal(3, player.Level);
+            OfferPopup("LEVEL UP OFFER");
+            Assert.DoesNotContain("CONTRACT BONUS", PopupTitles());
+            ByEventOfferPopup offer = Find<ByEventOfferPopup>();
+            InventoryStoreFrontItemPlate plate = offer.GetComponentInChildren<InventoryStoreFrontItemPlate>();
+            Assert.Equal("Grab the Bronson at a discount.", offer._OfferText.Text);
+            Assert.Equal("1,050", Button(plate, "BuyButton").transform.Find("PriceParent/Price").GetComponent<SpriteText>().Text);
+            Assert.Equal("30% OFF", Parts<SaleBadgeHandler>(plate).Single().BadgeRedSprite.transform.FindTransform("SaleText").GetComponent<SpriteText>().text);
+            Assert.Equal(1500, offer._mcWidget.Soft);
+
+            Tap(Button(plate, "BuyButton"));
+            RunSeconds(0.2f);
+            Assert.Equal(450, player.SoftCurrency);
+            Assert.True(Singleton.WeaponManager.GetWeaponById(7).Purchased);
+            Assert.True(offer == null);
+            Assert.Contains("oto_level3_bronson", StorageHelper.ReadString("ByEventOfferSaves_GetBehindOffersIDs", "").Split('|'));
+
+            ReloadGUI();
+            OfferPopup("CONTRACT BONUS");
+            Assert.DoesNotContain("LEVEL UP OFFER", PopupTitles());
+        }
+
+        [Fact]
+        public void AnOfferOfAnOwnedWeaponIsRefusedAndClosingAnOfferAsksFirstThenLogsItAsNotBought()
+        {
+            Player player = Boot();
+            Singleton.WeaponManager.GetWeaponById(7).Purchase();
+            player.AddXp(1100);
+            GUIUtils.WasLevelUp = true;
+            Singleton.MissionManager.LastCompletedMissionId = "c1_m2";
+            ReloadGUI();
+
+            PopupWindow offer = OfferPopup("CONTRACT BONUS");
+            Assert.DoesNotContain("LEVEL UP OFFER", PopupTitles());
+            PopupWindow AreYouSure() => Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>()
+                .SingleOrDefault(p => p.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text == "(TITLE) ARE YOU SURE CLOSE ONETIMEOFFER?");
+            Tap(Utils.FindComponent<UIButton>(offer.gameObject, "CloseButton"));
+            Tap(Utils.FindComponent<UIButton>(AreYouSure().gameObject, "BackButton"));
+            RunSeconds(0.2f);
+            Assert.Null(AreYouSure());
+            Assert.True(offer != null);
+
+            Tap(Utils.FindComponent<UIButton>(offer.gameObject, "CloseButton"));
+            Tap(Utils.FindComponent<UIButton>(AreYouSure().gameObject, "LeaveButton"));
+            RunSeconds(0.2f);
+            Assert.Null(AreYouSure());
+            Assert.True(offer == null);
+            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "ONE_TIME_OFFER" && (string)e.Parameters["Item name"] == "MEDKITS" && (int)e.Parameters["Item price"] == 5 && !(bool)e.Parameters["Purchased"]);
+            Assert.Equal(0, player.HardCurrency);
+
+            EngineLoop.Pause(true);
+            Assert.True(StorageHelper.ReadXml<System.DateTime>("ByEventOffer_OnPauseTime", System.DateTime.MinValue) > System.DateTime.Now.AddMinutes(-1));
+        }
+
+        [Fact]
+        public void NewGiftsAreAnnouncedOnlyOutsideTheTutorialAndAGiftTakenInTheGiftsStoreIsGivenOnce()
+        {
+            Player player = Boot();
+            Assert.DoesNotContain("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
+            GUIUtils.OnTutorialFinished();
+            Assert.Contains("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
+            Assert.Contains(Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>(), p => p.transform.FindTransform("CustomText").GetComponent<SpriteText>().Text == "TEXT: YOU_HAVE_A_NEW_1_GIFTS");
+
+            int medkits = player.MedkitsAmount;
+            StoreScreen store = OpenStore("gifts");
+            Transform free = Plate(store, "medkit_gift").transform.FindTransform("BuyButton").FindTransform("Other");
+            Assert.Equal("FREE", free.FindTransform("BuyLabel").GetComponent<SpriteText>().Text);
+            Tap(free.GetComponent<UIButton>());
+            Assert.Equal(medkits + 1, player.MedkitsAmount);
+            Assert.Equal("gift_1*medkit_gift*1", StorageHelper.ReadString("DONATES_AllDonates", ""));
+            Assert.Empty(store.GetComponentInChildren<SVStoreFrontItemContainer>().Plates);
+            Assert.False(Singleton.ShopConfig.FindGroup("gifts").visible);
+
+            ReloadGUI();
+            Assert.DoesNotContain("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
+        }
+
+        [Fact]
+        public void GiftsOfTheSameWeaponOrOfAnOwnedOneAreLeftOutAndAWeaponBoughtInTheStoreLeavesTheGifts()
+        {
+            StorageManagerCached.Write("DONATES_AllDonates", "g1*Bronson*0|g2*Bronson*0|g3*Hunting_Rifle*0");
+            Player player = Boot();
+            string[] Gifts() => Singleton.ShopConfig.FindGroup("gifts").itemRefs.Select(r => r.id).ToArray();
+            Assert.Equal(new[] { "g1", "gift_1" }, Gifts());
+
+            player.AddSoftCurrency(1500, Player.CurrencySource.None, "test", "test", null);
+            Tap(Button(Plate(OpenStore("sniper_rifle"), "Bronson"), "BuyButton"));
+            Assert.Equal(new[] { "gift_1" }, Gifts());
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.DynamicContentPipeline.DynamicContent: the content update; each registered config gets its local default file, results come a frame later.
+// Stand-in for Zenmetor.DynamicContentPipeline.DynamicContent: the content update; each registered config gets its local default file, results come a frame later (CK2_CONTENT_FAIL=nospace: items fail for lack of space, any other value: the server is unreachable).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace Zenmetor.DynamicContentPipeline
     public static class DynamicContent
     {
         private static string[] _urls = new string[0];
-        private static bool? _simulateFailure;
+        private static string _simulatedFailure;
         private static DynamicContentRunner _runner;
 
         public static Action OnSuccess { get; set; }
@@ -27,18 +27,23 @@ namespace Zenmetor.DynamicContentPipeline
             get { return Array.AsReadOnly(_urls); }
         }
 
-        public static bool SimulateFailure
+        public static string SimulatedFailure
         {
             get
             {
-                if (_simulateFailure == null)
+                if (_simulatedFailure == null)
                 {
                     string value = Environment.GetEnvironmentVariable("CK2_CONTENT_FAIL");
-                    _simulateFailure = !string.IsNullOrEmpty(value) && value != "0" && !string.Equals(value, "false", StringComparison.OrdinalIgnoreCase);
+                    _simulatedFailure = value == null || value == "0" || string.Equals(value, "false", StringComparison.OrdinalIgnoreCase) ? "" : value;
                 }
-                return _simulateFailure.Value;
+                return _simulatedFailure;
             }
-            set { _simulateFailure = value; }
+            set { _simulatedFailure = value ?? ""; }
+        }
+
+        private static bool SimulatesNoSpace
+        {
+            get { return string.Equals(SimulatedFailure, "nospace", StringComparison.OrdinalIgnoreCase); }
         }
 
         public static void Init(string[] urls)
@@ -109,10 +114,10 @@ namespace Zenmetor.DynamicContentPipeline
                 AssetBundleInfo info = new AssetBundleInfo(file.AbKey);
                 infos.Add(info);
                 string defaultPath = Zenmetor.AssetBundles.AssetBundles.GetFullPath(file.DefaultAssetPath);
-                if (SimulateFailure)
+                if (SimulatedFailure.Length > 0)
                 {
-                    info.downloadInfo.LatestError = "content server unreachable";
-                    error = error ?? new IOException("The content server " + source + " cannot be reached");
+                    info.downloadInfo.LatestError = SimulatesNoSpace ? "" : "content server unreachable";
+                    error = error ?? new IOException(SimulatesNoSpace ? "Not enough space to unpack " + file.AbKey : "The content server " + source + " cannot be reached");
                     continue;
                 }
                 if (!File.Exists(defaultPath))
