@@ -104,7 +104,19 @@ namespace ContractKillerHost
                         tags.ScaredPrefab = Prefab("ScaredTag");
                         tags.LastUnitPrefab = Prefab("LastUnitTag");
                         tags.SymbolPrefab = Prefab("SymbolTag");
-                        tags.XPSymbolPrefab = Prefab("XPSymbolTag");
+                        GameObject xpTag = new GameObject("XPSymbolTag", typeof(AutoTag));
+                        new GameObject("Text", typeof(SpriteText)).transform.parent = xpTag.transform;
+                        xpTag.transform.parent = holder.transform;
+                        xpTag.SetActive(false);
+                        tags.XPSymbolPrefab = xpTag;
+                        foreach (System.Xml.XmlNode weapon in Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectNodes("//weapon[@model]"))
+                        {
+                            Animation animation = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(weapon.Attributes["model"].Value)).animation;
+                            foreach (string clip in new[] { "draw", "idle", "reload", "shoot", "zoom_shoot", "zoom_in", "zoom_out", "zoom_idle" })
+                            {
+                                animation.AddClip(new AnimationClip { name = clip, wrapMode = clip.EndsWith("idle") ? WrapMode.Loop : WrapMode.Once }, clip);
+                            }
+                        }
                         hud.transform.Find("MissionObjectTags").GetComponent<HUD_MissionObjects>().MissionTagPrefab = Prefab("MissionTag");
                         hud.AddComponent<Camera>();
                         hud.AddComponent<UIManager>();
@@ -320,7 +332,7 @@ namespace ContractKillerHost
         {
             return new Root(name, "PlayerPoint")
             {
-                Children = new[] { new Root("Camera", "Camera") },
+                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") },
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);

@@ -119,7 +119,7 @@ public class AnimationTracker
             return null;
         }
         AnimationState state = _animation[name];
-        if (state == null)
+        if (ReferenceEquals(state, null))
         {
             return null;
         }

@@ -31,7 +31,7 @@ public class Car : MonoBehaviour, IHitTarget
 	
 	public void OnHit (HitParams hitParams) 
     {
-		if (--_hitsLeft <= 0)
+		if (_glass != null && --_hitsLeft <= 0)
 		{			
 			BreakGlass();
 		}

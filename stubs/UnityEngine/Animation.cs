@@ -53,7 +53,7 @@ namespace UnityEngine
         // A state of a clip that the (blank) art lacks: usable, but it compares equal to null as a missing clip's state does.
         internal bool _grown;
         private readonly Animation _owner;
-        private float _time;
+        private double _time;
         private double _lastGameTime;
         private int _startFrame;
         private bool _playing;
@@ -120,7 +120,7 @@ namespace UnityEngine
             get
             {
                 Advance();
-                return _time;
+                return (float)_time;
             }
             set
             {
@@ -177,14 +177,14 @@ namespace UnityEngine
                 _lastGameTime = Time._time;
                 return;
             }
-            float delta = (float)(Time._time - _lastGameTime) * speed;
+            double delta = (Time._time - _lastGameTime) * speed;
             _lastGameTime = Time._time;
             if (delta == 0f)
             {
                 return;
             }
-            float from = _time;
-            float to = _time + delta;
+            double from = _time;
+            double to = _time + delta;
             float clipLength = length;
             if (Loops && clipLength > 0f)
             {
@@ -208,7 +208,7 @@ namespace UnityEngine
             }
         }
 
-        private void FireEvents(float after, float upTo)
+        private void FireEvents(double after, double upTo)
         {
             foreach (AnimationEvent evt in clip.Events.ToArray())
             {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources: text assets read from Assets/Resources/, blank placeholders for prefabs, clips, textures and materials.
+// Stand-in for UnityEngine.Resources: text assets read from Assets/Resources/, prefabs built from their description file there (PrefabFile), blank placeholders for other prefabs, clips, textures and materials.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,6 +106,11 @@ namespace UnityEngine
             if (type == typeof(TextAsset) || typeof(TextAsset).IsAssignableFrom(type))
             {
                 return null;
+            }
+            if (PrefabFile.Exists(file) && (type.IsAssignableFrom(typeof(GameObject)) || type == typeof(Transform)))
+            {
+                GameObject prefab = PrefabFile.Build(file, LastSegment(path), Load);
+                return type == typeof(Transform) ? (Object)prefab.transform : prefab;
             }
             return Placeholder(path, type);
         }

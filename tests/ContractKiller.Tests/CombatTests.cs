@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Xml;
 using ContractKillerHost;
 using UnityEngine;
@@ -7,7 +9,7 @@ namespace ContractKiller.Tests
 {
     public class CombatTests : EngineTest
     {
-        static void LoadLevel()
+        internal static void LoadLevel(string id = "c1_m2", Action beforeMission = null)
         {
             Scenes.Register();
             EngineLoop.LoadLevel(0);
@@ -15,7 +17,11 @@ namespace ContractKiller.Tests
             {
                 EngineLoop.Frame();
             }
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='c1_m2']");
+            if (beforeMission != null)
+            {
+                beforeMission();
+            }
+            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
             Mission mission = new Mission();
             mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
             Singleton.MissionManager.ActiveMission = mission;
@@ -28,26 +34,51 @@ namespace ContractKiller.Tests
             }
         }
 
-        static void Play()
+        internal static void Play(string id = "c1_m2", Action beforeMission = null)
         {
-            LoadLevel();
+            LoadLevel(id, beforeMission);
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
             {
                 EngineLoop.Frame();
             }
             Assert.False(World.PlayerInputLocked);
+            RunSeconds(0.2f);
         }
 
-        static UIButton Button(string name)
+        internal static UIButton Button(string name)
         {
             return Utils.FindComponent<UIButton>(World.HUD.transform, name, true);
         }
 
-        static void Send(UIButton button, POINTER_INFO.INPUT_EVENT evt)
+        internal static void Send(UIButton button, POINTER_INFO.INPUT_EVENT evt)
         {
             POINTER_INFO ptr = new POINTER_INFO { evt = evt, targetObj = button };
             button.OnInput(ref ptr);
+        }
+
+        static void Fire(float seconds)
+        {
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
+            RunSeconds(seconds);
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.RELEASE);
+            RunSeconds(0.2f);
+        }
+
+        static void Aim()
+        {
+            Button("SwitchCoverButton").Press();
+            RunSeconds(1f);
+            Assert.True(World.PlayerController.InFirstPersonView);
+        }
+
+        // An enemy brought in front of the player (rays hit nothing here: the on-screen target lists stay empty).
+        static Unit EnemyAhead(float distance)
+        {
+            Unit unit = World.EnemiesManager.LiveUnits.First(u => !u.IsNeutralized());
+            unit.transform.position = World.PlayerControllerTransform.position + new Vector3(0f, 0f, distance);
+            unit.transform.rotation = Quaternion.identity;
+            return unit;
         }
 
         [Fact]
@@ -125,6 +156,252 @@ namespace ContractKiller.Tests
 
             player.TryToShotPlayer(1000f, Vector3.forward * 10f, true);
             Assert.Equal(0f, Singleton.Player.HP);
+        }
+
+        [Fact]
+        public void CoverRunReachesTheChosenCoverButNotWhileShooting()
+        {
+            Play();
+            PlayerController player = World.PlayerController;
+            PlayerPoint cover = UnityEngine.Object.FindObjectsOfType(typeof(PlayerPoint)).Cast<PlayerPoint>().First(p => p.name == "Cover_1a" && p.transform.parent.parent.name == "Zone01");
+            Assert.Equal(PlayerPoint.EReachableType.Reachable, cover.ReachableType);
+
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
+            RunSeconds(0.5f);
+            player.FindPathAndMoveTo(cover, true);
+            Assert.False(player.IsMoving);
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.RELEASE);
+
+            player.FindPathAndMoveTo(cover, true);
+            RunSeconds(5f);
+            Assert.Same(cover, player.CurrentPlayerPoint);
+            Assert.Equal(cover.transform.position, player.transform.position);
+            Assert.True(player.IsInCover());
+        }
+
+        [Fact]
+        public void FireButtonSpendsTheClipEndsPeaceTimeAndAnEmptyClipReloadsItself()
+        {
+            Play();
+            Weapon weapon = World.PlayerController.ActiveWeapon;
+            Assert.True(World.PeaceTime);
+
+            Fire(1f);
+            Assert.True(World.PlayerController.InFirstPersonView);
+            Assert.InRange(weapon.BulletsRemain, 15, weapon.ClipSize - 5);
+            Assert.Equal(weapon.ClipSize - weapon.BulletsRemain, Singleton.Stats.ShotsCountInMission);
+            Assert.Equal(Singleton.Stats.ShotsCountInMission, Singleton.Stats.MissesCountInMission);
+            Assert.False(World.PeaceTime);
+
+            Fire(3f);
+            Assert.True(weapon.IsReloading);
+            RunSeconds(4f);
+            Assert.Equal(weapon.ClipSize, weapon.BulletsRemain);
+        }
+
+        [Fact]
+        public void AmmoPanelRefusesAFullClipRefillsAnOpenOneAndBlocksTheWeaponSwitch()
+        {
+            Play();
+            Aim();
+            Weapon weapon = World.PlayerController.ActiveWeapon;
+            Button("AmmoPanel").Press();
+            Assert.False(weapon.IsReloading);
+
+            Fire(0.5f);
+            Button("AmmoPanel").Press();
+            Assert.True(World.PlayerController.Reloading);
+            Button("SwitchWeaponButton").Press();
+            RunSeconds(4f);
+            Assert.Same(weapon, World.PlayerController.ActiveWeapon);
+            Assert.Equal(weapon.ClipSize, weapon.BulletsRemain);
+
+            Weapon rifle = Singleton.WeaponManager.GetWeaponById(16);
+            rifle.SetMagazine(5);
+            Assert.Equal(11, rifle.ClipSize);
+            Assert.Equal(11, rifle.BulletsRemain);
+            Assert.Equal(5, StorageHelper.ReadInt("Weapon16.CurrentMagazineId", -1));
+        }
+
+        [Fact]
+        public void ZoomButtonZoomsInAndOutAndNoShotHurtsWhileZooming()
+        {
+            Play();
+            Aim();
+            Weapon weapon = World.PlayerController.ActiveWeapon;
+            Button("ZoomButton").Press();
+            Assert.True(weapon.IsZooming);
+            World.PlayerController.TryToShotPlayer(20f, Vector3.forward * 10f, true);
+            Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
+            RunSeconds(1f);
+            Assert.True(weapon.Zoomed);
+
+            Button("ZoomButton").Press();
+            RunSeconds(1f);
+            Assert.False(weapon.Zoomed);
+        }
+
+        // The config has no gauss gun: the rifle's entry as a CHAIN weapon.
+        [Fact]
+        public void AGaussShotHitsTheEnemyNearTheShotLineOnly()
+        {
+            Weapon gauss = new Weapon();
+            Play("c1_m2", () =>
+            {
+                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectSingleNode("//weapon[@id='0']").Clone();
+                node.Attributes["type"].Value = "CHAIN";
+                node.Attributes["id"].Value = "900";
+                gauss.Init(node);
+                Singleton.Player.PrimaryWeapon = gauss;
+            });
+            Assert.Same(gauss, World.PlayerController.ActiveWeapon);
+            Aim();
+            Transform camera = Camera.main.transform;
+            Unit[] enemies = World.EnemiesManager.LiveUnits.Take(2).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                Vector3 spot = camera.position + camera.forward * 10f + camera.right * (i * 3f);
+                enemies[i].transform.position += spot - enemies[i].GetBody().ChestPosition;
+            }
+
+            Fire(0.1f);
+            Assert.True(enemies[0].GetRole().GetRelativeHP() < 1f);
+            Assert.Equal(1f, enemies[1].GetRole().GetRelativeHP());
+            Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+        }
+
+        [Fact]
+        public void SilencedShotsKeepPeaceTime()
+        {
+            Play();
+            World.PlayerController.ActiveWeapon.SetSilencer(1);
+            Assert.True(World.PlayerController.ActiveWeapon.IsSilencerAttached);
+            Fire(0.5f);
+            Assert.True(Singleton.Stats.ShotsCountInMission > 0);
+            Assert.True(World.PeaceTime);
+        }
+
+        [Fact]
+        public void SwitchWeaponButtonTakesTheSecondaryWeaponAndBack()
+        {
+            Play();
+            Button("SwitchWeaponButton").Press();
+            RunSeconds(1f);
+            Assert.Same(Singleton.Player.SecondaryWeapon, World.PlayerController.ActiveWeapon);
+            Button("SwitchWeaponButton").Press();
+            RunSeconds(1f);
+            Assert.Same(Singleton.Player.PrimaryWeapon, World.PlayerController.ActiveWeapon);
+        }
+
+        [Fact]
+        public void AThrownKnifeKillsTheEnemyAndItsXpLabelFlies()
+        {
+            Play();
+            PlayerController player = World.PlayerController;
+            Singleton.Player.ThrowingKnivesAmount = 2;
+            Button("ThrowingKnivesButton").Press();
+            RunSeconds(0.5f);
+            Assert.False(player.IsInKnifeMode);
+
+            Unit enemy = EnemyAhead(10f);
+            World.SwitchKnifeMode();
+            RunSeconds(1f);
+            Assert.True(player.IsInKnifeMode);
+            player.ThrowKnife(enemy);
+            Assert.Equal(1, Singleton.Player.ThrowingKnivesAmount);
+            RunSeconds(3f);
+            Assert.True(enemy.IsNeutralized());
+            SpriteText label = World.HUD.UnitTags.GetComponentsInChildren<SpriteText>(true).First(t => t.transform.parent.name.StartsWith("XPSymbolTag"));
+            Assert.Equal("+" + enemy.GetProp().XpReward + " XP", label.Text);
+        }
+
+        [Fact]
+        public void AFragIsSpentAndEndsPeaceAndAFlashbangStunsTheEnemies()
+        {
+            Play();
+            PlayerController player = World.PlayerController;
+            Assert.Equal("1", Singleton.Player.CurrentGrenade.ID);
+            Singleton.Player.AddGrenades("1", 2 - Singleton.Player.GetCurrentGrenadesCount());
+            Button("GrenadeButton").Press();
+            RunSeconds(0.5f);
+            Assert.False(player.IsInGrenadeMode);
+
+            World.SwitchGrenadeMode();
+            RunSeconds(1f);
+            Assert.True(player.IsInGrenadeMode);
+            player.ThrowGrenade(EnemyAhead(10f));
+            Assert.Equal(1, Singleton.Player.GetCurrentGrenadesCount());
+            RunSeconds(4f);
+            Assert.False(World.PeaceTime);
+
+            Singleton.Player.AddGrenades("0", 1);
+            Singleton.Player.CurrentGrenade = Singleton.GrenadesManager.GetGrenadeTypeByID("0");
+            Button("GrenadeButton").Press();
+            bool stunned = false;
+            for (int frame = 0; frame < 150 && !stunned; frame++)
+            {
+                EngineLoop.Frame();
+                stunned = World.EnemiesManager.LiveUnits.All(u => u.GetMind().HasExecutorWithName("StunExecutor"));
+            }
+            Assert.True(stunned);
+            Assert.True(World.PlayerController.IsPlayerStunned);
+            Assert.Equal("1", Singleton.Player.CurrentGrenade.ID);
+        }
+
+        [Fact]
+        public void MeleeKillInTheSafeZoneKillsAndRewardsAndAMissHurtsThePlayer()
+        {
+            Play();
+            PlayerController player = World.PlayerController;
+            HUD_MeleeKill ring = World.HUD.GetComponentInChildren<HUD_MeleeKill>();
+            System.Reflection.FieldInfo angle = typeof(HUD_MeleeKill).GetField("_angle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Func<bool> inZone = () => (float)angle.GetValue(ring) >= ring.CurrentModeParams.MinAngle && (float)angle.GetValue(ring) <= ring.CurrentModeParams.MaxAngle;
+
+            Unit enemy = EnemyAhead(1.5f);
+            RunSeconds(0.2f);
+            Assert.True(World.Instance.MeleeKillButtonVisible);
+            for (int frame = 0; frame < 300 && !inZone(); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            int softCurrency = Singleton.Player.SoftCurrency;
+            Button("MeleeKillButton").Press();
+            Assert.True(player.MeleeKillInProgress);
+            Assert.True(World.HUD.isButtonLocked("FireButton"));
+            RunSeconds(4f);
+            Assert.True(enemy.IsNeutralized());
+            Assert.True(Singleton.Player.SoftCurrency > softCurrency);
+            Assert.False(World.HUD.isButtonLocked("FireButton"));
+
+            EnemyAhead(1.5f);
+            RunSeconds(0.2f);
+            for (int frame = 0; frame < 300 && inZone(); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Button("MeleeKillButton").Press();
+            Assert.True(player.MeleeFailInProgress);
+            RunSeconds(5f);
+            Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.MeleeFailPlayerDamage, Singleton.Player.HP, 3);
+        }
+
+        [Fact]
+        public void TheBulletCameraSlowsTimeShieldsThePlayerAndFinishesTheTarget()
+        {
+            Play();
+            Unit enemy = EnemyAhead(12f);
+            World.StartBulletCamera(enemy, new HitParams { HitType = HitParams.Type.Default });
+            Assert.True(World.IsBulletCameraActive());
+            Assert.True(World.PlayerInputLocked);
+            Assert.Equal(0.01f, Time.timeScale, 3);
+            World.PlayerController.TryToShotPlayer(20f, Vector3.forward * 10f, true);
+            Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
+
+            for (int frame = 0; frame < 3000 && !enemy.IsNeutralized(); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.True(enemy.IsNeutralized());
         }
     }
 }

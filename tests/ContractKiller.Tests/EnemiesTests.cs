@@ -20,25 +20,26 @@ namespace ContractKiller.Tests
             Assert.Equal("GUI", Application.loadedLevelName);
         }
 
-        // Boots and loads the mission's level as level.md says. Fire nodes at x > 0 lose their cover so that grunts may use them; the XP tag
-        // prefab gets the real one's shape (AutoTag + "Text", no UnitName/HealthBar, which a blank placeholder would grow).
+        // Boots and loads the mission as level.md says (a "ks_" id: the Killing Spree stage of that PlayHaven name). The XP tag prefab gets
+        // the real one's shape (AutoTag + "Text", no UnitName/HealthBar, which a blank placeholder would grow).
         static void LoadMission(string id, int tutorialPart = 0, System.Action beforeWorld = null)
         {
             BootToMenu();
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
             Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
+            if (id.StartsWith("ks_"))
+            {
+                mission.InitByEndLessTemplate(new EndLessMissionTemplate(Utils.LoadXMLConfigFromAssetBundleAsXML("endLessMissionTemplates")
+                    .SelectSingleNode("endlessMissionTemplates/endlessMissionTemplate[@PlayHavenName='" + id + "']")));
+            }
+            else
+            {
+                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
+                mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
+            }
             Singleton.MissionManager.ActiveMission = mission;
             Singleton.Tutorial.PartToPlay = tutorialPart;
             Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
             Singleton.MissionManager.LoadActiveMission();
-            foreach (NavigationNode fire in Object.FindObjectsOfType(typeof(NavigationNode)))
-            {
-                if (fire.Type == NavigationNode.NodeType.Fire && fire.transform.position.x > 0)
-                {
-                    fire.m_nodeCoverType = NavigationNode.NodeCoverType.None;
-                }
-            }
             if (beforeWorld != null)
             {
                 beforeWorld();
@@ -53,6 +54,17 @@ namespace ContractKiller.Tests
             new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
             xpTag.SetActive(false);
             World.HUD.UnitTags.XPSymbolPrefab = xpTag;
+        }
+
+        // A scripted unit of `type` on `node`; one live enemy is killed first to make room in the wave.
+        static Unit Spawn(string type, string node)
+        {
+            Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<sequence><unit type=\"" + type + "\"/><spawn node=\"" + node + "\"/></sequence>");
+            World.EnemiesManager.SpawnScriptableEnemy(ScriptSequence.FromXmlNode(doc.DocumentElement));
+            RunSeconds(0.5f);
+            return Live().Find(u => u.GetProp().Name == type);
         }
 
         static HitParams Hit(Unit unit, HitTargetHuman.HitZone zone, float damage, bool crit = false)
@@ -94,17 +106,12 @@ namespace ContractKiller.Tests
             }
         }
 
-        static string SpawnName(Unit unit)
-        {
-            return unit.GetNavi().MovingPath != null ? unit.GetNavi().MovingPath[0].name : unit.GetNavi().CurrentNode.name;
-        }
-
         [Fact]
         public void KillAllSpawnsItsWavesOnTheirNodesUntilEveryoneIsDeadAndWins()
         {
             LoadMission("c1_m2");
             List<Unit> stealth = Live();
-            Assert.Equal(new[] { "Stealth_2", "Stealth_3" }, stealth.ConvertAll(u => u.GetNavi().CurrentNode.name).ToArray());
+            Assert.Equal(new[] { "Stealth_2", "Stealth_3", "Stealth_4" }, stealth.ConvertAll(u => u.GetNavi().CurrentNode.name).ToArray());
             Assert.True(stealth.TrueForAll(u => u.WasBornInStealthWave && u.GetMind().HasExecutorOfType<NAI.GuardExecutor>()));
 
             World.Instance.AlertAllEnemies();
@@ -112,8 +119,8 @@ namespace ContractKiller.Tests
             KillAll(90, seen);
 
             Assert.Equal(3, World.EnemiesManager.WavesSpawned);
-            Assert.Equal(10, seen.Count);
-            Assert.True(seen.GetRange(2, 8).TrueForAll(u => !u.WasBornInStealthWave));
+            Assert.Equal(11, seen.Count);
+            Assert.True(seen.GetRange(3, 8).TrueForAll(u => !u.WasBornInStealthWave));
             Assert.True(World.EnemiesManager.AreAllUnitsDead());
             Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
         }
@@ -125,7 +132,7 @@ namespace ContractKiller.Tests
             {
                 foreach (NavigationNode node in Object.FindObjectsOfType(typeof(NavigationNode)))
                 {
-                    if (node.name == "Stealth_3")
+                    if (node.Stealth && node.name != "Stealth_2")
                     {
                         node.StealthSpawnDiffType = Difficulty.Type.Veteran;
                     }
@@ -140,6 +147,36 @@ namespace ContractKiller.Tests
             Assert.Single(World.EnemiesManager.Units);
             Assert.True(World.PeaceTime);
             Assert.Equal(1, World.EnemiesManager.WavesSpawned);
+            Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AssassinateBringsTheBossInItsLastWaveOrSilentlyOnTheAssassinationNodesAndHisDeathWins(bool alerted)
+        {
+            LoadMission("1");
+            if (alerted)
+            {
+                World.Instance.AlertAllEnemies();
+            }
+            for (int i = 0; i < 180 && Singleton.Objective.GetTargetUnit() == null; i++)
+            {
+                RunSeconds(0.5f);
+                if (i % 4 == 3 || !alerted)
+                {
+                    Live().ForEach(u => Hit(u, HitTargetHuman.HitZone.Killed, 1000));
+                }
+            }
+            Unit boss = Singleton.Objective.GetTargetUnit();
+            Assert.Equal(UnitMindType.Boss, boss.GetProp().MindType);
+            Assert.Equal(Singleton.MissionManager.ActiveMission.TargetName, boss.GetRole().ScreenName);
+            Assert.Equal(alerted ? 3 : 2, World.EnemiesManager.WavesSpawned);
+            Assert.Equal(alerted, World.EnemiesManager.IsLastWave());
+            Assert.Equal(!alerted, boss.GetNavi().CurrentNode.AssasinateSpawn && World.PeaceTime);
+            Assert.True(Live().Count > 1);
+            Hit(boss, HitTargetHuman.HitZone.Killed, 1000);
+            RunSeconds(8);
             Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
         }
 
@@ -220,23 +257,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ScriptedUnitsFollowTheirSequenceAndTheMeleeTargetIsInvulnerable()
         {
-            LoadMission("tutorial_2", 2, () =>
-            {
-                foreach (string set in new[] { "Set01", "Set02" })
-                {
-                    Transform parent = GameObject.Find("Zone01").transform.Find("Sets/" + set);
-                    NavigationNode fire = GameObject.Find("Zone01").transform.Find("FirePoints/Fire_3a").GetComponent<NavigationNode>();
-                    GameObject extra = new GameObject("Stealth_3c");
-                    extra.SetActive(false);
-                    extra.transform.parent = parent;
-                    extra.transform.position = new Vector3(0, 0, 30);
-                    NavigationNode node = extra.AddComponent<NavigationNode>();
-                    node.Front = 3;
-                    node.Stealth = true;
-                    node.m_linkedNodes.Add(fire);
-                    extra.SetActive(true);
-                }
-            });
+            LoadMission("tutorial_2", 2);
             List<Unit> guards = Live();
             Assert.Equal(3, guards.Count);
             Assert.True(guards.TrueForAll(u => u.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>()));
@@ -270,11 +291,7 @@ namespace ContractKiller.Tests
                     point.AddComponent<NavigationNode>().m_nodeType = i == 0 ? NavigationNode.NodeType.Spawn : NavigationNode.NodeType.Walk;
                 }
             });
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<sequence><unit type=\"Heli\"/><spawn node=\"\"/></sequence>");
-            World.EnemiesManager.SpawnScriptableEnemy(ScriptSequence.FromXmlNode(doc.DocumentElement));
-            RunSeconds(0.5f);
-            Unit heli = Live().Find(u => u.GetProp().MindType == UnitMindType.Heli);
+            Unit heli = Spawn("Heli", "");
             Assert.True(heli.GetMind().HasExecutorOfType<NAI.HeliExecutor>());
             Assert.Equal(15, heli.transform.position.y);
             Assert.True(heli.transform.position.x > -10);
@@ -292,6 +309,198 @@ namespace ContractKiller.Tests
             RunSeconds(0.1f);
             Assert.DoesNotContain(heli, World.EnemiesManager.Units);
             Assert.True(heli == null);
+        }
+
+        [Fact]
+        public void TheRocketeerFiresARocketThatFliesToThePlayerAndExplodes()
+        {
+            LoadMission("c1_m2");
+            Unit rocketeer = Spawn("Rocketeer", "Attack_4a");
+            int explosions = 0;
+            World.Instance.ExplosionEvent += () => explosions++;
+            World.Instance.AlertAllEnemies();
+            GameObject rocket = null;
+            for (int i = 0; i < 300 && rocket == null; i++)
+            {
+                EngineLoop.Frame();
+                rocket = GameObject.Find("Rocket");
+            }
+            Assert.True(rocketeer.GetMind().GetExecutorWithType<NAI.AttackSpecialExecutor>().IsShooting());
+            float hp = Singleton.Player.HP;
+            Vector3 target = World.PlayerController.GetHeadTransform().position, start = rocket.transform.position;
+            RunSeconds(0.2f);
+            Assert.True(Vector3.Distance(rocket.transform.position, target) < Vector3.Distance(start, target));
+            RunSeconds(5);
+            Assert.True(rocket == null);
+            Assert.Equal(1, explosions);
+            Assert.Contains(Object.FindObjectsOfType(typeof(GameObject)), o => o.name == "Explosion_big(Clone)");
+            Assert.True(World.PlayerController.IsInCover());
+            Assert.Equal(hp, Singleton.Player.HP);
+        }
+
+        [Fact]
+        public void TheSniperAimsAWobblingLaserForTwoSecondsShootsAndRepeats()
+        {
+            LoadMission("c1_m2");
+            Unit sniper = Spawn("Commando", "Attack_4a");
+            World.Instance.AlertAllEnemies();
+            NAI.AttackSniperExecutor attack = null;
+            for (int i = 0; i < 600 && !(attack != null && attack.GetName().EndsWith("SniperWaiting")); i++)
+            {
+                EngineLoop.Frame();
+                attack = sniper.GetMind().GetExecutorWithType<NAI.AttackSniperExecutor>();
+            }
+            BulletTrail laser = System.Array.Find((BulletTrail[])Object.FindObjectsOfType(typeof(BulletTrail)), t => t.gameObject.active && t.name.StartsWith("BulletTrailLaser"));
+            LineRenderer line = laser.GetComponent<LineRenderer>();
+            List<float> ends = new List<float>();
+            for (int i = 0; i < 4; i++)
+            {
+                RunSeconds(0.3f);
+                ends.Add(line.GetPosition(1).x);
+            }
+            Assert.True(ends.Exists(x => System.Math.Abs(x - ends[0]) > 0.05f));
+            Assert.False(sniper.DidShot);
+            RunSeconds(1);
+            Assert.True(sniper.DidShot);
+            Assert.False(laser.gameObject.active);
+            RunSeconds(15);
+            Assert.Same(attack, sniper.GetMind().GetExecutorWithType<NAI.AttackSniperExecutor>());
+        }
+
+        [Fact]
+        public void KillingSpreeKeepsAtMostFiveCorpsesAndRemovesTheOldestFirst()
+        {
+            LoadMission("ks_ground_1");
+            StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
+            for (int i = 0; i < 900 && Live().Count < 4; i++)
+            {
+                EngineLoop.Frame();
+            }
+            List<Unit> dead = new List<Unit>();
+            for (int i = 0; i < 150 && dead.Count < 6; i++)
+            {
+                Assert.True(World.EnemiesManager.Units.FindAll(u => u != null && u.IsNeutralized()).Count <= 5);
+                foreach (Unit unit in Live())
+                {
+                    Hit(unit, HitTargetHuman.HitZone.Killed, 1000);
+                    dead.Add(unit);
+                }
+                EngineLoop.Frame();
+            }
+            Assert.Equal(6, dead.Count);
+            Assert.Single(dead.FindAll(u => u == null));
+            Assert.True(dead.GetRange(0, 4).Exists(u => u == null));
+        }
+
+        static string ClosePopup()
+        {
+            PopupWindow popup = (PopupWindow)Object.FindObjectOfType(typeof(PopupWindow));
+            string title = popup.transform.Find("Title/TitleText").GetComponent<SpriteText>().Text;
+            Utils.FindComponent<UIButton>(popup.gameObject, "OKButton").Press();
+            RunSeconds(1);
+            return title;
+        }
+
+        [Fact]
+        public void KillingSpreeMarksABonusTargetThatHidesInCoverAndPausesForItsFirstPopup()
+        {
+            LoadMission("ks_ground_1");
+            Unit bonus = null;
+            int before = 0;
+            for (int i = 0; i < 240 && bonus == null; i++)
+            {
+                RunSeconds(0.5f);
+                bonus = Live().Find(u => u.GetProp().MindType == UnitMindType.BonusTarget);
+                before = World.EnemiesManager.EnemiesSpawned - (bonus != null ? 1 : 0);
+                Live().FindAll(u => u != bonus).ForEach(u => Hit(u, HitTargetHuman.HitZone.Killed, 1000));
+            }
+            Assert.InRange(before, Singleton.CommonConfig.BonusTargetIndexMin, Singleton.CommonConfig.BonusTargetIndexMax);
+            Assert.True(World.IsPaused);
+            Assert.Equal(Zenmetor.Localization.Strings.GetString("Bonus Targets"), ClosePopup());
+            Assert.False(World.IsPaused);
+            RunSeconds(10);
+            Assert.NotEqual(NavigationNode.NodeCoverType.None, bonus.GetNavi().TargetNode.CoverType);
+            Hit(bonus, HitTargetHuman.HitZone.Killed, 1000);
+            Assert.False(StorageHelper.ReadBool("Endless.FirstOrbitalStrike", true));
+        }
+
+        [Fact]
+        public void InKillingSpreeEnemiesThrowFragsAtAPlayerLongInCoverAndTheFirstOneShowsItsPopup()
+        {
+            LoadMission("ks_ground_1");
+            StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
+            World.Instance.AlertAllEnemies();
+            for (int i = 0; i < 1800 && !World.IsPaused; i++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.True(World.PlayerController.GetInCoverTimeSec() >= Singleton.CommonConfig.InCoverTimerGrenadeSec);
+            Unit thrower = Live().Find(u => !u.GetBodyHuman().CanPlayThrowGrenadeAnimation());
+            Assert.Contains(thrower.GetProp().MindType, new[] { UnitMindType.Grunt, UnitMindType.Sergeant });
+            Assert.False(Live().Exists(u => u.CanUseGrenade()));
+            Assert.Equal(Zenmetor.Localization.Strings.GetString("Enemy Frag Grenades"), ClosePopup());
+            Assert.False(World.IsPaused);
+            bool exploded = false;
+            for (int i = 0; i < 150 && !exploded; i++)
+            {
+                EngineLoop.Frame();
+                foreach (Transform effect in World.Explosions.transform)
+                {
+                    exploded |= effect.gameObject.active;
+                }
+            }
+            Assert.True(exploded);
+            for (int i = 0; i < 1800 && Live().TrueForAll(u => u.GetBodyHuman().CanPlayThrowGrenadeAnimation()); i++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.False(World.IsPaused);
+        }
+
+        // A scene car: "Glass" and a "Body" hit target under a Car; its shatter sound prefab carries a clip.
+        static Car Car()
+        {
+            ((GameObject)Resources.Load("Car/GlassShatterSound")).GetComponent<AudioSource>().clip = (AudioClip)Resources.Load("Car/glass_shatter", typeof(AudioClip));
+            GameObject car = new GameObject("Car");
+            car.SetActive(false);
+            new GameObject("Glass").transform.parent = car.transform;
+            new GameObject("Body").AddComponent<HitTarget>().transform.parent = car.transform;
+            Car component = car.AddComponent<Car>();
+            car.SetActive(true);
+            return component;
+        }
+
+        [Theory]
+        [InlineData("ADULT", true, "hit_effect_critical_blood(Clone)")]
+        [InlineData("TEEN", true, "hit_effect_critical_blood_green(Clone)")]
+        [InlineData("NONE", true, null)]
+        [InlineData("ADULT", false, null)]
+        public void BloodFollowsTheViolenceOptionEffectsNeedQualityAndCarGlassBreaksOnTheThirdHit(string violence, bool high, string blood)
+        {
+            AndroidQualitySettings.OverrideQualitySetting(high ? AndroidQuality.DROID_N1 : AndroidQuality.FASTEST);
+            LoadMission("c1_m2", 0, () =>
+            {
+                XmlDocument config = Utils.LoadDynamicContentXmlDocument(DynamicConfig.LOCAL_FILENAME);
+                config.SelectSingleNode("dynamicConfig/vars/violence/@value").Value = violence;
+                config.Save(Utils.GetConfigsCachePath(DynamicConfig.LOCAL_FILENAME));
+                DynamicConfig.Load();
+            });
+            Unit unit = Live()[0];
+            World.Instance.PlayerWasHitSomethingWithKnife(unit, new HitParams { Damage = 1 });
+            System.Predicate<Object> isBlood = o => o.name.Contains("blood");
+            Assert.Equal(blood, System.Array.Find(Object.FindObjectsOfType(typeof(GameObject)), isBlood)?.name);
+            RunSeconds(1.1f);
+            Assert.False(System.Array.Exists(Object.FindObjectsOfType(typeof(GameObject)), isBlood));
+
+            Car car = Car();
+            Transform glass = car.transform.Find("Glass");
+            for (int hit = 1; hit <= 4; hit++)
+            {
+                EngineLoop.Frame();
+                Assert.Equal(high && hit <= 3, glass != null);
+                car.GetComponentInChildren<HitTarget>().OnHit(new HitParams());
+                Assert.Equal(high && hit == 3, System.Array.Exists(car.GetComponentsInChildren<AudioSource>(), a => a.isPlaying));
+            }
         }
 
         [Fact]

@@ -14,6 +14,8 @@ namespace ContractKiller.Tests
             StorageManagerCached.Reload();
             StorageManagerCached.WriteCached("Player.Level", level);
             StorageManagerCached.WriteCached("Player.HardCurrency", hardCurrency);
+            StorageManagerCached.WriteCached("World.FirstUnitGrenadeThrowing", false);
+            StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
             if (endless != null)
             {
                 StorageManagerCached.WriteCached("EndLess", endless);
@@ -35,6 +37,11 @@ namespace ContractKiller.Tests
             badge.BadgeRedSprite = Sprite("Red");
             badge.BadgeVioletSprite = Sprite("Violet");
             badge.BadgeNewSprite = Sprite("New");
+            // The weapon models' idle clip (the revive's first-person switch plays it; the blank art has none).
+            foreach (System.Xml.XmlNode weapon in Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectNodes("//weapon[@model]"))
+            {
+                ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(weapon.Attributes["model"].Value)).GetComponent<Animation>().AddClip(new AnimationClip { name = "idle" }, "idle");
+            }
         }
 
         static EndlessScreen OpenEndlessScreen()
@@ -83,18 +90,6 @@ namespace ContractKiller.Tests
             unit.GetComponentsInChildren<HitTargetHuman>().First(t => t.Zone == zone).OnHit(new HitParams { Damage = 1000 });
         }
 
-        // The results prefab as the art holds it: the popup and its animator with their inspector links.
-        static void ShapeResults()
-        {
-            GameObject prefab = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Endless/EndlessResults.prefab");
-            prefab.GetComponent<EndlessResultsPopup>().WindowTitle = prefab.transform.Find("WindowTitle").GetComponent<SpriteText>();
-            EndlessResultsPopupAnimator animator = prefab.GetComponent<EndlessResultsPopupAnimator>();
-            animator.animatedGroup1 = prefab.transform.Find("Group1");
-            animator.animatedGroup2 = prefab.transform.Find("Group2");
-            animator.animatedGroup3 = prefab.transform.Find("Group3");
-            animator.animatedGroup4 = prefab.transform.Find("Group4");
-        }
-
         // Skips the intro, starts the war and kills one live unit every two seconds (the given zone) until the stage has a result.
         static int KillEveryone(HitTargetHuman.HitZone zone, float seconds = 120)
         {
@@ -105,7 +100,6 @@ namespace ContractKiller.Tests
             for (int i = 0; i < seconds / 2 && !Singleton.Objective.WasMissionResultSetted; i++)
             {
                 RunSeconds(2);
-                Console.WriteLine("DBG waves=" + World.EnemiesManager.WavesSpawned + " live=" + World.EnemiesManager.LiveUnits.Count + " units=" + World.EnemiesManager.Units.Count + " time=" + Singleton.Objective.MissionTime + " score=" + World.UnitScore.GetTotalScore());
                 Unit unit = World.EnemiesManager.LiveUnits.FirstOrDefault();
                 if (unit != null && !World.IsBulletCameraActive())
                 {
@@ -184,7 +178,7 @@ namespace ContractKiller.Tests
             OpenEndlessScreen();
             Tap("PlayCombinedButton");
             EndlessPopup popup = Last<EndlessPopup>();
-            Assert.Equal("COMBINED MODE", popup.transform.Find("TitleText").GetComponent<SpriteText>().Text);
+            Assert.Contains(popup.GetComponentsInChildren<SpriteText>(true), t => t.name == "TitleText" && t.Text == "COMBINED MODE");
             Assert.Equal(2, popup.transform.Find("List").GetComponent<UIScrollList>().Count);
 
             Tap("StartButton");
@@ -205,18 +199,20 @@ namespace ContractKiller.Tests
         public void AStageIsWonByKillingEveryWaveAndContinueAddsItsScoreAndLoadsTheNextStage()
         {
             Boot();
-            ShapeResults();
             StartStage("Assault");
             Assert.Equal("Docks", Application.loadedLevelName);
             int kills = KillEveryone(HitTargetHuman.HitZone.Vital);
             int score = World.UnitScore.GetTotalScore();
-            Console.WriteLine("KILLS " + kills + " score " + score);
+            Assert.True(kills >= 9 && score > 0);
             RunSeconds(3);
             Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.Equal(1, Singleton.MissionManager.EndLessManager.GetProgress(EndLessMissionType.Ground));
             EndlessResultsPopup results = Last<EndlessResultsPopup>();
             Assert.Equal("ASSAULT MODE STAGE 1 COMPLETED", results.WindowTitle.Text);
             Assert.Equal(score, Singleton.Player.GetScore(EndLessMissionType.Ground));
+            Assert.True(int.Parse(results.transform.Find("Reward1Number").GetComponent<SpriteText>().Text) >= 40);
+            Assert.Equal(1, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COMPLETE_X_STAGES_IN_A_ROW));
+            Assert.Equal(1, StorageHelper.ReadInt("Social.CONTRACTKILLER2_ACHIEVE_ASSAULT_VETERAN", 0));
 
             Tap("ContinueButton");
             for (int frame = 0; frame < 200 && Application.loadedLevelName != "Chinatown"; frame++)
@@ -224,6 +220,164 @@ namespace ContractKiller.Tests
                 EngineLoop.Frame();
             }
             Assert.Equal("Chinatown", Application.loadedLevelName);
+        }
+            static HUD_Revive DieAndWaitForRevive()
+        {
+            World.PlayerController.ReceiveDamage(1000);
+            for (int frame = 0; frame < 300 && !World.HUD.Revive.IsActive; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.True(World.HUD.Revive.IsActive && World.IsPaused);
+            return World.HUD.Revive;
+        }
+
+        static UIButton ReviveButton(string name)
+        {
+            return World.HUD.transform.Find("ReviveGroup/Regular").GetComponentsInChildren<UIButton>(true).First(b => b.name == name);
+        }
+
+        [Fact]
+        public void ReviveChargesTheRisingPriceRestoresThePlayerAndAddsTimeAndDecliningEndsTheStageAsALoss()
+        {
+            Boot(hardCurrency: 3);
+            StartStage("Assault");
+            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+            RunSeconds(5);
+
+            DieAndWaitForRevive();
+            Assert.Equal("2", World.HUD.transform.Find("ReviveGroup/Regular").GetComponentsInChildren<SpriteText>(true).First(t => t.name == "Price").Text);
+            ReviveButton("ReviveButton").Press();
+            for (int frame = 0; frame < 300 && Singleton.Player.HP <= 0; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal(150f, Singleton.Objective.MissionTime, 0);
+            Assert.Equal(1, Singleton.Player.HardCurrency);
+            Assert.Equal(1, StorageHelper.ReadInt("Player.ReviveCount", 0));
+            RunSeconds(3);
+            Assert.True(StorageHelper.ReadBool("Social.CONTRACTKILLER2_ACHIEVE_RESURRECTION", false));
+
+            HUD_Revive revive = DieAndWaitForRevive();
+            ReviveButton("ReviveButton").Press();
+            EngineLoop.Frame();
+            Assert.False(revive.IsActive);
+            InsufficientFunds funds = Last<InsufficientFunds>();
+            Assert.NotNull(funds);
+            funds.transform.parent.Find("CloseButton").GetComponent<UIButton>().Press();
+            RunSeconds(1);
+            Assert.True(revive.IsActive);
+            Assert.Equal(1, Singleton.Player.HardCurrency);
+
+            ReviveButton("DieButton").Press();
+            RunSeconds(6);
+            Assert.Equal(ObjectiveResult.PLAYER_KILLED, Singleton.MissionManager.LastMissionObjectiveResult);
+            Assert.Equal(0, Singleton.Player.GetScore(EndLessMissionType.Ground));
+            Tap("OkButton");
+            for (int frame = 0; frame < 200 && !(ScreensManager.Instance != null && ScreensManager.Instance.CurrentScreen is StoreScreen); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal("GUI", Application.loadedLevelName);
+            Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
+        }
+            [Fact]
+        public void ABonusMultipliesTheScoreForItsTimeWhichStopsWhilePausedAndPeaceTimeRerollsTheOrbitalStrike()
+        {
+            Boot();
+            StartStage("Assault");
+            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+            RunSeconds(3);
+            KillingSpreeBonusesManager bonuses = World.KillingSpreeManager;
+            Assert.True(World.PeaceTime);
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.NotEqual(KillingSpreeBonusesManager.Type.ORBITAL_STRIKE, bonuses.ApplyRandomBonus(null));
+            }
+
+            bonuses.ApplyBonus(KillingSpreeBonusesManager.Type.SCORE_x3, null);
+            Assert.Equal(3, bonuses.GetScoreMultiplier());
+            World.IsPaused = true;
+            RunSeconds(15);
+            Assert.Equal(3, bonuses.GetScoreMultiplier());
+            World.IsPaused = false;
+            RunSeconds(13);
+            Assert.Equal(1, bonuses.GetScoreMultiplier());
+            Assert.Equal(KillingSpreeBonusesManager.Type.NONE, bonuses.CurrentBonus);
+        }
+
+        [Fact]
+        public void TopListsDropNamelessScoresAndThePopupAddsThePlayerAmongTheFakeScores()
+        {
+            Boot();
+            StorageManagerCached.WriteCached("Player.BestScore.Ground", 700000);
+            Singleton.as_leaderboards = new System.Collections.Generic.List<Zenmetor.Plugins.ASocial.PlayGameServices.RetrievedTopLeaderboard>
+            {
+                new Zenmetor.Plugins.ASocial.PlayGameServices.RetrievedTopLeaderboard { PlayerName = "Ann", PlayerID = "a", Rank = "1.", Score = "12,000" },
+                new Zenmetor.Plugins.ASocial.PlayGameServices.RetrievedTopLeaderboard { PlayerName = "", PlayerID = "x", Rank = "2.", Score = "900" },
+            };
+            System.Collections.Generic.List<SocialHelper_KillingSpree.ScoreInfo> top = null;
+            SocialHelper_KillingSpree.GetTopEndless(EndLessMissionType.Ground, scores => top = scores);
+            Assert.Equal("Ann", Assert.Single(top).UserName);
+            Assert.Equal(12000, top[0].Score);
+            Singleton.as_leaderboards = null;
+
+            OpenEndlessScreen();
+            Tap("PlayAssaultButton");
+            Transform scores = Last<EndlessPopup>().transform.Find("Scores");
+            Assert.Equal("You", scores.Find("Player2Score/Player/Name").GetComponent<SpriteText>().Text);
+            Assert.Equal("700,000", scores.Find("Player2Score/Player/Score").GetComponent<SpriteText>().Text);
+            Assert.Equal("SecondAgent", scores.Find("Player3Score/Regular/Name").GetComponent<SpriteText>().Text);
+        }
+
+        static EndlessSpecial.SpecialEvent SpecialEvent(int unlockLevel, DateTime start, DateTime end, int itemsLeft)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<endlessSpecial><rewards><reward id='7' itemId='medkits_3' discount='1' score='10'/></rewards><countTable7><value Date='2000-01-01 00:00:00' Count='" + itemsLeft + "'/></countTable7>"
+                + "<events><event nameId='E' sceneID='compound' zoneID='1' waveSet='ws_ks_special' missionDuration='60' unlockLevel='" + unlockLevel + "' start='" + start.ToString("yyyy-MM-dd HH:mm:ss") + "' end='" + end.ToString("yyyy-MM-dd HH:mm:ss") + "' stepsRewards='7'/></events></endlessSpecial>");
+            EndlessSpecial.Rewards = new Utils.StoredList<EndlessSpecial.Reward>();
+            EndlessSpecial.Rewards.Add(new EndlessSpecial.Reward(doc.SelectSingleNode("//reward")));
+            return new EndlessSpecial.SpecialEvent(doc.SelectSingleNode("//event"));
+        }
+
+        [Fact]
+        public void TheSpecialEventOpensFromItsUnlockLevelInsideItsWindowWhilePrizesLastAndStartsItsOwnStage()
+        {
+            Boot(level: 3, hardCurrency: 10);
+            DateTime now = DateTime.UtcNow;
+            Assert.True(SpecialEvent(3, now.AddDays(-1), now.AddDays(1), 5).CanShow());
+            Assert.False(SpecialEvent(4, now.AddDays(-1), now.AddDays(1), 5).CanShow());
+            Assert.False(SpecialEvent(3, now.AddDays(-3), now.AddDays(-1), 5).CanShow());
+            Assert.False(SpecialEvent(3, now.AddDays(-1), now.AddDays(1), 0).CanShow());
+            EndlessSpecial.Load();
+
+            Assert.NotNull(Singleton.MissionManager.EndLessManager.SpecialEvent);
+            OpenEndlessScreen();
+            EndlessSpecialPopup popup = Last<EndlessSpecialPopup>();
+            Assert.NotNull(popup);
+            Assert.Equal("Mercenary Hunt", popup.transform.Find("Title/TitleText").GetComponent<SpriteText>().Text);
+            popup.transform.Find("OKButton").GetComponent<UIButton>().Press();
+            for (int frame = 0; frame < 120 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal("Compound", Application.loadedLevelName);
+            Assert.True(Singleton.MissionManager.ActiveMission.IsEndlessSpecial);
+            Assert.Equal(3, World.Revive.GetRevivePrice());
+            Assert.Equal(0, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COMPLETE_X_STAGES_IN_A_ROW));
+        }
+
+        [Fact]
+        public void KillingSpreeChallengesCountStagesBestScoresAndActionsSinceTheyBegan()
+        {
+            Boot(endless: new EndLessMissionTemplateManager.SaveableData { sniperProgress = 1 });
+            StorageManagerCached.WriteCached("Player.BestScore.Combined", 21000);
+            Assert.Equal(2, Singleton.Challenges.GetChallengeById("ks_reach_stage").GetProgress());
+            Assert.Equal(21000, Singleton.Challenges.GetChallengeById("ks_score").GetProgress());
+            Challenge bonusTargets = Singleton.Challenges.GetChallengeById("ks_bonus_target");
+            int before = bonusTargets.GetProgress();
+            Singleton.Stats.RegisterCollectExclusiveWeapon();
+            Assert.Equal(before, bonusTargets.GetProgress());
         }
     }
 }

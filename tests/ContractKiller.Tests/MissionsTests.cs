@@ -96,7 +96,7 @@ namespace ContractKiller.Tests
             Assert.NotEqual("1", missions.ActiveMission.ID);
         }
 
-        // The missions screen with its contract list, the calendar already seen today and the sale badge's inspector links, as the art holds them.
+        // The missions screen, opened with the daily-bonus calendar already seen today.
         static MissionsScreen OpenMissionsScreen(Action seed = null)
         {
             BootToMenu();
@@ -105,10 +105,6 @@ namespace ContractKiller.Tests
                 seed();
             }
             StorageManagerCached.WriteCached("DailyBonusDayForInformationScreen", DateTime.UtcNow.Year * 1000 + DateTime.UtcNow.DayOfYear);
-            ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Screens/MissionsScreen.prefab")).transform.Find("MissionContainer").GetComponent<MissionContainer>();
-            SaleBadgeHandler badge = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Store/ItemPlates/Parts/SaleBadge.prefab")).GetComponent<SaleBadgeHandler>();
-            badge.BadgeSpritesParent = badge.transform.Find("Sprites").gameObject;
-            badge.BadgeNewSprite = badge.BadgeRedSprite = badge.BadgeBlueSprite = badge.BadgeCyanSprite = badge.BadgeGreenSprite = badge.BadgeOrangeSprite = badge.BadgeVioletSprite = badge.transform.Find("Sprites/Badge").GetComponent<PackedSprite>();
             ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
             RunSeconds(1);
             return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
@@ -276,11 +272,6 @@ namespace ContractKiller.Tests
         public void NeutralizingTheMarkedTargetsWinsAssassinateAndTerrorize(string id)
         {
             LoadMission(id);
-            GameObject xpTag = new GameObject("XPSymbolTag");
-            xpTag.AddComponent<AutoTag>();
-            new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
-            xpTag.SetActive(false);
-            World.HUD.UnitTags.XPSymbolPrefab = xpTag;
             SkipIntro();
             int targets = 0;
             for (int s = 0; s < 300 && !Singleton.Objective.WasMissionResultSetted; s++)

@@ -28,27 +28,10 @@ namespace ContractKiller.Tests
             Assert.Equal("GUI", Application.loadedLevelName);
         }
 
-        // The art's prefab as this test shapes it: the named children (grown as blank placeholders) that the code takes by index or by a global name.
-        internal static GameObject Prefab(string path, params string[] children)
-        {
-            GameObject prefab = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load(path);
-            foreach (string child in children)
-            {
-                prefab.transform.Find(child);
-            }
-            return prefab;
-        }
-
-        // The toast prefab wired as the art holds it; the achievements table is dropped so that the run reloads it with the settings the fixture put back.
-        internal static void WireAchievementToast()
+        // The achievements table is dropped so that the run reloads it with the show speeds that the fixture put back.
+        internal static void ForgetAchievementsTable()
         {
             typeof(AchievementsPopup).GetField("_allAchieves", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-            GameObject prefab = Prefab("Assets/GUI/Prefabs/Common/Achievements.prefab");
-            AchievementsPopup toast = prefab.GetComponent<AchievementsPopup>();
-            toast.RankIcon = prefab.transform.Find("RankIcon").GetComponent<SimpleSprite>();
-            toast.AchievementNameSprite = prefab.transform.Find("Name").GetComponent<SpriteText>();
-            toast.AchievementDescriptionSprite = prefab.transform.Find("Description").GetComponent<SpriteText>();
-            toast._backgroundFrame = prefab.transform.Find("Frame").GetComponent<CompositeFrame>();
         }
 
         static Challenge Active(string id)
@@ -148,15 +131,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void ChallengesScreenListsTheSlotsAndATapShowsThatChallengesProgressAndItsBeatButton()
         {
-            GameObject prefab = Prefab("Assets/GUI/Prefabs/Screens/ChallengesScreen.prefab",
-                "ChallengeDifficultyEasy", "ChallengeDifficultyVeteran", "ChallengeDifficultyElite");
-            Transform list = prefab.transform.Find("Challenges");
-            list.GetComponent<ChallengeContainer>();
-            prefab.transform.Find("InfoPanel").GetComponent<ChallengeInfoPanel>();
-            for (int i = 0; i < 5; i++)
-            {
-                list.Find("Tile" + i).GetComponent<ChallengeItem>();
-            }
             BootToMenu(() => StorageManagerCached.WriteCached("DailyBonusDayForInformationScreen", DateTime.UtcNow.Year * 1000 + DateTime.UtcNow.DayOfYear));
 
             ScreensManager.Instance.SwitchScreen<ChallengesScreen>(null);
@@ -181,32 +155,9 @@ namespace ContractKiller.Tests
             return (int)(DateTime.UtcNow.Date - DateTime.MinValue.Date).TotalDays;
         }
 
-        // The calendar and the reward prefabs with their inspector fields set, as the art holds them.
-        internal static void WireDailyBonusPrefabs()
-        {
-            GameObject calendar = Prefab("Assets/GUI/Prefabs/DailyBonus/DailyBonusPopUp.prefab");
-            Transform c = calendar.transform;
-            DailyBonusPopup popup = calendar.GetComponent<DailyBonusPopup>();
-            popup.List = c.Find("List").GetComponent<UIScrollList>();
-            popup.OkButton = c.Find("CalendarOK").GetComponent<UIButton>();
-            popup.TitleText = c.Find("Title").GetComponent<SpriteText>();
-            popup.Description1 = c.Find("Description1").GetComponent<SpriteText>();
-            popup.Description2 = c.Find("Description2").GetComponent<SpriteText>();
-            popup.ColorPickerUsually = c.Find("ColorUsually").GetComponent<SpriteText>();
-            popup.ColorPickerToday = c.Find("ColorToday").GetComponent<SpriteText>();
-            popup.TodaysBonusIconOffset = c.Find("TodaysBonusIconOffset").gameObject;
-            popup.TodaysBonusText = c.Find("TodaysBonusText").GetComponent<SpriteText>();
-            popup.TodaysBonusNumber = c.Find("TodaysBonusNumber").GetComponent<SpriteText>();
-            popup.LastDayPlatePosition = c.Find("LastDayPlatePosition").gameObject;
-            GameObject reward = Prefab("Assets/GUI/Prefabs/DailyBonus/DailyBonusReward.prefab");
-            reward.GetComponent<DailyBonusReward>().TodaysBonusIconOffset = reward.transform.Find("IconOffset").gameObject;
-            reward.GetComponent<DailyBonusReward>().TodaysBonusNumber = reward.transform.Find("Number").GetComponent<SpriteText>();
-        }
-
         [Fact]
         public void MissionsScreenShowsTheDailyBonusCalendarOncePerDayAndTheDayAfterAMissionPaysItsBonus()
         {
-            WireDailyBonusPrefabs();
             BootToMenu();
 
             ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
@@ -231,7 +182,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheSixthDayInARowGivesTheFirstDaysAlternateItemAndStarsAreCappedAtTheClubsLastRank()
         {
-            WireDailyBonusPrefabs();
             BootToMenu(() =>
             {
                 StorageManagerCached.WriteCached("DailyBonus.LastClaimedDay", Today() - 1);
@@ -303,9 +253,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void ALevelReachedPaysItsRewardShowsTheUnlocksAndCheckItOutOpensTheUnlockedItemsScreen()
         {
-            GameObject prefab = Prefab("Assets/GUI/Prefabs/LevelUp/LevelUpPopup.prefab");
-            prefab.GetComponent<LevelUpPopup>();
-            prefab.GetComponent<LevelUpScreenAnimator>();
             int sc = 0;
             int hc = 0;
             PlayMission(null, () =>
@@ -339,8 +286,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheTutorialStoresLevelUpPaysItsRewardOnlyOnce()
         {
-            GameObject prefab = Prefab("Assets/GUI/Prefabs/LevelUp/LevelUpPopup.prefab");
-            prefab.GetComponent<LevelUpPopup>();
             BootToMenu();
             Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
             int sc = Singleton.Player.SoftCurrency;
@@ -355,7 +300,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void StarsReachingTheNextRankPayItsCreditsAndTheCardAndRankUpWindowFollowTheMission()
         {
-            Prefab("Assets/GUI/Prefabs/FrequentKillerClub/FKCLevelUpReward.prefab").transform.Find("RewardText").GetComponent<LocalizationComponent>().Id = "+{0}";
             int hc = 0;
             PlayMission(null, () =>
             {
@@ -402,7 +346,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ReachingLevelFiveToastsTheRookieAchievementOnceWhichSlidesInAndGoes()
         {
-            WireAchievementToast();
+            ForgetAchievementsTable();
             BootToMenu();
 
             Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(4));

@@ -33,11 +33,6 @@ namespace ContractKiller.Tests
             return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
         }
 
-        static UIButton Button(GameObject prefab, string name)
-        {
-            return prefab.transform.Find(name).GetComponent<UIButton>();
-        }
-
         // A story mission made from template `templateId` under the id `missionId`, played on a fresh (seeded) profile.
         static void LoadMission(string templateId, string missionId, Action seed = null)
         {
@@ -58,14 +53,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void HomeScreenButtonsSignInOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
         {
-            GameObject home = ProgressionTests.Prefab("Assets/GUI/Prefabs/Screens/SafehouseScreen.prefab");
-            home.transform.Find("GGN").GetComponent<GGNBehavior>()._ggnClick = Button(home, "GGN");
-            home.transform.Find("GPO").GetComponent<GPOBehavior>()._gpClick = Button(home, "GPO");
-            home.transform.Find("Gift").GetComponent<GiftingBehavior>()._giftClick = Button(home, "Gift");
-            SSMBehavior sessionM = home.transform.Find("SSM").GetComponent<SSMBehavior>();
-            sessionM._smbClick = Button(home, "SSM");
-            sessionM._ssmTextObject = home.transform.Find("SSM/Badge").gameObject;
-            sessionM._ssmCountText = sessionM._ssmTextObject.GetComponent<SpriteText>();
             ProgressionTests.BootToMenu();
             RunSeconds(0.1f);
             Transform screen = ScreensManager.Instance.CurrentScreen.transform;
@@ -96,7 +83,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheTenthContractWonToastsItsAchievementTellsSessionMAndLogsTheMissionEvents()
         {
-            ProgressionTests.WireAchievementToast();
+            ProgressionTests.ForgetAchievementsTable();
             LoadMission("c1_m2", "7", () =>
             {
                 StorageManagerCached.WriteCached("Social.ContractsCompleted", 9);
@@ -118,7 +105,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void AShareAsksForTheNetworkThenForALoginKeepsThePostAndWaitsFiveSecondsBetweenRequests()
         {
-            ProgressionTests.Prefab("Assets/GUI/Prefabs/LevelUp/LevelUpPopup.prefab").GetComponent<LevelUpPopup>();
             ProgressionTests.BootToMenu();
             Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
             PopupWindow levelUp = PopupsManager.ShowLevelUpPopup();
@@ -148,7 +134,6 @@ namespace ContractKiller.Tests
         [Fact]
         public void AfterContractSixteenTheRatePromptPaysOnceOpensTheStoreAndIsNotAskedAgain()
         {
-            ProgressionTests.Prefab("Assets/GUI/Prefabs/RateMe/RateMePopupWindow.prefab").GetComponent<RateMePopupWindow>();
             LoadMission("c1_m2", "16");
             int hc = Singleton.Player.HardCurrency;
             Singleton.Objective.SetObjectiveResult(ObjectiveResult.FORFEITED);

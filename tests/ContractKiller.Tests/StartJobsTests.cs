@@ -170,13 +170,10 @@ namespace ContractKiller.Tests
         public void CloudButtonOfTheGooglePlayPopupReportsThatCloudSaveIsUnsupported()
         {
             Assert.True(BootToMenu());
-            GameObject home = new GameObject("GPButton");
-            GPOBehavior gpo = home.AddComponent<GPOBehavior>();
-            gpo._gpClick = home.AddComponent<UIButton>();
-            EngineLoop.Frame();
+            RunSeconds(0.1f);
             int events = Zenmetor.Kontagent.Kontagent.Events.Count;
 
-            gpo._gpClick.Press();
+            Press("GPO");
             Press("CButton");
             RunSeconds(0.2f);
 
@@ -319,23 +316,8 @@ namespace ContractKiller.Tests
             Assert.Equal(volume, Singleton.GameOptions.SoundVolume.Get());
         }
 
-        static GameObject PrefabPart(string prefabPath, string childName, params Type[] components)
-        {
-            GameObject part = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load(prefabPath, typeof(GameObject));
-            part = childName == null ? part : part.transform.FindChild(childName).gameObject;
-            foreach (Type type in components)
-            {
-                part.GetComponent(type);
-            }
-            return part;
-        }
-
         static Options OpenMenuSettings()
         {
-            const string settings = "Assets/GUI/Prefabs/Options/Settings.prefab";
-            PrefabPart(settings, "SettingsButton", typeof(OptionItem)).GetComponent<OptionItem>().ObjectToShow = PrefabPart("Assets/GUI/Prefabs/Options/SettingsTab.prefab", null, typeof(OptionsTab));
-            PrefabPart(settings, "AboutButton", typeof(OptionItem));
-            PrefabPart(settings, "PrivacyButton", typeof(OptionsPrivacy), typeof(UIButton));
             Assert.True(BootToMenu());
             Press("OptionsButton");
             return (Options)UnityEngine.Object.FindObjectOfType(typeof(Options));

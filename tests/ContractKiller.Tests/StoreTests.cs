@@ -20,7 +20,6 @@ namespace ContractKiller.Tests
                 EngineLoop.Frame();
             }
             EngineLoop.Frame();
-            WirePrefabs();
             return Singleton.Player;
         }
 
@@ -57,40 +56,6 @@ namespace ContractKiller.Tests
             PopupWindow popup = offer == null ? null : offer.transform.parent.GetComponent<PopupWindow>();
             Assert.True(popup != null && popup.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text == title);
             return popup;
-        }
-
-        static T Prefab<T>(string path, string child) where T : Component
-        {
-            Transform root = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/" + path + ".prefab")).transform;
-            return (child == null ? root : root.Find(child)).GetComponent<T>();
-        }
-
-        // The inspector links and ids that the prefab files hold.
-        static void WirePrefabs()
-        {
-            SaleBadgeHandler badge = Prefab<SaleBadgeHandler>("Store/ItemPlates/Parts/SaleBadge", null);
-            badge.BadgeSpritesParent = badge.transform.Find("Sprites").gameObject;
-            PackedSprite Sprite(string name) => badge.transform.Find("Sprites/" + name).GetComponent<PackedSprite>();
-            badge.BadgeBlueSprite = Sprite("Blue");
-            badge.BadgeCyanSprite = Sprite("Cyan");
-            badge.BadgeGreenSprite = Sprite("Green");
-            badge.BadgeOrangeSprite = Sprite("Orange");
-            badge.BadgeRedSprite = Sprite("Red");
-            badge.BadgeVioletSprite = Sprite("Violet");
-            badge.BadgeNewSprite = Sprite("New");
-            Prefab<PackedSprite>("Store/ItemPlates/Parts/Durability", "Fill").width = 100f;
-            foreach (string funds in new[] { "Store/InsufficientFunds", "Common/InMissionInsufficientFunds" })
-            {
-                Prefab<LocalizationComponent>(funds, "DoYouWant").Id = "DO YOU WANT {0} {1}?";
-                foreach (string offer in new[] { "Offer", "Offer1", "Offer2" })
-                {
-                    Prefab<LocalizationComponent>(funds, "Offers/" + offer + "/NCurrency").Id = "{0}{1}";
-                }
-            }
-            ByEventOfferPopup oneTime = Prefab<ByEventOfferPopup>("OneTimeOffers/ByEvent/OneTimeOffer", null);
-            oneTime._storeItemPlateOffset = oneTime.transform.Find("PlateOffset");
-            oneTime._OfferText = oneTime.transform.Find("OfferText").GetComponent<SpriteText>();
-            oneTime._mcWidget = oneTime.transform.Find("Currency").GetComponent<MulticurrencyWidget>();
         }
 
         static StoreScreen OpenStore(string group)

@@ -77,6 +77,69 @@ namespace ContractKiller.Tests
             }
         }
 
+        // Starts the saved tutorial part in the Chinatown level. The blank art gets what the tutorial needs of it: weapon clips, a flying
+        // rocket that explodes, open fire nodes at x > 0 (all level fire nodes are covers), the real XP tag's shape and the cut-scene spot.
+        static void StartTutorialMission(int storedPart, Action beforeWorld = null)
+        {
+            Boot();
+            foreach (System.Xml.XmlNode model in Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectNodes("//weapon/@model"))
+            {
+                Animation animation = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(model.Value)).animation;
+                foreach (string name in new[] { "draw", "idle", "reload", "shoot", "zoom_shoot", "zoom_in", "zoom_out", "zoom_idle" })
+                {
+                    AnimationClip clip = new AnimationClip { name = name };
+                    clip.AddEvent(new AnimationEvent { time = 0.3f });
+                    animation.AddClip(clip, name);
+                }
+            }
+            Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
+            rocket.Speed = 15f;
+            rocket.ExplosiveObject = new GameObject("RocketExplosion");
+            StartSequenceAt(storedPart);
+            for (int frame = 0; frame < 90 && Application.loadedLevelName != "Chinatown"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            new GameObject("TutorialHittingCutScene");
+            beforeWorld?.Invoke();
+            for (int frame = 0; frame < 60 && !World.Ready; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            foreach (NavigationNode fire in UnityEngine.Object.FindObjectsOfType(typeof(NavigationNode)))
+            {
+                if (fire.Type == NavigationNode.NodeType.Fire && fire.transform.position.x > 0)
+                {
+                    fire.m_nodeCoverType = NavigationNode.NodeCoverType.None;
+                }
+            }
+            GameObject xpTag = new GameObject("XPSymbolTag");
+            xpTag.AddComponent<AutoTag>();
+            new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
+            xpTag.SetActive(false);
+            World.HUD.UnitTags.XPSymbolPrefab = xpTag;
+        }
+
+        static bool RunUntil(Func<bool> done, float seconds)
+        {
+            for (int frame = 0; frame < seconds * 30 && !done(); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            return done();
+        }
+
+        static void Press(string button)
+        {
+            World.HUD.ElementByName(button).GetComponent<UIButton>().Press();
+            EngineLoop.Frame();
+        }
+
+        static bool Funnel(string step)
+        {
+            return StorageHelper.ReadBool("TutorialAnalytics." + step, false);
+        }
+
         static Mission TemplateMission(string id)
         {
             MissionTemplateManager templates = new MissionTemplateManager();
@@ -110,18 +173,64 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void PartOneStartsAfterTheIntroWithTheTutorialRiflesAndTheClubOneStarShort()
+        public void PartOneStartsOneStarShortUnlocksCoverZoomFireInTurnAndEndsWithTheBossRocket()
         {
-            Boot();
-            StartSequenceAt(0);
-            RunUntilLevel("Chinatown", 1);
-            RunSeconds(11f);
+            StartTutorialMission(0);
+            Assert.True(RunUntil(() => World.HUD.isButtonLocked("FireButton"), 20));
+            Assert.True(RunUntil(() => !World.HUD.isButtonLocked("SwitchCoverButton"), 10));
             Assert.Equal(16, World.PlayerController.ActiveWeapon.Id);
             Assert.Equal(17, World.PlayerController.InactiveWeapon.Id);
             Assert.False(World.PeaceTime);
             FrequentKillerClub club = Singleton.FrequentKillerClub;
             Assert.Equal(club.GetStarsForNextRank() - 1, club.GetNormalizedStarsCount());
-            Assert.Equal(1, Singleton.Tutorial.PartToPlay);
+            Press("FireButton");
+            Press("ZoomButton");
+            Assert.True(World.HUD.isButtonLocked("ZoomButton"));
+            Press("SwitchCoverButton");
+            Assert.False(World.HUD.isButtonLocked("ZoomButton"));
+            Assert.True(World.HUD.isButtonLocked("FireButton"));
+            Press("ZoomButton");
+            Assert.False(World.HUD.isButtonLocked("FireButton"));
+            Press("FireButton");
+            World.PlayerController.ReceiveDamage(50);
+            Assert.Equal(100, Singleton.Player.HP);
+
+            for (int kills = 0; kills < 8 && World.EnemiesManager.GetUnitByScreenName("Boss") == null; kills++)
+            {
+                World.EnemiesManager.LiveUnits[0].OnHit(new HitParams { Damage = 100000 });
+                RunSeconds(0.5f);
+            }
+            Assert.True(Funnel("First enemy killed"));
+            Assert.True(RunUntil(() => GameObject.Find("Rocket") != null, 20));
+            Assert.True(RunUntil(() => Singleton.Player.HP < 1, 10));
+            Assert.True(Funnel("Entire wave of enemies killed"));
+            Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 1, 5));
+            Assert.True(Funnel("First mission ends"));
+        }
+
+        [Fact]
+        public void PartTwoWantsAMedkitThenTwoSilentKnifeKillsBeforeTheMeleeTarget()
+        {
+            StartTutorialMission(1);
+            Assert.True(RunUntil(() => World.PlayerController.ActiveWeapon.WeaponHidedForTutorial, 20));
+            Assert.Equal(2, Singleton.Player.ThrowingKnivesAmount);
+            RunSeconds(0.2f);
+            Press("MedkitButton");
+            Assert.True(RunUntil(() => Funnel("Med kit bought and used"), 1));
+
+            for (int kills = 0; kills < 2; kills++)
+            {
+                Press("ThrowingKnivesButton");
+                World.SwitchKnifeMode();
+                Assert.True(RunUntil(() => World.PlayerController.IsInKnifeMode, 2));
+                int live = World.EnemiesManager.LiveUnits.Count;
+                World.PlayerController.ThrowKnife(World.EnemiesManager.LiveUnits[0]);
+                Assert.True(RunUntil(() => World.EnemiesManager.LiveUnits.Count < live, 3));
+            }
+            EngineLoop.Frame();
+            Assert.Equal(0, Singleton.Player.ThrowingKnivesAmount);
+            Assert.True(Funnel("Enemy killed with throwing knife"));
+            Assert.True(RunUntil(() => World.EnemiesManager.GetUnitByScreenName("melee_kill_target") != null, 1));
         }
 
         [Fact]

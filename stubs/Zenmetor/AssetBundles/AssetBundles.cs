@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.AssetBundles.AssetBundles: loads "Assets/..." paths from the project folder; text files as TextAssets, art as blank placeholders.
+// Stand-in for Zenmetor.AssetBundles.AssetBundles: loads "Assets/..." paths from the project folder; text files as TextAssets, prefabs from their description file (PrefabFile), other art as blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,7 +103,16 @@ namespace Zenmetor.AssetBundles
             {
                 return placeholder;
             }
-            placeholder = Resources.Placeholder(path, type);
+            string file = GetFullPath(path);
+            if (PrefabFile.Exists(file) && (type.IsAssignableFrom(typeof(GameObject)) || type == typeof(Transform)))
+            {
+                GameObject prefab = PrefabFile.Build(file, Path.GetFileNameWithoutExtension(path), Load);
+                placeholder = type == typeof(Transform) ? (UnityEngine.Object)prefab.transform : prefab;
+            }
+            else
+            {
+                placeholder = Resources.Placeholder(path, type);
+            }
             if (placeholder != null)
             {
                 if (!(placeholder is GameObject) && !(placeholder is Component))
