@@ -7,6 +7,10 @@ public class SafehouseScreen : ScreenBase
     private const string FACEBOOK_CHAT_BUTTON = "FacebookChatButton";
     private const string FACEBOOK_LOGGED_IN_KEY = "Facebook.WasLoggedIn";
     private const string OPTIONS_BUTTON = "OptionsButton";
+    private const string MISSIONS_BUTTON = "MissionsButton";
+    private const string KILLING_SPREE_BUTTON = "KillingSpreeButton";
+    private const string CHALLENGES_BUTTON = "ChallengesButton";
+    private const string STORE_BUTTON = "StoreButton";
     private const string OPTIONS_PREFAB_PATH = "Assets/GUI/Prefabs/Options/Settings.prefab";
 
     private static SafehouseScreen _instance;
@@ -39,6 +43,10 @@ public class SafehouseScreen : ScreenBase
     {
         ResetNewIcons();
         GUIUtils.HookButton(Utils.FindComponent<UIButton>(transform, OPTIONS_BUTTON), ShowOptions);
+        GUIUtils.HookScreenSwitchButton<MissionsScreen>(Utils.FindComponent<UIButton>(transform, MISSIONS_BUTTON));
+        GUIUtils.HookScreenSwitchButton<EndlessScreen>(Utils.FindComponent<UIButton>(transform, KILLING_SPREE_BUTTON));
+        GUIUtils.HookScreenSwitchButton<ChallengesScreen>(Utils.FindComponent<UIButton>(transform, CHALLENGES_BUTTON));
+        GUIUtils.HookScreenSwitchButton<StoreScreen>(Utils.FindComponent<UIButton>(transform, STORE_BUTTON));
         FacebookManager.CheckRewardForFirstLogin();
         if (_isFacebookChatAvailable || StorageHelper.ReadBool(FACEBOOK_LOGGED_IN_KEY, false))
         {

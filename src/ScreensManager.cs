@@ -6,6 +6,7 @@ public class ScreensManager : MonoBehaviour
 {
     private const string SCREENS_PATH = "Assets/GUI/Prefabs/Screens/";
     private const string COMMON_GUI_NAME = "CommonGUI";
+    private const string BACK_BUTTON_NAME = "BackButton";
 
     public static ScreensManager Instance { get; private set; }
 
@@ -20,9 +21,11 @@ public class ScreensManager : MonoBehaviour
 
         if (transform.FindChild(COMMON_GUI_NAME) == null)
         {
-            GameObject commonGUI = new GameObject(COMMON_GUI_NAME);
+            GameObject commonGUI = Utils.LoadAndInstantiateFromAssetBundles(SCREENS_PATH + COMMON_GUI_NAME + ".prefab");
+            commonGUI.name = COMMON_GUI_NAME;
             commonGUI.transform.parent = transform;
             commonGUI.transform.localPosition = Vector3.zero;
+            GUIUtils.HookButton(Utils.FindComponent<UIButton>(commonGUI, BACK_BUTTON_NAME), Back);
         }
     }
 

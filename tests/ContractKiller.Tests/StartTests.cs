@@ -25,5 +25,37 @@ namespace ContractKiller.Tests
             Assert.NotNull(Singleton.ShopConfig.FindGroup("consumables"));
             Assert.IsType<SafehouseScreen>(ScreensManager.Instance.CurrentScreen);
         }
+
+        [Fact]
+        public void TheHomeScreensButtonsOpenTheMissionsKillingSpreeChallengesAndStoreScreens()
+        {
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            for (int frame = 0; frame < 120 && Application.loadedLevelName != "GUI"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            RunSeconds(0.2f);
+            Transform home = ScreensManager.Instance.CurrentScreen.transform;
+            UIButton back = ScreensManager.Instance.transform.Find("CommonGUI/BackButton").GetComponent<UIButton>();
+
+            home.Find("MissionsButton").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.IsType<MissionsScreen>(ScreensManager.Instance.CurrentScreen);
+            back.Press();
+            RunSeconds(0.2f);
+            Assert.IsType<SafehouseScreen>(ScreensManager.Instance.CurrentScreen);
+            home.Find("KillingSpreeButton").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.IsType<EndlessScreen>(ScreensManager.Instance.CurrentScreen);
+            back.Press();
+            home.Find("ChallengesButton").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.IsType<ChallengesScreen>(ScreensManager.Instance.CurrentScreen);
+            back.Press();
+            home.Find("StoreButton").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
+        }
     }
 }
