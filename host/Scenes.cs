@@ -135,7 +135,7 @@ namespace ContractKillerHost
                         controls.OnArmorDestroyedSounds = new[] { Clip("Assets/Sounds/HUD/armor_destroyed") };
                     }
                 }),
-            Scene("Chinatown", Location("chinatown", Zone(1), Zone(2), Zone(3, true))),
+            Scene("Chinatown", Location("chinatown", Tutorial2(Zone(1)), Zone(2), Zone(3, true))),
             Scene("Docks", Location("docks", Zone(1), Zone(2), Zone(3, true))),
             Scene("Compound", Location("compound", Zone(1), Zone(2, true))),
         };
@@ -309,14 +309,32 @@ namespace ContractKillerHost
             };
         }
 
-        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false)
+        // Tutorial 2's spots in its zone. Its script's nodes (kept for scripted missions only): two guards beyond 25 m (sight) of the others, two in
+        // knife range of the spawn and out of each other's sight, the melee target 2.5 m ahead of Cover_1b with its back to the player; the escape point on front 4.
+        static Root Tutorial2(Root zone)
+        {
+            Root Child(Root parent, string name) => Array.Find(parent.Children, child => child.Name == name);
+            Root shared = Child(Child(zone, "Sets"), "Shared");
+            NavigationNode.NodeType spawn = NavigationNode.NodeType.Spawn;
+            shared.Children = new List<Root>(shared.Children)
+            {
+                Node("Guard_1", spawn, 4, -10, 40, stealth: true), Node("Guard_2", spawn, 4, 10, 40, stealth: true),
+                Node("Guard_3", spawn, 1, -10, 8, stealth: true), Node("Guard_4", spawn, 1, 10, 8, stealth: true),
+                Node("Melee_1", spawn, 1, 3, 9.5f, stealth: true, yaw: 0f),
+            }.ToArray();
+            Root points = Child(zone, "PlayerPoints");
+            points.Children = new List<Root>(points.Children) { Point("z04_PlayerPoint_cover_02_escape", PlayerPoint.EType.Attack, 4, 3, 37) }.ToArray();
+            return zone;
+        }
+
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f)
         {
             return new Root(name, "NavigationNode")
             {
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);
-                    go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                    go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     NavigationNode node = go.GetComponent<NavigationNode>();
                     node.m_nodeType = type;
                     node.Front = front;

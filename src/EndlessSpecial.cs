@@ -23,6 +23,7 @@ public static class EndlessSpecial
 						ItemId = XmlHelper.GetStringAttribute(node, "itemId");
 						Discount = XmlHelper.GetFloatAttribute(node, "discount");
 						Score = XmlHelper.GetIntAttribute(node, "score");
+						Obtained = StorageHelper.ReadBool("EndlessSpecialEvent_IsRewardObtained_" + Id, false);
 
 						XmlNode parentNode = node.ParentNode.ParentNode;
 						string id = "countTable" + Id;

@@ -1,3 +1,4 @@
+#define KONTAGENT_ENABLED
 public static class KillingSpreeAnalyticsKontagent
 {
 	public static void LogCollectExclusiveWeapon()

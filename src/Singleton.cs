@@ -219,6 +219,7 @@ public class Singleton : MonoBehaviour
     public static void StartSpecialEvent()
     {
         ShouldTryAgainSpecialEvent = false;
+        SpecialAnalyticsKontagent.LogStart();
         PlayEndless(EndLessMissionType.Special);
     }
 

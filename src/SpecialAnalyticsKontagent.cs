@@ -1,3 +1,4 @@
+#define KONTAGENT_ENABLED
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -122,9 +123,9 @@ public static class SpecialAnalyticsKontagent
 			return "None";
 		}
 
-		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine.NameId,
-		                            weapon.CurrentScope.NameId,
-		                            weapon.CurrentSilencer.NameId);
+		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine?.NameId,
+		                            weapon.CurrentScope?.NameId,
+		                            weapon.CurrentSilencer?.NameId);
 
 		return data;
 	}

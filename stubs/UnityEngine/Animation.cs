@@ -1,4 +1,4 @@
-// Stand-in for legacy UnityEngine.Animation: clips and states that play in game time and fire their AnimationEvents; nothing moves.
+// Stand-in for legacy UnityEngine.Animation: clips and states that play in game time and fire their AnimationEvents (the default clip on its own once enabled, if playAutomatically); nothing moves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -224,6 +224,8 @@ namespace UnityEngine
     public sealed class Animation : Behaviour, IEnumerable
     {
         private readonly List<AnimationState> _states = new List<AnimationState>();
+        [NonSerialized]
+        private int _lastTickFrame = -2;
 
         public AnimationClip clip;
         public bool playAutomatically = true;
@@ -386,6 +388,11 @@ namespace UnityEngine
 
         internal void Tick()
         {
+            if (_lastTickFrame != Time._frameCount - 1 && playAutomatically && !ReferenceEquals(clip, null))
+            {
+                Play();
+            }
+            _lastTickFrame = Time._frameCount;
             foreach (AnimationState state in _states.ToArray())
             {
                 state.Advance();

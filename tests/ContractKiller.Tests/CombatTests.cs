@@ -241,6 +241,27 @@ namespace ContractKiller.Tests
             Assert.False(weapon.Zoomed);
         }
 
+        [Fact]
+        public void ARedDotScopeStretchesTheRangeAndZoomsTheCameraToItsFov()
+        {
+            Play();
+            Weapon weapon = World.PlayerController.ActiveWeapon;
+            Assert.True(weapon.IsScopeAviable(2));
+            weapon.SetScope(2);
+            Assert.Equal(Mathf.RoundToInt(60 * 1.05f), weapon.Range);
+            Assert.Equal(2, StorageHelper.ReadInt("Weapon" + weapon.Id + ".CurrentScopeId", -1));
+            Assert.True(weapon.IsLaserScope);
+            Aim();
+            Button("ZoomButton").Press();
+            RunSeconds(1f);
+            Assert.True(weapon.Zoomed);
+            Assert.Equal(40f, Camera.main.fieldOfView);
+            Button("ZoomButton").Press();
+            RunSeconds(1f);
+            Assert.False(weapon.Zoomed);
+            Assert.Equal(60f, Camera.main.fieldOfView);
+        }
+
         // The config has no gauss gun: the rifle's entry as a CHAIN weapon.
         [Fact]
         public void AGaussShotHitsTheEnemyNearTheShotLineOnly()
@@ -385,23 +406,55 @@ namespace ContractKiller.Tests
             Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.MeleeFailPlayerDamage, Singleton.Player.HP, 3);
         }
 
+        // Mission "1": the first (stealth) wave killed in peace time brings the target's special wave; the target is then shot with
+        // a gauss gun (the rifle's entry as a CHAIN weapon: its shot reaches units near the line without a physics ray).
         [Fact]
-        public void TheBulletCameraSlowsTimeShieldsThePlayerAndFinishesTheTarget()
+        public void ShootingTheAssassinateTargetStartsTheBulletCameraThatSlowsTimeShieldsThePlayerAndFinishesIt()
         {
-            Play();
-            Unit enemy = EnemyAhead(12f);
-            World.StartBulletCamera(enemy, new HitParams { HitType = HitParams.Type.Default });
+            Play("1", () =>
+            {
+                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectSingleNode("//weapon[@id='0']").Clone();
+                node.Attributes["type"].Value = "CHAIN";
+                node.Attributes["id"].Value = "900";
+                node.Attributes["damage"].Value = "100000";
+                Weapon gauss = new Weapon();
+                gauss.Init(node);
+                Singleton.Player.PrimaryWeapon = gauss;
+            });
+            foreach (Unit unit in World.EnemiesManager.LiveUnits.ToArray())
+            {
+                unit.OnHit(new HitParams { Damage = 100000 });
+            }
+            Unit target = null;
+            for (int frame = 0; frame < 300 && target == null; frame++)
+            {
+                EngineLoop.Frame();
+                target = Singleton.Objective.GetTargetUnit();
+            }
+            Assert.NotNull(target);
+            Aim();
+            Transform camera = Camera.main.transform;
+            target.transform.position += camera.position + camera.forward * 10f - target.GetBody().ChestPosition;
+
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
+            for (int frame = 0; frame < 30 && !World.IsBulletCameraActive(); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.RELEASE);
             Assert.True(World.IsBulletCameraActive());
             Assert.True(World.PlayerInputLocked);
             Assert.Equal(0.01f, Time.timeScale, 3);
             World.PlayerController.TryToShotPlayer(20f, Vector3.forward * 10f, true);
             Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
 
-            for (int frame = 0; frame < 3000 && !enemy.IsNeutralized(); frame++)
+            for (int frame = 0; frame < 3000 && !target.IsNeutralized(); frame++)
             {
                 EngineLoop.Frame();
             }
-            Assert.True(enemy.IsNeutralized());
+            Assert.True(target.IsNeutralized());
+            RunSeconds(8f);
+            Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
         }
     }
 }

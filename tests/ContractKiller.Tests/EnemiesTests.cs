@@ -259,7 +259,7 @@ namespace ContractKiller.Tests
         {
             LoadMission("tutorial_2", 2);
             List<Unit> guards = Live();
-            Assert.Equal(3, guards.Count);
+            Assert.Equal(4, guards.Count);
             Assert.True(guards.TrueForAll(u => u.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>()));
             Quaternion start = guards[0].transform.rotation;
             RunSeconds(3);

@@ -27,27 +27,23 @@ namespace ContractKiller.Tests
                 EngineLoop.Frame();
             }
             EngineLoop.Frame();
-            SaleBadgeHandler badge = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Store/ItemPlates/Parts/SaleBadge.prefab")).GetComponent<SaleBadgeHandler>();
-            badge.BadgeSpritesParent = badge.transform.Find("Sprites").gameObject;
-            PackedSprite Sprite(string name) => badge.transform.Find("Sprites/" + name).GetComponent<PackedSprite>();
-            badge.BadgeBlueSprite = Sprite("Blue");
-            badge.BadgeCyanSprite = Sprite("Cyan");
-            badge.BadgeGreenSprite = Sprite("Green");
-            badge.BadgeOrangeSprite = Sprite("Orange");
-            badge.BadgeRedSprite = Sprite("Red");
-            badge.BadgeVioletSprite = Sprite("Violet");
-            badge.BadgeNewSprite = Sprite("New");
-            // The weapon models' idle clip (the revive's first-person switch plays it; the blank art has none).
-            foreach (System.Xml.XmlNode weapon in Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectNodes("//weapon[@model]"))
-            {
-                ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(weapon.Attributes["model"].Value)).GetComponent<Animation>().AddClip(new AnimationClip { name = "idle" }, "idle");
-            }
         }
 
+        // The Killing Spree events sent so far: Flurry names, and Kontagent "name|st1|st2|st3" (KS_* events).
+        static string[] Flurry(string prefix = "KILLING_SPREE")
+        {
+            return FlurryCache.SentEvents.Where(e => e.Name.StartsWith(prefix)).Select(e => e.Name).ToArray();
+        }
+
+        static string[] KontagentKs()
+        {
+            return Zenmetor.Kontagent.Kontagent.Events.Where(e => e.St1 != null && e.St1.StartsWith("KS_")).Select(e => e.Name + "|" + e.St1 + "|" + e.St2 + "|" + e.St3).ToArray();
+        }
+
+        // The home screen's Killing Spree button.
         static EndlessScreen OpenEndlessScreen()
         {
-            ScreensManager.Instance.SwitchScreen<EndlessScreen>(null);
-            EngineLoop.Frame();
+            Tap("KillingSpreeButton");
             return (EndlessScreen)ScreensManager.Instance.CurrentScreen;
         }
 
@@ -79,10 +75,6 @@ namespace ContractKiller.Tests
                 EngineLoop.Frame();
             }
             Assert.True(World.Ready);
-            GameObject label = new GameObject("XPSymbolTag", typeof(AutoTag));
-            new GameObject("Text", typeof(SpriteText)).transform.parent = label.transform;
-            label.SetActive(false);
-            World.HUD.UnitTags.XPSymbolPrefab = label;
         }
 
         static void Hit(Unit unit, HitTargetHuman.HitZone zone)
@@ -91,13 +83,13 @@ namespace ContractKiller.Tests
         }
 
         // Skips the intro, starts the war and kills one live unit every two seconds (the given zone) until the stage has a result.
-        static int KillEveryone(HitTargetHuman.HitZone zone, float seconds = 120)
+        static int KillEveryone(HitTargetHuman.HitZone zone, float seconds = 120, int untilScore = int.MaxValue)
         {
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             RunSeconds(3);
             World.Instance.AlertAllEnemies();
             int kills = 0;
-            for (int i = 0; i < seconds / 2 && !Singleton.Objective.WasMissionResultSetted; i++)
+            for (int i = 0; i < seconds / 2 && !Singleton.Objective.WasMissionResultSetted && World.UnitScore.GetTotalScore() < untilScore; i++)
             {
                 RunSeconds(2);
                 Unit unit = World.EnemiesManager.LiveUnits.FirstOrDefault();
@@ -160,6 +152,8 @@ namespace ContractKiller.Tests
             Assert.True(gun.IsPurchaised());
             Assert.True(StorageHelper.ReadBool("Social.CONTRACTKILLER2_ACHIEVE_CONSTRUCTOR", false));
             Assert.Equal(1, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COLLECT_EXCLUSIVE_WEAPON));
+            Assert.Equal(new[] { "KILLING_SPREE_ALL_REWARD_RECIEVED" }, Flurry());
+            Assert.Equal(new[] { "COMBINED|KS_GUN||" }, KontagentKs());
             foreach (PopupWindow popup in popups)
             {
                 popup.Close();
@@ -214,7 +208,10 @@ namespace ContractKiller.Tests
             Assert.Equal(1, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COMPLETE_X_STAGES_IN_A_ROW));
             Assert.Equal(1, StorageHelper.ReadInt("Social.CONTRACTKILLER2_ACHIEVE_ASSAULT_VETERAN", 0));
 
+            Assert.Equal(World.UnitScore.GetKilledWavesSC(), FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_STAGE_COMPLETED").Parameters["SC reward"]);
             Tap("ContinueButton");
+            Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_STAGE_COMPLETED", "KILLING_SPREE_SUCCSESS_PRESS_CONTINUE" }, Flurry());
+            Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "COMPLETE|KS_PLAY|Ground|1" }, KontagentKs());
             for (int frame = 0; frame < 200 && Application.loadedLevelName != "Chinatown"; frame++)
             {
                 EngineLoop.Frame();
@@ -271,6 +268,11 @@ namespace ContractKiller.Tests
 
             ReviveButton("DieButton").Press();
             RunSeconds(6);
+            Tap("ChallengeFriendsFacebookButton");
+            Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_REVIVE", "KILLING_SPREE_REVIVE", "KILLING_SPREE_STAGE_FAILED", "KILLING_SPREE_FACEBOOK_CHALLENGE_PRESSED" }, Flurry());
+            Assert.Equal(2, FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_REVIVE").Parameters["Price"]);
+            Assert.Equal("Player killed", FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_STAGE_FAILED").Parameters["Reason for Failure"]);
+            Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "2|KS_REVIVE|Ground|1", "4|KS_REVIVE|Ground|1", "FAILED|KS_PLAY|Ground|1", "1|KS_FB_CHALLENGE_PRESSED|Ground|" }, KontagentKs());
             Assert.Equal(ObjectiveResult.PLAYER_KILLED, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.Equal(0, Singleton.Player.GetScore(EndLessMissionType.Ground));
             Tap("OkButton");
@@ -304,6 +306,14 @@ namespace ContractKiller.Tests
             RunSeconds(13);
             Assert.Equal(1, bonuses.GetScoreMultiplier());
             Assert.Equal(KillingSpreeBonusesManager.Type.NONE, bonuses.CurrentBonus);
+
+            ObjectiveEndLess objective = (ObjectiveEndLess)Singleton.Objective;
+            Unit target = World.EnemiesManager.LiveUnits.First();
+            objective.OnMarkedUnitSpawned(target);
+            objective.OnMarkedUnitKilled(target);
+            Assert.Equal(bonuses.CurrentBonus.ToString(), FlurryCache.SentEvents.Single(e => e.Name == "KILLING_SPREE_BONUS_TARGET_KILL").Parameters["Bonus"]);
+            Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_BONUS_TARGET_APPEARANCE", "KILLING_SPREE_BONUS_TARGET_KILL" }, Flurry());
+            Assert.Equal(new[] { "1|KS_BONUS_TARGET_APPEARANCE|Ground|", "1|KS_BONUS_TARGET_KILL|Ground|" }, KontagentKs().Skip(1));
         }
 
         [Fact]
@@ -365,6 +375,66 @@ namespace ContractKiller.Tests
             Assert.True(Singleton.MissionManager.ActiveMission.IsEndlessSpecial);
             Assert.Equal(3, World.Revive.GetRevivePrice());
             Assert.Equal(0, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COMPLETE_X_STAGES_IN_A_ROW));
+        }
+
+        [Fact]
+        public void TheSpecialStageEndsWhenItsTimeRunsOutWithItsPrizesAndResultsAndTryAgainStartsItAgain()
+        {
+            Boot(level: 3);
+            int medkits = Singleton.Player.MedkitsAmount;
+            OpenEndlessScreen();
+            Last<EndlessSpecialPopup>().transform.Find("OKButton").GetComponent<UIButton>().Press();
+            for (int frame = 0; frame < 120 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            KillEveryone(HitTargetHuman.HitZone.Vital, 120, 15000);
+            int score = World.UnitScore.GetTotalScore();
+            object F(object o, string n) => o.GetType().GetField(n, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+            for (int frame = 0; frame < 30 * 300 && Application.loadedLevelName != "PostGameplayEvents"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            RunSeconds(1);
+            Assert.Equal(ObjectiveResult.TIME_UP, Singleton.MissionManager.LastMissionObjectiveResult);
+            Assert.Equal(score, StorageHelper.ReadInt("EndlessSpecialEvent_BestScore", 0));
+            Assert.Equal(medkits + 3, Singleton.Player.MedkitsAmount);
+            Transform results = Last<PopupWindow>().transform.Find("SpecialEventResults(Clone)");
+            Assert.Equal(Utils.SplitWithCommas(score), results.Find("Score/ScoreNumber").GetComponent<SpriteText>().Text);
+            Assert.Equal(2, results.Find("Results1/List").GetComponent<UIScrollList>().Count);
+            Assert.Equal(LayerMask.NameToLayer("Invisible"), results.Find("Results2").gameObject.layer);
+            Assert.Equal("30,000", results.Find("Results2/NextPrize/PrizeLargeWindow/PrizePointsNumber").GetComponent<SpriteText>().Text);
+            Assert.Equal("50,000", results.Find("Results2/GrandPrize/PrizeGrandWindow/PrizePointsNumber").GetComponent<SpriteText>().Text);
+
+            results.Find("Results1/NextButton").GetComponent<UIButton>().Press();
+            Assert.NotEqual(LayerMask.NameToLayer("Invisible"), results.Find("Results2").gameObject.layer);
+            results.Find("Results2/TryAgainButton").GetComponent<UIButton>().Press();
+            for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "Compound" && World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.True(World.Ready && Singleton.MissionManager.ActiveMission.IsEndlessSpecial);
+            Assert.Equal(2, StorageHelper.ReadInt("Special.TriesCount", 0));
+            Assert.Equal(new[] { "START", "PRIZE", "PRIZE", "FAIL", "COMPLETE", "START" }, Zenmetor.Kontagent.Kontagent.Events.Where(e => e.St1 == "SPECIAL_EVENT").Select(e => e.St2));
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St2 == "FAIL" && e.Name == "Time_up" && e.Data["PrimaryGun"] != "None");
+        }
+
+        [Fact]
+        public void AnObtainedSpecialPrizeIsKeptAcrossRestartsAndDiscountsItsItemUnlessALaterPrizeOfTheSameItemIsObtained()
+        {
+            StorageManagerCached.WriteCached("EndlessSpecialEvent_IsRewardObtained_3", true);
+            StorageManagerCached.Flush();
+            Boot(level: 3);
+            ShopConfigItem gun = Singleton.ShopConfig.FindItemById("Machine_Gun");
+            Assert.True(EndlessSpecial.Rewards.Find(r => r.Id == 3).Obtained);
+            Assert.True(((InventoryShopItem)gun).isOnSale);
+            int price = ((InventoryShopItem)gun).oldPrice.Value;
+            Assert.Equal(price / 2, ((InventoryShopItem)gun).price);
+
+            EndlessSpecial.Rewards.Find(r => r.Id == 4).Obtained = true;
+            Singleton.Instance.LoadShopConfig();
+            Singleton.Instance.RequiredAfterShopConfigLoading();
+            Assert.Equal(price, ((InventoryShopItem)Singleton.ShopConfig.FindItemById("Machine_Gun")).price);
         }
 
         [Fact]

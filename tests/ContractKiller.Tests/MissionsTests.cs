@@ -224,12 +224,24 @@ namespace ContractKiller.Tests
             MoveTo("Bomb_2");
             Press("PlantBombButton");
             RunSeconds(5);
+            GameObject target = World.Gameplay.Zone.transform.Find("BombTarget").gameObject;
             if (detonate)
             {
-                MoveTo("Detonate_3");
+                World.PlayerController.FindPathAndMoveTo(World.PlayerPointsController.GetPointWithName("Detonate_3"), true);
+                for (int frame = 0; frame < 600 && target.activeSelf; frame++)
+                {
+                    EngineLoop.Frame();
+                }
+                BombExplosionComponent explosion = (BombExplosionComponent)Object.FindObjectOfType(typeof(BombExplosionComponent));
+                Assert.False(target.activeSelf);
+                Assert.True(explosion.transform.Find("target").gameObject.activeSelf);
+                Assert.True(Singleton.Sound.IsPlaying((AudioClip)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Sounds/Objective/bomb_explosion.wav")));
+                Assert.Contains(World.Explosions.GetComponentsInChildren<ParticleSystem>(true), p => p.isPlaying);
+                Assert.False(Singleton.Objective.WasMissionResultSetted);
             }
 
             Assert.Equal(expected, RunToResult());
+            Assert.Equal(!detonate, target.activeSelf);
         }
 
         [Fact]
@@ -286,6 +298,31 @@ namespace ContractKiller.Tests
 
             Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.Equal(id == "1" ? 1 : 2, targets);
+        }
+
+        [Fact]
+        public void TheTutorialObjectiveSetsNoResultOfItsOwnAndShowsTheBulletCameraOnlyOnTheWavesLastKill()
+        {
+            LoadMission("tutorial_1", 1);
+            for (int s = 0; s < 40 && !(World.MissionIntro.IsFinished() && World.EnemiesManager.LiveUnits.Count > 1); s++)
+            {
+                RunSeconds(1);
+            }
+            Assert.Equal(ObjectiveType.Script, Singleton.Objective.Type);
+            Assert.True(Singleton.Tutorial.InProgress);
+            System.Collections.Generic.List<Unit> wave = World.EnemiesManager.LiveUnits.ToList();
+            Assert.True(wave.Count > 1);
+            foreach (Unit unit in wave)
+            {
+                Assert.False(World.IsBulletCameraActive());
+                RunSeconds(0.1f);
+                unit.OnHit(new HitParams { Damage = 100000 });
+            }
+
+            Assert.True(World.IsBulletCameraActive());
+            RunSeconds(5);
+            Assert.All(wave, u => Assert.True(u.IsNeutralized()));
+            Assert.False(Singleton.Objective.WasMissionResultSetted);
         }
 
         [Fact]

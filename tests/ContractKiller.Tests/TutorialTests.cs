@@ -28,21 +28,9 @@ namespace ContractKiller.Tests
             Singleton.Tutorial.PartToPlay = 0;
         }
 
-        static void WireBadgePrefab()
-        {
-            GameObject prefab = (GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/GUI/Prefabs/Store/ItemPlates/Parts/SaleBadge.prefab");
-            SaleBadgeHandler badge = prefab.GetComponent<SaleBadgeHandler>();
-            badge.BadgeSpritesParent = prefab.transform.Find("Sprites").gameObject;
-            PackedSprite Sprite(string name) => prefab.transform.Find("Sprites/" + name).GetComponent<PackedSprite>();
-            badge.BadgeBlueSprite = badge.BadgeCyanSprite = badge.BadgeGreenSprite = Sprite("Blue");
-            badge.BadgeOrangeSprite = badge.BadgeRedSprite = badge.BadgeVioletSprite = Sprite("Orange");
-            badge.BadgeNewSprite = Sprite("New");
-        }
-
         static Tutorial_Step_3_BuyWindow OpenTutorialStore(string savedStep)
         {
             Boot();
-            WireBadgePrefab();
             StorageManagerCached.Write("TutorialSteps", savedStep);
             StartSequenceAt(2);
             RunUntilLevel("GUI", 2);
@@ -77,47 +65,20 @@ namespace ContractKiller.Tests
             }
         }
 
-        // Starts the saved tutorial part in the Chinatown level. The blank art gets what the tutorial needs of it: weapon clips, a flying
-        // rocket that explodes, open fire nodes at x > 0 (all level fire nodes are covers), the real XP tag's shape and the cut-scene spot.
-        static void StartTutorialMission(int storedPart, Action beforeWorld = null)
+        // Starts the saved tutorial part in the Chinatown level, with the spot that the tutorial-hit cut-scene looks up by name.
+        static void StartTutorialMission(int storedPart)
         {
             Boot();
-            foreach (System.Xml.XmlNode model in Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectNodes("//weapon/@model"))
-            {
-                Animation animation = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(model.Value)).animation;
-                foreach (string name in new[] { "draw", "idle", "reload", "shoot", "zoom_shoot", "zoom_in", "zoom_out", "zoom_idle" })
-                {
-                    AnimationClip clip = new AnimationClip { name = name };
-                    clip.AddEvent(new AnimationEvent { time = 0.3f });
-                    animation.AddClip(clip, name);
-                }
-            }
-            Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
-            rocket.Speed = 15f;
-            rocket.ExplosiveObject = new GameObject("RocketExplosion");
             StartSequenceAt(storedPart);
             for (int frame = 0; frame < 90 && Application.loadedLevelName != "Chinatown"; frame++)
             {
                 EngineLoop.Frame();
             }
             new GameObject("TutorialHittingCutScene");
-            beforeWorld?.Invoke();
             for (int frame = 0; frame < 60 && !World.Ready; frame++)
             {
                 EngineLoop.Frame();
             }
-            foreach (NavigationNode fire in UnityEngine.Object.FindObjectsOfType(typeof(NavigationNode)))
-            {
-                if (fire.Type == NavigationNode.NodeType.Fire && fire.transform.position.x > 0)
-                {
-                    fire.m_nodeCoverType = NavigationNode.NodeCoverType.None;
-                }
-            }
-            GameObject xpTag = new GameObject("XPSymbolTag");
-            xpTag.AddComponent<AutoTag>();
-            new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
-            xpTag.SetActive(false);
-            World.HUD.UnitTags.XPSymbolPrefab = xpTag;
         }
 
         static bool RunUntil(Func<bool> done, float seconds)
@@ -208,8 +169,28 @@ namespace ContractKiller.Tests
             Assert.True(Funnel("First mission ends"));
         }
 
+        static string Message()
+        {
+            return World.HUD.ElementByName("InGameMessage").GetComponent<HUD_InGameMessage>().GetLastText();
+        }
+
+        static void MoveTo(string point, float seconds)
+        {
+            World.PlayerController.FindPathAndMoveTo(World.PlayerPointsController.GetPointWithName(point), false);
+            RunSeconds(seconds);
+        }
+
+        static void KillAll()
+        {
+            for (int kills = 0; kills < 8 && World.EnemiesManager.LiveUnits.Count > 0; kills++)
+            {
+                World.EnemiesManager.LiveUnits[0].OnHit(new HitParams { Damage = 100000 });
+                RunSeconds(0.5f);
+            }
+        }
+
         [Fact]
-        public void PartTwoWantsAMedkitThenTwoSilentKnifeKillsBeforeTheMeleeTarget()
+        public void PartTwoGoesFromMedkitAndKnivesThroughTheMeleeKillAndSammyWuToTheEscapeThenOnToPartThree()
         {
             StartTutorialMission(1);
             Assert.True(RunUntil(() => World.PlayerController.ActiveWeapon.WeaponHidedForTutorial, 20));
@@ -224,13 +205,45 @@ namespace ContractKiller.Tests
                 World.SwitchKnifeMode();
                 Assert.True(RunUntil(() => World.PlayerController.IsInKnifeMode, 2));
                 int live = World.EnemiesManager.LiveUnits.Count;
-                World.PlayerController.ThrowKnife(World.EnemiesManager.LiveUnits[0]);
+                World.PlayerController.ThrowKnife(World.EnemiesManager.LiveUnits.OrderBy(unit => unit.transform.position.sqrMagnitude).First());
                 Assert.True(RunUntil(() => World.EnemiesManager.LiveUnits.Count < live, 3));
             }
             EngineLoop.Frame();
             Assert.Equal(0, Singleton.Player.ThrowingKnivesAmount);
             Assert.True(Funnel("Enemy killed with throwing knife"));
             Assert.True(RunUntil(() => World.EnemiesManager.GetUnitByScreenName("melee_kill_target") != null, 1));
+
+            Unit target = World.EnemiesManager.GetUnitByScreenName("melee_kill_target");
+            Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap arrows to move"), 2));
+            MoveTo("Cover_1b", 0f);
+            Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the icon when the dot enters the gold zone"), 15));
+            Assert.True(World.PeaceTime && World.Instance.MeleeKillButtonVisible);
+            HUD_MeleeKill ring = World.HUD.GetComponentInChildren<HUD_MeleeKill>();
+            System.Reflection.FieldInfo angle = typeof(HUD_MeleeKill).GetField("_angle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.True(RunUntil(() => (float)angle.GetValue(ring) >= ring.CurrentModeParams.MinAngle && (float)angle.GetValue(ring) <= ring.CurrentModeParams.MaxAngle, 10));
+            int soft = Singleton.Player.SoftCurrency;
+            Press("MeleeKillButton");
+            Assert.True(RunUntil(() => Funnel("Enemy killed with melee weapon"), 10));
+            Assert.True(target.IsNeutralized());
+            Assert.Equal(soft + 250, Singleton.Player.SoftCurrency);
+            Assert.False(World.PlayerController.ActiveWeapon.WeaponHidedForTutorial);
+            Assert.Equal(2, World.EnemiesManager.LiveUnits.Count);
+
+            KillAll();
+            Assert.True(Funnel("Entire wave killed"));
+            Assert.True(RunUntil(() => World.EnemiesManager.GetUnitByScreenName("Sammy Wu") != null, 3));
+            EngineLoop.Frame();
+            Assert.True(World.EnemiesManager.GetUnitByScreenName("Sammy Wu").IsTarget);
+            KillAll();
+            Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the Extraction Point to escape"), 3));
+            MoveTo("Final_3", 15f);
+            Assert.Equal(1, TutorialSequence.StoredTutorialPart);
+            MoveTo("z04_PlayerPoint_cover_02_escape", 0f);
+            Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 2, 20));
+            Assert.True(Funnel("Second mission ends"));
+            RunUntilLevel("GUI", 3);
+            RunSeconds(0.2f);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(Tutorial_Step_3_BuyWindow)));
         }
 
         [Fact]
