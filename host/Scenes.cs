@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace ContractKillerHost
@@ -135,7 +136,7 @@ namespace ContractKillerHost
                         controls.OnArmorDestroyedSounds = new[] { Clip("Assets/Sounds/HUD/armor_destroyed") };
                     }
                 }),
-            Scene("Chinatown", Location("chinatown", Tutorial2(Zone(1)), Zone(2), Zone(3, true))),
+            Scene("Chinatown", Location("chinatown", Tutorial2(Zone(1)), Zone(2), Zone(3, true)).Concat(new[] { new Root("TutorialHittingCutScene") }).ToArray()),
             Scene("Docks", Location("docks", Zone(1), Zone(2), Zone(3, true))),
             Scene("Compound", Location("compound", Zone(1), Zone(2, true))),
         };

@@ -74,7 +74,6 @@ namespace ContractKiller.Tests
             {
                 EngineLoop.Frame();
             }
-            new GameObject("TutorialHittingCutScene");
             for (int frame = 0; frame < 60 && !World.Ready; frame++)
             {
                 EngineLoop.Frame();
