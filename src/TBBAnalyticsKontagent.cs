@@ -1,3 +1,4 @@
+#define KONTAGENT_ENABLED
 using UnityEngine;
 
 public static class TBBAnalyticsKontagent

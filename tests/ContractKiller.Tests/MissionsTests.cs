@@ -340,6 +340,8 @@ namespace ContractKiller.Tests
             Assert.Equal(own, Singleton.Player.PrimaryWeapon.Id);
             Assert.True(Singleton.Objective.ActiveMissionForResult.IsCompleted);
             Assert.Contains("tbb_m390", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "START");
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "FAIL");
         }
 
         static void Forfeit()
