@@ -10,6 +10,6 @@ public class Boot : MonoBehaviour
         {
             Singleton.Create();
         }
-        Loading.Load("GUI");
+        Loading.Load(TutorialSequence.TutorialInProgress ? "TutorialSequence" : "GUI");
     }
 }

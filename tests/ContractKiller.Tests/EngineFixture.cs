@@ -34,6 +34,8 @@ namespace ContractKiller.Tests
             }
             EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "ck2-tests-" + Guid.NewGuid().ToString("N"));
             StorageManagerCached.Reload();
+            // A returning player's save: the tutorial is done, so Boot goes to the main menu. Tests of the tutorial or of a first launch set the part back.
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
         }
 
         // Plain values and delegates are put back, and lists that started empty emptied; other objects are left to the engine reset and the save reload.

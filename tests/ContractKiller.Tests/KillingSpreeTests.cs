@@ -142,6 +142,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void CompletingAllThreeModesGivesTheExclusiveGunOnceAndEquipsItWhenItsPopupCloses()
         {
+            StorageManagerCached.Write("DONATES_AllDonates", "gift_1*medkit_gift*0"); // a returning player already told of the gift
             Boot(endless: new EndLessMissionTemplateManager.SaveableData { groundProgress = 2, sniperProgress = 1, combinedProgress = 1 });
             WeaponShopItem gun = (WeaponShopItem)Singleton.ShopConfig.FindItemById("Machine_Gun");
             Assert.False(gun.IsPurchaised());

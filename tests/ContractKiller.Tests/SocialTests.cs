@@ -33,6 +33,12 @@ namespace ContractKiller.Tests
             return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
         }
 
+        // A returning player's save already lists the gift, so no "new gifts" popup covers the menu.
+        static void GiftsAlreadyAnnounced()
+        {
+            StorageManagerCached.WriteCached("DONATES_AllDonates", "gift_1*medkit_gift*0");
+        }
+
         // A story mission made from template `templateId` under the id `missionId`, played on a fresh (seeded) profile.
         static void LoadMission(string templateId, string missionId, Action seed = null)
         {
@@ -53,7 +59,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void HomeScreenButtonsSignInOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
         {
-            ProgressionTests.BootToMenu();
+            ProgressionTests.BootToMenu(GiftsAlreadyAnnounced);
             RunSeconds(0.1f);
             Transform screen = ScreensManager.Instance.CurrentScreen.transform;
             UIButton Tap(string name) => screen.Find(name).GetComponent<UIButton>();
@@ -105,7 +111,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void AShareAsksForTheNetworkThenForALoginKeepsThePostAndWaitsFiveSecondsBetweenRequests()
         {
-            ProgressionTests.BootToMenu();
+            ProgressionTests.BootToMenu(GiftsAlreadyAnnounced);
             Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
             PopupWindow levelUp = PopupsManager.ShowLevelUpPopup();
             UIButton share = Utils.FindComponent<UIButton>(levelUp.transform, "FacebookShareButton");

@@ -137,8 +137,10 @@ namespace ContractKiller.Tests
         [Fact]
         public void SaveKeepsWritesInMemoryUntilAFlushAndReadsThemBackFromTheFile()
         {
-            StorageManagerCached.WriteCached("Test.Cached", 5);
             string save = Path.Combine(Application.persistentDataPath, StorageManagerCached.SAVE_FILENAME);
+            File.Delete(save);
+            StorageManagerCached.Reload();
+            StorageManagerCached.WriteCached("Test.Cached", 5);
             Assert.False(File.Exists(save));
 
             StorageManagerCached.Write("Test.List", new List<string> { "a", "b" });
@@ -169,6 +171,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void CloudButtonOfTheGooglePlayPopupReportsThatCloudSaveIsUnsupported()
         {
+            StorageManagerCached.Write("DONATES_AllDonates", "gift_1*medkit_gift*0"); // a returning player already told of the gift
             Assert.True(BootToMenu());
             RunSeconds(0.1f);
             int events = Zenmetor.Kontagent.Kontagent.Events.Count;

@@ -57,5 +57,24 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
             Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
         }
+
+        [Fact]
+        public void AFirstLaunchGoesFromBootIntoTheTutorialsFirstMissionInsteadOfTheMainMenu()
+        {
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 0);
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            bool sawSequence = false;
+            for (int frame = 0; frame < 300 && Application.loadedLevelName != "Chinatown"; frame++)
+            {
+                EngineLoop.Frame();
+                sawSequence |= Application.loadedLevelName == "TutorialSequence";
+                Assert.NotEqual("GUI", Application.loadedLevelName);
+            }
+
+            Assert.True(sawSequence);
+            Assert.Equal("Chinatown", Application.loadedLevelName);
+            Assert.Equal(1, Singleton.Tutorial.PartToPlay);
+        }
     }
 }

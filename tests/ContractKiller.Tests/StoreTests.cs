@@ -429,6 +429,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void NewGiftsAreAnnouncedOnlyOutsideTheTutorialAndAGiftTakenInTheGiftsStoreIsGivenOnce()
         {
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 2);
             Player player = Boot();
             Assert.DoesNotContain("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
             StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);

@@ -18,6 +18,7 @@ namespace ContractKiller.Tests
 
         static void Boot()
         {
+            StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
             Scenes.Register();
             EngineLoop.LoadLevel(0);
             for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
