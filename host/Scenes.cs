@@ -209,7 +209,11 @@ namespace ContractKillerHost
                             Node("Fire_3a", fire, 3, -4, 32), Node("Fire_3b", fire, 3, 4, 32),
                             Node("Fire_4a", fire, 4, -4, 42), Node("Fire_4b", fire, 4, 4, 42),
                             Node("Exit", NavigationNode.NodeType.Exit, 4, 0, 55),
-                        }
+                        }.Concat(sniper ? new Root[0] : new[]
+                        {
+                            Node("Sniper_4", spawn, 4, 0, 62, sniper: true),
+                            Node("SniperFire_4a", fire, 4, -6, 58, sniper: true), Node("SniperFire_4b", fire, 4, 6, 58, sniper: true),
+                        }).ToArray()
                     },
                     new Root("Sets")
                     {
@@ -292,7 +296,7 @@ namespace ContractKillerHost
                         for (int j = 0; j < nodes.Length; j++)
                         {
                             NavigationNode a = nodes[i], b = nodes[j];
-                            if (a == b || Mathf.Abs(a.Front - b.Front) > 1)
+                            if (a == b || Mathf.Abs(a.Front - b.Front) > 1 || a.Sniper != b.Sniper)
                             {
                                 continue;
                             }
@@ -328,7 +332,7 @@ namespace ContractKillerHost
             return zone;
         }
 
-        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f)
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false)
         {
             return new Root(name, "NavigationNode")
             {
@@ -342,6 +346,7 @@ namespace ContractKillerHost
                     node.Stealth = stealth;
                     node.AssasinateSpawn = assassinate;
                     node.UseAsMissionIntro = intro;
+                    node.Sniper = sniper;
                     node.m_nodeCoverType = type == NavigationNode.NodeType.Fire && x < 0 ? NavigationNode.NodeCoverType.SitLeft : NavigationNode.NodeCoverType.None;
                 }
             };

@@ -311,14 +311,21 @@ namespace ContractKiller.Tests
             Assert.True(heli == null);
         }
 
-        [Fact]
-        public void TheRocketeerFiresARocketThatFliesToThePlayerAndExplodes()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheRocketeerFiresARocketThatFliesToThePlayerAndExplodes(bool inCover)
         {
             LoadMission("c1_m2");
             Unit rocketeer = Spawn("Rocketeer", "Attack_4a");
             int explosions = 0;
-            World.Instance.ExplosionEvent += () => explosions++;
+            float atExplosion = 0;
+            World.Instance.ExplosionEvent += () => { explosions++; atExplosion = Singleton.Player.HP; };
             World.Instance.AlertAllEnemies();
+            if (!inCover)
+            {
+                World.PlayerController.SwitchView();
+            }
             GameObject rocket = null;
             for (int i = 0; i < 300 && rocket == null; i++)
             {
@@ -330,12 +337,17 @@ namespace ContractKiller.Tests
             Vector3 target = World.PlayerController.GetHeadTransform().position, start = rocket.transform.position;
             RunSeconds(0.2f);
             Assert.True(Vector3.Distance(rocket.transform.position, target) < Vector3.Distance(start, target));
+            for (int i = 0; i < 150 && explosions == 0; i++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal(inCover ? 0 : rocketeer.GetProp().Weapon.Damage, atExplosion - Singleton.Player.HP);
             RunSeconds(5);
             Assert.True(rocket == null);
             Assert.Equal(1, explosions);
             Assert.Contains(Object.FindObjectsOfType(typeof(GameObject)), o => o.name == "Explosion_big(Clone)");
-            Assert.True(World.PlayerController.IsInCover());
-            Assert.Equal(hp, Singleton.Player.HP);
+            Assert.Equal(inCover, World.PlayerController.IsInCover());
+            Assert.True(!inCover || hp == Singleton.Player.HP);
         }
 
         [Fact]
@@ -365,6 +377,35 @@ namespace ContractKiller.Tests
             Assert.False(laser.gameObject.active);
             RunSeconds(15);
             Assert.Same(attack, sniper.GetMind().GetExecutorWithType<NAI.AttackSniperExecutor>());
+        }
+
+        [Fact]
+        public void AWavesCommandoSpawnsOnTheSniperNodeAndSnipesFromASniperFireNode()
+        {
+            LoadMission("c1_choke");
+            World.Instance.AlertAllEnemies();
+            Unit commando = null;
+            for (int i = 0; i < 240 && commando == null; i++)
+            {
+                RunSeconds(0.5f);
+                commando = Live().Find(u => u.GetProp().MindType == UnitMindType.Commando);
+                if (commando == null && i % 4 == 3 && Live().Count > 0)
+                {
+                    Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
+                }
+            }
+            Assert.Equal("Sniper_4", commando.GetNavi().CurrentNode.name);
+            Assert.Equal(2, World.EnemiesManager.WavesSpawned);
+            for (int i = 0; i < 600 && !commando.GetMind().HasExecutorOfType<NAI.AttackSniperExecutor>(); i++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.True(commando.GetNavi().CurrentNode.Sniper && commando.GetNavi().CurrentNode.Type == NavigationNode.NodeType.Fire);
+            for (int i = 0; i < 30 && !commando.DidShot; i++)
+            {
+                RunSeconds(0.5f);
+            }
+            Assert.True(commando.DidShot);
         }
 
         [Fact]
