@@ -262,19 +262,16 @@ namespace ContractKiller.Tests
             Assert.Equal(60f, Camera.main.fieldOfView);
         }
 
-        // The config has no gauss gun: the rifle's entry as a CHAIN weapon.
         [Fact]
         public void AGaussShotHitsTheEnemyNearTheShotLineOnly()
         {
-            Weapon gauss = new Weapon();
+            Weapon gauss = null;
             Play("c1_m2", () =>
             {
-                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectSingleNode("//weapon[@id='0']").Clone();
-                node.Attributes["type"].Value = "CHAIN";
-                node.Attributes["id"].Value = "900";
-                gauss.Init(node);
+                gauss = Singleton.WeaponManager.GetWeaponById(25);
                 Singleton.Player.PrimaryWeapon = gauss;
             });
+            Assert.Equal(Weapon.EType.CHAIN, gauss.Type);
             Assert.Same(gauss, World.PlayerController.ActiveWeapon);
             Aim();
             Transform camera = Camera.main.transform;
@@ -289,6 +286,34 @@ namespace ContractKiller.Tests
             Assert.True(enemies[0].GetRole().GetRelativeHP() < 1f);
             Assert.Equal(1f, enemies[1].GetRole().GetRelativeHP());
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+        }
+
+        // The rocket flies only on Rigidbody.velocity and blows only on a collision: neither happens in the stand-in, so it is released unexploded.
+        [Fact]
+        public void TheGrenadeLauncherFiresOneRocketThatIsReleasedUnexplodedAfterFiveSeconds()
+        {
+            Weapon launcher = null;
+            Play("c1_m2", () =>
+            {
+                launcher = Singleton.WeaponManager.GetWeaponById(26);
+                Singleton.Player.PrimaryWeapon = launcher;
+            });
+            Assert.True(launcher.IsGrenade);
+            Aim();
+            Fire(0.3f);
+            Assert.Equal(launcher.ClipSize - 1, launcher.BulletsRemain);
+            Assert.Equal(1, Singleton.Stats.ShotsCountInMission);
+            GameObject rocket = ((GrenadeBehaviour)UnityEngine.Object.FindObjectOfType(typeof(GrenadeBehaviour))).gameObject;
+            Assert.Null(rocket.transform.parent);
+            Assert.False(rocket.rigidbody.isKinematic);
+            Assert.Equal(RocketGrenade.DEFAULT_VELOCITY, Vector3.Dot(rocket.rigidbody.velocity, Camera.main.transform.forward), 2);
+
+            RunSeconds(5.5f);
+            Assert.False(rocket.active);
+            Assert.Empty(rocket.GetComponents<GrenadeBehaviour>());
+            Assert.Same(World.Grenades.transform, rocket.transform.parent);
+            Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+            Assert.All(World.EnemiesManager.LiveUnits, u => Assert.Equal(1f, u.GetRole().GetRelativeHP()));
         }
 
         [Fact]
@@ -407,20 +432,11 @@ namespace ContractKiller.Tests
         }
 
         // Mission "1": the first (stealth) wave killed in peace time brings the target's special wave; the target is then shot with
-        // a gauss gun (the rifle's entry as a CHAIN weapon: its shot reaches units near the line without a physics ray).
+        // the gauss gun of Weapons.xml (its shot reaches units near the line without a physics ray).
         [Fact]
         public void ShootingTheAssassinateTargetStartsTheBulletCameraThatSlowsTimeShieldsThePlayerAndFinishesIt()
         {
-            Play("1", () =>
-            {
-                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("Weapons").SelectSingleNode("//weapon[@id='0']").Clone();
-                node.Attributes["type"].Value = "CHAIN";
-                node.Attributes["id"].Value = "900";
-                node.Attributes["damage"].Value = "100000";
-                Weapon gauss = new Weapon();
-                gauss.Init(node);
-                Singleton.Player.PrimaryWeapon = gauss;
-            });
+            Play("1", () => Singleton.Player.PrimaryWeapon = Singleton.WeaponManager.GetWeaponById(25));
             foreach (Unit unit in World.EnemiesManager.LiveUnits.ToArray())
             {
                 unit.OnHit(new HitParams { Damage = 100000 });
