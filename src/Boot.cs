@@ -10,6 +10,7 @@ public class Boot : MonoBehaviour
         {
             Singleton.Create();
         }
+        SocialHelper.Login();
         Loading.Load(TutorialSequence.TutorialInProgress ? "TutorialSequence" : "GUI");
     }
 }
