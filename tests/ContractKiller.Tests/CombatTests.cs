@@ -108,12 +108,46 @@ namespace ContractKiller.Tests
             Assert.Equal(Player.REACTIX_TIME_SCALE, Time.timeScale);
             Assert.Equal(0, Singleton.Player.GetReactixAmount());
 
+            HUD_TimerPanel timer = Utils.FindComponent<HUD_TimerPanel>(World.HUD.transform, "Timer", true);
+            Assert.True(timer.gameObject.active);
             RunSeconds(1f);
             Assert.True(Singleton.Player.IsReactixMode);
+
+            RunSeconds(Singleton.CommonConfig.ReactixDuration);
+            Assert.Contains(World.EnemiesManager.LiveUnits, u => !u.IsNeutralized());
+            Assert.False(Singleton.Player.IsReactixMode);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(timer.gameObject.active);
 
             Button("ReactixButton").Press();
             Assert.True(World.IsPaused);
             Assert.Equal(0f, Time.timeScale);
+        }
+
+        // OnTagged is what HUD_EnemyHealthBar calls on the unit under the crosshair (its ray hits nothing here).
+        [Fact]
+        public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
+        {
+            Play();
+            Unit unit = World.EnemiesManager.LiveUnits.First(u => !u.IsNeutralized() && !u.IsTarget);
+            Transform tags = World.HUD.UnitTags.transform;
+            tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().SetSize(64f, 8f);
+            unit.OnTagged();
+            unit.OnTagged();
+            Assert.Equal(1, tags.childCount);
+            Transform tag = tags.GetChild(0);
+            unit.OnHit(new HitParams { Damage = 30 });
+            RunSeconds(0.2f);
+            float health = unit.HealthNormalized();
+            Assert.InRange(health, 0.01f, 0.99f);
+            Assert.Equal(64f * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
+            Assert.True(tag.Find("SymbolRegular").gameObject.active);
+            Assert.False(tag.Find("SymbolTarget").gameObject.active);
+            Assert.False(tag.Find("UnitName").gameObject.active);
+
+            unit.OnHit(new HitParams { Damage = 100000 });
+            RunSeconds(0.5f);
+            Assert.Equal(0, tags.Cast<Transform>().Count(t => t.Find("HealthBar") != null));
         }
 
         [Fact]
