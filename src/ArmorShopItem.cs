@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class ArmorShopItem : InventoryShopItem
 {
-    private bool _equipHooked;
-
     private Armor FindArmor()
     {
         ArmorManager manager = Object.FindObjectOfType(typeof(ArmorManager)) as ArmorManager;
@@ -50,19 +48,14 @@ public class ArmorShopItem : InventoryShopItem
         get { return "Armor"; }
     }
 
-    protected override void OnCloned()
+    protected override bool HookEquipState()
     {
-        _equipHooked = false;
-    }
-
-    protected override void HookEquipState()
-    {
-        if (_equipHooked || Singleton.Player == null)
+        if (Singleton.Player == null)
         {
-            return;
+            return false;
         }
-        _equipHooked = true;
         Singleton.Player.AddOnArmorCountChangeDelegate(RaiseEquipStateChanged);
+        return true;
     }
 
     public override bool IsPurchaised()

@@ -3,7 +3,6 @@ using System.Xml;
 public class GrenadeShopItem : InventoryShopItem
 {
     public int count;
-    private bool _equipHooked;
 
     public override void Load(XmlNode node)
     {
@@ -31,19 +30,14 @@ public class GrenadeShopItem : InventoryShopItem
         get { return "Grenade"; }
     }
 
-    protected override void OnCloned()
+    protected override bool HookEquipState()
     {
-        _equipHooked = false;
-    }
-
-    protected override void HookEquipState()
-    {
-        if (_equipHooked || Singleton.Player == null)
+        if (Singleton.Player == null)
         {
-            return;
+            return false;
         }
-        _equipHooked = true;
         Singleton.Player.AddGrenadesAmountChangedDelegate(RaiseEquipStateChanged);
+        return true;
     }
 
     public override bool IsEquipped()

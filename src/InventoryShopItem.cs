@@ -28,6 +28,7 @@ public class InventoryShopItem : ShopConfigItem
 
     private Action<string> _onPurchase;
     private Action _onEquipStateChanged;
+    private bool _equipHooked;
 
     public override void Load(XmlNode node)
     {
@@ -110,6 +111,7 @@ public class InventoryShopItem : ShopConfigItem
         InventoryShopItem clone = (InventoryShopItem)MemberwiseClone();
         clone._onPurchase = null;
         clone._onEquipStateChanged = null;
+        clone._equipHooked = false;
         clone.OnCloned();
         return clone;
     }
@@ -130,7 +132,10 @@ public class InventoryShopItem : ShopConfigItem
 
     public void AddEquipStateChangedAction(Action action)
     {
-        HookEquipState();
+        if (!_equipHooked)
+        {
+            _equipHooked = HookEquipState();
+        }
         _onEquipStateChanged += action;
     }
 
@@ -139,8 +144,10 @@ public class InventoryShopItem : ShopConfigItem
         _onEquipStateChanged -= action;
     }
 
-    protected virtual void HookEquipState()
+    // Subscribes the item to what changes its equip state; true once it is subscribed for good.
+    protected virtual bool HookEquipState()
     {
+        return false;
     }
 
     protected void RaiseEquipStateChanged()

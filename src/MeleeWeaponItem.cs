@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class MeleeWeaponItem : InventoryShopItem
 {
-    private bool _equipHooked;
-
     public MeleeKillWeapon MeleeWeapon
     {
         get { return Singleton.WeaponManager != null ? Singleton.WeaponManager.GetMeleeWeaponById(gameId) : null; }
@@ -61,19 +59,14 @@ public class MeleeWeaponItem : InventoryShopItem
         get { return MeleeWeapon != null ? MeleeWeapon.Power : 0; }
     }
 
-    protected override void OnCloned()
+    protected override bool HookEquipState()
     {
-        _equipHooked = false;
-    }
-
-    protected override void HookEquipState()
-    {
-        if (_equipHooked || Singleton.Player == null)
+        if (Singleton.Player == null)
         {
-            return;
+            return false;
         }
-        _equipHooked = true;
         Singleton.Player.OnMeleeEquipStateChanged += delegate(string meleeId) { RaiseEquipStateChanged(); };
+        return true;
     }
 
     public override bool IsPurchaised()

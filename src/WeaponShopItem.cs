@@ -4,7 +4,6 @@ using System.Xml;
 public class WeaponShopItem : InventoryShopItem
 {
     private Weapon _weapon;
-    private bool _equipHooked;
 
     public Weapon Weapon
     {
@@ -57,19 +56,14 @@ public class WeaponShopItem : InventoryShopItem
         return (WeaponShopItem)base.Clone();
     }
 
-    protected override void OnCloned()
+    protected override bool HookEquipState()
     {
-        _equipHooked = false;
-    }
-
-    protected override void HookEquipState()
-    {
-        if (_equipHooked || Weapon == null)
+        if (Weapon == null)
         {
-            return;
+            return false;
         }
-        _equipHooked = true;
         Weapon.OnEquipStateChanged += RaiseEquipStateChanged;
+        return true;
     }
 
     public override bool IsPurchaised()

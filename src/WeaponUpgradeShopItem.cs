@@ -95,12 +95,13 @@ public class WeaponUpgradeShopItem : InventoryShopItem
     {
     }
 
-    protected override void HookEquipState()
+    protected override bool HookEquipState()
     {
         if (_hookedWeapon == null)
         {
             RehookEquipState();
         }
+        return false;
     }
 
     private void RehookEquipState()
