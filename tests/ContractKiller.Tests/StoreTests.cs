@@ -25,17 +25,8 @@ namespace ContractKiller.Tests
 
         static Player Play(string missionId)
         {
-            Player player = Boot();
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + missionId + "']");
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
-            Singleton.MissionManager.ActiveMission = mission;
-            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
-            Singleton.MissionManager.LoadActiveMission();
-            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
-            {
-                EngineLoop.Frame();
-            }
+            MissionsTests.LoadMission(missionId);
+            Player player = Singleton.Player;
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
             {
