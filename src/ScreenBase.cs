@@ -34,7 +34,7 @@ public class ScreenBase : MonoBehaviour
 
     public void ShowScreen()
     {
-        gameObject.SetActiveRecursively(true);
+        gameObject.SetActive(true);
         IsShown = true;
         OnShow();
     }
@@ -46,7 +46,7 @@ public class ScreenBase : MonoBehaviour
             OnHide();
         }
         IsShown = false;
-        gameObject.SetActiveRecursively(false);
+        gameObject.SetActive(false);
     }
 
     public void UpdateScreen()

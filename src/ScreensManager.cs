@@ -76,20 +76,28 @@ public class ScreensManager : MonoBehaviour
 
     public void InitScreen<T>(Action<ScreenBase> onInit) where T : ScreenBase
     {
-        _history.Clear();
-        Show(GetOrCreateScreen<T>(), onInit);
+        InitScreen<T, SafehouseScreen>(onInit);
     }
 
     public void InitScreen<T, TBack>() where T : ScreenBase where TBack : ScreenBase
     {
+        InitScreen<T, TBack>(null);
+    }
+
+    private void InitScreen<T, TBack>(Action<ScreenBase> onInit) where T : ScreenBase where TBack : ScreenBase
+    {
         _history.Clear();
         ScreenBase back = GetOrCreateScreen<TBack>();
-        if (back != CurrentScreen)
+        ScreenBase screen = GetOrCreateScreen<T>();
+        if (back != screen)
         {
-            back.HideScreen();
+            if (back != CurrentScreen)
+            {
+                back.HideScreen();
+            }
+            _history.Push(back);
         }
-        _history.Push(back);
-        Show(GetOrCreateScreen<T>(), null);
+        Show(screen, onInit);
     }
 
     public void SwitchScreen<T>(Action<ScreenBase> onSwitch) where T : ScreenBase

@@ -120,6 +120,11 @@ namespace ContractKiller.Tests
             Assert.True(StorageHelper.ReadXml<EndLessMissionTemplateManager.SaveableData>("EndLess").wereModesUnlocked);
             Assert.False(Active(screen, "AssaultLevelLock") || Active(screen, "SniperLevelLock") || Active(screen, "CombinedLevelLock") || Active(screen, "UnlockAllButton"));
             Assert.Equal(new object[] { false, true }, FlurryCache.SentEvents.Where(e => e.Name == "KILLING_SPREE_UNLOCK_ALL").TakeLast(2).Select(e => e.Parameters["Purchase"]));
+
+            Tap("BackButton");
+            Assert.Same(screen, OpenEndlessScreen());
+            Assert.False(Active(screen, "AssaultLevelLock") || Active(screen, "SniperLevelLock") || Active(screen, "CombinedLevelLock") || Active(screen, "UnlockAllButton"));
+            Assert.False(Active(screen, "ModeAssault/Reward/Done"));
         }
             [Fact]
         public void ModesShowTheirProgressBestScoreAndCompletionAndNeedNoUnlockAtTheHighestLockLevel()

@@ -281,6 +281,8 @@ namespace ContractKiller.Tests
 
             Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
             Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            ScreensManager.Instance.transform.Find("CommonGUI/BackButton").GetComponent<UIButton>().Press();
+            Assert.IsType<SafehouseScreen>(ScreensManager.Instance.CurrentScreen);
         }
 
         [Fact]
