@@ -19,12 +19,12 @@ public class MissionResult : MonoBehaviour
         if (isWin)
         {
             SetText("RewardSCNumber", Utils.SplitWithCommas(mission.ScRewardWin + mission.ScTimerBonus));
-            SetText("RewardXPNumber", Utils.SplitWithCommas(mission.XpRewardWin));
+            SetText("RewardXPNumber", Utils.SplitWithCommas(mission.XpRewardFinal));
         }
         else
         {
             SetText("RewardSCNumber", Utils.SplitWithCommas(result == ObjectiveResult.FORFEITED ? 0 : mission.ScRewardLose));
-            SetText("RewardXPNumber", Utils.SplitWithCommas(0));
+            SetText("RewardXPNumber", Utils.SplitWithCommas(result == ObjectiveResult.FORFEITED ? 0 : mission.XpRewardFinal));
         }
     }
 

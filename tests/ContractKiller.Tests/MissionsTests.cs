@@ -300,6 +300,34 @@ namespace ContractKiller.Tests
             Assert.Equal(id == "1" ? 1 : 2, targets);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheResultScreenShowsTheXpPaidForTheKillsAndTheWin(bool win)
+        {
+            LoadMission("c1_m2");
+            SkipIntro();
+            RunSeconds(5);
+            for (int s = 0; s < 300 && !Singleton.Objective.WasMissionResultSetted; s++)
+            {
+                foreach (Unit unit in World.EnemiesManager.LiveUnits.Take(win ? int.MaxValue : 1).ToArray())
+                {
+                    unit.OnHit(new HitParams { Damage = 100000 });
+                }
+                if (!win)
+                {
+                    World.PlayerController.ReceiveDamage(1000f);
+                }
+                RunSeconds(1);
+            }
+            RunSeconds(2);
+
+            Assert.Equal(win, Singleton.MissionManager.LastMissionObjectiveResult == ObjectiveResult.WIN);
+            Assert.True(Singleton.Player.XP > (win ? Singleton.Objective.ActiveMissionForResult.XpRewardWin : 0));
+            MissionResult result = (MissionResult)Object.FindObjectOfType(typeof(MissionResult));
+            Assert.Equal(Utils.SplitWithCommas(Singleton.Player.XP), Utils.FindComponent<SpriteText>(result.transform, "RewardXPNumber").Text);
+        }
+
         [Fact]
         public void TheTutorialObjectiveSetsNoResultOfItsOwnAndShowsTheBulletCameraOnlyOnTheWavesLastKill()
         {
