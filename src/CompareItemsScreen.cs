@@ -26,16 +26,21 @@ public class CompareItemsScreen : ScreenBase
         Weapon otherSlot = LeftWeapon.IsSniper ? Singleton.Player.PrimaryWeapon : Singleton.Player.SecondaryWeapon;
         RightWeapon = sameSlot != LeftWeapon ? sameSlot : otherSlot;
 
-        InitSide("LeftItem", LeftWeapon, TappedWeaponItem);
-        InitSide("RightItem", RightWeapon, null);
+        ParametersHandler left = InitSide("LeftItem", LeftWeapon, TappedWeaponItem);
+        ParametersHandler right = InitSide("RightItem", RightWeapon, null);
+        if (left != null && right != null)
+        {
+            left.CompareWith(RightWeapon);
+            right.CompareWith(LeftWeapon);
+        }
     }
 
-    private void InitSide(string sideName, Weapon weapon, WeaponShopItem item)
+    private ParametersHandler InitSide(string sideName, Weapon weapon, WeaponShopItem item)
     {
         Transform side = Utils.FindTransform(transform, sideName);
         if (side == null || weapon == null)
         {
-            return;
+            return null;
         }
         InventoryStoreFrontItemPlate plate = side.GetComponent<InventoryStoreFrontItemPlate>();
         if (plate != null)
@@ -54,5 +59,8 @@ public class CompareItemsScreen : ScreenBase
         {
             power.Init(weapon);
         }
+        ParametersHandler parameters = Utils.FindComponent<ParametersHandler>(side, "Parameters");
+        parameters.Init(weapon);
+        return parameters;
     }
 }

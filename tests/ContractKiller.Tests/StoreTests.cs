@@ -303,6 +303,15 @@ namespace ContractKiller.Tests
             Tap(Button(Plate(store, "M390"), "StatsButton"));
             CompareItemsScreen compare = Assert.IsType<CompareItemsScreen>(ScreensManager.Instance.CurrentScreen);
             Assert.Equal(Singleton.WeaponManager.GetWeaponById(16), compare.TappedWeaponItem.Weapon);
+            Transform left = compare.transform.Find("LeftItem/Parameters"), right = compare.transform.Find("RightItem/Parameters");
+            Assert.Equal(200f * compare.LeftWeapon.Damage / Singleton.WeaponManager.MaxDamage, left.Find("Damage/Bar/FillGray").GetComponent<PackedSprite>().width, 3);
+            foreach (string stat in new[] { "Damage", "Range", "Capacity", "FireRate", "Accuracy" })
+            {
+                float l = left.Find(stat + "/Bar/FillGray").GetComponent<PackedSprite>().width, r = right.Find(stat + "/Bar/FillGray").GetComponent<PackedSprite>().width;
+                PackedSprite[] diff = left.Find("ColorBars/" + stat + "Bar").GetComponentsInChildren<PackedSprite>();
+                Assert.Equal(l == r ? new string[0] : new[] { l > r ? "Green" : "Red" }, diff.Select(p => p.name));
+                Assert.Equal(System.Math.Abs(l - r), diff.Sum(p => p.width), 3);
+            }
 
             store = OpenStore("consumables");
             Tap(Button(Plate(store, "medkits_5"), "StatsButton"));
