@@ -7,6 +7,7 @@ public class StoreScreen : ScreenBase
     private InventoryShopItem _selectedItem;
     private bool _comboRequested = true;
     private CK2DVStoreFrontItemContainer _container;
+    private Transform _groupButtons;
 
     public string PreviousScreenName { get; set; }
     public bool WasAddTapped { get; set; }
@@ -37,6 +38,9 @@ public class StoreScreen : ScreenBase
             containerObject.transform.localPosition = Vector3.zero;
             _container = containerObject.AddComponent<CK2DVStoreFrontItemContainer>();
         }
+        _groupButtons = new GameObject("GroupButtons").transform;
+        _groupButtons.parent = transform;
+        _groupButtons.localPosition = Vector3.zero;
     }
 
     public string GetSelectedGroupId()
@@ -116,8 +120,31 @@ public class StoreScreen : ScreenBase
         }
     }
 
+    private void UpdateGroupButtons()
+    {
+        foreach (ShopConfigGroup group in Singleton.ShopConfig.rawGroups)
+        {
+            Transform button = _groupButtons.Find(group.id);
+            if (button == null && group.visible)
+            {
+                button = Utils.LoadAndInstantiateFromAssetBundles(group.prefab).transform;
+                button.gameObject.name = group.id;
+                button.parent = _groupButtons;
+                button.localPosition = Vector3.zero;
+                Utils.FindComponent<SpriteText>(button, "Caption").Text = Strings.GetString(group.nameId);
+                string groupId = group.id;
+                GUIUtils.HookButton(button.GetComponent<UIButton>(), () => SelectGroup(groupId));
+            }
+            if (button != null)
+            {
+                button.gameObject.SetActive(group.visible);
+            }
+        }
+    }
+
     protected override void OnShow()
     {
+        UpdateGroupButtons();
         Refresh();
     }
 

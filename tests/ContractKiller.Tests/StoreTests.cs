@@ -114,6 +114,27 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
+        public void TheStoresGroupTabsFromTheHomeScreenOpenEachVisibleGroupToBuyIn()
+        {
+            Player player = Boot();
+            player.AddSoftCurrency(2500, Player.CurrencySource.None, "test", "test", null);
+            int medkits = player.MedkitsAmount;
+            Tap(ScreensManager.Instance.CurrentScreen.transform.Find("StoreButton").GetComponent<UIButton>());
+            StoreScreen store = Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
+            Transform tabs = store.transform.Find("GroupButtons");
+            Assert.Equal(Singleton.ShopConfig.groups.Select(g => g.id), tabs.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
+
+            Tap(tabs.Find("sniper_rifle").GetComponent<UIButton>());
+            Tap(Button(Plate(store, "Bronson"), "BuyButton"));
+            Tap(tabs.Find("consumables").GetComponent<UIButton>());
+            Tap(Button(Plate(store, "medkits_3"), "BuyButton"));
+
+            Assert.True(Singleton.WeaponManager.GetWeaponById(7).Purchased);
+            Assert.Equal(medkits + 3, player.MedkitsAmount);
+            Assert.Equal("consumables", store.GetSelectedGroupId());
+        }
+
+        [Fact]
         public void WithoutEnoughCashTheBuyOpensInsufficientFundsWithCoveringPacksThatClosesOnceCovered()
         {
             Player player = Boot();
