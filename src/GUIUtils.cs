@@ -97,6 +97,17 @@ public static class GUIUtils
         });
     }
 
+    public static Transform CreateGroupButton(ShopConfigGroup group, Transform parent, Action onTap)
+    {
+        Transform button = Utils.LoadAndInstantiateFromAssetBundles(group.prefab).transform;
+        button.gameObject.name = group.id;
+        button.parent = parent;
+        button.localPosition = Vector3.zero;
+        Utils.FindComponent<SpriteText>(button, "Caption").Text = Zenmetor.Localization.Strings.GetString(group.nameId);
+        HookButton(button.GetComponent<UIButton>(), onTap);
+        return button;
+    }
+
     #endregion
 
     #region Visibility and layers

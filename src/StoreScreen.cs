@@ -127,13 +127,7 @@ public class StoreScreen : ScreenBase
             Transform button = _groupButtons.Find(group.id);
             if (button == null && group.visible)
             {
-                button = Utils.LoadAndInstantiateFromAssetBundles(group.prefab).transform;
-                button.gameObject.name = group.id;
-                button.parent = _groupButtons;
-                button.localPosition = Vector3.zero;
-                Utils.FindComponent<SpriteText>(button, "Caption").Text = Strings.GetString(group.nameId);
-                string groupId = group.id;
-                GUIUtils.HookButton(button.GetComponent<UIButton>(), () => SelectGroup(groupId));
+                button = GUIUtils.CreateGroupButton(group, _groupButtons, () => SelectGroup(group.id));
             }
             if (button != null)
             {

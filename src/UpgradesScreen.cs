@@ -10,6 +10,7 @@ public class UpgradesScreen : ScreenBase
     private string _category = CATEGORIES[0];
     private bool _showCategories = true;
     private SVStoreFrontItemContainer _container;
+    private Transform _categoryButtons;
 
     public Weapon Weapon
     {
@@ -35,6 +36,13 @@ public class UpgradesScreen : ScreenBase
             containerObject.transform.parent = transform;
             containerObject.transform.localPosition = Vector3.zero;
             _container = containerObject.AddComponent<SVStoreFrontItemContainer>();
+        }
+        _categoryButtons = new GameObject("CategoryButtons").transform;
+        _categoryButtons.parent = transform;
+        _categoryButtons.localPosition = Vector3.zero;
+        foreach (string category in CATEGORIES)
+        {
+            GUIUtils.CreateGroupButton(Singleton.ShopConfig.FindGroup(category), _categoryButtons, () => SelectCategory(category));
         }
     }
 
@@ -65,6 +73,7 @@ public class UpgradesScreen : ScreenBase
 
     private void Refresh()
     {
+        _categoryButtons.gameObject.SetActive(_showCategories);
         List<ShopConfigItem> items = new List<ShopConfigItem>();
         ShopConfigGroup group = Singleton.ShopConfig != null ? Singleton.ShopConfig.FindGroup(_category) : null;
         if (_weapon != null && group != null && group.itemRefs != null)

@@ -242,6 +242,12 @@ namespace ContractKiller.Tests
             Tap(telescopic.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>());
             Assert.Equal(9, rifle.CurrentScopeId);
             Assert.Equal(9, StorageHelper.ReadInt("Weapon999.CurrentScopeId", -1));
+
+            Transform categories = upgrades.transform.Find("CategoryButtons");
+            Tap(categories.Find("silencers").GetComponent<UIButton>());
+            Assert.Equal(new[] { "Silencer_sniper" }, upgrades.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Select(p => p.GetItemId()));
+            Tap(categories.Find("magazines").GetComponent<UIButton>());
+            Assert.Empty(upgrades.GetComponentInChildren<SVStoreFrontItemContainer>().Plates);
         }
 
         [Fact]
