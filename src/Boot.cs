@@ -11,6 +11,6 @@ public class Boot : MonoBehaviour
             Singleton.Create();
         }
         SocialHelper.Login();
-        Loading.Load(TutorialSequence.TutorialInProgress ? "TutorialSequence" : "GUI");
+        Loading.Load(TutorialSequence.TutorialInProgress ? "TutorialSequence" : DailyBonusManager.HasPlayerABonus() ? "PostGameplayEvents" : "GUI");
     }
 }

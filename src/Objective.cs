@@ -241,6 +241,7 @@ public abstract class Objective
 		{
 			return;
 		}
+		_wasReviveAccepted = false;
 		
 		World.HUD.DoRevive();
 		World.PlayerController.Revive();

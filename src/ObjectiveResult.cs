@@ -1,5 +1,6 @@
 public enum ObjectiveResult
 {
+    NONE,
     WIN,
     FORFEITED,
     TIME_UP,

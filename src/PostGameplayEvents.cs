@@ -53,7 +53,7 @@ public class PostGameplayEvents : MonoBehaviour
     {   
 		// Daily bonus
 		List<PopupWindow> dailyBoards = null;
-        if (default(ObjectiveResult) == Singleton.MissionManager.LastMissionObjectiveResult 
+        if (ObjectiveResult.NONE == Singleton.MissionManager.LastMissionObjectiveResult 
 			&& EndLessMissionType.None == Singleton.MissionManager.LastMissionEndlessType)
 		{
 			dailyBoards = DailyBonusManager.CheckToGetDailyBonus();

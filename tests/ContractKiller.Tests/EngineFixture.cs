@@ -34,8 +34,9 @@ namespace ContractKiller.Tests
             }
             EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "ck2-tests-" + Guid.NewGuid().ToString("N"));
             StorageManagerCached.Reload();
-            // A returning player's save: the tutorial is done, so Boot goes to the main menu. Tests of the tutorial or of a first launch set the part back.
+            // A returning player's save: the tutorial is done and today's daily bonus taken, so Boot goes to the main menu. Tests of the tutorial, of a first launch or of a day due set them back.
             StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
+            StorageManagerCached.Write("DailyBonus.LastClaimedDay", ProgressionTests.Today());
         }
 
         // Plain values and delegates are put back, and lists that started empty emptied; other objects are left to the engine reset and the save reload.

@@ -269,11 +269,13 @@ namespace ContractKiller.Tests
 
             ReviveButton("DieButton").Press();
             RunSeconds(6);
+            Assert.Equal(1, Singleton.Player.HardCurrency);
+            Assert.Equal(1, StorageHelper.ReadInt("Player.ReviveCount", 0));
             Tap("ChallengeFriendsFacebookButton");
-            Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_REVIVE", "KILLING_SPREE_REVIVE", "KILLING_SPREE_STAGE_FAILED", "KILLING_SPREE_FACEBOOK_CHALLENGE_PRESSED" }, Flurry());
+            Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_REVIVE", "KILLING_SPREE_STAGE_FAILED", "KILLING_SPREE_FACEBOOK_CHALLENGE_PRESSED" }, Flurry());
             Assert.Equal(2, FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_REVIVE").Parameters["Price"]);
             Assert.Equal("Player killed", FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_STAGE_FAILED").Parameters["Reason for Failure"]);
-            Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "2|KS_REVIVE|Ground|1", "4|KS_REVIVE|Ground|1", "FAILED|KS_PLAY|Ground|1", "1|KS_FB_CHALLENGE_PRESSED|Ground|" }, KontagentKs());
+            Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "2|KS_REVIVE|Ground|1", "FAILED|KS_PLAY|Ground|1", "1|KS_FB_CHALLENGE_PRESSED|Ground|" }, KontagentKs());
             Assert.Equal(ObjectiveResult.PLAYER_KILLED, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.Equal(0, Singleton.Player.GetScore(EndLessMissionType.Ground));
             Tap("OkButton");

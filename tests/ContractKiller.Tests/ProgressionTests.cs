@@ -159,6 +159,7 @@ namespace ContractKiller.Tests
         public void MissionsScreenShowsTheDailyBonusCalendarOncePerDayAndTheDayAfterAMissionPaysItsBonus()
         {
             BootToMenu();
+            StorageManagerCached.WriteCached("DailyBonus.LastClaimedDay", Today() - 2);
 
             ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
             RunSeconds(0.1f);
@@ -182,11 +183,9 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheSixthDayInARowGivesTheFirstDaysAlternateItemAndStarsAreCappedAtTheClubsLastRank()
         {
-            BootToMenu(() =>
-            {
-                StorageManagerCached.WriteCached("DailyBonus.LastClaimedDay", Today() - 1);
-                StorageManagerCached.WriteCached("DailyBonus.ConsecutiveDays", 5);
-            });
+            BootToMenu();
+            StorageManagerCached.WriteCached("DailyBonus.LastClaimedDay", Today() - 1);
+            StorageManagerCached.WriteCached("DailyBonus.ConsecutiveDays", 5);
             int medkits = Singleton.Player.MedkitsAmount;
 
             Assert.Single(DailyBonusManager.CheckToGetDailyBonus());
@@ -201,6 +200,33 @@ namespace ContractKiller.Tests
             Assert.Equal("Stars: +1", FlurryCache.SentEvents.Last(e => e.Name == "DAILY_BONUS").Parameters["Received item"]);
         }
     
+        [Fact]
+        public void ALaunchWithADayDuePaysItOnceBeforeTheMenuAndAWonContractPaysNoDailyBonus()
+        {
+            StorageManagerCached.Write("DailyBonus.LastClaimedDay", Today() - 1);
+            StorageManagerCached.Write("DailyBonus.ConsecutiveDays", 1);
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            RunUntilLevel("PostGameplayEvents", 200);
+            RunSeconds(0.2f);
+            DailyBonusReward reward = (DailyBonusReward)UnityEngine.Object.FindObjectOfType(typeof(DailyBonusReward));
+            Assert.Equal("+400", reward.TodaysBonusNumber.Text);
+            int sc = Singleton.Player.SoftCurrency;
+            Utils.FindComponent<UIButton>(reward.transform.parent.gameObject, "CloseButton").Press();
+            RunUntilLevel("GUI");
+
+            EngineLoop.LoadLevel(0);
+            RunUntilLevel("GUI", 200);
+            Assert.Equal(sc, Singleton.Player.SoftCurrency);
+
+            StorageManagerCached.WriteCached("DailyBonus.LastClaimedDay", Today() - 1);
+            Singleton.MissionManager.LastMissionObjectiveResult = ObjectiveResult.WIN;
+            Application.LoadLevel("PostGameplayEvents");
+            RunSeconds(0.2f);
+            Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(DailyBonusReward)));
+            Assert.Equal(sc, Singleton.Player.SoftCurrency);
+        }
+
         [Fact]
         public void AChallengeCompletedInAMissionIsBannedOnTheHudThenShownWithTheStarCardAfterTheMission()
         {
@@ -241,9 +267,9 @@ namespace ContractKiller.Tests
             Singleton.Objective.End();
         }
 
-        static void RunUntilLevel(string level)
+        static void RunUntilLevel(string level, int frames = 60)
         {
-            for (int frame = 0; frame < 60 && Application.loadedLevelName != level; frame++)
+            for (int frame = 0; frame < frames && Application.loadedLevelName != level; frame++)
             {
                 EngineLoop.Frame();
             }

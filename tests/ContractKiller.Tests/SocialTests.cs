@@ -12,7 +12,7 @@ namespace ContractKiller.Tests
     public class SocialTests : EngineTest
     {
         // What the code logs while `action` runs (the sign-in, portal and share stand-ins only log).
-        static string Logged(Action action)
+        internal static string Logged(Action action)
         {
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();

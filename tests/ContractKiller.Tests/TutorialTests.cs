@@ -234,12 +234,16 @@ namespace ContractKiller.Tests
             Assert.True(RunUntil(() => World.EnemiesManager.GetUnitByScreenName("Sammy Wu") != null, 3));
             EngineLoop.Frame();
             Assert.True(World.EnemiesManager.GetUnitByScreenName("Sammy Wu").IsTarget);
-            KillAll();
-            Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the Extraction Point to escape"), 3));
-            MoveTo("Final_3", 15f);
-            Assert.Equal(1, TutorialSequence.StoredTutorialPart);
-            MoveTo("z04_PlayerPoint_cover_02_escape", 0f);
-            Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 2, 20));
+            string log = SocialTests.Logged(() =>
+            {
+                KillAll();
+                Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the Extraction Point to escape"), 3));
+                MoveTo("Final_3", 15f);
+                Assert.Equal(1, TutorialSequence.StoredTutorialPart);
+                MoveTo("z04_PlayerPoint_cover_02_escape", 0f);
+                Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 2, 20));
+            });
+            Assert.DoesNotContain("Exception", log);
             Assert.True(Funnel("Second mission ends"));
             RunUntilLevel("GUI", 3);
             RunSeconds(0.2f);
