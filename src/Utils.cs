@@ -118,6 +118,10 @@ public static class Utils
 
     public static XmlDocument LoadXMLConfigFromAssetBundleAsXML(string name)
     {
+        if (File.Exists(GetConfigsCachePath(name)))
+        {
+            return LoadDynamicContentXmlDocument(name);
+        }
         XmlDocument document = new XmlDocument();
         string path = Path.Combine(Application.dataPath, "Configs", "XML", name + ".xml");
         document.Load(path);

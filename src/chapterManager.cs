@@ -31,6 +31,7 @@ public class ChapterManager
 
     public void MakeConsistent(MissionManager misManager)
     {
+        FindActiveChapter();
         foreach(Chapter chapter in _container.Chapter)
         {
             chapter.MakeConsistent(misManager, _chapterTemplate);
@@ -151,6 +152,7 @@ public class ChapterManager
             {
                 Chapter next = new Chapter();
                 next.chapterTemplateId = _chapterTemplate[i].chapterId;
+                _activeChapter = next;
                 next.MakeConsistent(misManager, _chapterTemplate);
             
                 _container.Chapter.Add(next);

@@ -96,6 +96,25 @@ namespace ContractKiller.Tests
             Assert.NotEqual("1", missions.ActiveMission.ID);
         }
 
+        [Fact]
+        public void ATrialMissionJoinsTheNextChapterOnlyOnceItsRegularMissionIsDone()
+        {
+            BootToMenu();
+            MissionManager missions = Singleton.MissionManager;
+            for (int i = 0; i < 10 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == "c2_m1"); i++)
+            {
+                missions.ActiveMission.IsCompleted = true;
+                missions.MakeConsistent();
+            }
+            Assert.Contains("c2_m1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.DoesNotContain("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+
+            MissionContainer.GetAvailableMissions().Single(m => m.ID == "c2_m1").IsCompleted = true;
+            missions.MakeConsistent();
+
+            Assert.Contains("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+        }
+
         // The missions screen, opened with the daily-bonus calendar already seen today.
         static MissionsScreen OpenMissionsScreen(Action seed = null)
         {

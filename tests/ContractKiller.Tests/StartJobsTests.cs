@@ -444,6 +444,10 @@ namespace ContractKiller.Tests
                 File.WriteAllText(cached, text);
                 DynamicConfig.Load();
             }
+            string common = Utils.GetConfigsCachePath("CommonConfigs");
+            File.WriteAllText(common, File.ReadAllText(common).Replace("<baseRewardWinSC value=\"100\"/>", "<baseRewardWinSC value=\"150\"/>"));
+            Singleton.CommonConfig.Awake();
+            Assert.Equal(150f, Singleton.CommonConfig.BaseRewardWinSC);
         }
 
         [Fact]

@@ -319,6 +319,23 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
+        public void AnEmptyGrenadeButtonOffersThePacksOfTheEquippedFlashbang()
+        {
+            Player player = Play("c1_m2");
+            player.CurrentGrenade = Singleton.GrenadesManager.GetGrenadeTypeByID("0");
+            player.AddGrenades("0", -player.GetCurrentGrenadesCount());
+            player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            Tap(Utils.FindComponent<UIButton>(World.HUD.transform, "GrenadeButton", true));
+
+            InMissionStore store = Find<InMissionStore>();
+            Transform Offer(int offer) => Utils.FindObject(store.gameObject, "Offer" + offer).transform;
+            Assert.Equal(new[] { "FLASHBANG", "FLASHBANG", "FLASHBANG" }, Enumerable.Range(0, 3).Select(i => Offer(i).FindTransform("Name").GetComponent<SpriteText>().Text));
+            Tap(Offer(0).FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
+            Assert.Equal(3, player.GetCurrentGrenadesCount());
+            Assert.Equal("0", player.CurrentGrenade.ID);
+        }
+
+        [Fact]
         public void AnEmptyMedkitButtonPausesTheMissionForAStoreOfThreeMedkitPacksThatBuysAndUnpausesOnClose()
         {
             Player player = Play("c1_m2");
