@@ -14,7 +14,6 @@ public class Tutorial_Step_2_D_KillAllEnemies : TutorialStep
     {
         Singleton.Tutorial.View.Message = Zenmetor.Localization.Strings.GetString("Kill Sammy Wu and his Bodyguards");
         World.PlayerController.PointTagsController.SetMaxFrontToShow(5);
-        World.PeaceTime = false;
 
         if (_bossSpawnedSound != null)
         {

@@ -615,6 +615,7 @@ public class UnitMind
                 break;
             case "attack":
                 _isScripted = false;
+                World.PeaceTime = false;
                 GoToWar(false);
                 break;
             default:
