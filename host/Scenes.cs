@@ -115,10 +115,17 @@ namespace ContractKillerHost
                             Animation animation = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load(weapon.Attributes["model"].Value)).animation;
                             foreach (string clip in new[] { "draw", "idle", "reload", "shoot", "zoom_shoot", "zoom_in", "zoom_out", "zoom_idle" })
                             {
-                                animation.AddClip(new AnimationClip { name = clip, wrapMode = clip.EndsWith("idle") ? WrapMode.Loop : WrapMode.Once }, clip);
+                                AnimationClip animationClip = new AnimationClip { name = clip, wrapMode = clip.EndsWith("idle") ? WrapMode.Loop : WrapMode.Once };
+                                if (clip == "zoom_in" || clip == "zoom_out")
+                                {
+                                    animationClip.SetCurve(string.Empty, typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0f, 0.25f, -0.05f));
+                                }
+                                animation.AddClip(animationClip, clip);
                             }
                         }
                         hud.transform.Find("MissionObjectTags").GetComponent<HUD_MissionObjects>().MissionTagPrefab = Prefab("MissionTag");
+                        hud.transform.Find("HealthBar").GetComponent<PackedSprite>().SetSize(128f, 16f);
+                        hud.transform.Find("ArmorBar").GetComponent<PackedSprite>().SetSize(128f, 8f);
                         hud.AddComponent<Camera>();
                         hud.AddComponent<UIManager>();
                         hud.AddComponent<HUD_GestureRecognizer>();
@@ -382,6 +389,7 @@ namespace ContractKillerHost
 
         public static void Register()
         {
+            Resources.ClipLengths["Assets/Sounds/Weapons/flashbang_tinnitus_rev1_1.wav"] = 3f;
             EngineLoop.ClearScenes();
             foreach (KeyValuePair<string, Root[]> scene in Table)
             {

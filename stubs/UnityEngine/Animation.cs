@@ -1,4 +1,4 @@
-// Stand-in for legacy UnityEngine.Animation: clips and states that play in game time and fire their AnimationEvents (the default clip on its own once enabled, if playAutomatically); nothing moves.
+// Stand-in for legacy UnityEngine.Animation: clips (as long as their curves) and states that play in game time and fire their AnimationEvents (the default clip on its own once enabled, if playAutomatically); nothing moves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,10 +41,25 @@ namespace UnityEngine
 
         internal List<AnimationEvent> Events { get { return _events; } }
 
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            _length = Math.Max(_length, curve._endTime);
+        }
+
         public void AddEvent(AnimationEvent evt)
         {
             _events.Add(evt);
             _events.Sort((a, b) => a.time.CompareTo(b.time));
+        }
+    }
+
+    public class AnimationCurve
+    {
+        internal float _endTime;
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve { _endTime = Math.Max(timeStart, timeEnd) };
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application: level loading through EngineLoop, paths, URL and quit requests.
+// Stand-in for UnityEngine.Application: level loading through EngineLoop, paths, URL and quit requests; the device is on the network unless CK2_OFFLINE=1.
 using System;
 using System.IO;
 
@@ -14,7 +14,7 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static string unityVersion { get { return "4.6.0f3"; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
+        public static NetworkReachability internetReachability { get; set; } = Environment.GetEnvironmentVariable("CK2_OFFLINE") == "1" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int loadedLevel { get { return EngineLoop.LoadedLevel; } }
         public static string loadedLevelName { get { return EngineLoop.LoadedLevelName; } }

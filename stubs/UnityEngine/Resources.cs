@@ -38,6 +38,9 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         private static string _assetsFolder;
 
+        // Lengths in seconds of the sound clips that the art would hold, by path; the host fills it.
+        public static readonly Dictionary<string, float> ClipLengths = new Dictionary<string, float>();
+
         public static string AssetsFolder
         {
             get
@@ -126,7 +129,9 @@ namespace UnityEngine
             }
             if (type == typeof(AudioClip))
             {
-                return AudioClip.Create(path, 0, 1, 44100, false, false);
+                float seconds;
+                ClipLengths.TryGetValue(path, out seconds);
+                return AudioClip.Create(path, (int)(seconds * 44100), 1, 44100, false, false);
             }
             if (type == typeof(Texture) || type == typeof(Texture2D))
             {

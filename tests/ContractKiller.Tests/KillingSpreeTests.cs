@@ -295,7 +295,9 @@ namespace ContractKiller.Tests
             Assert.True(World.PeaceTime);
             for (int i = 0; i < 100; i++)
             {
-                Assert.NotEqual(KillingSpreeBonusesManager.Type.ORBITAL_STRIKE, bonuses.ApplyRandomBonus(null));
+                KillingSpreeBonusesManager.Type rolled = bonuses.ApplyRandomBonus(null);
+                Assert.NotEqual(KillingSpreeBonusesManager.Type.ORBITAL_STRIKE, rolled);
+                Assert.NotEqual(KillingSpreeBonusesManager.Type.NONE, rolled);
             }
 
             bonuses.ApplyBonus(KillingSpreeBonusesManager.Type.SCORE_x3, null);

@@ -198,7 +198,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void DefusingTheBombWinsAndRewardsTheWinAndTheTimeBonus()
         {
-            LoadMission("c2_m2");
+            LoadMission("18");
             SkipIntro();
             MoveTo("Defuse_2");
             Press("DefuseButton");
@@ -211,6 +211,9 @@ namespace ContractKiller.Tests
             Assert.Equal(mission.XpRewardWin, Singleton.Player.XP);
 
             ContinueFromResult();
+            RateMePopupWindow prompt = (RateMePopupWindow)Object.FindObjectOfType(typeof(RateMePopupWindow));
+            Utils.FindComponent<UIButton>(prompt.transform.parent, "RemindButton").Press();
+            RunSeconds(3);
             Assert.Equal("GUI", Application.loadedLevelName);
         }
 
@@ -219,7 +222,7 @@ namespace ContractKiller.Tests
         [InlineData(false, ObjectiveResult.COVER_TIME_UP)]
         public void PlantingTheBombAndReachingTheDetonatePointWinsWhileStayingPutBlowsThePlayerUp(bool detonate, ObjectiveResult expected)
         {
-            LoadMission("c2_m1");
+            LoadMission("16");
             SkipIntro();
             MoveTo("Bomb_2");
             Press("PlantBombButton");

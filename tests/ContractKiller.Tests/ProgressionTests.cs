@@ -265,7 +265,7 @@ namespace ContractKiller.Tests
             RunUntilLevel("PostGameplayEvents");
             RunSeconds(3f);
             LevelUpPopup popup = (LevelUpPopup)UnityEngine.Object.FindObjectOfType(typeof(LevelUpPopup));
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
             Assert.Equal(hc + 2, Singleton.Player.HardCurrency);
             Assert.Equal("2", Utils.FindComponent<SpriteText>(popup.transform, "LevelValue1", true).Text);
 
@@ -280,7 +280,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
 
             Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
         }
 
         [Fact]
@@ -293,7 +293,7 @@ namespace ContractKiller.Tests
             PopupsManager.ShowLevelUpPopup(true);
             PopupsManager.ShowLevelUpPopup(true);
 
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
             Assert.Equal("rewards_added", StorageHelper.ReadString("TutorialSteps", null));
         }
     

@@ -140,9 +140,9 @@ namespace ContractKiller.Tests
         [Fact]
         public void AfterContractSixteenTheRatePromptPaysOnceOpensTheStoreAndIsNotAskedAgain()
         {
-            LoadMission("c1_m2", "16");
+            LoadMission("16", "16");
             int hc = Singleton.Player.HardCurrency;
-            Singleton.Objective.SetObjectiveResult(ObjectiveResult.FORFEITED);
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
             Utils.FindComponent<UIButton>(Find<MissionResult>().transform.parent, "OKButton").Press();
             RunSeconds(0.2f);
 

@@ -56,13 +56,15 @@ namespace ContractKiller.Tests
             Assert.Equal("NO SPACE", Text("TitleText").Text);
             Assert.Null(GameObject.Find("CloseButton"));
 
-            DynamicContent.SimulatedFailure = "offline";
+            DynamicContent.SimulatedFailure = "";
+            Assert.NotEqual(NetworkReachability.NotReachable, Application.internetReachability);
+            Application.internetReachability = NetworkReachability.NotReachable;
             Press("OKButton");
             RunSeconds(0.5f);
             Assert.Equal("Boot", Application.loadedLevelName);
             Assert.Equal("INTERNET CONNECTION IS LOST", Text("TitleText").Text);
 
-            DynamicContent.SimulatedFailure = "";
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Press("OKButton");
             for (int frame = 0; frame < 60 && Application.loadedLevelName != "GUI"; frame++)
             {

@@ -161,6 +161,7 @@ namespace ContractKiller.Tests
             AInAppPurchase.RequestedPurchases.Clear();
             AJavaTools.UI.Alerts.Clear();
 
+            Application.internetReachability = NetworkReachability.NotReachable;
             Tap(Button(plate, "BuyButton"));
             Assert.Empty(AJavaTools.UI.Alerts);
             Assert.Contains("NO NETWORK CONNECTION", PopupTitles());
@@ -170,6 +171,7 @@ namespace ContractKiller.Tests
             {
             Tap(Button(plate, "BuyButton"));
             AJavaTools.UI.Alert confirmation = AJavaTools.UI.Alerts.Single();
+            Assert.Equal("OK", confirmation.OkButton);
             Assert.Empty(AInAppPurchase.RequestedPurchases);
             GameObject.Find(confirmation.GameObjectName).SendMessage(confirmation.CallbackMethod, "-1");
             EngineLoop.Frame();
@@ -398,7 +400,7 @@ namespace ContractKiller.Tests
             PopupWindow offer = OfferPopup("CONTRACT BONUS");
             Assert.DoesNotContain("LEVEL UP OFFER", PopupTitles());
             PopupWindow AreYouSure() => Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>()
-                .SingleOrDefault(p => p.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text == "(TITLE) ARE YOU SURE CLOSE ONETIMEOFFER?");
+                .SingleOrDefault(p => p.transform.FindTransform("TitleText").GetComponent<SpriteText>().Text == "ARE YOU SURE?");
             Tap(Utils.FindComponent<UIButton>(offer.gameObject, "CloseButton"));
             Tap(Utils.FindComponent<UIButton>(AreYouSure().gameObject, "BackButton"));
             RunSeconds(0.2f);
@@ -422,11 +424,11 @@ namespace ContractKiller.Tests
         {
             StorageManagerCached.Write("Options.TutorialPartsCompleted", 2);
             Player player = Boot();
-            Assert.DoesNotContain("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
+            Assert.DoesNotContain("NEW GIFTS", PopupTitles());
             StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
             GUIUtils.OnTutorialFinished();
-            Assert.Contains("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
-            Assert.Contains(Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>(), p => p.transform.FindTransform("CustomText").GetComponent<SpriteText>().Text == "TEXT: YOU_HAVE_A_NEW_1_GIFTS");
+            Assert.Contains("NEW GIFTS", PopupTitles());
+            Assert.Contains(Object.FindObjectsOfType(typeof(PopupWindow)).Cast<PopupWindow>(), p => p.transform.FindTransform("CustomText").GetComponent<SpriteText>().Text == "You have new gifts (1). Collect them in the Store.");
 
             int medkits = player.MedkitsAmount;
             StoreScreen store = OpenStore("gifts");
@@ -439,7 +441,7 @@ namespace ContractKiller.Tests
             Assert.False(Singleton.ShopConfig.FindGroup("gifts").visible);
 
             ReloadGUI();
-            Assert.DoesNotContain("TITLE: YOU_HAVE_A_NEW_GIFTS", PopupTitles());
+            Assert.DoesNotContain("NEW GIFTS", PopupTitles());
         }
 
         [Fact]

@@ -275,7 +275,6 @@ namespace ContractKiller.Tests
             Assert.Equal(2, Singleton.Player.Level);
             Assert.Equal("rewards_added", StorageHelper.ReadString("TutorialSteps", ""));
             int hard = Singleton.Player.HardCurrency;
-            Singleton.Player.AddSoftCurrency(2000, Player.CurrencySource.Tutorial, "test", "CREDIT_SC", null);
             AStats.MobileAppTracking.Actions.Clear();
 
             Buy(window, 1, 0.2f);
@@ -295,12 +294,12 @@ namespace ContractKiller.Tests
         [Fact]
         public void TutorialStoreResumesFromTheSavedStep()
         {
-            Tutorial_Step_3_BuyWindow window = OpenTutorialStore("goto_tutorialbuy_step2_3");
+            Buy(OpenTutorialStore("no_started"), 1, 0.2f);
+            int hard = Singleton.Player.HardCurrency;
+            Tutorial_Step_3_BuyWindow window = OpenTutorialStore(StorageHelper.ReadString("TutorialSteps", ""));
             Assert.False(window.transform.Find("Title/TitleText").gameObject.activeSelf);
-            Singleton.Player.AddSoftCurrency(2000, Player.CurrencySource.Tutorial, "test", "CREDIT_SC", null);
-            int soft = Singleton.Player.SoftCurrency;
             Buy(window, 1, 1.5f);
-            Assert.Equal(soft - 700, Singleton.Player.SoftCurrency);
+            Assert.Equal(hard - 30, Singleton.Player.HardCurrency);
             Assert.Equal(3, TutorialSequence.StoredTutorialPart);
 
             OpenTutorialStore("is_finished");

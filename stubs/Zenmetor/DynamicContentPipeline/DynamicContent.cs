@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.DynamicContentPipeline.DynamicContent: the content update; each registered config gets its local default file, results come a frame later (CK2_CONTENT_FAIL=nospace: items fail for lack of space, any other value: the server is unreachable).
+// Stand-in for Zenmetor.DynamicContentPipeline.DynamicContent: the content update; each registered config gets its local default file, results come a frame later (CK2_CONTENT_FAIL=nospace: items fail for lack of space, any other value, or the device offline: the server is unreachable).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -114,10 +114,11 @@ namespace Zenmetor.DynamicContentPipeline
                 AssetBundleInfo info = new AssetBundleInfo(file.AbKey);
                 infos.Add(info);
                 string defaultPath = Zenmetor.AssetBundles.AssetBundles.GetFullPath(file.DefaultAssetPath);
-                if (SimulatedFailure.Length > 0)
+                bool noSpace = SimulatesNoSpace && Application.internetReachability != NetworkReachability.NotReachable;
+                if (SimulatedFailure.Length > 0 || Application.internetReachability == NetworkReachability.NotReachable)
                 {
-                    info.downloadInfo.LatestError = SimulatesNoSpace ? "" : "content server unreachable";
-                    error = error ?? new IOException(SimulatesNoSpace ? "Not enough space to unpack " + file.AbKey : "The content server " + source + " cannot be reached");
+                    info.downloadInfo.LatestError = noSpace ? "" : "content server unreachable";
+                    error = error ?? new IOException(noSpace ? "Not enough space to unpack " + file.AbKey : "The content server " + source + " cannot be reached");
                     continue;
                 }
                 if (!File.Exists(defaultPath))
