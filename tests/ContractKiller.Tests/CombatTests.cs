@@ -174,19 +174,28 @@ namespace ContractKiller.Tests
             Play();
             Singleton.Player.CurrArmor = null;
             PlayerController player = World.PlayerController;
+            PackedSprite healthBar = Utils.FindComponent<PackedSprite>(World.HUD.transform, "HealthBar");
+            float fullHealthBar = healthBar.width;
+            Assert.True(fullHealthBar > 0f);
 
             player.TryToShotPlayer(20f, Vector3.forward * 10f, false);
             Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
 
             player.TryToShotPlayer(20f, Vector3.forward * 10f, true);
             Assert.Equal(Player.MAX_HP - 10f, Singleton.Player.HP, 3);
+            EngineLoop.Frame();
+            Assert.Equal(fullHealthBar * 0.9f, healthBar.width, 3);
 
             Armor armor = Singleton.Player.GetComponent<ArmorManager>().GetArmorById("1");
             Singleton.Player.CurrArmor = armor;
             int uses = armor.UsesCount;
+            PackedSprite armorBar = Utils.FindComponent<PackedSprite>(World.HUD.transform, "ArmorBar", true);
+            float fullArmorBar = armorBar.width;
+            Assert.True(fullArmorBar > 0f);
             player.TryToShotPlayer(20f, Vector3.forward * 10f, true);
             Assert.Equal(Player.MAX_HP - 10f - 10f * (1f - armor.Resist / 100f), Singleton.Player.HP, 3);
             Assert.Equal(uses - 1, armor.UsesCount);
+            Assert.Equal(fullArmorBar * (uses - 1) / uses, armorBar.width, 3);
 
             player.TryToShotPlayer(1000f, Vector3.forward * 10f, true);
             Assert.Equal(0f, Singleton.Player.HP);
@@ -269,10 +278,12 @@ namespace ContractKiller.Tests
             Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
             RunSeconds(1f);
             Assert.True(weapon.Zoomed);
+            Assert.Equal(45f, Camera.main.fieldOfView);
 
             Button("ZoomButton").Press();
             RunSeconds(1f);
             Assert.False(weapon.Zoomed);
+            Assert.Equal(60f, Camera.main.fieldOfView);
         }
 
         [Fact]
@@ -426,6 +437,10 @@ namespace ContractKiller.Tests
             Assert.True(stunned);
             Assert.True(World.PlayerController.IsPlayerStunned);
             Assert.Equal("1", Singleton.Player.CurrentGrenade.ID);
+            RunSeconds(5f);
+            Assert.True(World.PlayerController.IsPlayerStunned);
+            RunSeconds(1.5f);
+            Assert.False(World.PlayerController.IsPlayerStunned);
         }
 
         [Fact]

@@ -172,6 +172,47 @@ namespace ContractKiller.Tests
             Assert.Contains(Object.FindObjectsOfType(typeof(Transform)), t => t.name.StartsWith("SilencerNeeded"));
         }
 
+        [Fact]
+        public void ATerrorizeContractWhereItIsOfferedStartsOnceTheSilencerItAsksForIsBoughtAndFitted()
+        {
+            MissionsScreen screen = OpenMissionsScreen(() =>
+            {
+                MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
+                Singleton.MissionManager.MakeConsistent();
+                Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            });
+            MissionItem item = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4");
+            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            RunSeconds(1);
+            Transform silencerNeeded = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name.StartsWith("SilencerNeeded"));
+            Utils.FindComponent<UIButton>(silencerNeeded, "ShopNowButton").Press();
+            RunSeconds(1);
+            WeaponKitScreen kit = Assert.IsType<WeaponKitScreen>(ScreensManager.Instance.CurrentScreen);
+            Utils.FindTransform(kit.transform, "PrimaryItem").GetComponentInChildren<UpgradeButtonHandler>(true).transform.FindTransform("Button").GetComponent<UIButton>().Press();
+            RunSeconds(1);
+            UpgradesScreen upgrades = Assert.IsType<UpgradesScreen>(ScreensManager.Instance.CurrentScreen);
+            upgrades.SelectCategory("silencers");
+            InventoryStoreFrontItemPlate silencer = upgrades.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Single(p => p.GetItemId() == "Silencer_assault");
+            silencer.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton.Press();
+            RunSeconds(0.2f);
+            silencer.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.True(Singleton.Player.PrimaryWeapon.IsSilencerAttached);
+
+            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
+            RunSeconds(1);
+            screen = (MissionsScreen)ScreensManager.Instance.CurrentScreen;
+            Utils.FindComponent<UIButton>(((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4").transform, "ContractUnselected").Press();
+            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal("Docks", Application.loadedLevelName);
+            Assert.Equal(ObjectiveType.Terrorize, Singleton.Objective.Type);
+        }
+
         [Theory]
         [InlineData("c2_m3", "Chinatown", "Zone02")]
         [InlineData("c1_m4", "Docks", "Zone03")]
