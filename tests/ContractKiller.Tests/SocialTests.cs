@@ -125,7 +125,7 @@ namespace ContractKiller.Tests
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Assert.Contains("Facebook: login unavailable", Logged(share.Press));
             Assert.True(Singleton.FBlogin);
-            Assert.NotEqual(string.Empty, FacebookManager.post_caption);
+            Assert.Equal("I reached level 2 in Contract Killer 2!", FacebookManager.post_caption);
             FacebookManager.post_caption = string.Empty;
             share.Press();
             Assert.Equal(string.Empty, FacebookManager.post_caption);

@@ -186,7 +186,7 @@ namespace ContractKiller.Tests
             Assert.Null(GameObject.Find("CButton"));
             PopupWindow[] popups = (PopupWindow[])UnityEngine.Object.FindObjectsOfType(typeof(PopupWindow));
             Assert.Single(popups);
-            Assert.Equal(Strings.GetString("iCloudIsUnsupported(title)"), Utils.FindComponent<SpriteText>(popups[0].gameObject, "TitleText").Text);
+            Assert.Equal("CLOUD", Utils.FindComponent<SpriteText>(popups[0].gameObject, "TitleText").Text);
         }
 
         [Fact]
