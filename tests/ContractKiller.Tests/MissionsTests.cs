@@ -101,15 +101,15 @@ namespace ContractKiller.Tests
         {
             BootToMenu();
             MissionManager missions = Singleton.MissionManager;
-            for (int i = 0; i < 10 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == "c2_m1"); i++)
+            for (int i = 0; i < 10 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == "16"); i++)
             {
                 missions.ActiveMission.IsCompleted = true;
                 missions.MakeConsistent();
             }
-            Assert.Contains("c2_m1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.Contains("16", MissionContainer.GetAvailableMissions().Select(m => m.ID));
             Assert.DoesNotContain("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
 
-            MissionContainer.GetAvailableMissions().Single(m => m.ID == "c2_m1").IsCompleted = true;
+            MissionContainer.GetAvailableMissions().Single(m => m.ID == "16").IsCompleted = true;
             missions.MakeConsistent();
 
             Assert.Contains("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
@@ -191,6 +191,47 @@ namespace ContractKiller.Tests
             Assert.Contains(Object.FindObjectsOfType(typeof(Transform)), t => t.name.StartsWith("SilencerNeeded"));
         }
 
+        [Fact]
+        public void ATerrorizeContractWhereItIsOfferedStartsOnceTheSilencerItAsksForIsBoughtAndFitted()
+        {
+            MissionsScreen screen = OpenMissionsScreen(() =>
+            {
+                MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
+                Singleton.MissionManager.MakeConsistent();
+                Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            });
+            MissionItem item = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4");
+            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            RunSeconds(1);
+            Transform silencerNeeded = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name.StartsWith("SilencerNeeded"));
+            Utils.FindComponent<UIButton>(silencerNeeded, "ShopNowButton").Press();
+            RunSeconds(1);
+            WeaponKitScreen kit = Assert.IsType<WeaponKitScreen>(ScreensManager.Instance.CurrentScreen);
+            Utils.FindTransform(kit.transform, "PrimaryItem").GetComponentInChildren<UpgradeButtonHandler>(true).transform.FindTransform("Button").GetComponent<UIButton>().Press();
+            RunSeconds(1);
+            UpgradesScreen upgrades = Assert.IsType<UpgradesScreen>(ScreensManager.Instance.CurrentScreen);
+            upgrades.SelectCategory("silencers");
+            InventoryStoreFrontItemPlate silencer = upgrades.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Single(p => p.GetItemId() == "Silencer_assault");
+            silencer.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton.Press();
+            RunSeconds(0.2f);
+            silencer.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>().Press();
+            RunSeconds(0.2f);
+            Assert.True(Singleton.Player.PrimaryWeapon.IsSilencerAttached);
+
+            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
+            RunSeconds(1);
+            screen = (MissionsScreen)ScreensManager.Instance.CurrentScreen;
+            Utils.FindComponent<UIButton>(((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4").transform, "ContractUnselected").Press();
+            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal("Docks", Application.loadedLevelName);
+            Assert.Equal(ObjectiveType.Terrorize, Singleton.Objective.Type);
+        }
+
         [Theory]
         [InlineData("c2_m3", "Chinatown", "Zone02")]
         [InlineData("c1_m4", "Docks", "Zone03")]
@@ -217,7 +258,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void DefusingTheBombWinsAndRewardsTheWinAndTheTimeBonus()
         {
-            LoadMission("c2_m2");
+            LoadMission("18");
             SkipIntro();
             MoveTo("Defuse_2");
             Press("DefuseButton");
@@ -230,6 +271,9 @@ namespace ContractKiller.Tests
             Assert.Equal(mission.XpRewardWin, Singleton.Player.XP);
 
             ContinueFromResult();
+            RateMePopupWindow prompt = (RateMePopupWindow)Object.FindObjectOfType(typeof(RateMePopupWindow));
+            Utils.FindComponent<UIButton>(prompt.transform.parent, "RemindButton").Press();
+            RunSeconds(3);
             Assert.Equal("GUI", Application.loadedLevelName);
         }
 
@@ -238,7 +282,7 @@ namespace ContractKiller.Tests
         [InlineData(false, ObjectiveResult.COVER_TIME_UP)]
         public void PlantingTheBombAndReachingTheDetonatePointWinsWhileStayingPutBlowsThePlayerUp(bool detonate, ObjectiveResult expected)
         {
-            LoadMission("c2_m1");
+            LoadMission("16");
             SkipIntro();
             MoveTo("Bomb_2");
             Press("PlantBombButton");

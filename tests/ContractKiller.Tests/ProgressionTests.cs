@@ -291,7 +291,7 @@ namespace ContractKiller.Tests
             RunUntilLevel("PostGameplayEvents");
             RunSeconds(3f);
             LevelUpPopup popup = (LevelUpPopup)UnityEngine.Object.FindObjectOfType(typeof(LevelUpPopup));
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
             Assert.Equal(hc + 2, Singleton.Player.HardCurrency);
             Assert.Equal("2", Utils.FindComponent<SpriteText>(popup.transform, "LevelValue1", true).Text);
 
@@ -306,7 +306,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
 
             Assert.IsType<StoreScreen>(ScreensManager.Instance.CurrentScreen);
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
             ScreensManager.Instance.transform.Find("CommonGUI/BackButton").GetComponent<UIButton>().Press();
             Assert.IsType<SafehouseScreen>(ScreensManager.Instance.CurrentScreen);
         }
@@ -321,7 +321,7 @@ namespace ContractKiller.Tests
             PopupsManager.ShowLevelUpPopup(true);
             PopupsManager.ShowLevelUpPopup(true);
 
-            Assert.Equal(sc + 400, Singleton.Player.SoftCurrency);
+            Assert.Equal(sc + 1500, Singleton.Player.SoftCurrency);
             Assert.Equal("rewards_added", StorageHelper.ReadString("TutorialSteps", null));
         }
     

@@ -125,7 +125,7 @@ namespace ContractKiller.Tests
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Assert.Contains("Facebook: login unavailable", Logged(share.Press));
             Assert.True(Singleton.FBlogin);
-            Assert.NotEqual(string.Empty, FacebookManager.post_caption);
+            Assert.Equal("I reached level 2 in Contract Killer 2!", FacebookManager.post_caption);
             FacebookManager.post_caption = string.Empty;
             share.Press();
             Assert.Equal(string.Empty, FacebookManager.post_caption);
@@ -140,9 +140,9 @@ namespace ContractKiller.Tests
         [Fact]
         public void AfterContractSixteenTheRatePromptPaysOnceOpensTheStoreAndIsNotAskedAgain()
         {
-            LoadMission("c1_m2", "16");
+            LoadMission("16", "16");
             int hc = Singleton.Player.HardCurrency;
-            Singleton.Objective.SetObjectiveResult(ObjectiveResult.FORFEITED);
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
             Utils.FindComponent<UIButton>(Find<MissionResult>().transform.parent, "OKButton").Press();
             RunSeconds(0.2f);
 
