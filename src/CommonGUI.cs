@@ -1,5 +1,3 @@
-using Zenmetor.Localization;
-
 public static class CommonGUI
 {
     public static void OnFreeGoldTapped()
@@ -9,6 +7,6 @@ public static class CommonGUI
             GUIUtils.CreateNoNetworkPopup();
             return;
         }
-        PopupsManager.CreateOKPopupWindow(Strings.GetString("FREE CREDITS"), Strings.GetString("NO OFFERS AVAILABLE. PLEASE, TRY AGAIN LATER."), null, false);
+        AAds.Tapjoy.ShowOffers();
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenmetor.AssetBundles;
-using Zenmetor.Broadcasting;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.ASocial;
 using Zenmetor.Social;

@@ -3,7 +3,6 @@ using Zenmetor.Localization;
 using System.Collections;
 using System.Collections.Generic;
 using Zenmetor.Plugins.ASocial;
-using Zenmetor.Plugins.AWebview;
 
 public class FacebookManager
 {

@@ -1,38 +1,10 @@
 public class MagazineShopItem : WeaponUpgradeShopItem
 {
-    public override bool FitsWeapon(Weapon weapon)
+    public MagazineShopItem()
+        : base("Magazine", (weapon, id) => weapon.IsMagazineAviable(id), (weapon, id) => weapon.IsMagazinePurchased(id),
+            (weapon, id) => weapon.PurchaseMagazine(id), weapon => weapon.CurrentMagazineId, (weapon, id) => weapon.SetMagazine(id),
+            (weapon, handler) => weapon.OnMagazineEquipStateChanged += handler, (weapon, handler) => weapon.OnMagazineEquipStateChanged -= handler)
     {
-        return weapon.IsMagazineAviable(UpgradeId);
-    }
-
-    protected override bool IsPurchasedOn(Weapon weapon)
-    {
-        return weapon.IsMagazinePurchased(UpgradeId);
-    }
-
-    protected override void PurchaseOn(Weapon weapon)
-    {
-        weapon.PurchaseMagazine(UpgradeId);
-    }
-
-    protected override int CurrentIdOn(Weapon weapon)
-    {
-        return weapon.CurrentMagazineId;
-    }
-
-    protected override void EquipOn(Weapon weapon)
-    {
-        weapon.SetMagazine(UpgradeId);
-    }
-
-    protected override void Subscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnMagazineEquipStateChanged += handler;
-    }
-
-    protected override void Unsubscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnMagazineEquipStateChanged -= handler;
     }
 
     protected override string DefaultNameId
@@ -51,10 +23,5 @@ public class MagazineShopItem : WeaponUpgradeShopItem
             Magazine magazine = Singleton.MagazineManager != null ? Singleton.MagazineManager.GetMagazine(UpgradeId) : null;
             return magazine != null ? magazine.FullPrefab : base.DefaultFullPrefab;
         }
-    }
-
-    protected override string DefaultShortClassName
-    {
-        get { return "Magazine"; }
     }
 }

@@ -51,14 +51,7 @@ public class OtOffer : MonoBehaviour
             {
                 continue;
             }
-            try
-            {
-                hook(offer);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            hook(offer);
         }
     }
 
@@ -85,10 +78,5 @@ public class OtOffer : MonoBehaviour
     public static void RaiseShopConfigLoaded()
     {
         Raise(o => o.OnShopConfigLoaded());
-    }
-
-    public static void RaiseTutorialFinished()
-    {
-        Raise(o => o.OnTutorialFinished());
     }
 }

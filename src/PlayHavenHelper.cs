@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using UnityEngine;
-
 public static class PlayHavenHelper
 {
     public const string PLACEMENT_TUTORIAL_STORE_ENTER = "tutorial_store_enter";
@@ -11,13 +8,6 @@ public static class PlayHavenHelper
     public const string PLACEMENT_MISSION = "mission";
 
     private static bool _isInitialized;
-    private static readonly List<string> _requests = new List<string>();
-
-    public static List<string> Requests
-    {
-        get { return new List<string>(_requests); }
-    }
-
     public static void Init()
     {
         _isInitialized = true;
@@ -76,7 +66,6 @@ public static class PlayHavenHelper
         {
             return;
         }
-        _requests.Add(request);
-        Debug.Log("PlayHaven: " + request);
+        PlayHaven.PlayHavenManager.SendRequest(request);
     }
 }

@@ -42,11 +42,6 @@ public class PushNotificationsManager
         }
     }
 
-    public List<Message> Messages
-    {
-        get { return new List<Message>(_messages); }
-    }
-
     public void AddMessage(string tag, string text, int delaySec)
     {
         string localizedText = Zenmetor.Localization.Strings.GetString(text);

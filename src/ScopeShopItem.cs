@@ -1,42 +1,9 @@
 public class ScopeShopItem : WeaponUpgradeShopItem
 {
-    public override bool FitsWeapon(Weapon weapon)
+    public ScopeShopItem()
+        : base("Scope", (weapon, id) => weapon.IsScopeAviable(id), (weapon, id) => weapon.IsScopePurchased(id),
+            (weapon, id) => weapon.PurchaseScope(id), weapon => weapon.CurrentScopeId, (weapon, id) => weapon.SetScope(id),
+            (weapon, handler) => weapon.OnScopeEquipStateChanged += handler, (weapon, handler) => weapon.OnScopeEquipStateChanged -= handler)
     {
-        return weapon.IsScopeAviable(UpgradeId);
-    }
-
-    protected override bool IsPurchasedOn(Weapon weapon)
-    {
-        return weapon.IsScopePurchased(UpgradeId);
-    }
-
-    protected override void PurchaseOn(Weapon weapon)
-    {
-        weapon.PurchaseScope(UpgradeId);
-    }
-
-    protected override int CurrentIdOn(Weapon weapon)
-    {
-        return weapon.CurrentScopeId;
-    }
-
-    protected override void EquipOn(Weapon weapon)
-    {
-        weapon.SetScope(UpgradeId);
-    }
-
-    protected override void Subscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnScopeEquipStateChanged += handler;
-    }
-
-    protected override void Unsubscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnScopeEquipStateChanged -= handler;
-    }
-
-    protected override string DefaultShortClassName
-    {
-        get { return "Scope"; }
     }
 }

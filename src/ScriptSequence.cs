@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using LitJson;
 using UnityEngine;
 using Component = UnityEngine.Component;
 using Debug = System.Diagnostics.Debug;

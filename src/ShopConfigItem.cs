@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml;
 
 public class ShopConfigItem
@@ -34,37 +33,32 @@ public class ShopConfigItem
 
     public static string ReadString(XmlNode node, string name, string def)
     {
-        XmlAttribute attr = node.Attributes == null ? null : node.Attributes[name];
-        return attr == null ? def : attr.Value;
+        string value = XmlHelper.GetStringAttribute(node, name);
+        return value.Length == 0 ? def : value;
     }
 
     public static int ReadInt(XmlNode node, string name, int def)
     {
-        string value = ReadString(node, name, null);
-        return string.IsNullOrEmpty(value) ? def : int.Parse(value, CultureInfo.InvariantCulture);
+        return ReadNullableInt(node, name) ?? def;
     }
 
     public static int? ReadNullableInt(XmlNode node, string name)
     {
-        string value = ReadString(node, name, null);
-        return string.IsNullOrEmpty(value) ? (int?)null : int.Parse(value, CultureInfo.InvariantCulture);
+        return ReadString(node, name, null) == null ? (int?)null : XmlHelper.GetIntAttribute(node, name);
     }
 
     public static float? ReadNullableFloat(XmlNode node, string name)
     {
-        string value = ReadString(node, name, null);
-        return string.IsNullOrEmpty(value) ? (float?)null : float.Parse(value, CultureInfo.InvariantCulture);
+        return ReadString(node, name, null) == null ? (float?)null : XmlHelper.GetFloatAttribute(node, name);
     }
 
     public static bool ReadBool(XmlNode node, string name, bool def)
     {
-        string value = ReadString(node, name, null);
-        return string.IsNullOrEmpty(value) ? def : bool.Parse(value);
+        return ReadNullableBool(node, name) ?? def;
     }
 
     public static bool? ReadNullableBool(XmlNode node, string name)
     {
-        string value = ReadString(node, name, null);
-        return string.IsNullOrEmpty(value) ? (bool?)null : bool.Parse(value);
+        return ReadString(node, name, null) == null ? (bool?)null : XmlHelper.GetBoolAttribute(node, name);
     }
 }

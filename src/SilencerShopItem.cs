@@ -1,42 +1,9 @@
 public class SilencerShopItem : WeaponUpgradeShopItem
 {
-    public override bool FitsWeapon(Weapon weapon)
+    public SilencerShopItem()
+        : base("Silencer", (weapon, id) => weapon.IsSilencerAviable(id), (weapon, id) => weapon.IsSilencerPurchased(id),
+            (weapon, id) => weapon.PurchaseSilencer(id), weapon => weapon.CurrentSilencerId, (weapon, id) => weapon.SetSilencer(id),
+            (weapon, handler) => weapon.OnSilencerEquipStateChanged += handler, (weapon, handler) => weapon.OnSilencerEquipStateChanged -= handler)
     {
-        return weapon.IsSilencerAviable(UpgradeId);
-    }
-
-    protected override bool IsPurchasedOn(Weapon weapon)
-    {
-        return weapon.IsSilencerPurchased(UpgradeId);
-    }
-
-    protected override void PurchaseOn(Weapon weapon)
-    {
-        weapon.PurchaseSilencer(UpgradeId);
-    }
-
-    protected override int CurrentIdOn(Weapon weapon)
-    {
-        return weapon.CurrentSilencerId;
-    }
-
-    protected override void EquipOn(Weapon weapon)
-    {
-        weapon.SetSilencer(UpgradeId);
-    }
-
-    protected override void Subscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnSilencerEquipStateChanged += handler;
-    }
-
-    protected override void Unsubscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-        weapon.OnSilencerEquipStateChanged -= handler;
-    }
-
-    protected override string DefaultShortClassName
-    {
-        get { return "Silencer"; }
     }
 }

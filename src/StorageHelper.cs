@@ -19,20 +19,14 @@ public static class StorageHelper
 
     public static T ReadXml<T>(string key, T defaultValue = default(T))
     {
-        try
+        object data = StorageManagerCached.Read<T>(key);
+        if (data is T)
         {
-            object data = StorageManagerCached.Read<T>(key);
-            if (data is T)
-            {
-                return (T)data;
-            }
-            if (data is IConvertible)
-            {
-                return (T)Convert.ChangeType(data, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
-            }
+            return (T)data;
         }
-        catch (Exception)
+        if (data is IConvertible)
         {
+            return (T)Convert.ChangeType(data, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
         }
         return defaultValue;
     }

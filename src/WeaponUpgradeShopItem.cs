@@ -1,11 +1,33 @@
 using System;
 using System.Xml;
 
-public class WeaponUpgradeShopItem : InventoryShopItem
+public abstract class WeaponUpgradeShopItem : InventoryShopItem
 {
     private int? _weaponId;
     private Weapon _weapon;
     private Weapon _hookedWeapon;
+    private readonly string _defaultShortClassName;
+    private readonly Func<Weapon, int, bool> _fits;
+    private readonly Func<Weapon, int, bool> _isPurchased;
+    private readonly Action<Weapon, int> _purchase;
+    private readonly Func<Weapon, int> _currentId;
+    private readonly Action<Weapon, int> _equip;
+    private readonly Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> _subscribe;
+    private readonly Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> _unsubscribe;
+
+    protected WeaponUpgradeShopItem(string defaultShortClassName, Func<Weapon, int, bool> fits, Func<Weapon, int, bool> isPurchased,
+        Action<Weapon, int> purchase, Func<Weapon, int> currentId, Action<Weapon, int> equip,
+        Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> subscribe, Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> unsubscribe)
+    {
+        _defaultShortClassName = defaultShortClassName;
+        _fits = fits;
+        _isPurchased = isPurchased;
+        _purchase = purchase;
+        _currentId = currentId;
+        _equip = equip;
+        _subscribe = subscribe;
+        _unsubscribe = unsubscribe;
+    }
 
     public override void Load(XmlNode node)
     {
@@ -64,35 +86,9 @@ public class WeaponUpgradeShopItem : InventoryShopItem
         _hookedWeapon = null;
     }
 
-    public virtual bool FitsWeapon(Weapon weapon)
+    public bool FitsWeapon(Weapon weapon)
     {
-        return false;
-    }
-
-    protected virtual bool IsPurchasedOn(Weapon weapon)
-    {
-        return false;
-    }
-
-    protected virtual void PurchaseOn(Weapon weapon)
-    {
-    }
-
-    protected virtual int CurrentIdOn(Weapon weapon)
-    {
-        return -1;
-    }
-
-    protected virtual void EquipOn(Weapon weapon)
-    {
-    }
-
-    protected virtual void Subscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
-    }
-
-    protected virtual void Unsubscribe(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
-    {
+        return _fits(weapon, UpgradeId);
     }
 
     protected override bool HookEquipState()
@@ -108,14 +104,14 @@ public class WeaponUpgradeShopItem : InventoryShopItem
     {
         if (_hookedWeapon != null)
         {
-            Unsubscribe(_hookedWeapon, OnUpgradeEquipStateChanged);
+            _unsubscribe(_hookedWeapon, OnUpgradeEquipStateChanged);
             _hookedWeapon = null;
         }
         Weapon weapon = Weapon;
         if (weapon != null)
         {
             _hookedWeapon = weapon;
-            Subscribe(weapon, OnUpgradeEquipStateChanged);
+            _subscribe(weapon, OnUpgradeEquipStateChanged);
         }
     }
 
@@ -129,19 +125,19 @@ public class WeaponUpgradeShopItem : InventoryShopItem
 
     protected override string DefaultShortClassName
     {
-        get { return "Upgrade"; }
+        get { return _defaultShortClassName; }
     }
 
     public override bool IsPurchaised()
     {
         Weapon weapon = Weapon;
-        return weapon != null && IsPurchasedOn(weapon);
+        return weapon != null && _isPurchased(weapon, UpgradeId);
     }
 
     public override bool IsEquipped()
     {
         Weapon weapon = Weapon;
-        return weapon != null && IsPurchasedOn(weapon) && CurrentIdOn(weapon) == UpgradeId;
+        return weapon != null && _isPurchased(weapon, UpgradeId) && _currentId(weapon) == UpgradeId;
     }
 
     public override bool IsAvailableForEquipment()
@@ -160,16 +156,16 @@ public class WeaponUpgradeShopItem : InventoryShopItem
         Weapon weapon = Weapon;
         if (weapon != null)
         {
-            PurchaseOn(weapon);
+            _purchase(weapon, UpgradeId);
         }
     }
 
     public override void Equip()
     {
         Weapon weapon = Weapon;
-        if (weapon != null && IsPurchasedOn(weapon))
+        if (weapon != null && _isPurchased(weapon, UpgradeId))
         {
-            EquipOn(weapon);
+            _equip(weapon, UpgradeId);
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the AAds ads plug-in (KInvite, ChartBoost, Tapjoy): no ad network here; records Tapjoy actions and logs.
+// Stand-in for the AAds ads plug-in (KInvite, ChartBoost, Tapjoy): no ad network here; logs Tapjoy actions; no offer wall to show.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -35,8 +35,6 @@ public static class AAds
 
     public static class Tapjoy
     {
-        public static readonly List<string> CompletedActions = new List<string>();
-
         public static void ActionComplete(string actionId)
         {
             if (string.IsNullOrEmpty(actionId))
@@ -44,8 +42,12 @@ public static class AAds
                 Debug.Log("Tapjoy: no action id");
                 return;
             }
-            CompletedActions.Add(actionId);
             Debug.Log("Tapjoy: action complete " + actionId);
+        }
+
+        public static void ShowOffers()
+        {
+            Debug.Log("Tapjoy: no offer wall here");
         }
     }
 }

@@ -152,8 +152,6 @@ public static class AJavaTools
 
     public static class Util
     {
-        public static readonly List<string> LoggedEvents = new List<string>();
-
         public static void VerifySignature()
         {
             Debug.Log("AJavaTools: no APK signature to verify here");
@@ -171,7 +169,6 @@ public static class AJavaTools
 
         private static void LogEvent(string name)
         {
-            LoggedEvents.Add(name);
             Debug.Log("AJavaTools event: " + name);
         }
     }

@@ -1,15 +1,9 @@
-// Stand-in for the ANotificationManager local-notifications plug-in: keeps the notifications URL and whether notifications are on.
+// Stand-in for the ANotificationManager local-notifications plug-in: logs the notifications URL and keeps whether notifications are on.
 using UnityEngine;
 
 public static class ANotificationManager
 {
-    private static string _notificationsUrl;
     private static bool _enabled = true;
-
-    public static string NotificationsUrl
-    {
-        get { return _notificationsUrl; }
-    }
 
     public static bool IsEnabled
     {
@@ -18,7 +12,6 @@ public static class ANotificationManager
 
     public static void Init(string notificationsUrl)
     {
-        _notificationsUrl = notificationsUrl;
         Debug.Log("ANotificationManager: notifications from " + notificationsUrl);
     }
 

@@ -20,6 +20,7 @@ public static class AStats
     public static class Flurry
     {
         public static readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
+        public static readonly List<Event> Events = new List<Event>();
         private static int _sessionsStarted;
 
         public static int SessionsStarted
@@ -40,6 +41,24 @@ public static class AStats
         {
             _sessionsStarted++;
             Debug.Log("Flurry: session started");
+        }
+
+        public static void LogEvent(string name, Dictionary<string, object> parameters)
+        {
+            Events.Add(new Event(name, parameters));
+            Debug.Log("Flurry event " + name + " (" + parameters.Count + " parameters)");
+        }
+
+        public class Event
+        {
+            public readonly string Name;
+            public readonly Dictionary<string, object> Parameters;
+
+            public Event(string name, Dictionary<string, object> parameters)
+            {
+                Name = name;
+                Parameters = parameters;
+            }
         }
     }
 
@@ -67,22 +86,13 @@ public static class AStats
 
     public static class Kontagent
     {
-        private static bool _sessionActive;
-
-        public static bool SessionActive
-        {
-            get { return _sessionActive; }
-        }
-
         public static void StartSession()
         {
-            _sessionActive = true;
             Debug.Log("Kontagent: session started");
         }
 
         public static void EndSession()
         {
-            _sessionActive = false;
             Debug.Log("Kontagent: session ended");
         }
     }

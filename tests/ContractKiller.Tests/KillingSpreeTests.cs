@@ -32,7 +32,7 @@ namespace ContractKiller.Tests
         // The Killing Spree events sent so far: Flurry names, and Kontagent "name|st1|st2|st3" (KS_* events).
         static string[] Flurry(string prefix = "KILLING_SPREE")
         {
-            return FlurryCache.SentEvents.Where(e => e.Name.StartsWith(prefix)).Select(e => e.Name).ToArray();
+            return AStats.Flurry.Events.Where(e => e.Name.StartsWith(prefix)).Select(e => e.Name).ToArray();
         }
 
         static string[] KontagentKs()
@@ -119,7 +119,7 @@ namespace ContractKiller.Tests
             Assert.Equal(4, Singleton.Player.HardCurrency);
             Assert.True(StorageHelper.ReadXml<EndLessMissionTemplateManager.SaveableData>("EndLess").wereModesUnlocked);
             Assert.False(Active(screen, "AssaultLevelLock") || Active(screen, "SniperLevelLock") || Active(screen, "CombinedLevelLock") || Active(screen, "UnlockAllButton"));
-            Assert.Equal(new object[] { false, true }, FlurryCache.SentEvents.Where(e => e.Name == "KILLING_SPREE_UNLOCK_ALL").TakeLast(2).Select(e => e.Parameters["Purchase"]));
+            Assert.Equal(new object[] { false, true }, AStats.Flurry.Events.Where(e => e.Name == "KILLING_SPREE_UNLOCK_ALL").TakeLast(2).Select(e => e.Parameters["Purchase"]));
         }
             [Fact]
         public void ModesShowTheirProgressBestScoreAndCompletionAndNeedNoUnlockAtTheHighestLockLevel()
@@ -209,7 +209,7 @@ namespace ContractKiller.Tests
             Assert.Equal(1, Singleton.Stats.GetActionCount(GameStats.EKillingSpreeChallenge.COMPLETE_X_STAGES_IN_A_ROW));
             Assert.Equal(1, StorageHelper.ReadInt("Social.CONTRACTKILLER2_ACHIEVE_ASSAULT_VETERAN", 0));
 
-            Assert.Equal(World.UnitScore.GetKilledWavesSC(), FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_STAGE_COMPLETED").Parameters["SC reward"]);
+            Assert.Equal(World.UnitScore.GetKilledWavesSC(), AStats.Flurry.Events.First(e => e.Name == "KILLING_SPREE_STAGE_COMPLETED").Parameters["SC reward"]);
             Tap("ContinueButton");
             Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_STAGE_COMPLETED", "KILLING_SPREE_SUCCSESS_PRESS_CONTINUE" }, Flurry());
             Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "COMPLETE|KS_PLAY|Ground|1" }, KontagentKs());
@@ -271,8 +271,8 @@ namespace ContractKiller.Tests
             RunSeconds(6);
             Tap("ChallengeFriendsFacebookButton");
             Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_REVIVE", "KILLING_SPREE_REVIVE", "KILLING_SPREE_STAGE_FAILED", "KILLING_SPREE_FACEBOOK_CHALLENGE_PRESSED" }, Flurry());
-            Assert.Equal(2, FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_REVIVE").Parameters["Price"]);
-            Assert.Equal("Player killed", FlurryCache.SentEvents.First(e => e.Name == "KILLING_SPREE_STAGE_FAILED").Parameters["Reason for Failure"]);
+            Assert.Equal(2, AStats.Flurry.Events.First(e => e.Name == "KILLING_SPREE_REVIVE").Parameters["Price"]);
+            Assert.Equal("Player killed", AStats.Flurry.Events.First(e => e.Name == "KILLING_SPREE_STAGE_FAILED").Parameters["Reason for Failure"]);
             Assert.Equal(new[] { "STARTED|KS_START|Ground|1", "2|KS_REVIVE|Ground|1", "4|KS_REVIVE|Ground|1", "FAILED|KS_PLAY|Ground|1", "1|KS_FB_CHALLENGE_PRESSED|Ground|" }, KontagentKs());
             Assert.Equal(ObjectiveResult.PLAYER_KILLED, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.Equal(0, Singleton.Player.GetScore(EndLessMissionType.Ground));
@@ -312,7 +312,7 @@ namespace ContractKiller.Tests
             Unit target = World.EnemiesManager.LiveUnits.First();
             objective.OnMarkedUnitSpawned(target);
             objective.OnMarkedUnitKilled(target);
-            Assert.Equal(bonuses.CurrentBonus.ToString(), FlurryCache.SentEvents.Single(e => e.Name == "KILLING_SPREE_BONUS_TARGET_KILL").Parameters["Bonus"]);
+            Assert.Equal(bonuses.CurrentBonus.ToString(), AStats.Flurry.Events.Single(e => e.Name == "KILLING_SPREE_BONUS_TARGET_KILL").Parameters["Bonus"]);
             Assert.Equal(new[] { "KILLING_SPREE_STAGE_STARTED", "KILLING_SPREE_BONUS_TARGET_APPEARANCE", "KILLING_SPREE_BONUS_TARGET_KILL" }, Flurry());
             Assert.Equal(new[] { "1|KS_BONUS_TARGET_APPEARANCE|Ground|", "1|KS_BONUS_TARGET_KILL|Ground|" }, KontagentKs().Skip(1));
         }

@@ -198,7 +198,7 @@ namespace ContractKiller.Tests
             List<PopupWindow> popups = DailyBonusManager.CheckToGetDailyBonus();
             Assert.Equal(Singleton.FrequentKillerClub.MaxStarsCount, Singleton.FrequentKillerClub.StarsCount);
             Assert.Equal(2, popups.Count);
-            Assert.Equal("Stars: +1", FlurryCache.SentEvents.Last(e => e.Name == "DAILY_BONUS").Parameters["Received item"]);
+            Assert.Equal("Stars: +1", AStats.Flurry.Events.Last(e => e.Name == "DAILY_BONUS").Parameters["Received item"]);
         }
     
         [Fact]

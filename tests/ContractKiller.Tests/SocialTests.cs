@@ -75,7 +75,7 @@ namespace ContractKiller.Tests
             Assert.True(options == null);
             Tap("GPO").Press();
             Utils.FindComponent<UIButton>(Find<PopupWindow>().transform, "CButton").Press();
-            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "HOMESCREEN_ICLOUD_PRESSED");
+            Assert.Contains(AStats.Flurry.Events, e => e.Name == "HOMESCREEN_ICLOUD_PRESSED");
 
             int launches = Gifting.LaunchCount;
             Application.internetReachability = NetworkReachability.NotReachable;
@@ -104,7 +104,7 @@ namespace ContractKiller.Tests
             Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF", SessionMFacade.LoggedActions);
             Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF_SESSION_M", SessionMFacade.LoggedActions);
             Assert.DoesNotContain("not signed in, progress", log);
-            Assert.Equal("MISSION_COMPLETED", FlurryCache.SentEvents.Last(e => e.Name.StartsWith("MISSION")).Name);
+            Assert.Equal("MISSION_COMPLETED", AStats.Flurry.Events.Last(e => e.Name.StartsWith("MISSION")).Name);
             Assert.Contains(Kontagent.Events.Skip(kontagent), e => e.St1 == "MISSION_COMPLETED" && e.Level == 7 && e.Data["AB_GROUP"] == "default");
         }
 

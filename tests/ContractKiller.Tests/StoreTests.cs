@@ -185,7 +185,7 @@ namespace ContractKiller.Tests
             Assert.Equal(60, player.HardCurrency);
             Assert.True(StorageHelper.ReadBool("ByEventOfferSaves_HardCurrencyPurchased", false));
             Assert.Contains(Kontagent.Events, e => e.St2 == "IAP_SUCCESS" && e.Name == "POUCH_OF_CREDITS");
-            Assert.Contains("iap:ck2_credits_2:Buy", PlayHavenHelper.Requests);
+            Assert.Contains("iap:ck2_credits_2:Buy", PlayHaven.PlayHavenManager.Requests);
             Assert.Contains("SUCCESS", PopupTitles());
             }
             finally
@@ -334,13 +334,13 @@ namespace ContractKiller.Tests
             UIButton Buy(int offer) => Offer(offer).FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton;
             Assert.Equal(new[] { "3 MEDKITS", "5 MEDKITS", "10 MEDKITS" }, Enumerable.Range(0, 3).Select(i => Text(i, "Name")));
             Assert.Equal("0", Text(0, "AmountCount"));
-            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "INGAME_STORE_CONSUMABLE_CLICKED" && (string)e.Parameters["Item name"] == "medkit");
+            Assert.Contains(AStats.Flurry.Events, e => e.Name == "INGAME_STORE_CONSUMABLE_CLICKED" && (string)e.Parameters["Item name"] == "medkit");
 
             Tap(Buy(0));
             Assert.Equal(3, player.MedkitsAmount);
             Assert.Equal(700, player.SoftCurrency);
             Assert.Equal("3", Text(2, "AmountCount"));
-            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "INGAME_STORE_CONSUMABLE_PURCHASED" && (string)e.Parameters["Item name"] == "MEDKITS");
+            Assert.Contains(AStats.Flurry.Events, e => e.Name == "INGAME_STORE_CONSUMABLE_PURCHASED" && (string)e.Parameters["Item name"] == "MEDKITS");
 
             Tap(Buy(2));
             Assert.NotNull(Find<InsufficientFunds>());
@@ -410,7 +410,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
             Assert.Null(AreYouSure());
             Assert.True(offer == null);
-            Assert.Contains(FlurryCache.SentEvents, e => e.Name == "ONE_TIME_OFFER" && (string)e.Parameters["Item name"] == "MEDKITS" && (int)e.Parameters["Item price"] == 5 && !(bool)e.Parameters["Purchased"]);
+            Assert.Contains(AStats.Flurry.Events, e => e.Name == "ONE_TIME_OFFER" && (string)e.Parameters["Item name"] == "MEDKITS" && (int)e.Parameters["Item price"] == 5 && !(bool)e.Parameters["Purchased"]);
             Assert.Equal(0, player.HardCurrency);
 
             EngineLoop.Pause(true);

@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.AssetMapping.AssetMapper: keeps the tagged (default) group and the groups that replace its assets.
+// Stand-in for Zenmetor.AssetMapping.AssetMapper: logs the tagged (default) group and keeps the groups that replace its assets.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,16 +9,10 @@ namespace Zenmetor.AssetMapping
         private static readonly AssetMapper _instance = new AssetMapper();
 
         private readonly List<AssetBundleGroupLoader> _loaders = new List<AssetBundleGroupLoader>();
-        private AssetGroup _taggedGroup;
 
         public static AssetMapper Instance
         {
             get { return _instance; }
-        }
-
-        public AssetGroup TaggedGroup
-        {
-            get { return _taggedGroup; }
         }
 
         public IList<AssetBundleGroupLoader> Groups
@@ -28,7 +22,6 @@ namespace Zenmetor.AssetMapping
 
         public void TagGroup(AssetGroup group)
         {
-            _taggedGroup = group;
             Debug.Log("AssetMapper: tagged group " + (group != null ? group.name : "none"));
         }
 

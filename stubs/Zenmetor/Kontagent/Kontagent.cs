@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.Kontagent.Kontagent: analytics; records the events and revenue it is given in Events and Revenues and logs them.
+// Stand-in for Zenmetor.Kontagent.Kontagent: analytics; records the events and revenue it is given in Events and logs them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +7,6 @@ namespace Zenmetor.Kontagent
     public static class Kontagent
     {
         public static readonly List<Event> Events = new List<Event>();
-        public static readonly List<int> Revenues = new List<int>();
 
         public static void LogEvent(string eventName, string st1, string st2, string st3, int? level, int? value, Dictionary<string, string> data)
         {
@@ -18,7 +17,6 @@ namespace Zenmetor.Kontagent
 
         public static void RevenueTracking(int revenueInCents)
         {
-            Revenues.Add(revenueInCents);
             Debug.Log("Kontagent: revenue " + revenueInCents + " cents");
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Zenmetor.Plugins.AInAppPurchase.GWallet: subscription registration; records what it is given.
+// Stand-in for Zenmetor.Plugins.AInAppPurchase.GWallet: subscription registration; logs what it is given.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,11 +6,8 @@ namespace Zenmetor.Plugins.AInAppPurchase
 {
     public static class GWallet
     {
-        public static readonly List<string> Subscriptions = new List<string>();
-
         public static void Subscribe(string jsonPurchases, string userId)
         {
-            Subscriptions.Add(jsonPurchases);
             Debug.Log("GWallet: subscription " + jsonPurchases + " for user '" + userId + "'");
         }
     }

@@ -9,7 +9,6 @@ namespace Zenmetor.Plugins.AInAppPurchase
         private readonly ItemType _type;
         private readonly string _developerPayload;
         private readonly string _data;
-        private bool _isConfirmed;
 
         public Receipt(string sku, ItemType type, string developerPayload, string data)
         {
@@ -39,14 +38,8 @@ namespace Zenmetor.Plugins.AInAppPurchase
             get { return _data; }
         }
 
-        public bool IsConfirmed
-        {
-            get { return _isConfirmed; }
-        }
-
         public void Confirm()
         {
-            _isConfirmed = true;
             Debug.Log("AInAppPurchase: receipt of " + _sku + " confirmed");
         }
     }
