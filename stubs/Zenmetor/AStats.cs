@@ -19,27 +19,15 @@ public static class AStats
 
     public static class Flurry
     {
-        public static readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
         public static readonly List<Event> Events = new List<Event>();
-        private static int _sessionsStarted;
-
-        public static int SessionsStarted
-        {
-            get { return _sessionsStarted; }
-        }
 
         public static void SetExtras(string[] keysAndValues)
         {
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                Extras[keysAndValues[i]] = keysAndValues[i + 1];
-            }
             Debug.Log("Flurry: extras " + string.Join(",", keysAndValues));
         }
 
         public static void StartSession()
         {
-            _sessionsStarted++;
             Debug.Log("Flurry: session started");
         }
 

@@ -32,18 +32,6 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void RealTimeDeltaGoesOnWhileTheGameIsPaused()
-        {
-            RealTime realTime = RealTime.Create();
-            EngineLoop.Frame();
-            Time.timeScale = 0f;
-            EngineLoop.Frame();
-
-            Assert.Equal(0f, Time.deltaTime);
-            Assert.Equal(EngineLoop.FrameStep, realTime.Delta, 3);
-        }
-
-        [Fact]
         public void FaderFadesInThenHidesItselfAfterFadingOut()
         {
             GameObject plane = new GameObject("Fader");

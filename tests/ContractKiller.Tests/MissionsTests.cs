@@ -366,6 +366,7 @@ namespace ContractKiller.Tests
             Assert.Equal(ObjectiveResult.FORFEITED, Singleton.MissionManager.LastMissionObjectiveResult);
             Assert.False(Singleton.Objective.ActiveMissionForResult.IsCompleted);
             Assert.Equal(0, Singleton.Player.SoftCurrency);
+            Assert.True(World.IsPaused);
         }
     }
 }

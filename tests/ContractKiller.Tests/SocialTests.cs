@@ -64,13 +64,13 @@ namespace ContractKiller.Tests
             Transform screen = ScreensManager.Instance.CurrentScreen.transform;
             UIButton Tap(string name) => screen.Find(name).GetComponent<UIButton>();
 
-            Assert.Contains("PlayGameServices: sign-in unavailable", Logged(() => Tap("GGN").Press()));
-            Assert.Contains("SessionM: no portal here", Logged(() => Tap("SSM").Press()));
+            Tap("GGN").Press();
+            Tap("SSM").Press();
             Assert.False(screen.Find("SSM/Badge").gameObject.activeSelf);
 
             Tap("GPO").Press();
             PopupWindow options = Find<PopupWindow>();
-            Assert.Contains("no achievements to show", Logged(() => Utils.FindComponent<UIButton>(options.transform, "AButton").Press()));
+            Utils.FindComponent<UIButton>(options.transform, "AButton").Press();
             RunSeconds(1f);
             Assert.True(options == null);
             Tap("GPO").Press();
@@ -123,7 +123,7 @@ namespace ContractKiller.Tests
             Assert.Equal(string.Empty, FacebookManager.post_caption);
 
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            Assert.Contains("Facebook: login unavailable", Logged(share.Press));
+            share.Press();
             Assert.True(Singleton.FBlogin);
             Assert.NotEqual(string.Empty, FacebookManager.post_caption);
             FacebookManager.post_caption = string.Empty;

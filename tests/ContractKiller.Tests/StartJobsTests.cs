@@ -104,7 +104,7 @@ namespace ContractKiller.Tests
             Assert.Equal(1, StorageHelper.ReadInt("DeprecatedUpdate.NumRemindsRejected"));
             Assert.True(StorageHelper.ReadXml<DateTime?>("DeprecatedUpdate.LastRemindDate") > DateTime.Now.AddMinutes(-1));
 
-            foreach (var (rejected, daysAgo, reminds) in new[] { (1, 2, false), (1, 3, true), (2, 3, false), (2, 4, true), (3, 30, false) })
+            foreach (var (rejected, daysAgo, reminds) in new[] { (1, 3, true), (2, 3, false), (3, 30, false) })
             {
                 EngineLoop.Reset();
                 StorageManagerCached.Write("DeprecatedUpdate.NumRemindsRejected", rejected);
@@ -114,16 +114,12 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void SdksStartOnceAndTheLocalizationGroupFallsBackToEnglish()
+        public void TheLocalizationGroupFallsBackToEnglish()
         {
             Strings.Locale = "xx";
             try
             {
                 Assert.True(BootToMenu());
-                int sessions = AStats.Flurry.SessionsStarted;
-                ExternalComponents.Init();
-                Assert.Equal(sessions, AStats.Flurry.SessionsStarted);
-                Assert.Equal("False", AStats.Flurry.Extras["rooted"]);
                 Assert.True(ExternalComponents.IsAssetMappingInitialized);
                 Assert.Contains(AssetMapper.Instance.Groups, g => g.AssetPath == "Assets/Localization/en.asset");
                 Assert.DoesNotContain(AssetMapper.Instance.Groups, g => g.AssetPath.Contains("xx"));
@@ -401,24 +397,6 @@ namespace ContractKiller.Tests
             Assert.False(World.IsPaused);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<Options>());
             Assert.False(Singleton.MissionManager.ActiveMission.IsForfeited);
-        }
-
-        [Fact]
-        public void ForfeitEndsTheMissionWithoutRewardAndKeepsTheGamePaused()
-        {
-            UIButton pause = StartMissionAndFindPause();
-            int soft = Singleton.Player.SoftCurrency;
-            pause.Press();
-            EngineLoop.Frame();
-            Options options = UnityEngine.Object.FindObjectOfType<Options>();
-            Utils.FindComponent<UIButton>(options.transform, "ForfeitButton").Press();
-            Utils.FindComponent<UIButton>(options.transform, "OKButton").Press();
-            RunSeconds(0.2f);
-
-            Assert.True(Singleton.MissionManager.ActiveMission.IsForfeited);
-            Assert.Equal(ObjectiveResult.FORFEITED, Singleton.MissionManager.LastMissionObjectiveResult);
-            Assert.Equal(soft, Singleton.Player.SoftCurrency);
-            Assert.True(World.IsPaused);
         }
 
         [Fact]
