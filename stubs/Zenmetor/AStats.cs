@@ -19,27 +19,34 @@ public static class AStats
 
     public static class Flurry
     {
-        public static readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
-        private static int _sessionsStarted;
-
-        public static int SessionsStarted
-        {
-            get { return _sessionsStarted; }
-        }
+        public static readonly List<Event> Events = new List<Event>();
 
         public static void SetExtras(string[] keysAndValues)
         {
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                Extras[keysAndValues[i]] = keysAndValues[i + 1];
-            }
             Debug.Log("Flurry: extras " + string.Join(",", keysAndValues));
         }
 
         public static void StartSession()
         {
-            _sessionsStarted++;
             Debug.Log("Flurry: session started");
+        }
+
+        public static void LogEvent(string name, Dictionary<string, object> parameters)
+        {
+            Events.Add(new Event(name, parameters));
+            Debug.Log("Flurry event " + name + " (" + parameters.Count + " parameters)");
+        }
+
+        public class Event
+        {
+            public readonly string Name;
+            public readonly Dictionary<string, object> Parameters;
+
+            public Event(string name, Dictionary<string, object> parameters)
+            {
+                Name = name;
+                Parameters = parameters;
+            }
         }
     }
 
@@ -67,22 +74,13 @@ public static class AStats
 
     public static class Kontagent
     {
-        private static bool _sessionActive;
-
-        public static bool SessionActive
-        {
-            get { return _sessionActive; }
-        }
-
         public static void StartSession()
         {
-            _sessionActive = true;
             Debug.Log("Kontagent: session started");
         }
 
         public static void EndSession()
         {
-            _sessionActive = false;
             Debug.Log("Kontagent: session ended");
         }
     }
