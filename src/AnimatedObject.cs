@@ -36,16 +36,6 @@ public class AnimatedObject
     private readonly List<Key> _uvwKeys = new List<Key>();
     private readonly List<Key> _visibleKeys = new List<Key>();
 
-    public static float FOVWidth
-    {
-        get { return _fovWidth; }
-    }
-
-    public static float FOVHeight
-    {
-        get { return _fovHeight; }
-    }
-
     public static void SetFOVParams(float width, float height)
     {
         _fovWidth = width;

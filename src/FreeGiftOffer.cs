@@ -12,10 +12,5 @@ public class FreeGiftOffer
             LocalizationNameId = localizationNameId;
             LocalizationBottomTextId = localizationBottomTextId;
         }
-
-        public InventoryShopItem Item
-        {
-            get { return Singleton.ShopConfig != null ? Singleton.ShopConfig.FindItemById(InStoreId) as InventoryShopItem : null; }
-        }
     }
 }

@@ -12,15 +12,6 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
 
     public InventoryShopItem Item { get; private set; }
 
-    public Weapon Weapon
-    {
-        get
-        {
-            WeaponShopItem weaponItem = Item as WeaponShopItem;
-            return weaponItem != null ? weaponItem.Weapon : _weapon;
-        }
-    }
-
     public string GetItemId()
     {
         if (_configItem != null)

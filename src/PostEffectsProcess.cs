@@ -22,11 +22,6 @@ public class PostEffectsProcess
         _target = target;
     }
 
-    public PostEffect Effect
-    {
-        get { return _effect; }
-    }
-
     public void Start()
     {
         _wasEnabled = _target.enabled;

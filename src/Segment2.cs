@@ -13,9 +13,6 @@ public class Segment2
         _end = end;
     }
 
-    public Vector2 Start { get { return _start; } }
-    public Vector2 End { get { return _end; } }
-
     public bool DoesIntersectWithCircle(Vector2 center, float radius)
     {
         Vector2 closest = ClosestPoint(center);

@@ -37,11 +37,6 @@ public class ShopOverride
             public string strStart = string.Empty;
             public string strEnd = string.Empty;
 
-            public DateTime Start
-            {
-                get { return Parse(strStart); }
-            }
-
             public DateTime End
             {
                 get { return Parse(strEnd); }

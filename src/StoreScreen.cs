@@ -12,11 +12,6 @@ public class StoreScreen : ScreenBase
     public string PreviousScreenName { get; set; }
     public bool WasAddTapped { get; set; }
 
-    public bool IsComboRequested
-    {
-        get { return _comboRequested; }
-    }
-
     public override string Name
     {
         get { return Strings.GetString("STORE"); }

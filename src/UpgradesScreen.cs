@@ -12,16 +12,6 @@ public class UpgradesScreen : ScreenBase
     private SVStoreFrontItemContainer _container;
     private Transform _categoryButtons;
 
-    public Weapon Weapon
-    {
-        get { return _weapon; }
-    }
-
-    public string Category
-    {
-        get { return _category; }
-    }
-
     public override string Name
     {
         get { return Strings.GetString("UPGRADES"); }

@@ -11,11 +11,6 @@ namespace NAI
             _mode = mode;
         }
 
-        public NavigationNode Destination
-        {
-            get { return _destination; }
-        }
-
         public override void OnStart()
         {
             Unit unit = _mind.GetUnit();
