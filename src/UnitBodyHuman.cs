@@ -173,9 +173,11 @@ public class UnitBodyHuman : UnitBody
 
     private static Transform FindOrCreateBone(Transform root, string boneName, Vector3 localPosition)
     {
-        Transform bone = Utils.FindTransform(root, boneName);
-        if (bone != null)
-            return bone;
+        foreach (Transform bone in root.GetComponentsInChildren<Transform>(true))
+        {
+            if (bone.name == boneName)
+                return bone;
+        }
 
         GameObject dummy = new GameObject(boneName);
         dummy.transform.parent = root;

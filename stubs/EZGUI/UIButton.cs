@@ -12,6 +12,15 @@ public class UIButton : SpriteRoot, IUIObject
 
     private EZInputDelegate _inputDelegate;
 
+    // As EZGUI's controls do, a button without a collider gets a box of its sprite's size to take the touches.
+    private void Awake()
+    {
+        if (GetComponent<Collider>() == null)
+        {
+            gameObject.AddComponent<BoxCollider>().size = new Vector3(width, height, 0f);
+        }
+    }
+
     public void SetInputDelegate(EZInputDelegate del)
     {
         _inputDelegate = del;

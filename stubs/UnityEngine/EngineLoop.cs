@@ -217,6 +217,7 @@ namespace UnityEngine
                     }
                 }
                 CallAll("FixedUpdate");
+                Physics.Step(Time._deltaTime);
                 CallAll("Update");
                 TickAnimations();
                 RunInvokes();

@@ -183,10 +183,10 @@ namespace UnityEngine
             return GrowPlaceholderComponent(type);
         }
 
-        // A blank placeholder (missing prefab or model) has none of the art's components: it grows each one the code asks for.
+        // A blank placeholder (missing prefab or model) has none of the art's components: it grows each one the code asks for, but a collider, as art without one.
         internal Component GrowPlaceholderComponent(Type type)
         {
-            if (!_placeholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform) || type.GetConstructor(Type.EmptyTypes) == null)
+            if (!_placeholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform) || typeof(Collider).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
             {
                 return null;
             }

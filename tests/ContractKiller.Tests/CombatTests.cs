@@ -72,13 +72,27 @@ namespace ContractKiller.Tests
             Assert.True(World.PlayerController.InFirstPersonView);
         }
 
-        // An enemy brought in front of the player (rays hit nothing here: the on-screen target lists stay empty).
-        static Unit EnemyAhead(float distance)
+        // An enemy brought onto the crosshair line `distance` ahead of the camera, as an aim would place it: its chest (or head) on the line.
+        static Unit EnemyAhead(float distance, bool head = false, int index = 0)
         {
-            Unit unit = World.EnemiesManager.LiveUnits.First(u => !u.IsNeutralized());
-            unit.transform.position = World.PlayerControllerTransform.position + new Vector3(0f, 0f, distance);
+            Unit unit = World.EnemiesManager.LiveUnits.Where(u => !u.IsNeutralized() && !u.IsTarget).ElementAt(index);
+            Transform camera = Camera.main.transform;
+            Vector3 aimed = head ? unit.GetBody().HeadTransform.position : unit.GetBody().ChestPosition;
             unit.transform.rotation = Quaternion.identity;
+            unit.transform.position += camera.position + camera.forward * distance - aimed;
             return unit;
+        }
+
+        static void Tap(Vector3 world)
+        {
+            UIButton screen = World.HUD.FullScreenButton;
+            POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP, targetObj = screen, devicePos = Camera.main.WorldToScreenPoint(world) };
+            World.HUD.Manager.SendPointer(ptr);
+        }
+
+        static UIButton KillButton(string prefab)
+        {
+            return UnityEngine.Object.FindObjectsOfType(typeof(UIButton)).Cast<UIButton>().FirstOrDefault(b => b.name.StartsWith(prefab));
         }
 
         [Fact]
@@ -124,20 +138,20 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // OnTagged is what HUD_EnemyHealthBar calls on the unit under the crosshair (its ray hits nothing here).
+        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its health bar follows the Fire button's hits and goes with its death.
         [Fact]
         public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
         {
             Play();
-            Unit unit = World.EnemiesManager.LiveUnits.First(u => !u.IsNeutralized() && !u.IsTarget);
+            Aim();
             Transform tags = World.HUD.UnitTags.transform;
             tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().SetSize(64f, 8f);
-            unit.OnTagged();
-            unit.OnTagged();
+            Unit unit = EnemyAhead(12f);
+            RunSeconds(0.2f);
+            Assert.Same(unit, World.Instance.HitTarget);
             Assert.Equal(1, tags.childCount);
             Transform tag = tags.GetChild(0);
-            unit.OnHit(new HitParams { Damage = 30 });
-            RunSeconds(0.2f);
+            Fire(0.1f);
             float health = unit.HealthNormalized();
             Assert.InRange(health, 0.01f, 0.99f);
             Assert.Equal(64f * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
@@ -145,7 +159,8 @@ namespace ContractKiller.Tests
             Assert.False(tag.Find("SymbolTarget").gameObject.active);
             Assert.False(tag.Find("UnitName").gameObject.active);
 
-            unit.OnHit(new HitParams { Damage = 100000 });
+            Fire(2f);
+            Assert.True(unit.IsNeutralized());
             RunSeconds(0.5f);
             Assert.Equal(0, tags.Cast<Transform>().Count(t => t.Find("HealthBar") != null));
         }
@@ -192,25 +207,39 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Singleton.Player.HP);
         }
 
+        // 3.1: a tap on a cover's tag runs the player there, but not while shooting.
         [Fact]
         public void CoverRunReachesTheChosenCoverButNotWhileShooting()
         {
             Play();
             PlayerController player = World.PlayerController;
-            PlayerPoint cover = UnityEngine.Object.FindObjectsOfType(typeof(PlayerPoint)).Cast<PlayerPoint>().First(p => p.name == "Cover_1a" && p.transform.parent.parent.name == "Zone01");
+            PlayerPoint cover = World.PlayerPointsController.GetPointWithName("Cover_1a");
             Assert.Equal(PlayerPoint.EReachableType.Reachable, cover.ReachableType);
 
             Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             RunSeconds(0.5f);
-            player.FindPathAndMoveTo(cover, true);
+            Tap(cover.transform.position);
             Assert.False(player.IsMoving);
             Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.RELEASE);
+            RunSeconds(1f);
 
-            player.FindPathAndMoveTo(cover, true);
+            Tap(cover.transform.position);
             RunSeconds(5f);
             Assert.Same(cover, player.CurrentPlayerPoint);
             Assert.Equal(cover.transform.position, player.transform.position);
             Assert.True(player.IsInCover());
+        }
+
+        [Fact]
+        public void AnUnreachableCoverRefusesItsTag()
+        {
+            Play();
+            PlayerPoint cover = World.PlayerPointsController.GetPointWithName("Cover_1a");
+            cover.ReachableType = PlayerPoint.EReachableType.Unreachable;
+            Tap(cover.transform.position);
+            RunSeconds(2f);
+            Assert.Equal("PlayerSpawn", World.PlayerController.CurrentPlayerPoint.name);
+            Assert.False(World.PlayerController.IsMoving);
         }
 
         [Fact]
@@ -224,13 +253,41 @@ namespace ContractKiller.Tests
             Assert.True(World.PlayerController.InFirstPersonView);
             Assert.InRange(weapon.BulletsRemain, 15, weapon.ClipSize - 5);
             Assert.Equal(weapon.ClipSize - weapon.BulletsRemain, Singleton.Stats.ShotsCountInMission);
-            Assert.Equal(Singleton.Stats.ShotsCountInMission, Singleton.Stats.MissesCountInMission);
             Assert.False(World.PeaceTime);
 
             Fire(3f);
             Assert.True(weapon.IsReloading);
             RunSeconds(4f);
             Assert.Equal(weapon.ClipSize, weapon.BulletsRemain);
+        }
+
+        // 3.2 / 4.7: a single shot through the head takes the head-shot share more than one through the chest; a shot that crosses no one is a miss.
+        [Fact]
+        public void AShotThroughTheHeadHurtsMoreThanOneThroughTheChest()
+        {
+            Play();
+            Aim();
+            Unit chest = EnemyAhead(8f);
+            Fire(0.05f);
+            Assert.Equal(1, Singleton.Stats.ShotsCountInMission);
+            Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+            Assert.InRange(chest.HealthNormalized(), 0.01f, 0.99f);
+            RunSeconds(1f);
+
+            chest.transform.position += Vector3.right * 5f;
+            Unit head = EnemyAhead(8f, true, 1);
+            Fire(0.05f);
+            float chestLoss = (1f - chest.HealthNormalized()) * chest.GetProp().HP;
+            Assert.Equal(Singleton.CommonConfig.HeadShotCoef * chestLoss, (1f - head.HealthNormalized()) * head.GetProp().HP, 2);
+            RunSeconds(1f);
+
+            foreach (Unit unit in World.EnemiesManager.LiveUnits)
+            {
+                unit.transform.position += Vector3.right * 50f;
+            }
+            Fire(0.05f);
+            Assert.Equal(3, Singleton.Stats.ShotsCountInMission);
+            Assert.Equal(1, Singleton.Stats.MissesCountInMission);
         }
 
         [Fact]
@@ -322,9 +379,9 @@ namespace ContractKiller.Tests
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
         }
 
-        // The rocket flies only on Rigidbody.velocity and blows only on a collision: neither happens in the stand-in, so it is released unexploded.
+        // 3.2 / 4.8: the rocket flies by its rigidbody, blows up on the enemy it meets and hurts those around.
         [Fact]
-        public void TheGrenadeLauncherFiresOneRocketThatIsReleasedUnexplodedAfterFiveSeconds()
+        public void TheGrenadeLauncherFiresOneRocketThatBlowsUpOnTheEnemyItMeets()
         {
             Weapon launcher = null;
             Play("c1_m2", () =>
@@ -334,20 +391,22 @@ namespace ContractKiller.Tests
             });
             Assert.True(launcher.IsGrenade);
             Aim();
-            Fire(0.3f);
+            Unit enemy = EnemyAhead(8f);
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
+            EngineLoop.Frame();
+            Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.RELEASE);
             Assert.Equal(launcher.ClipSize - 1, launcher.BulletsRemain);
             Assert.Equal(1, Singleton.Stats.ShotsCountInMission);
             GameObject rocket = ((GrenadeBehaviour)UnityEngine.Object.FindObjectOfType(typeof(GrenadeBehaviour))).gameObject;
-            Assert.Null(rocket.transform.parent);
-            Assert.False(rocket.rigidbody.isKinematic);
-            Assert.Equal(RocketGrenade.DEFAULT_VELOCITY, Vector3.Dot(rocket.rigidbody.velocity, Camera.main.transform.forward), 2);
+            Vector3 from = rocket.transform.position;
+            EngineLoop.Frame();
+            Assert.Equal(RocketGrenade.DEFAULT_VELOCITY * EngineLoop.FrameStep, Vector3.Dot(rocket.transform.position - from, Camera.main.transform.forward), 1);
 
-            RunSeconds(5.5f);
+            RunSeconds(1f);
             Assert.False(rocket.active);
-            Assert.Empty(rocket.GetComponents<GrenadeBehaviour>());
             Assert.Same(World.Grenades.transform, rocket.transform.parent);
+            Assert.True(enemy.GetRole().GetRelativeHP() < 1f);
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
-            Assert.All(World.EnemiesManager.LiveUnits, u => Assert.Equal(1f, u.GetRole().GetRelativeHP()));
         }
 
         [Fact]
@@ -373,6 +432,7 @@ namespace ContractKiller.Tests
             Assert.Same(Singleton.Player.PrimaryWeapon, World.PlayerController.ActiveWeapon);
         }
 
+        // 3.8: the knife button opens knife mode only with an enemy in sight; its kill button on that enemy throws the knife.
         [Fact]
         public void AThrownKnifeKillsTheEnemyAndItsXpLabelFlies()
         {
@@ -384,10 +444,12 @@ namespace ContractKiller.Tests
             Assert.False(player.IsInKnifeMode);
 
             Unit enemy = EnemyAhead(10f);
-            World.SwitchKnifeMode();
+            RunSeconds(0.2f);
+            Assert.Single(World.Instance.KnifeAttackButtonsPos);
+            Button("ThrowingKnivesButton").Press();
             RunSeconds(1f);
             Assert.True(player.IsInKnifeMode);
-            player.ThrowKnife(enemy);
+            Send(KillButton("KnifeKillButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             Assert.Equal(1, Singleton.Player.ThrowingKnivesAmount);
             RunSeconds(3f);
             Assert.True(enemy.IsNeutralized());
@@ -395,6 +457,7 @@ namespace ContractKiller.Tests
             Assert.Equal("+" + enemy.GetProp().XpReward + " XP", label.Text);
         }
 
+        // 3.9: the frag's kill button on an enemy in sight throws it; it flies by its rigidbody and blows where it lies after its delay.
         [Fact]
         public void AFragIsSpentAndEndsPeaceAndAFlashbangStunsTheEnemies()
         {
@@ -402,17 +465,16 @@ namespace ContractKiller.Tests
             PlayerController player = World.PlayerController;
             Assert.Equal("1", Singleton.Player.CurrentGrenade.ID);
             Singleton.Player.AddGrenades("1", 2 - Singleton.Player.GetCurrentGrenadesCount());
+            Unit enemy = EnemyAhead(10f);
+            RunSeconds(0.2f);
             Button("GrenadeButton").Press();
-            RunSeconds(0.5f);
-            Assert.False(player.IsInGrenadeMode);
-
-            World.SwitchGrenadeMode();
             RunSeconds(1f);
             Assert.True(player.IsInGrenadeMode);
-            player.ThrowGrenade(EnemyAhead(10f));
+            Send(KillButton("GrenadeKillButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             Assert.Equal(1, Singleton.Player.GetCurrentGrenadesCount());
             RunSeconds(4f);
             Assert.False(World.PeaceTime);
+            Assert.True(enemy.IsNeutralized());
 
             Singleton.Player.AddGrenades("0", 1);
             Singleton.Player.CurrentGrenade = Singleton.GrenadesManager.GetGrenadeTypeByID("0");
