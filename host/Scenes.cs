@@ -141,7 +141,7 @@ namespace ContractKillerHost
             Scene("Compound", Location("compound", Zone(1), Zone(2, true))),
         };
 
-        // A location scene: World, the player points' controller, the GlobalForward marker, the skybox camera and the zones "ZoneNN".
+        // A location scene: World, the player points' controller, the GlobalForward marker, the ground, the skybox camera and the zones "ZoneNN".
         static Root[] Location(string location, params Root[] zones)
         {
             List<Root> roots = new List<Root>
@@ -172,6 +172,16 @@ namespace ContractKillerHost
                 },
                 new Root("PlayerPointsController", "PlayerPointsController"),
                 new Root("GlobalForward") { Tag = "GlobalForward" },
+                new Root("Ground", "BoxCollider")
+                {
+                    Fields = ground =>
+                    {
+                        ground.layer = LayerMask.NameToLayer("Location");
+                        BoxCollider box = ground.GetComponent<BoxCollider>();
+                        box.size = new Vector3(500f, 2f, 500f);
+                        box.center = new Vector3(0f, -1f, 0f);
+                    }
+                },
                 new Root("Skybox") { Children = new[] { new Root("SkyboxCamera", "Camera", "SkyboxCamera") } },
             };
             roots.AddRange(zones);

@@ -68,10 +68,10 @@ public static class Utils
     {
         for (; transform != null; transform = transform.parent)
         {
-            T component = transform.GetComponent<T>();
-            if (component != null)
+            T[] components = transform.GetComponents<T>();
+            if (components.Length > 0)
             {
-                return component;
+                return components[0];
             }
         }
         return null;

@@ -353,6 +353,30 @@ namespace ContractKiller.Tests
             Assert.Equal(60f, Camera.main.fieldOfView);
         }
 
+        // 3.4: an auto-aim scope marks the enemy the crosshair ray finds, and the shot goes to that enemy's chest.
+        [Fact]
+        public void AnAutoAimScopeMarksTheEnemyOnTheCrosshairAndTheShotFindsIt()
+        {
+            Weapon rifle = null;
+            Play("c1_m2", () =>
+            {
+                rifle = Singleton.WeaponManager.GetWeaponById(17);
+                Singleton.Player.PrimaryWeapon = rifle;
+            });
+            rifle.SetScope(12);
+            Aim();
+            Unit enemy = EnemyAhead(20f);
+            RunSeconds(0.2f);
+            Assert.Same(enemy, World.Instance.AutoAimUnit);
+            Assert.Equal(2, World.HUD.UnitTags.transform.childCount);
+
+            Button("ZoomButton").Press();
+            RunSeconds(1f);
+            Fire(0.1f);
+            Assert.True(enemy.GetRole().GetRelativeHP() < 1f);
+            Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+        }
+
         [Fact]
         public void AGaussShotHitsTheEnemyNearTheShotLineOnly()
         {

@@ -465,6 +465,7 @@ namespace ContractKiller.Tests
             Assert.False(StorageHelper.ReadBool("Endless.FirstOrbitalStrike", true));
         }
 
+        // 3.11 / 4.3: the thrower, brought 6 m ahead, throws its frag at the player's head; it falls on the ground short of the player and hurts him.
         [Fact]
         public void InKillingSpreeEnemiesThrowFragsAtAPlayerLongInCoverAndTheFirstOneShowsItsPopup()
         {
@@ -478,6 +479,7 @@ namespace ContractKiller.Tests
             Assert.True(World.PlayerController.GetInCoverTimeSec() >= Singleton.CommonConfig.InCoverTimerGrenadeSec);
             Unit thrower = Live().Find(u => !u.GetBodyHuman().CanPlayThrowGrenadeAnimation());
             Assert.Contains(thrower.GetProp().MindType, new[] { UnitMindType.Grunt, UnitMindType.Sergeant });
+            thrower.transform.position = World.PlayerControllerTransform.position + new Vector3(0f, 0f, 6f);
             Assert.False(Live().Exists(u => u.CanUseGrenade()));
             Assert.Equal(Zenmetor.Localization.Strings.GetString("Enemy Frag Grenades"), ClosePopup());
             Assert.False(World.IsPaused);
@@ -491,6 +493,7 @@ namespace ContractKiller.Tests
                 }
             }
             Assert.True(exploded);
+            Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.ThrowGrenadeDamage, Singleton.Player.HP, 3);
             for (int i = 0; i < 1800 && Live().TrueForAll(u => u.GetBodyHuman().CanPlayThrowGrenadeAnimation()); i++)
             {
                 EngineLoop.Frame();
