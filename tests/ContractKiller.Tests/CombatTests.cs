@@ -9,26 +9,15 @@ namespace ContractKiller.Tests
 {
     public class CombatTests : EngineTest
     {
+        // The contract `id` tapped on the Missions screen and started from the recommended-item dialog, until World is ready.
         internal static void LoadLevel(string id = "c1_m2", Action beforeMission = null)
         {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 150 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            if (beforeMission != null)
-            {
-                beforeMission();
-            }
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
-            Singleton.MissionManager.ActiveMission = mission;
-            Singleton.Tutorial.PartToPlay = 0;
-            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
-            Singleton.MissionManager.LoadActiveMission();
-            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
+            MissionsScreen screen = MissionsTests.OpenMissionsScreen(beforeMission);
+            MissionItem item = UnityEngine.Object.FindObjectsOfType(typeof(MissionItem)).Cast<MissionItem>().Single(i => i.GetMission().ID == id);
+            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+            RecommendedWeaponDialog dialog = MissionsTests.TapPlay(screen);
+            Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
+            for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
             {
                 EngineLoop.Frame();
             }
@@ -37,6 +26,11 @@ namespace ContractKiller.Tests
         internal static void Play(string id = "c1_m2", Action beforeMission = null)
         {
             LoadLevel(id, beforeMission);
+            SkipIntro();
+        }
+
+        static void SkipIntro()
+        {
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
             {
@@ -556,7 +550,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void ShootingTheAssassinateTargetStartsTheBulletCameraThatSlowsTimeShieldsThePlayerAndFinishesIt()
         {
-            Play("1", () => Singleton.Player.PrimaryWeapon = Singleton.WeaponManager.GetWeaponById(25));
+            MissionsTests.LoadMission("1", 0, () => Singleton.Player.PrimaryWeapon = Singleton.WeaponManager.GetWeaponById(25));
+            SkipIntro();
             foreach (Unit unit in World.EnemiesManager.LiveUnits.ToArray())
             {
                 unit.OnHit(new HitParams { Damage = 100000 });

@@ -97,7 +97,7 @@ namespace ContractKiller.Tests
         }
 
         // The missions screen, opened with the daily-bonus calendar already seen today.
-        static MissionsScreen OpenMissionsScreen(Action seed = null)
+        internal static MissionsScreen OpenMissionsScreen(Action seed = null)
         {
             BootToMenu();
             if (seed != null)
@@ -110,7 +110,7 @@ namespace ContractKiller.Tests
             return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
         }
 
-        static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
+        internal static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
         {
             Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
             RunSeconds(1);
