@@ -366,7 +366,7 @@ namespace ContractKillerHost
         {
             return new Root(name, "PlayerPoint")
             {
-                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") },
+                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") { Fields = camera => camera.transform.localPosition = new Vector3(0f, 1.6f, 0f) } },
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);

@@ -140,11 +140,12 @@ namespace ContractKiller.Tests
             Aim();
             Transform tags = World.HUD.UnitTags.transform;
             tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().SetSize(64f, 8f);
+            int tagged = tags.childCount;
             Unit unit = EnemyAhead(12f);
             RunSeconds(0.2f);
             Assert.Same(unit, World.Instance.HitTarget);
-            Assert.Equal(1, tags.childCount);
-            Transform tag = tags.GetChild(0);
+            Assert.Equal(tagged + 1, tags.childCount);
+            Transform tag = tags.GetChild(tagged);
             Fire(0.1f);
             float health = unit.HealthNormalized();
             Assert.InRange(health, 0.01f, 0.99f);
@@ -156,7 +157,7 @@ namespace ContractKiller.Tests
             Fire(2f);
             Assert.True(unit.IsNeutralized());
             RunSeconds(0.5f);
-            Assert.Equal(0, tags.Cast<Transform>().Count(t => t.Find("HealthBar") != null));
+            Assert.Equal(tagged, tags.Cast<Transform>().Count(t => t.Find("HealthBar") != null));
         }
 
         [Fact]
@@ -284,6 +285,18 @@ namespace ContractKiller.Tests
             Assert.Equal(1, Singleton.Stats.MissesCountInMission);
         }
 
+        // 3.12: stepping out of cover, the first-person camera turns to what the cover view's centre ray finds.
+        [Fact]
+        public void TheFirstPersonCameraLooksAtTheEnemyTheCoverViewCentres()
+        {
+            Play();
+            Unit enemy = EnemyAhead(12f);
+            Vector3 chest = enemy.GetBody().ChestPosition;
+            Aim();
+            Transform camera = Camera.main.transform;
+            Assert.InRange(Vector3.Angle(camera.forward, chest - camera.position), 0f, 1f);
+        }
+
         [Fact]
         public void AmmoPanelRefusesAFullClipRefillsAnOpenOneAndBlocksTheWeaponSwitch()
         {
@@ -359,10 +372,11 @@ namespace ContractKiller.Tests
             });
             rifle.SetScope(12);
             Aim();
+            int tagged = World.HUD.UnitTags.transform.childCount;
             Unit enemy = EnemyAhead(20f);
             RunSeconds(0.2f);
             Assert.Same(enemy, World.Instance.AutoAimUnit);
-            Assert.Equal(2, World.HUD.UnitTags.transform.childCount);
+            Assert.Equal(tagged + 1, World.HUD.UnitTags.transform.childCount);
 
             Button("ZoomButton").Press();
             RunSeconds(1f);
@@ -397,7 +411,7 @@ namespace ContractKiller.Tests
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
         }
 
-        // 3.2 / 4.8: the rocket flies by its rigidbody, blows up on the enemy it meets and hurts those around.
+        // 3.2 / 4.8: the rocket flies by its rigidbody, blows up on the enemy it meets and hurts those around; one that meets only the ground is a miss.
         [Fact]
         public void TheGrenadeLauncherFiresOneRocketThatBlowsUpOnTheEnemyItMeets()
         {
@@ -425,6 +439,16 @@ namespace ContractKiller.Tests
             Assert.Same(World.Grenades.transform, rocket.transform.parent);
             Assert.True(enemy.GetRole().GetRelativeHP() < 1f);
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
+
+            foreach (Unit unit in World.EnemiesManager.Units)
+            {
+                unit.transform.position += Vector3.right * 50f;
+            }
+            Fire(0.1f);
+            RunSeconds(2f);
+            Assert.Equal(2, Singleton.Stats.ShotsCountInMission);
+            Assert.Equal(1, Singleton.Stats.MissesCountInMission);
+            Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(GrenadeBehaviour)));
         }
 
         [Fact]
