@@ -84,7 +84,7 @@ namespace UnityEngine
             List<Collider> all = Colliders(AllLayers).ToList();
             HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
             HashSet<Rigidbody> moving = new HashSet<Rigidbody>();
-            foreach (Rigidbody body in all.SelectMany(c => c.gameObject.GetComponents<Rigidbody>()).Where(b => !b.isKinematic).Distinct().ToArray())
+            foreach (Rigidbody body in EngineLoop.LiveGameObjects.Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<Rigidbody>()).Where(b => !b.isKinematic).ToArray())
             {
                 bool launched = !_moving.Contains(body);
                 moving.Add(body);
