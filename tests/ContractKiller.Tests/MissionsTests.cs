@@ -116,7 +116,7 @@ namespace ContractKiller.Tests
         }
 
         // The missions screen, opened with the daily-bonus calendar already seen today.
-        static MissionsScreen OpenMissionsScreen(Action seed = null)
+        internal static MissionsScreen OpenMissionsScreen(Action seed = null)
         {
             BootToMenu();
             if (seed != null)
@@ -129,7 +129,7 @@ namespace ContractKiller.Tests
             return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
         }
 
-        static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
+        internal static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
         {
             Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
             RunSeconds(1);
