@@ -17,7 +17,7 @@ namespace ContractKillerHost
             Scenes.Register();
             EngineLoop.LoadLevel(0);
             int ran = EngineLoop.Run(frames);
-            Console.WriteLine("Host: " + ran + " frames run, level '" + Application.loadedLevelName + "'" + (EngineLoop.QuitRequested ? ", quit requested" : ""));
+            Console.WriteLine("Host: " + ran + " frames run, level '" + Application.loadedLevelName + "'");
             return 0;
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.ASocial;
-using Zenmetor.Social;
 using Zenmetor.Storage;
 
 public class EndlessPopup : MonoBehaviour

@@ -2,7 +2,6 @@ using UnityEngine;
 using Zenmetor.AssetBundles;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.ASocial;
-using Zenmetor.Social;
 
 public class EndlessResultsPopup : MonoBehaviour
 {

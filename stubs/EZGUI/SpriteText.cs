@@ -79,11 +79,6 @@ public class SpriteText : MonoBehaviour
         }
     }
 
-    public bool IsHidden()
-    {
-        return _hidden;
-    }
-
     public float GetWidth(string str)
     {
         if (string.IsNullOrEmpty(str))

@@ -26,8 +26,6 @@ namespace UnityEngine
         public AnimationClip()
         {
         }
-
-        public float frameRate = 30f;
         public WrapMode wrapMode;
 
         public float length
@@ -117,19 +115,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public float length { get { return clip.length; } }
 
-        public bool enabled
-        {
-            get { return _playing; }
-            set
-            {
-                if (value && !_playing)
-                {
-                    Start();
-                }
-                _playing = value;
-            }
-        }
-
         public float time
         {
             get
@@ -142,12 +127,6 @@ namespace UnityEngine
                 Advance();
                 _time = value;
             }
-        }
-
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
         }
 
         internal bool Loops
@@ -244,7 +223,6 @@ namespace UnityEngine
 
         public AnimationClip clip;
         public bool playAutomatically = true;
-        public bool animatePhysics;
         public WrapMode wrapMode;
 
         public AnimationState this[string name]
@@ -280,11 +258,6 @@ namespace UnityEngine
             return !ReferenceEquals(state, null) && state.IsPlaying;
         }
 
-        public int GetClipCount()
-        {
-            return _states.Count;
-        }
-
         public AnimationClip GetClip(string name)
         {
             AnimationState state = GetState(name, true);
@@ -307,11 +280,6 @@ namespace UnityEngine
             return ReferenceEquals(clip, null) ? false : Play(clip.name);
         }
 
-        public bool Play(PlayMode mode)
-        {
-            return Play();
-        }
-
         public bool Play(string animation)
         {
             return Play(animation, PlayMode.StopSameLayer);
@@ -331,40 +299,10 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation)
-        {
-            Play(animation);
-        }
-
         public void CrossFade(string animation, float fadeLength)
         {
             _states.ForEach(s => s.Advance());
             Play(animation);
-        }
-
-        public void CrossFade(string animation, float fadeLength, PlayMode mode)
-        {
-            Play(animation, mode);
-        }
-
-        public AnimationState PlayQueued(string animation)
-        {
-            AnimationState state = GetState(animation, true);
-            if (!isPlaying)
-            {
-                Play(animation);
-            }
-            return state;
-        }
-
-        public void Blend(string animation, float targetWeight, float fadeLength)
-        {
-            AnimationState state = GetState(animation, true);
-            if (targetWeight > 0f && !state.IsPlaying)
-            {
-                state.Start();
-            }
-            state.weight = targetWeight;
         }
 
         public void Stop()
@@ -382,18 +320,6 @@ namespace UnityEngine
             {
                 state.Stop();
             }
-        }
-
-        public void Rewind()
-        {
-            foreach (AnimationState state in _states)
-            {
-                state.time = 0f;
-            }
-        }
-
-        public void Sample()
-        {
         }
 
         public IEnumerator GetEnumerator()

@@ -24,10 +24,7 @@ namespace UnityEngine
         }
 
         public float length { get { return (float)_samples / _frequency; } }
-        public int samples { get { return _samples; } }
-        public int channels { get { return _channels; } }
         public int frequency { get { return _frequency; } }
-        public bool isReadyToPlay { get { return true; } }
 
         public bool GetData(float[] data, int offsetSamples)
         {
@@ -106,11 +103,6 @@ namespace UnityEngine
             _playing = true;
             _startRealtime = Time._realtime;
             _startFrame = Time._frameCount;
-        }
-
-        public void Play(ulong delay)
-        {
-            Play();
         }
 
         public void Stop()

@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
         public int cullingMask = -1;
         public float depth;
         public float fieldOfView = 60f;
@@ -84,8 +83,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         private void HalfExtents(float distance, out float halfWidth, out float halfHeight)
         {
             halfHeight = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f) * distance;
@@ -132,11 +129,6 @@ namespace UnityEngine
             return new Vector3(position.x / width, position.y / height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return ViewportToScreen(position);
-        }
-
         private Vector3 ViewportToScreen(Vector3 viewport)
         {
             return new Vector3(viewport.x * pixelWidth, viewport.y * pixelHeight, viewport.z);
@@ -152,10 +144,6 @@ namespace UnityEngine
             Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
             Vector3 further = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
             return new Ray(origin, further - origin);
-        }
-
-        public void Render()
-        {
         }
     }
 }

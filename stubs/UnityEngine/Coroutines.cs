@@ -21,7 +21,6 @@ namespace UnityEngine
 
         internal IEnumerator _routine;
         internal MonoBehaviour _owner;
-        internal string _methodName;
         internal bool _done;
         internal WaitKind _wait;
         internal double _resumeAt;
@@ -53,8 +52,5 @@ namespace UnityEngine
         internal bool _isDone;
 
         public bool isDone { get { return _isDone; } }
-        public float progress { get { return _isDone ? 1f : 0f; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

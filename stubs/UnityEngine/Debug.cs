@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
-
         public static void Log(object message)
         {
             Console.WriteLine(Text(message));
@@ -22,19 +20,9 @@ namespace UnityEngine
             Console.WriteLine("Warning: " + Text(message));
         }
 
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
-        }
-
         public static void LogError(object message)
         {
             Console.WriteLine("Error: " + Text(message));
-        }
-
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
         }
 
         public static void LogException(Exception exception)
@@ -47,36 +35,11 @@ namespace UnityEngine
             Console.WriteLine("Error: " + exception.GetType().Name + ": " + exception.Message + Environment.NewLine + exception.StackTrace);
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
-        }
-
         public static void Break()
         {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
         }
 
@@ -93,14 +56,6 @@ namespace UnityEngine
         }
 
         public UnityException(string message)
-            : base(message)
-        {
-        }
-    }
-
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException(string message)
             : base(message)
         {
         }

@@ -21,7 +21,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public double Due;
-            public float Repeat;
             public bool Cancelled;
         }
 
@@ -56,7 +55,6 @@ namespace UnityEngine
         private static string _persistentDataPath;
 
         public static float FrameStep { get; set; } = 1f / 30f;
-        public static bool QuitRequested { get; set; }
         public static string LastOpenedUrl { get; set; }
         public static int LoadedLevel { get; private set; } = -1;
         public static string LoadedLevelName { get; private set; } = "";
@@ -79,10 +77,6 @@ namespace UnityEngine
             }
         }
 
-        public static int SceneCount { get { return _scenes.Count; } }
-        public static bool InFrame { get { return _inFrame; } }
-        internal static bool IsLoadPending { get { return _loadRequests.Count > 0; } }
-
         public static void RegisterScene(string name, Action build)
         {
             _scenes.Add(new Scene { Name = name, Build = build });
@@ -101,11 +95,6 @@ namespace UnityEngine
         public static void LoadLevel(string name)
         {
             RequestLoad(-1, name, false, null);
-        }
-
-        public static void LoadLevelAdditive(string name)
-        {
-            RequestLoad(-1, name, true, null);
         }
 
         internal static bool RequestLoad(int index, string name, bool additive, AsyncOperation operation)
@@ -236,14 +225,10 @@ namespace UnityEngine
         public static int Run(int maxFrames)
         {
             int frames = 0;
-            while (frames < maxFrames && !QuitRequested)
+            while (frames < maxFrames)
             {
                 Frame();
                 frames++;
-            }
-            if (QuitRequested)
-            {
-                SendToAll("OnApplicationQuit", null);
             }
             return frames;
         }
@@ -277,7 +262,6 @@ namespace UnityEngine
             _buildDepth = 0;
             _scriptDepth = 0;
             _inFrame = false;
-            QuitRequested = false;
             LastOpenedUrl = null;
             LoadedLevel = -1;
             LoadedLevelName = "";
@@ -419,7 +403,7 @@ namespace UnityEngine
                 behaviour._enableNotified = false;
                 if (!go.activeInHierarchy)
                 {
-                    StopCoroutines(behaviour, c => true);
+                    StopCoroutines(behaviour);
                 }
                 CallLifeCycle(behaviour, "OnDisable");
             }
@@ -435,7 +419,7 @@ namespace UnityEngine
             object result = Call(behaviour, method, null);
             if (result is IEnumerator routine && !behaviour._destroyed)
             {
-                StartCoroutine(behaviour, routine, message);
+                StartCoroutine(behaviour, routine);
             }
         }
 
@@ -546,32 +530,27 @@ namespace UnityEngine
                 object result = Call(behaviour, method, value);
                 if (result is IEnumerator routine)
                 {
-                    StartCoroutine(behaviour, routine, methodName);
+                    StartCoroutine(behaviour, routine);
                 }
             }
             return received;
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay, float repeatRate)
+        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay)
         {
-            _invokes.Add(new InvokeEntry { Owner = owner, Method = methodName, Due = Time._time + delay, Repeat = repeatRate });
+            _invokes.Add(new InvokeEntry { Owner = owner, Method = methodName, Due = Time._time + delay });
         }
 
         internal static void CancelInvokes(MonoBehaviour owner, string methodName)
         {
             foreach (InvokeEntry entry in _invokes)
             {
-                if (ReferenceEquals(entry.Owner, owner) && (methodName == null || entry.Method == methodName))
+                if (ReferenceEquals(entry.Owner, owner) && entry.Method == methodName)
                 {
                     entry.Cancelled = true;
                 }
             }
             _invokes.RemoveAll(e => e.Cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return _invokes.Any(e => !e.Cancelled && ReferenceEquals(e.Owner, owner) && (methodName == null || e.Method == methodName));
         }
 
         private static void RunInvokes()
@@ -591,14 +570,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (entry.Repeat >= 0f)
-                {
-                    entry.Due = entry.Repeat > 0f ? entry.Due + entry.Repeat : Time._time + TimeEpsilon * 10;
-                }
-                else
-                {
-                    entry.Cancelled = true;
-                }
+                entry.Cancelled = true;
                 MethodInfo method = FindMethod(entry.Owner.GetType(), entry.Method, null, false);
                 if (method == null || method.GetParameters().Length != 0)
                 {
@@ -611,9 +583,9 @@ namespace UnityEngine
             _invokes.RemoveAll(e => e.Cancelled);
         }
 
-        internal static Coroutine StartCoroutineByName(MonoBehaviour owner, string methodName, object value, bool withValue)
+        internal static Coroutine StartCoroutineByName(MonoBehaviour owner, string methodName)
         {
-            MethodInfo method = FindMethod(owner.GetType(), methodName, value, withValue);
+            MethodInfo method = FindMethod(owner.GetType(), methodName, null, false);
             if (method == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
@@ -622,8 +594,7 @@ namespace UnityEngine
             IEnumerator routine;
             try
             {
-                ParameterInfo[] parameters = method.GetParameters();
-                routine = method.Invoke(owner, parameters.Length == 0 ? null : new[] { value }) as IEnumerator;
+                routine = method.Invoke(owner, null) as IEnumerator;
             }
             catch (TargetInvocationException e)
             {
@@ -634,10 +605,10 @@ namespace UnityEngine
             {
                 return null;
             }
-            return StartCoroutine(owner, routine, methodName);
+            return StartCoroutine(owner, routine);
         }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null)
             {
@@ -650,17 +621,17 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + go.name + "' is inactive!");
                 return null;
             }
-            Coroutine coroutine = new Coroutine { _routine = routine, _owner = owner, _methodName = methodName };
+            Coroutine coroutine = new Coroutine { _routine = routine, _owner = owner };
             _coroutines.Add(coroutine);
             Step(coroutine);
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> match)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine coroutine in _coroutines.ToArray())
             {
-                if (!coroutine._done && ReferenceEquals(coroutine._owner, owner) && match(coroutine))
+                if (!coroutine._done && ReferenceEquals(coroutine._owner, owner))
                 {
                     coroutine._done = true;
                 }
@@ -718,7 +689,7 @@ namespace UnityEngine
             }
             else if (current is IEnumerator nested)
             {
-                Coroutine started = StartCoroutine(coroutine._owner, nested, null);
+                Coroutine started = StartCoroutine(coroutine._owner, nested);
                 coroutine._child = started;
                 coroutine._wait = started == null || started._done ? Coroutine.WaitKind.NextFrame : Coroutine.WaitKind.Nested;
             }

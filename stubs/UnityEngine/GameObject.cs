@@ -68,11 +68,6 @@ namespace UnityEngine
             set { _tag = value ?? "Untagged"; }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return _tag == tag;
-        }
-
         public bool activeSelf { get { return _activeSelf; } }
 
         public bool activeInHierarchy
@@ -154,12 +149,6 @@ namespace UnityEngine
                 EngineLoop.Refresh(behaviour);
             }
             return component;
-        }
-
-        public Component AddComponent(string className)
-        {
-            Type type = EngineLoop.FindTypeByName(className);
-            return type == null ? null : AddComponent(type);
         }
 
         public T AddComponent<T>() where T : Component
@@ -251,11 +240,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy)
@@ -296,18 +280,6 @@ namespace UnityEngine
         {
             object found = GetComponentInChildren(typeof(T), includeInactive);
             return found == null ? default(T) : (T)found;
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> result = new List<Component>();
-            CollectInChildren(type, includeInactive, result);
-            return result.ToArray();
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -356,41 +328,12 @@ namespace UnityEngine
             SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = EngineLoop.SendMessageTo(this, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
         }
 
@@ -409,10 +352,6 @@ namespace UnityEngine
         public Animation animation { get { return GetComponent<Animation>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
 
         public static GameObject Find(string name)
         {
@@ -423,16 +362,6 @@ namespace UnityEngine
         {
             GameObject[] found = EngineLoop.FindGameObjectsWithTag(tag);
             return found.Length > 0 ? found[0] : null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return EngineLoop.FindGameObjectsWithTag(tag);
         }
     }
 }

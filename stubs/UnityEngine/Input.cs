@@ -10,7 +10,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyDown(string name) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKeyUp(string name) { return false; }
         public static bool GetMouseButton(int button) { return false; }
     }
@@ -25,9 +24,6 @@ namespace UnityEngine
     {
         public static bool supportsImageEffects { get { return true; } }
         public static bool supportsRenderTextures { get { return true; } }
-        public static string deviceUniqueIdentifier { get { return "0000000000000000"; } }
-        public static string deviceModel { get { return "Stand-in Device"; } }
-        public static string operatingSystem { get { return "Android OS 4.4"; } }
     }
 
     public static class Handheld
@@ -36,11 +32,6 @@ namespace UnityEngine
         {
             Debug.Log("PlayFullScreenMovie: " + path);
             return false;
-        }
-
-        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
-        {
-            return PlayFullScreenMovie(path, bgColor, controlMode, FullScreenMovieScalingMode.AspectFit);
         }
     }
 }

@@ -18,17 +18,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            EngineLoop.AddInvoke(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            EngineLoop.CancelInvokes(this, null);
+            EngineLoop.AddInvoke(this, methodName, time);
         }
 
         public void CancelInvoke(string methodName)
@@ -36,54 +26,14 @@ namespace UnityEngine
             EngineLoop.CancelInvokes(this, methodName);
         }
 
-        public bool IsInvoking()
-        {
-            return EngineLoop.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return EngineLoop.StartCoroutine(this, routine, null);
+            return EngineLoop.StartCoroutine(this, routine);
         }
 
         public Coroutine StartCoroutine(string methodName)
         {
-            return EngineLoop.StartCoroutineByName(this, methodName, null, false);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            return EngineLoop.StartCoroutineByName(this, methodName, value, true);
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            EngineLoop.StopCoroutines(this, c => c._methodName == methodName);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutines(this, c => ReferenceEquals(c._routine, routine));
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            EngineLoop.StopCoroutines(this, c => ReferenceEquals(c, routine));
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this, c => true);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
+            return EngineLoop.StartCoroutineByName(this, methodName);
         }
     }
 }

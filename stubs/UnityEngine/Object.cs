@@ -33,11 +33,6 @@ namespace UnityEngine
             _destroying = false;
         }
 
-        public int GetInstanceID()
-        {
-            return _instanceId;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -97,11 +92,6 @@ namespace UnityEngine
         public static void DestroyObject(Object obj)
         {
             EngineLoop.ScheduleDestroy(obj, 0f);
-        }
-
-        public static void DestroyObject(Object obj, float t)
-        {
-            EngineLoop.ScheduleDestroy(obj, t);
         }
 
         public static void DestroyImmediate(Object obj)

@@ -67,11 +67,8 @@ namespace UnityEngine
 
     public class ParticleEmitter : Component
     {
-        public bool enabled = true;
-        public bool emit = true;
         public float minSize = 0.1f;
         public float maxSize = 0.1f;
-        public float minEnergy = 3f;
         public float maxEnergy = 3f;
         public Vector3 worldVelocity;
         public Vector3 localVelocity;
@@ -82,7 +79,6 @@ namespace UnityEngine
     {
         public Vector3 force;
         public Vector3 rndForce;
-        public bool autodestruct;
     }
 
     public sealed class ParticleRenderer : Renderer

@@ -9,7 +9,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int IgnoreRaycastLayer = 4;
         public const int AllLayers = -1;
 
         private const float StepLength = 0.05f;
@@ -20,11 +19,6 @@ namespace UnityEngine
         private static readonly HashSet<KeyValuePair<Collider, Collider>> _contacts = new HashSet<KeyValuePair<Collider, Collider>>();
         private static readonly HashSet<KeyValuePair<Collider, Collider>> _passing = new HashSet<KeyValuePair<Collider, Collider>>();
         private static HashSet<Rigidbody> _moving = new HashSet<Rigidbody>();
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
         {
@@ -183,7 +177,6 @@ namespace UnityEngine
 
         public Collider collider { get { return _collider; } }
         public Transform transform { get { return ReferenceEquals(_collider, null) ? null : _collider.transform; } }
-        public Rigidbody rigidbody { get { return ReferenceEquals(_collider, null) ? null : _collider.attachedRigidbody; } }
     }
 
     public struct LayerMask
@@ -198,12 +191,6 @@ namespace UnityEngine
 
         private int _mask;
 
-        public int value
-        {
-            get { return _mask; }
-            set { _mask = value; }
-        }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName))
@@ -211,11 +198,6 @@ namespace UnityEngine
                 return -1;
             }
             return Array.IndexOf(_layerNames, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < _layerNames.Length ? _layerNames[layer] : "";
         }
 
         public static implicit operator int(LayerMask mask)
@@ -450,7 +432,6 @@ namespace UnityEngine
     public sealed class Rigidbody : Component
     {
         public float mass = 1f;
-        public float drag;
         public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
@@ -493,9 +474,5 @@ namespace UnityEngine
         public ContactPoint[] contacts = new ContactPoint[0];
         public Collider collider;
         public Vector3 relativeVelocity;
-
-        public Transform transform { get { return ReferenceEquals(collider, null) ? null : collider.transform; } }
-        public GameObject gameObject { get { return ReferenceEquals(collider, null) ? null : collider.gameObject; } }
-        public Rigidbody rigidbody { get { return ReferenceEquals(collider, null) ? null : collider.attachedRigidbody; } }
     }
 }

@@ -13,12 +13,6 @@ namespace UnityEngine
         public int lightmapIndex = -1;
         public Vector4 lightmapTilingOffset = new Vector4(1f, 1f, 0f, 0f);
         public bool useLightProbes;
-        public bool castShadows = true;
-        public bool receiveShadows = true;
-
-        public bool isVisible { get { return enabled && !ReferenceEquals(_gameObject, null) && _gameObject.activeInHierarchy; } }
-
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public Material sharedMaterial
         {
@@ -117,10 +111,6 @@ namespace UnityEngine
         public int boneIndex1;
         public int boneIndex2;
         public int boneIndex3;
-        public float weight0;
-        public float weight1;
-        public float weight2;
-        public float weight3;
     }
 
     public sealed class Mesh : Object
@@ -229,11 +219,6 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals()
-        {
-            normals = new Vector3[_vertices.Length];
-        }
-
         public void Optimize()
         {
         }
@@ -259,23 +244,10 @@ namespace UnityEngine
             _keywords.Remove(keyword);
         }
 
-        public static bool IsKeywordEnabled(string keyword)
-        {
-            return _keywords.Contains(keyword);
-        }
-
         public static void SetGlobalFloat(string propertyName, float value)
         {
             _globalFloats[propertyName] = value;
         }
-
-        public static float GetGlobalFloat(string propertyName)
-        {
-            float value;
-            return _globalFloats.TryGetValue(propertyName, out value) ? value : 0f;
-        }
-
-        public bool isSupported { get { return true; } }
     }
 
     public class Material : Object
@@ -323,12 +295,6 @@ namespace UnityEngine
             set { SetTextureOffset("_MainTex", value); }
         }
 
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
-        }
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             Copy(mat._colors, _colors);
@@ -356,15 +322,11 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color) { _colors[propertyName] = color; }
         public Color GetColor(string propertyName) { Color c; return _colors.TryGetValue(propertyName, out c) ? c : new Color(0f, 0f, 0f, 0f); }
         public void SetFloat(string propertyName, float value) { _floats[propertyName] = value; }
-        public float GetFloat(string propertyName) { float f; return _floats.TryGetValue(propertyName, out f) ? f : 0f; }
         public void SetVector(string propertyName, Vector4 vector) { _vectors[propertyName] = vector; }
-        public Vector4 GetVector(string propertyName) { Vector4 v; return _vectors.TryGetValue(propertyName, out v) ? v : Vector4.zero; }
         public void SetTexture(string propertyName, Texture texture) { _textures[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { Texture t; return _textures.TryGetValue(propertyName, out t) ? t : null; }
         public void SetTextureOffset(string propertyName, Vector2 offset) { _offsets[propertyName] = offset; }
         public Vector2 GetTextureOffset(string propertyName) { Vector2 v; return _offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero; }
-        public void SetTextureScale(string propertyName, Vector2 scale) { _scales[propertyName] = scale; }
-        public Vector2 GetTextureScale(string propertyName) { Vector2 v; return _scales.TryGetValue(propertyName, out v) ? v : Vector2.one; }
     }
 
     public class Texture : Object
@@ -399,24 +361,11 @@ namespace UnityEngine
             this.height = height;
             this.depth = depth;
         }
-
-        public bool Create()
-        {
-            return true;
-        }
-
-        public void Release()
-        {
-        }
     }
 
     public static class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
         }
 
@@ -440,7 +389,6 @@ namespace UnityEngine
 
         public float startWidth { get; private set; } = 1f;
         public float endWidth { get; private set; } = 1f;
-        public int vertexCount { get { return _positions.Length; } }
 
         public void SetVertexCount(int count)
         {

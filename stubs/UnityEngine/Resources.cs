@@ -22,7 +22,6 @@ namespace UnityEngine
         }
 
         public string text { get { return _text; } }
-        public byte[] bytes { get { return _bytes; } }
 
         public override string ToString()
         {
@@ -69,11 +68,6 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
         }
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -180,11 +174,6 @@ namespace UnityEngine
 
         public static void UnloadAsset(Object assetToUnload)
         {
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            return new AsyncOperation { _isDone = true };
         }
 
         internal static void ClearCache()

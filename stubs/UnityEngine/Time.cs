@@ -15,16 +15,9 @@ namespace UnityEngine
 
         public static float time { get { return (float)_time; } }
         public static float deltaTime { get { return _deltaTime; } }
-        public static float smoothDeltaTime { get { return _deltaTime; } }
-        public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
-        public static float unscaledTime { get { return (float)_realtime; } }
         public static float realtimeSinceStartup { get { return (float)_realtime; } }
         public static float timeSinceLevelLoad { get { return (float)(_time - _levelLoadTime); } }
-        public static int frameCount { get { return _frameCount; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return (float)_time; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
 
         public static float timeScale
         {

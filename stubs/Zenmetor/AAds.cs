@@ -4,16 +4,8 @@ using UnityEngine;
 
 public static class AAds
 {
-    private static bool _initialized;
-
-    public static bool IsInitialized
-    {
-        get { return _initialized; }
-    }
-
     public static void Init(object gameObject)
     {
-        _initialized = true;
         Debug.Log("AAds: initialized (stand-in, no ads)");
     }
 

@@ -5,16 +5,8 @@ using UnityEngine;
 
 public static class AJavaTools
 {
-    private static bool _initialized;
-
-    public static bool IsInitialized
-    {
-        get { return _initialized; }
-    }
-
     public static void Init(object gameObject)
     {
-        _initialized = true;
         Debug.Log("AJavaTools: initialized (stand-in, build " + Properties.GetBuildType() + ")");
     }
 

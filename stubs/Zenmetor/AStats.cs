@@ -4,16 +4,8 @@ using UnityEngine;
 
 public static class AStats
 {
-    private static bool _initialized;
-
-    public static bool IsInitialized
-    {
-        get { return _initialized; }
-    }
-
     public static void Init()
     {
-        _initialized = true;
         Debug.Log("AStats: initialized (stand-in)");
     }
 
@@ -53,16 +45,9 @@ public static class AStats
     public static class MobileAppTracking
     {
         public static readonly List<string> Actions = new List<string>();
-        private static bool _initialized;
-
-        public static bool IsInitialized
-        {
-            get { return _initialized; }
-        }
 
         public static void Init()
         {
-            _initialized = true;
         }
 
         public static void TrackAction(string action)

@@ -13,19 +13,6 @@ namespace UnityEngine
 
         public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = 1f;
-                m.m11 = 1f;
-                m.m22 = 1f;
-                m.m33 = 1f;
-                return m;
-            }
-        }
-
         public float this[int row, int column]
         {
             get { return this[row + column * 4]; }
@@ -82,49 +69,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
-        public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
-
-        public void SetColumn(int i, Vector4 v)
-        {
-            this[0, i] = v.x;
-            this[1, i] = v.y;
-            this[2, i] = v.z;
-            this[3, i] = v.w;
-        }
-
-        public void SetRow(int i, Vector4 v)
-        {
-            this[i, 0] = v.x;
-            this[i, 1] = v.y;
-            this[i, 2] = v.z;
-            this[i, 3] = v.w;
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int row = 0; row < 4; row++)
-                {
-                    for (int col = 0; col < 4; col++)
-                    {
-                        r[row, col] = this[col, row];
-                    }
-                }
-                return r;
-            }
-        }
-
         public Matrix4x4 inverse { get { return Inverse(this); } }
-
-        public bool isIdentity { get { return this == identity; } }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -136,16 +81,6 @@ namespace UnityEngine
             m.m01 = u.x; m.m11 = u.y; m.m21 = u.z;
             m.m02 = f.x; m.m12 = f.y; m.m22 = f.z;
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
-            m.m33 = 1f;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = v.x;
-            m.m11 = v.y;
-            m.m22 = v.z;
             m.m33 = 1f;
             return m;
         }

@@ -46,25 +46,5 @@ namespace UnityEngine
                 return new Vector3((float)(r * Math.Cos(t)), (float)(r * Math.Sin(t)), (float)z);
             }
         }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * (float)Math.Pow(_rng.NextDouble(), 1.0 / 3.0); }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double t = _rng.NextDouble() * Math.PI * 2.0;
-                double r = Math.Sqrt(_rng.NextDouble());
-                return new Vector2((float)(r * Math.Cos(t)), (float)(r * Math.Sin(t)));
-            }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
-        }
     }
 }

@@ -31,33 +31,6 @@ namespace UnityEngine
         public float y { get { return _y; } set { _y = value; } }
         public float width { get { return _width; } set { _width = value; } }
         public float height { get { return _height; } set { _height = value; } }
-        public float xMin { get { return _x; } set { float xMax = this.xMax; _x = value; _width = xMax - _x; } }
-        public float yMin { get { return _y; } set { float yMax = this.yMax; _y = value; _height = yMax - _y; } }
-        public float xMax { get { return _x + _width; } set { _width = value - _x; } }
-        public float yMax { get { return _y + _height; } set { _height = value - _y; } }
-        public Vector2 center { get { return new Vector2(_x + _width / 2f, _y + _height / 2f); } }
-        public Vector2 position { get { return new Vector2(_x, _y); } set { _x = value.x; _y = value.y; } }
-        public Vector2 size { get { return new Vector2(_width, _height); } set { _width = value.x; _height = value.y; } }
-
-        public static Rect MinMaxRect(float left, float top, float right, float bottom)
-        {
-            return new Rect(left, top, right - left, bottom - top);
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
 
         public static bool operator ==(Rect a, Rect b) { return a._x == b._x && a._y == b._y && a._width == b._width && a._height == b._height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }

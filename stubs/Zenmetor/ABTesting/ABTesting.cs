@@ -15,12 +15,6 @@ namespace Zenmetor.ABTesting
             {
                 _values[key] = value;
             }
-
-            public string Get(string key)
-            {
-                string value;
-                return _values.TryGetValue(key, out value) ? value : null;
-            }
         }
     }
 }

@@ -22,11 +22,6 @@ namespace Zenmetor.DynamicContentPipeline
         public static ContentIndexInfo AssetBundlesIndexInfo { get; private set; } = new ContentIndexInfo(null, new AssetBundleInfo[0]);
         public static Zenmetor.ABTesting.Resolution ABTestingResolution { get; private set; }
 
-        public static IList<string> Urls
-        {
-            get { return Array.AsReadOnly(_urls); }
-        }
-
         public static string SimulatedFailure
         {
             get

@@ -51,14 +51,6 @@ namespace Zenmetor.Localization
             return string.Format(Lookup(context, id) ?? string.Empty, args);
         }
 
-        public static void Reload()
-        {
-            lock (_lock)
-            {
-                _table = null;
-            }
-        }
-
         private static string Lookup(string context, string id)
         {
             if (id == null)
