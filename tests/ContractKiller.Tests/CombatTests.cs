@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Xml;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 
@@ -9,23 +7,10 @@ namespace ContractKiller.Tests
 {
     public class CombatTests : EngineTest
     {
-        // The contract `id` tapped on the Missions screen and started from the recommended-item dialog, until World is ready.
-        internal static void LoadLevel(string id = "c1_m2", Action beforeMission = null)
+        // The contract started with the saved primary weapon `weaponId` (or the starting one), its intro tapped away.
+        static void Play(string id = "c1_m2", int weaponId = Player.DEFAULT_PRIMARY_WEAPON_ID)
         {
-            MissionsScreen screen = MissionsTests.OpenMissionsScreen(beforeMission);
-            MissionItem item = UnityEngine.Object.FindObjectsOfType(typeof(MissionItem)).Cast<MissionItem>().Single(i => i.GetMission().ID == id);
-            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
-            RecommendedWeaponDialog dialog = MissionsTests.TapPlay(screen);
-            Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
-            for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
-            {
-                EngineLoop.Frame();
-            }
-        }
-
-        internal static void Play(string id = "c1_m2", Action beforeMission = null)
-        {
-            LoadLevel(id, beforeMission);
+            StartMission(id, () => StorageManagerCached.WriteCached("Player.PrimaryWeaponId", weaponId));
             SkipIntro();
         }
 
@@ -92,7 +77,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void MissionLoadsTheHudAndUnlocksInputOnceTheIntroIsTapped()
         {
-            LoadLevel();
+            StartMission();
             Assert.True(World.Ready);
             Assert.NotNull(World.HUD);
             Assert.True(World.PlayerInputLocked);
@@ -375,12 +360,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void AnAutoAimScopeMarksTheEnemyOnTheCrosshairAndTheShotFindsIt()
         {
-            Weapon rifle = null;
-            Play("c1_m2", () =>
-            {
-                rifle = Singleton.WeaponManager.GetWeaponById(17);
-                Singleton.Player.PrimaryWeapon = rifle;
-            });
+            Play("c1_m2", 17);
+            Weapon rifle = Singleton.Player.PrimaryWeapon;
             rifle.SetScope(12);
             Aim();
             int tagged = World.HUD.UnitTags.transform.childCount;
@@ -399,12 +380,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void AGaussShotHitsTheEnemyNearTheShotLineOnly()
         {
-            Weapon gauss = null;
-            Play("c1_m2", () =>
-            {
-                gauss = Singleton.WeaponManager.GetWeaponById(25);
-                Singleton.Player.PrimaryWeapon = gauss;
-            });
+            Play("c1_m2", 25);
+            Weapon gauss = Singleton.Player.PrimaryWeapon;
             Assert.Equal(Weapon.EType.CHAIN, gauss.Type);
             Assert.Same(gauss, World.PlayerController.ActiveWeapon);
             Aim();
@@ -426,12 +403,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheGrenadeLauncherFiresOneRocketThatBlowsUpOnTheEnemyItMeets()
         {
-            Weapon launcher = null;
-            Play("c1_m2", () =>
-            {
-                launcher = Singleton.WeaponManager.GetWeaponById(26);
-                Singleton.Player.PrimaryWeapon = launcher;
-            });
+            Play("c1_m2", 26);
+            Weapon launcher = Singleton.Player.PrimaryWeapon;
             Assert.True(launcher.IsGrenade);
             Aim();
             Unit enemy = EnemyAhead(8f);
@@ -585,12 +558,12 @@ namespace ContractKiller.Tests
         }
 
         // Mission "1": the first (stealth) wave killed in peace time brings the target's special wave; the target is then shot with
-        // the gauss gun of Weapons.xml (its shot reaches units near the line without a physics ray).
+        // the gauss gun of Weapons.xml (its shot reaches units near the line without a physics ray). Its Sight Lines tutorial keeps the
+        // other buttons locked until the switch button is tapped (twice here, back to the gauss gun).
         [Fact]
         public void ShootingTheAssassinateTargetStartsTheBulletCameraThatSlowsTimeShieldsThePlayerAndFinishesIt()
         {
-            MissionsTests.LoadMission("1", 0, () => Singleton.Player.PrimaryWeapon = Singleton.WeaponManager.GetWeaponById(25));
-            SkipIntro();
+            Play("1", 25);
             foreach (Unit unit in World.EnemiesManager.LiveUnits.ToArray())
             {
                 unit.OnHit(new HitParams { Damage = 100000 });
@@ -602,6 +575,11 @@ namespace ContractKiller.Tests
                 target = Singleton.Objective.GetTargetUnit();
             }
             Assert.NotNull(target);
+            for (int i = 0; i < 2; i++)
+            {
+                Button("SwitchWeaponButton").Press();
+                RunSeconds(2f);
+            }
             Aim();
             Transform camera = Camera.main.transform;
             target.transform.position += camera.position + camera.forward * 10f - target.GetBody().ChestPosition;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 
@@ -8,54 +7,6 @@ namespace ContractKiller.Tests
 {
     public class EnemiesTests : EngineTest
     {
-        static void BootToMenu()
-        {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 150 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
-            Assert.Equal("GUI", Application.loadedLevelName);
-        }
-
-        // Boots and loads the mission as level.md says (a "ks_" id: the Killing Spree stage of that PlayHaven name). The XP tag prefab gets
-        // the real one's shape (AutoTag + "Text", no UnitName/HealthBar, which a blank placeholder would grow).
-        static void LoadMission(string id, int tutorialPart = 0, System.Action beforeWorld = null)
-        {
-            BootToMenu();
-            Mission mission = new Mission();
-            if (id.StartsWith("ks_"))
-            {
-                mission.InitByEndLessTemplate(new EndLessMissionTemplate(Utils.LoadXMLConfigFromAssetBundleAsXML("endLessMissionTemplates")
-                    .SelectSingleNode("endlessMissionTemplates/endlessMissionTemplate[@PlayHavenName='" + id + "']")));
-            }
-            else
-            {
-                XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
-                mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
-            }
-            Singleton.MissionManager.ActiveMission = mission;
-            Singleton.Tutorial.PartToPlay = tutorialPart;
-            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
-            Singleton.MissionManager.LoadActiveMission();
-            if (beforeWorld != null)
-            {
-                beforeWorld();
-            }
-            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
-            {
-                EngineLoop.Frame();
-            }
-            Assert.True(World.Ready);
-            GameObject xpTag = new GameObject("XPSymbolTag");
-            xpTag.AddComponent<AutoTag>();
-            new GameObject("Text").AddComponent<SpriteText>().transform.parent = xpTag.transform;
-            xpTag.SetActive(false);
-            World.HUD.UnitTags.XPSymbolPrefab = xpTag;
-        }
-
         // A scripted unit of `type` on `node`; one live enemy is killed first to make room in the wave.
         static Unit Spawn(string type, string node)
         {
@@ -109,7 +60,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void KillAllSpawnsItsWavesOnTheirNodesUntilEveryoneIsDeadAndWins()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             List<Unit> stealth = Live();
             Assert.Equal(new[] { "Stealth_2", "Stealth_3", "Stealth_4" }, stealth.ConvertAll(u => u.GetNavi().CurrentNode.name).ToArray());
             Assert.True(stealth.TrueForAll(u => u.WasBornInStealthWave && u.GetMind().HasExecutorOfType<NAI.GuardExecutor>()));
@@ -128,7 +79,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void StealthNodesOfAnotherDifficultyGoAndKillingTheStealthWaveSilentlyWinsKillAll()
         {
-            LoadMission("c1_m2", 0, () =>
+            StartMission("c1_m2", null, () =>
             {
                 foreach (NavigationNode node in Object.FindObjectsOfType(typeof(NavigationNode)))
                 {
@@ -155,7 +106,7 @@ namespace ContractKiller.Tests
         [InlineData(false)]
         public void AssassinateBringsTheBossInItsLastWaveOrSilentlyOnTheAssassinationNodesAndHisDeathWins(bool alerted)
         {
-            LoadMission("1");
+            StartMission("1");
             if (alerted)
             {
                 World.Instance.AlertAllEnemies();
@@ -183,7 +134,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void AnAlertedGuardEndsPeaceTimeAndTheGhostMissionFails()
         {
-            LoadMission("c2_m3");
+            StartMission("c2_m3");
             Unit unit = Live()[0];
             World.PlayerController.transform.position = unit.transform.position + unit.transform.forward * 3;
             Assert.True(World.PlayerController.IsInCover());
@@ -204,7 +155,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void WarUnitsTakeFireNodesByFrontAndAttackFromCoverOrInTheOpen()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             World.Instance.AlertAllEnemies();
             RunSeconds(25);
             Unit grunt = Live().Find(u => u.GetProp().MindType == UnitMindType.Grunt);
@@ -225,7 +176,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void HitsCountHeadshotsCriticalsOnceGrenadesAndStunsAndTheDeadAreRemoved()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             Unit unit = Live()[0];
             float hp = unit.GetProp().HP;
             Hit(unit, HitTargetHuman.HitZone.Regular, 10);
@@ -257,7 +208,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ScriptedUnitsFollowTheirSequenceAndTheMeleeTargetIsInvulnerable()
         {
-            LoadMission("tutorial_2", 2);
+            StartMission("tutorial_2");
             List<Unit> guards = Live();
             Assert.Equal(4, guards.Count);
             Assert.True(guards.TrueForAll(u => u.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>()));
@@ -279,7 +230,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheHelicopterFliesBetweenItsPointsShootsAndExplodesOnDeath()
         {
-            LoadMission("c1_m2", 0, () =>
+            StartMission("c1_m2", null, () =>
             {
                 Transform points = new GameObject("HeliBossPoints").transform;
                 points.parent = GameObject.Find("Zone01").transform;
@@ -316,7 +267,7 @@ namespace ContractKiller.Tests
         [InlineData(false)]
         public void TheRocketeerFiresARocketThatFliesToThePlayerAndExplodes(bool inCover)
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             Unit rocketeer = Spawn("Rocketeer", "Attack_4a");
             int explosions = 0;
             float atExplosion = 0;
@@ -353,7 +304,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheSniperAimsAWobblingLaserForTwoSecondsShootsAndRepeats()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             Unit sniper = Spawn("Commando", "Attack_4a");
             World.Instance.AlertAllEnemies();
             NAI.AttackSniperExecutor attack = null;
@@ -382,7 +333,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void AWavesCommandoSpawnsOnTheSniperNodeAndSnipesFromASniperFireNode()
         {
-            LoadMission("c1_choke");
+            StartMission("c1_choke");
             World.Instance.AlertAllEnemies();
             Unit commando = null;
             for (int i = 0; i < 240 && commando == null; i++)
@@ -411,7 +362,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void KillingSpreeKeepsAtMostFiveCorpsesAndRemovesTheOldestFirst()
         {
-            LoadMission("ks_ground_1");
+            BootToMenu();
+            KillingSpreeTests.StartStage("Assault");
             StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
             for (int i = 0; i < 900 && Live().Count < 4; i++)
             {
@@ -442,10 +394,12 @@ namespace ContractKiller.Tests
             return title;
         }
 
+        // The second Assault stage: the first stage's roll puts its bonus target past the last wave's start, where none is marked.
         [Fact]
         public void KillingSpreeMarksABonusTargetThatHidesInCoverAndPausesForItsFirstPopup()
         {
-            LoadMission("ks_ground_1");
+            BootToMenu(() => StorageManagerCached.WriteCached("EndLess", new EndLessMissionTemplateManager.SaveableData { groundProgress = 1 }));
+            KillingSpreeTests.StartStage("Assault");
             Unit bonus = null;
             int before = 0;
             for (int i = 0; i < 240 && bonus == null; i++)
@@ -469,7 +423,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void InKillingSpreeEnemiesThrowFragsAtAPlayerLongInCoverAndTheFirstOneShowsItsPopup()
         {
-            LoadMission("ks_ground_1");
+            BootToMenu();
+            KillingSpreeTests.StartStage("Assault");
             StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
             World.Instance.AlertAllEnemies();
             for (int i = 0; i < 1800 && !World.IsPaused; i++)
@@ -522,7 +477,7 @@ namespace ContractKiller.Tests
         public void BloodFollowsTheViolenceOptionEffectsNeedQualityAndCarGlassBreaksOnTheThirdHit(string violence, bool high, string blood)
         {
             AndroidQualitySettings.OverrideQualitySetting(high ? AndroidQuality.DROID_N1 : AndroidQuality.FASTEST);
-            LoadMission("c1_m2", 0, () =>
+            StartMission("c1_m2", null, () =>
             {
                 XmlDocument config = Utils.LoadDynamicContentXmlDocument(DynamicConfig.LOCAL_FILENAME);
                 config.SelectSingleNode("dynamicConfig/vars/violence/@value").Value = violence;
@@ -550,7 +505,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ExplosionsUseTheTenPooledEffectsAndDropTheEleventh()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             ExplosionsPool pool = World.Explosions;
             for (int i = 0; i < 11; i++)
             {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +73,78 @@ namespace ContractKiller.Tests
         {
             int frames = Mathf.CeilToInt(seconds / EngineLoop.FrameStep);
             for (int i = 0; i < frames; i++)
+            {
+                EngineLoop.Frame();
+            }
+        }
+
+        // This test's own save, reloaded and optionally seeded, booted through the host's scenes; true once at the main menu.
+        internal static bool BootToMenu(Action seed = null)
+        {
+            StorageManagerCached.Reload();
+            seed?.Invoke();
+            Scenes.Register();
+            EngineLoop.LoadLevel(0);
+            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            EngineLoop.Frame();
+            return Application.loadedLevelName == "GUI";
+        }
+
+        // The Missions screen switched to from the menu, with the daily-bonus calendar already seen today.
+        internal static MissionsScreen OpenMissionsScreen()
+        {
+            StorageManagerCached.WriteCached("DailyBonusDayForInformationScreen", DateTime.UtcNow.Year * 1000 + DateTime.UtcNow.DayOfYear);
+            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
+            RunSeconds(1);
+            return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
+        }
+
+        // The contract `id`'s item tapped, then Play; the recommended-item dialog that comes up (none for a trial, which starts at once).
+        internal static RecommendedWeaponDialog TapPlay(MissionsScreen screen, string id = null)
+        {
+            if (id != null)
+            {
+                MissionItem item = UnityEngine.Object.FindObjectsOfType(typeof(MissionItem)).Cast<MissionItem>().Single(i => i.GetMission().ID == id);
+                Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+            }
+            Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
+            RunSeconds(1);
+            return (RecommendedWeaponDialog)UnityEngine.Object.FindObjectOfType(typeof(RecommendedWeaponDialog));
+        }
+
+        // Contract `id` started as a player does on a (seeded) profile: a contract not listed yet is reached by completing the listed ones, optional ones first;
+        // it is tapped on the Missions screen and started from the recommended-item dialog; a tutorial part is started by the TutorialSequence
+        // scene, as the game does. `beforeWorld` runs once the location is loaded; returns when World is ready.
+        internal static void StartMission(string id = "c1_m2", Action seed = null, Action beforeWorld = null)
+        {
+            BootToMenu(seed);
+            if (id.StartsWith("tutorial_"))
+            {
+                StorageManagerCached.Write("Options.TutorialPartsCompleted", id[9] - '1');
+                EngineLoop.LoadLevel("TutorialSequence");
+            }
+            else
+            {
+                for (int i = 0; i < 20 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == id); i++)
+                {
+                    MissionContainer.GetAvailableMissions().Where(m => m.ID != id && m.GetRemainingCooldownTime() <= 0).OrderBy(m => m.IsStory).First().IsCompleted = true;
+                    Singleton.MissionManager.MakeConsistent();
+                }
+                RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), id);
+                if (dialog != null)
+                {
+                    Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
+                }
+            }
+            for (int frame = 0; frame < 3000 && World.Instance == null; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            beforeWorld?.Invoke();
+            for (int frame = 0; frame < 100 && !World.Ready; frame++)
             {
                 EngineLoop.Frame();
             }

@@ -64,7 +64,7 @@ namespace ContractKiller.Tests
         }
 
         // From the Killing Spree screen: the mode's Play button, the popup's Start, the recommended weapon dialog's Play, until the stage's World is ready.
-        static void StartStage(string mode)
+        internal static void StartStage(string mode)
         {
             OpenEndlessScreen();
             Tap("Play" + mode + "Button");

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -10,38 +9,10 @@ namespace ContractKiller.Tests
 {
     public class MissionsTests : EngineTest
     {
-        static void BootToMenu()
+        // The starting rifle's silencer fitted in the save, as a Terrorize contract asks.
+        static void Silenced()
         {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 150 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-        }
-
-        // Boots through the host's scenes to the menu, makes the mission of template `id` active with its objective, loads its location and runs until World is ready.
-        internal static void LoadMission(string id, int tutorialPart = 0, Action beforeLoad = null)
-        {
-            BootToMenu();
-            bool trial = id.StartsWith("tbb_");
-            XmlNode node = trial
-                ? Utils.LoadDynamicContentXmlDocument("TryBeforeBuy").SelectSingleNode("data/missionTemplate[@id='" + id + "']")
-                : Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + id + "']");
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, trial), "Lee Chang", 0);
-            Singleton.MissionManager.ActiveMission = mission;
-            Singleton.Tutorial.PartToPlay = tutorialPart;
-            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
-            if (beforeLoad != null)
-            {
-                beforeLoad();
-            }
-            Singleton.MissionManager.LoadActiveMission();
-            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
-            {
-                EngineLoop.Frame();
-            }
+            StorageManagerCached.WriteCached("Weapon0.CurrentSilencerId", 1);
         }
 
         static void SkipIntro()
@@ -115,30 +86,10 @@ namespace ContractKiller.Tests
             Assert.Contains("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
         }
 
-        // The missions screen, opened with the daily-bonus calendar already seen today.
-        internal static MissionsScreen OpenMissionsScreen(Action seed = null)
-        {
-            BootToMenu();
-            if (seed != null)
-            {
-                seed();
-            }
-            StorageManagerCached.WriteCached("DailyBonusDayForInformationScreen", DateTime.UtcNow.Year * 1000 + DateTime.UtcNow.DayOfYear);
-            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
-            RunSeconds(1);
-            return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
-        }
-
-        internal static RecommendedWeaponDialog TapPlay(MissionsScreen screen)
-        {
-            Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
-            RunSeconds(1);
-            return (RecommendedWeaponDialog)Object.FindObjectOfType(typeof(RecommendedWeaponDialog));
-        }
-
         [Fact]
         public void AContractTappedOnTheMissionsScreenStartsAfterTheRecommendedItemDialog()
         {
+            BootToMenu();
             MissionsScreen screen = OpenMissionsScreen();
             MissionItem item = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m2");
             Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
@@ -160,11 +111,10 @@ namespace ContractKiller.Tests
         [Fact]
         public void ANewBonusContractWaitsOutItsCooldownAndIgnoresATap()
         {
-            MissionsScreen screen = OpenMissionsScreen(() =>
-            {
-                MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_bonus").IsCompleted = true;
-                Singleton.MissionManager.MakeConsistent();
-            });
+            BootToMenu();
+            MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_bonus").IsCompleted = true;
+            Singleton.MissionManager.MakeConsistent();
+            MissionsScreen screen = OpenMissionsScreen();
             string active = Singleton.MissionManager.ActiveMission.ID;
             MissionItem bonus = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_bonus");
             Assert.InRange(bonus.GetMission().GetRemainingCooldownTime(), 1, Singleton.CommonConfig.BonusMissionCooldownTimerSec);
@@ -178,6 +128,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ATerrorizeContractWithoutASilencerAsksForOneInsteadOfStarting()
         {
+            BootToMenu();
             MissionsScreen screen = OpenMissionsScreen();
             XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='c1_m4']");
             Mission mission = new Mission();
@@ -194,15 +145,11 @@ namespace ContractKiller.Tests
         [Fact]
         public void ATerrorizeContractWhereItIsOfferedStartsOnceTheSilencerItAsksForIsBoughtAndFitted()
         {
-            MissionsScreen screen = OpenMissionsScreen(() =>
-            {
-                MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
-                Singleton.MissionManager.MakeConsistent();
-                Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
-            });
-            MissionItem item = ((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4");
-            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
-            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            BootToMenu();
+            MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
+            Singleton.MissionManager.MakeConsistent();
+            Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
+            Utils.FindComponent<UIButton>(TapPlay(OpenMissionsScreen(), "c1_m4").transform, "StartMissionButton").Press();
             RunSeconds(1);
             Transform silencerNeeded = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name.StartsWith("SilencerNeeded"));
             Utils.FindComponent<UIButton>(silencerNeeded, "ShopNowButton").Press();
@@ -219,11 +166,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
             Assert.True(Singleton.Player.PrimaryWeapon.IsSilencerAttached);
 
-            ScreensManager.Instance.SwitchScreen<MissionsScreen>(null);
-            RunSeconds(1);
-            screen = (MissionsScreen)ScreensManager.Instance.CurrentScreen;
-            Utils.FindComponent<UIButton>(((MissionItem[])Object.FindObjectsOfType(typeof(MissionItem))).Single(i => i.GetMission().ID == "c1_m4").transform, "ContractUnselected").Press();
-            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
+            Utils.FindComponent<UIButton>(TapPlay(OpenMissionsScreen(), "c1_m4").transform, "StartMissionButton").Press();
             for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)
             {
                 EngineLoop.Frame();
@@ -237,7 +180,7 @@ namespace ContractKiller.Tests
         [InlineData("c1_m4", "Docks", "Zone03")]
         public void TheLocationKeepsTheMissionZoneAndSpawnsThePlayerOnItsPoint(string id, string scene, string zone)
         {
-            LoadMission(id);
+            StartMission(id, Silenced);
 
             Assert.Equal(scene, Application.loadedLevelName);
             Assert.Equal(zone, World.Gameplay.Zone.name);
@@ -258,7 +201,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void DefusingTheBombWinsAndRewardsTheWinAndTheTimeBonus()
         {
-            LoadMission("18");
+            StartMission("18");
             SkipIntro();
             MoveTo("Defuse_2");
             Press("DefuseButton");
@@ -282,7 +225,7 @@ namespace ContractKiller.Tests
         [InlineData(false, ObjectiveResult.COVER_TIME_UP)]
         public void PlantingTheBombAndReachingTheDetonatePointWinsWhileStayingPutBlowsThePlayerUp(bool detonate, ObjectiveResult expected)
         {
-            LoadMission("16");
+            StartMission("16");
             SkipIntro();
             MoveTo("Bomb_2");
             Press("PlantBombButton");
@@ -310,7 +253,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ReachingTheEscapePointWinsSurvival()
         {
-            LoadMission("c1_bonus");
+            StartMission("c1_bonus");
             SkipIntro();
             MoveTo("Final_3");
 
@@ -323,7 +266,7 @@ namespace ContractKiller.Tests
         [InlineData("c1_m2", ObjectiveResult.PLAYER_KILLED)]
         public void BeingSpottedKilledOrOutOfTimeFailsTheMissionWithTheLoseReward(string id, ObjectiveResult expected)
         {
-            LoadMission(id);
+            StartMission(id);
             SkipIntro();
             if (expected == ObjectiveResult.PLAYER_DETECTED)
             {
@@ -346,7 +289,7 @@ namespace ContractKiller.Tests
         [InlineData("c1_m4")]
         public void NeutralizingTheMarkedTargetsWinsAssassinateAndTerrorize(string id)
         {
-            LoadMission(id);
+            StartMission(id, Silenced);
             SkipIntro();
             int targets = 0;
             for (int s = 0; s < 300 && !Singleton.Objective.WasMissionResultSetted; s++)
@@ -368,7 +311,7 @@ namespace ContractKiller.Tests
         [InlineData(false)]
         public void TheResultScreenShowsTheXpPaidForTheKillsAndTheWin(bool win)
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             SkipIntro();
             RunSeconds(5);
             for (int s = 0; s < 300 && !Singleton.Objective.WasMissionResultSetted; s++)
@@ -394,7 +337,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheTutorialObjectiveSetsNoResultOfItsOwnAndShowsTheBulletCameraOnlyOnTheWavesLastKill()
         {
-            LoadMission("tutorial_1", 1);
+            StartMission("tutorial_1");
             for (int s = 0; s < 40 && !(World.MissionIntro.IsFinished() && World.EnemiesManager.LiveUnits.Count > 1); s++)
             {
                 RunSeconds(1);
@@ -419,8 +362,8 @@ namespace ContractKiller.Tests
         [Fact]
         public void ATrialMissionHandsTheTrialWeaponAndAForfeitedTrialCountsAsCompletedWithTheWeaponsBack()
         {
-            int own = -1;
-            LoadMission("tbb_m390", 0, () => own = Singleton.Player.PrimaryWeapon.Id);
+            int own = Player.DEFAULT_PRIMARY_WEAPON_ID;
+            StartMission("tbb_m390");
             SkipIntro();
             Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb_m390").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
             Assert.NotEqual(own, World.PlayerController.ActiveWeapon.Id);
@@ -447,7 +390,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void ForfeitingFromThePauseWindowEndsTheMissionWithoutRewardAndTheResultIsSetOnce()
         {
-            LoadMission("c1_m2");
+            StartMission("c1_m2");
             SkipIntro();
             Forfeit();
 

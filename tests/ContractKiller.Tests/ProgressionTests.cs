@@ -10,24 +10,6 @@ namespace ContractKiller.Tests
 {
     public class ProgressionTests : EngineTest
     {
-        // A fresh profile (the save of this test's own folder), optionally seeded, booted to the main menu.
-        internal static void BootToMenu(Action seed = null)
-        {
-            StorageManagerCached.Reload();
-            if (seed != null)
-            {
-                seed();
-            }
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
-            Assert.Equal("GUI", Application.loadedLevelName);
-        }
-
         // The achievements table is dropped so that the run reloads it with the show speeds that the fixture put back.
         internal static void ForgetAchievementsTable()
         {
@@ -255,12 +237,7 @@ namespace ContractKiller.Tests
         // A story mission played on a fresh (optionally seeded) profile: `inMission` runs in it, then the contract is forfeited and closed as its result screen does.
         static void PlayMission(Action seed, Action inMission)
         {
-            StorageManagerCached.Reload();
-            if (seed != null)
-            {
-                seed();
-            }
-            MissionsTests.LoadMission("c1_m2");
+            StartMission("c1_m2", seed);
             inMission();
             RunSeconds(0.2f);
             Singleton.Objective.SetObjectiveResult(ObjectiveResult.FORFEITED);

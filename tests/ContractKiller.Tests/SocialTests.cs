@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Kontagent;
@@ -39,27 +38,10 @@ namespace ContractKiller.Tests
             StorageManagerCached.WriteCached("DONATES_AllDonates", "gift_1*medkit_gift*0");
         }
 
-        // A story mission made from template `templateId` under the id `missionId`, played on a fresh (seeded) profile.
-        static void LoadMission(string templateId, string missionId, Action seed = null)
-        {
-            ProgressionTests.BootToMenu(seed);
-            XmlElement node = (XmlElement)Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='" + templateId + "']");
-            node.SetAttribute("id", missionId);
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), "Lee Chang", 0);
-            Singleton.MissionManager.ActiveMission = mission;
-            Singleton.ObjectiveManager.CreateObjectiveByName(mission.Objective);
-            Singleton.MissionManager.LoadActiveMission();
-            for (int frame = 0; frame < 60 && !(World.Instance != null && World.Ready); frame++)
-            {
-                EngineLoop.Frame();
-            }
-        }
-
         [Fact]
         public void HomeScreenButtonsSignInOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
         {
-            ProgressionTests.BootToMenu(GiftsAlreadyAnnounced);
+            BootToMenu(GiftsAlreadyAnnounced);
             RunSeconds(0.1f);
             Transform screen = ScreensManager.Instance.CurrentScreen.transform;
             UIButton Tap(string name) => screen.Find(name).GetComponent<UIButton>();
@@ -90,7 +72,7 @@ namespace ContractKiller.Tests
         public void TheTenthContractWonToastsItsAchievementTellsSessionMAndLogsTheMissionEvents()
         {
             ProgressionTests.ForgetAchievementsTable();
-            LoadMission("c1_m2", "7", () =>
+            StartMission("16", () =>
             {
                 StorageManagerCached.WriteCached("Social.ContractsCompleted", 9);
                 StorageManagerCached.WriteCached("Social.ContractsCompleted_Session_M", 9);
@@ -105,13 +87,13 @@ namespace ContractKiller.Tests
             Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF_SESSION_M", SessionMFacade.LoggedActions);
             Assert.DoesNotContain("not signed in, progress", log);
             Assert.Equal("MISSION_COMPLETED", AStats.Flurry.Events.Last(e => e.Name.StartsWith("MISSION")).Name);
-            Assert.Contains(Kontagent.Events.Skip(kontagent), e => e.St1 == "MISSION_COMPLETED" && e.Level == 7 && e.Data["AB_GROUP"] == "default");
+            Assert.Contains(Kontagent.Events.Skip(kontagent), e => e.St1 == "MISSION_COMPLETED" && e.Level == 16 && e.Data["AB_GROUP"] == "default");
         }
 
         [Fact]
         public void AShareAsksForTheNetworkThenForALoginKeepsThePostAndWaitsFiveSecondsBetweenRequests()
         {
-            ProgressionTests.BootToMenu(GiftsAlreadyAnnounced);
+            BootToMenu(GiftsAlreadyAnnounced);
             Singleton.Player.AddXp(Singleton.Progress.GetLeapXP(1));
             PopupWindow levelUp = PopupsManager.ShowLevelUpPopup();
             UIButton share = Utils.FindComponent<UIButton>(levelUp.transform, "FacebookShareButton");
@@ -140,7 +122,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void AfterContractSixteenTheRatePromptPaysOnceOpensTheStoreAndIsNotAskedAgain()
         {
-            LoadMission("16", "16");
+            StartMission("16");
             int hc = Singleton.Player.HardCurrency;
             Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
             Utils.FindComponent<UIButton>(Find<MissionResult>().transform.parent, "OKButton").Press();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 using Zenmetor.AssetMapping;
@@ -18,18 +17,6 @@ namespace ContractKiller.Tests
             StorageManagerCached.Reload();
             ForcedUpdate.State = ForcedUpdateState.None;
             DynamicContent.SimulatedFailure = "";
-        }
-
-        static bool BootToMenu(int frames = 120)
-        {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < frames && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
-            return Application.loadedLevelName == "GUI";
         }
 
         static Popup BootPopup()
@@ -52,7 +39,7 @@ namespace ContractKiller.Tests
         public void ContentFailureShowsNoSpaceOrConnectionPopupAndClosingItRetriesTheBoot()
         {
             DynamicContent.SimulatedFailure = "nospace";
-            Assert.False(BootToMenu(20));
+            Assert.False(BootToMenu());
             Assert.Equal("NO SPACE", Text("TitleText").Text);
             Assert.Null(GameObject.Find("CloseButton"));
 
@@ -78,7 +65,7 @@ namespace ContractKiller.Tests
         public void ObsoleteVersionStopsTheBootBehindAPopupThatOnlyOpensTheStore()
         {
             ForcedUpdate.State = ForcedUpdateState.Obsolete;
-            Assert.False(BootToMenu(30));
+            Assert.False(BootToMenu());
             Assert.Equal("NEW UPDATE AVAILABLE!", Text("TitleText").Text);
             Assert.Null(GameObject.Find("CloseButton"));
 
@@ -93,7 +80,7 @@ namespace ContractKiller.Tests
         public void DeprecatedVersionRemindsFirstThenAfterThreeAndFourDaysAndNeverAfterThreeRejections()
         {
             ForcedUpdate.State = ForcedUpdateState.Deprecated;
-            Assert.False(BootToMenu(10));
+            Assert.False(BootToMenu());
             Assert.Equal("UPDATE", Text("Caption").Text);
             Press("OKButton");
             Assert.Equal(ForcedUpdate.GetUpdateURL(), EngineLoop.LastOpenedUrl);
@@ -111,7 +98,7 @@ namespace ContractKiller.Tests
                 EngineLoop.Reset();
                 StorageManagerCached.Write("DeprecatedUpdate.NumRemindsRejected", rejected);
                 StorageManagerCached.Write("DeprecatedUpdate.LastRemindDate", (DateTime?)DateTime.Now.AddDays(-daysAgo).AddMinutes(-1));
-                Assert.True(BootToMenu(10) != reminds, rejected + " rejections, " + daysAgo + " days");
+                Assert.True(BootToMenu() != reminds, rejected + " rejections, " + daysAgo + " days");
             }
         }
 
@@ -369,9 +356,9 @@ namespace ContractKiller.Tests
             Assert.True(ANotificationManager.IsEnabled);
         }
 
-        static UIButton StartMissionAndFindPause(string id = "c1_m2", int tutorialPart = 0)
+        static UIButton StartMissionAndFindPause(string id = "c1_m2")
         {
-            MissionsTests.LoadMission(id, tutorialPart);
+            StartMission(id);
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
             {
@@ -433,7 +420,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TutorialPauseHasNoForfeitButton()
         {
-            StartMissionAndFindPause("tutorial_2", 2).Press();
+            StartMissionAndFindPause("tutorial_2").Press();
             EngineLoop.Frame();
             Options options = UnityEngine.Object.FindObjectOfType<Options>();
             Assert.False(Utils.FindComponent<UIButton>(options.transform, "ForfeitButton", true).gameObject.activeSelf);

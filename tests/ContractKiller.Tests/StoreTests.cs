@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Xml;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -12,20 +10,13 @@ namespace ContractKiller.Tests
     {
         static Player Boot()
         {
-            StorageManagerCached.Reload();
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
+            BootToMenu();
             return Singleton.Player;
         }
 
         static Player Play(string missionId)
         {
-            MissionsTests.LoadMission(missionId);
+            StartMission(missionId);
             Player player = Singleton.Player;
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
             for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
