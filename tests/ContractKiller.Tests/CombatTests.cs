@@ -12,15 +12,6 @@ namespace ContractKiller.Tests
         {
             StartMission(id, () => StorageManagerCached.WriteCached("Player.PrimaryWeaponId", weaponId));
             SkipIntro();
-        }
-
-        static void SkipIntro()
-        {
-            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-            for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
-            {
-                EngineLoop.Frame();
-            }
             Assert.False(World.PlayerInputLocked);
             RunSeconds(0.2f);
         }

@@ -150,6 +150,16 @@ namespace ContractKiller.Tests
             }
         }
 
+        // The mission intro tapped away, until the player's input is unlocked.
+        internal static void SkipIntro()
+        {
+            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+            for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
+            {
+                EngineLoop.Frame();
+            }
+        }
+
         public void Dispose()
         {
             EngineLoop.Reset();

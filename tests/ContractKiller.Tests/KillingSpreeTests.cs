@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 
@@ -11,22 +10,17 @@ namespace ContractKiller.Tests
         // A fresh profile (this test's own save folder) seeded with the given stored values, booted to the main menu.
         static void Boot(int level = 1, int hardCurrency = 0, EndLessMissionTemplateManager.SaveableData endless = null)
         {
-            StorageManagerCached.Reload();
-            StorageManagerCached.WriteCached("Player.Level", level);
-            StorageManagerCached.WriteCached("Player.HardCurrency", hardCurrency);
-            StorageManagerCached.WriteCached("World.FirstUnitGrenadeThrowing", false);
-            StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
-            if (endless != null)
+            BootToMenu(() =>
             {
-                StorageManagerCached.WriteCached("EndLess", endless);
-            }
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
+                StorageManagerCached.WriteCached("Player.Level", level);
+                StorageManagerCached.WriteCached("Player.HardCurrency", hardCurrency);
+                StorageManagerCached.WriteCached("World.FirstUnitGrenadeThrowing", false);
+                StorageManagerCached.WriteCached("Endless.FirstBonusTarget", false);
+                if (endless != null)
+                {
+                    StorageManagerCached.WriteCached("EndLess", endless);
+                }
+            });
         }
 
         // The Killing Spree events sent so far: Flurry names, and Kontagent "name|st1|st2|st3" (KS_* events).

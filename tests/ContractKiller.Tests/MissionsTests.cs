@@ -15,12 +15,6 @@ namespace ContractKiller.Tests
             StorageManagerCached.WriteCached("Weapon0.CurrentSilencerId", 1);
         }
 
-        static void SkipIntro()
-        {
-            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-            EngineLoop.Frame();
-        }
-
         static void MoveTo(string point)
         {
             World.PlayerController.FindPathAndMoveTo(World.PlayerPointsController.GetPointWithName(point), true);

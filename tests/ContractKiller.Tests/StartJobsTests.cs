@@ -359,11 +359,7 @@ namespace ContractKiller.Tests
         static UIButton StartMissionAndFindPause(string id = "c1_m2")
         {
             StartMission(id);
-            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-            for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
-            {
-                EngineLoop.Frame();
-            }
+            SkipIntro();
             return Utils.FindComponent<UIButton>(World.HUD.transform, "PauseButton", true);
         }
 

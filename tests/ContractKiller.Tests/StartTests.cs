@@ -9,13 +9,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void BootGoesThroughTheContentUpdateToTheMainMenuWithTheProfileAndTheCatalogue()
         {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 120 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
+            BootToMenu();
 
             Assert.Equal("GUI", Application.loadedLevelName);
             Assert.True(Singleton.Created);
@@ -29,12 +23,7 @@ namespace ContractKiller.Tests
         [Fact]
         public void TheHomeScreensButtonsOpenTheMissionsKillingSpreeChallengesAndStoreScreens()
         {
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 120 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
+            BootToMenu();
             RunSeconds(0.2f);
             Transform home = ScreensManager.Instance.CurrentScreen.transform;
             UIButton back = ScreensManager.Instance.transform.Find("CommonGUI/BackButton").GetComponent<UIButton>();

@@ -17,13 +17,8 @@ namespace ContractKiller.Tests
         static Player Play(string missionId)
         {
             StartMission(missionId);
-            Player player = Singleton.Player;
-            World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-            for (int frame = 0; frame < 300 && World.PlayerInputLocked; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            return player;
+            SkipIntro();
+            return Singleton.Player;
         }
 
         static void ReloadGUI()

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ContractKillerHost;
 using UnityEngine;
 using Xunit;
 
@@ -18,14 +17,7 @@ namespace ContractKiller.Tests
 
         static void Boot()
         {
-            StorageManagerCached.Write("Options.TutorialPartsCompleted", 3);
-            Scenes.Register();
-            EngineLoop.LoadLevel(0);
-            for (int frame = 0; frame < 200 && Application.loadedLevelName != "GUI"; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            EngineLoop.Frame();
+            BootToMenu(() => StorageManagerCached.Write("Options.TutorialPartsCompleted", 3));
             Singleton.Tutorial.PartToPlay = 0;
         }
 
