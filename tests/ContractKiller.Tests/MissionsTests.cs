@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Xml;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -120,24 +119,7 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void ATerrorizeContractWithoutASilencerAsksForOneInsteadOfStarting()
-        {
-            BootToMenu();
-            MissionsScreen screen = OpenMissionsScreen();
-            XmlNode node = Utils.LoadXMLConfigFromAssetBundleAsXML("missionTemplates").SelectSingleNode("missionTemplates/missionTemplate[@id='c1_m4']");
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, new MissionTemplate(node, false), string.Empty, 0);
-            Singleton.MissionManager.ActiveMission = mission;
-            screen.UpdateActiveMissionInfo();
-            Utils.FindComponent<UIButton>(TapPlay(screen).transform, "StartMissionButton").Press();
-            RunSeconds(2);
-
-            Assert.Equal("GUI", Application.loadedLevelName);
-            Assert.Contains(Object.FindObjectsOfType(typeof(Transform)), t => t.name.StartsWith("SilencerNeeded"));
-        }
-
-        [Fact]
-        public void ATerrorizeContractWhereItIsOfferedStartsOnceTheSilencerItAsksForIsBoughtAndFitted()
+        public void ATerrorizeContractWithoutASilencerAsksForOneAndStartsOnceItIsBoughtAndFitted()
         {
             BootToMenu();
             MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
@@ -145,6 +127,7 @@ namespace ContractKiller.Tests
             Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
             Utils.FindComponent<UIButton>(TapPlay(OpenMissionsScreen(), "c1_m4").transform, "StartMissionButton").Press();
             RunSeconds(1);
+            Assert.Equal("GUI", Application.loadedLevelName);
             Transform silencerNeeded = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name.StartsWith("SilencerNeeded"));
             Utils.FindComponent<UIButton>(silencerNeeded, "ShopNowButton").Press();
             RunSeconds(1);
