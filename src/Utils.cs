@@ -118,27 +118,22 @@ public static class Utils
 
     public static XmlDocument LoadXMLConfigFromAssetBundleAsXML(string name)
     {
-        if (File.Exists(GetConfigsCachePath(name)))
-        {
-            return LoadDynamicContentXmlDocument(name);
-        }
-        XmlDocument document = new XmlDocument();
-        string path = Path.Combine(Application.dataPath, "Configs", "XML", name + ".xml");
-        document.Load(path);
-        Debug.Log("Config " + name + " loaded from " + path);
-        return document;
+        return LoadDynamicContentXmlDocument(name);
     }
 
     public static XmlDocument LoadDynamicContentXmlDocument(string name)
     {
-        string cachePath = GetConfigsCachePath(name);
-        if (!File.Exists(cachePath))
-        {
-            return LoadXMLConfigFromAssetBundleAsXML(name);
-        }
         XmlDocument document = new XmlDocument();
-        document.Load(cachePath);
-        Debug.Log("Config " + name + " loaded from the downloaded content " + cachePath);
+        string cachePath = GetConfigsCachePath(name);
+        if (File.Exists(cachePath))
+        {
+            document.Load(cachePath);
+            Debug.Log("Config " + name + " loaded from the downloaded content " + cachePath);
+            return document;
+        }
+        string path = Path.Combine(Application.dataPath, "Configs", "XML", name + ".xml");
+        document.Load(path);
+        Debug.Log("Config " + name + " loaded from " + path);
         return document;
     }
 
