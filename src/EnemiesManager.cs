@@ -420,7 +420,7 @@ public class EnemiesManager
 
 	public bool IsLastUnit()
 	{
-		return	IsLastWave() && !_repeatWaves && (LiveUnits.Count == 1) ||
+		return	IsLastWave() && !_repeatWaves && (LiveUnits.Count == 1) && IsSpawnQueueEmpty() ||
 				World.PeaceTime && LiveUnits.Count == 1 && !(Singleton.Objective.Type == ObjectiveType.EndLess);
 	}
 

@@ -548,6 +548,34 @@ namespace ContractKiller.Tests
             Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.MeleeFailPlayerDamage, Singleton.Player.HP, 3);
         }
 
+        // 2.10/3.7: each enemy of c1_m2 shot as it appears; only the kill that ends the mission gets the bullet camera, then the WIN.
+        [Fact]
+        public void KillingEachEnemyAsItAppearsLeavesTheBulletCameraToTheLastAndWins()
+        {
+            Play();
+            for (int i = 0; i < 600 && !World.IsBulletCameraActive(); i++)
+            {
+                if (!World.PlayerController.InFirstPersonView)
+                {
+                    Button("SwitchCoverButton").Press();
+                    RunSeconds(1f);
+                }
+                else if (World.EnemiesManager.LiveUnits.Count > 0)
+                {
+                    EnemyAhead(10f, true);
+                    Fire(0.1f);
+                }
+                else
+                {
+                    RunSeconds(0.2f);
+                }
+            }
+            Assert.True(World.IsBulletCameraActive());
+            Assert.True(World.EnemiesManager.IsSpawnQueueEmpty());
+            RunSeconds(10f);
+            Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
+        }
+
         // Mission "1": the first (stealth) wave killed in peace time brings the target's special wave; the target is then shot with
         // the gauss gun of Weapons.xml (its shot reaches units near the line without a physics ray). Its Sight Lines tutorial keeps the
         // other buttons locked until the switch button is tapped (twice here, back to the gauss gun).
