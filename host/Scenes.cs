@@ -124,6 +124,8 @@ namespace ContractKillerHost
                             }
                         }
                         hud.transform.Find("MissionObjectTags").GetComponent<HUD_MissionObjects>().MissionTagPrefab = Prefab("MissionTag");
+                        hud.transform.Find("PlantBombButton").gameObject.SetActive(false);
+                        hud.transform.Find("DefuseButton").gameObject.SetActive(false);
                         hud.transform.Find("HealthBar").GetComponent<PackedSprite>().SetSize(128f, 16f);
                         hud.transform.Find("ArmorBar").GetComponent<PackedSprite>().SetSize(128f, 8f);
                         hud.AddComponent<Camera>();
