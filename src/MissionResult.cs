@@ -5,6 +5,7 @@ public class MissionResult : MonoBehaviour
 {
     private PopupWindow _window;
     private bool _isClosed;
+    private bool _isEnded;
 
     public void Init(bool isWin, ObjectiveResult result, Mission mission)
     {
@@ -65,9 +66,18 @@ public class MissionResult : MonoBehaviour
         _isClosed = true;
         if (RateMePopupWindow.ShouldShow())
         {
-            RateMePopupWindow.Show(Singleton.Objective.End);
+            RateMePopupWindow.Show(EndOnce);
             return;
         }
+        Singleton.Objective.End();
+    }
+
+    private void EndOnce()
+    {
+        if (_isEnded)
+            return;
+
+        _isEnded = true;
         Singleton.Objective.End();
     }
 }
