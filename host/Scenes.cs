@@ -197,7 +197,7 @@ namespace ContractKillerHost
             return roots.ToArray();
         }
 
-        // A zone: enemy fire nodes on fronts 1-4 (left ones behind cover, right ones open) and the exit, two spawn sets and the shared scripted set, player points on fronts 1-3
+        // A zone: enemy fire nodes on fronts 1-4 (left ones behind cover, right ones open) and the exit, two spawn sets (their stealth guards face the exit, backs to the player's way in) and the shared scripted set, player points on fronts 1-3
         // (spawn, covers and the objective points: Bomb, Cover, Defuse, Final, FinalGhost), or a single sniper point.
         static Root Zone(int number, bool sniper = false)
         {
@@ -242,9 +242,9 @@ namespace ContractKillerHost
                             {
                                 Children = new[]
                                 {
-                                    Node("Stealth_2", spawn, 2, -6, 24, stealth: true), Node("Stealth_3", spawn, 3, 6, 34, stealth: true),
-                                    Node("Stealth_2b", spawn, 2, 6, 26, stealth: true), Node("Stealth_3b", spawn, 3, -6, 36, stealth: true),
-                                    Node("Stealth_4", spawn, 4, 0, 44, stealth: true),
+                                    Node("Stealth_2", spawn, 2, -6, 24, stealth: true, yaw: 0f), Node("Stealth_3", spawn, 3, 6, 34, stealth: true, yaw: 0f),
+                                    Node("Stealth_2b", spawn, 2, 6, 26, stealth: true, yaw: 0f), Node("Stealth_3b", spawn, 3, -6, 36, stealth: true, yaw: 0f),
+                                    Node("Stealth_4", spawn, 4, 0, 44, stealth: true, yaw: 0f),
                                     Node("Target_3", spawn, 3, 0, 36, stealth: true, assassinate: true),
                                     Node("Target_3b", spawn, 3, -3, 38, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 38, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -8, 50), Node("Attack_4b", spawn, 4, 8, 50),
@@ -254,9 +254,9 @@ namespace ContractKillerHost
                             {
                                 Children = new[]
                                 {
-                                    Node("Stealth_2", spawn, 2, 6, 24, stealth: true), Node("Stealth_3", spawn, 3, -6, 34, stealth: true),
-                                    Node("Stealth_2b", spawn, 2, -6, 26, stealth: true), Node("Stealth_3b", spawn, 3, 6, 36, stealth: true),
-                                    Node("Stealth_4", spawn, 4, 0, 46, stealth: true),
+                                    Node("Stealth_2", spawn, 2, 6, 24, stealth: true, yaw: 0f), Node("Stealth_3", spawn, 3, -6, 34, stealth: true, yaw: 0f),
+                                    Node("Stealth_2b", spawn, 2, -6, 26, stealth: true, yaw: 0f), Node("Stealth_3b", spawn, 3, 6, 36, stealth: true, yaw: 0f),
+                                    Node("Stealth_4", spawn, 4, 0, 46, stealth: true, yaw: 0f),
                                     Node("Target_3", spawn, 3, 0, 38, stealth: true, assassinate: true),
                                     Node("Target_3b", spawn, 3, -3, 40, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 40, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -6, 52), Node("Attack_4b", spawn, 4, 6, 52),

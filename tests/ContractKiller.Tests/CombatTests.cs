@@ -27,7 +27,7 @@ namespace ContractKiller.Tests
             button.OnInput(ref ptr);
         }
 
-        static void Fire(float seconds)
+        internal static void Fire(float seconds)
         {
             Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             RunSeconds(seconds);
@@ -35,7 +35,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
         }
 
-        static void Aim()
+        internal static void Aim()
         {
             Button("SwitchCoverButton").Press();
             RunSeconds(1f);
@@ -43,7 +43,7 @@ namespace ContractKiller.Tests
         }
 
         // An enemy brought onto the crosshair line `distance` ahead of the camera, as an aim would place it: its chest (or head) on the line.
-        static Unit EnemyAhead(float distance, bool head = false, int index = 0)
+        internal static Unit EnemyAhead(float distance, bool head = false, int index = 0)
         {
             Unit unit = World.EnemiesManager.LiveUnits.Where(u => !u.IsNeutralized() && !u.IsTarget).ElementAt(index);
             Transform camera = Camera.main.transform;
@@ -53,7 +53,7 @@ namespace ContractKiller.Tests
             return unit;
         }
 
-        static void Tap(Vector3 world)
+        internal static void Tap(Vector3 world)
         {
             UIButton screen = World.HUD.FullScreenButton;
             POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP, targetObj = screen, devicePos = Camera.main.WorldToScreenPoint(world) };

@@ -237,6 +237,36 @@ namespace ContractKiller.Tests
             Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
         }
 
+        // 2.15: from Cover_1b the silenced rifle takes the guards one by one, nearest first, with their backs to the player; then the tags lead to the Ghost point.
+        [Fact]
+        public void TakingTheGuardsUnseenWithASilencerAndReachingTheGhostPointWinsGhost()
+        {
+            StartMission("c2_m3", Silenced);
+            SkipIntro();
+            CombatTests.Tap(World.PlayerPointsController.GetPointWithName("Cover_1b").transform.position);
+            RunSeconds(8);
+            Assert.Equal("Cover_1b", World.PlayerController.CurrentPlayerPoint.name);
+            CombatTests.Aim();
+            for (int shot = 0; shot < 40 && World.EnemiesManager.LiveUnits.Count > 0; shot++)
+            {
+                Vector3 eye = Camera.main.transform.position;
+                Unit guard = World.EnemiesManager.LiveUnits.OrderBy(u => (u.transform.position - eye).sqrMagnitude).First();
+                CombatTests.EnemyAhead(Vector3.Distance(eye, guard.GetBody().HeadTransform.position), true, World.EnemiesManager.LiveUnits.IndexOf(guard));
+                CombatTests.Fire(0.1f);
+            }
+            Assert.Empty(World.EnemiesManager.LiveUnits);
+            Assert.True(World.PeaceTime);
+
+            CombatTests.Button("SwitchCoverButton").Press();
+            RunSeconds(1);
+            foreach (string point in new[] { "Defuse_2", "Ghost_3" })
+            {
+                CombatTests.Tap(World.PlayerPointsController.GetPointWithName(point).transform.position);
+                RunSeconds(8);
+            }
+            Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
+        }
+
         [Theory]
         [InlineData("c2_m3", ObjectiveResult.PLAYER_DETECTED)]
         [InlineData("c1_m2", ObjectiveResult.TIME_UP)]
