@@ -71,7 +71,7 @@ public class ArmorShopItem : InventoryShopItem
 
     public override bool IsCountableEquipedItem()
     {
-        return true;
+        return IsAvailableForPurchase();
     }
 
     public override bool ShouldEquipOnPurchase()

@@ -24,11 +24,6 @@ public class MeleeWeaponItem : InventoryShopItem
         }
     }
 
-    private bool IsUnlimited
-    {
-        get { return MeleeWeapon != null && MeleeWeapon.MaxUsesCount == -1; }
-    }
-
     private string PurchasedKey
     {
         get { return "ShopItem" + id + ".Purchased"; }
@@ -95,7 +90,7 @@ public class MeleeWeaponItem : InventoryShopItem
 
     public override bool IsCountableEquipedItem()
     {
-        return !IsUnlimited;
+        return IsAvailableForPurchase();
     }
 
     public override bool ShouldEquipOnPurchase()

@@ -265,10 +265,14 @@ namespace ContractKiller.Tests
             Assert.Null(Button(armor, "BuyButton"));
             Assert.True(bar.gameObject.activeSelf);
             Assert.Equal(100f, bar.transform.FindTransform("Fill").GetComponent<PackedSprite>().width);
-            Assert.False(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+            Tap(store.transform.Find("GroupButtons/armor").GetComponent<UIButton>());
+            Assert.Null(Button(Plate(store, "armor_light"), "BuyButton"));
 
             player.CurrArmor.UsesCount--;
-            Assert.True(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+            Tap(store.transform.Find("GroupButtons/armor").GetComponent<UIButton>());
+            Tap(Button(Plate(store, "armor_light"), "BuyButton"));
+            Assert.Equal(700, player.SoftCurrency);
+            Assert.Equal(player.CurrArmor.MaxUsesCount, player.CurrArmor.UsesCount);
         }
 
         [Fact]
