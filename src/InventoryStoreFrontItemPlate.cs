@@ -117,10 +117,10 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
             WeaponShopItem weaponItem = item as WeaponShopItem;
             if (weaponItem != null && weaponItem.Weapon != null)
             {
-                UpgradeButtonHandler upgrade = SpawnPartComponent<UpgradeButtonHandler>("UpgradeButton");
-                if (upgrade != null)
+                SpawnUpgradeButton(weaponItem.Weapon);
+                if (buyButton != null)
                 {
-                    upgrade.Init(weaponItem.Weapon);
+                    buyButton.AddItemPurchaisedAction(() => SpawnUpgradeButton(weaponItem.Weapon));
                 }
             }
         }
@@ -155,6 +155,11 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
         {
             stats.Init(weapon);
         }
+        SpawnUpgradeButton(weapon);
+    }
+
+    private void SpawnUpgradeButton(Weapon weapon)
+    {
         UpgradeButtonHandler upgrade = SpawnPartComponent<UpgradeButtonHandler>("UpgradeButton");
         if (upgrade != null)
         {
