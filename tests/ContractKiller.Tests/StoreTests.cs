@@ -94,7 +94,7 @@ namespace ContractKiller.Tests
             Assert.True(Singleton.WeaponManager.GetObtainedWeaponsList()[0].Equiped);
             Assert.Null(Button(plate, "BuyButton"));
             Assert.True(plate.transform.FindTransform("EquipButton").FindTransform("Button").gameObject.activeSelf);
-            Assert.NotNull(Button(plate, "UpgradeButton"));
+            Assert.Single(Parts<UpgradeButtonHandler>(plate));
 
             Tap(plate.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>());
             Assert.NotNull(Find<WeaponEquipSelect>());
