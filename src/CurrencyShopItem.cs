@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -8,7 +7,6 @@ public class CurrencyShopItem : IAPShopConfigItem
     public string currency = InventoryShopItem.CURRENCY_SOFT;
     public string badgeType = string.Empty;
     public string saleDescription = string.Empty;
-    public float? defaultPrice;
 
     public override void Load(XmlNode node)
     {
@@ -17,7 +15,6 @@ public class CurrencyShopItem : IAPShopConfigItem
         currency = ReadString(node, "currency", InventoryShopItem.CURRENCY_SOFT);
         badgeType = ReadString(node, "badgeType", string.Empty);
         saleDescription = ReadString(node, "saleDescription", string.Empty);
-        defaultPrice = ReadNullableFloat(node, "defaultPrice");
     }
 
     public bool IsHardCurrency
@@ -25,22 +22,8 @@ public class CurrencyShopItem : IAPShopConfigItem
         get { return InventoryShopItem.CURRENCY_HARD.Equals(currency); }
     }
 
-    public float GetPrice()
-    {
-        return defaultPrice.HasValue ? defaultPrice.Value : 0f;
-    }
-
-    public string GetPriceAsString()
-    {
-        return "$" + GetPrice().ToString("0.00", CultureInfo.InvariantCulture);
-    }
-
     public override void Buy()
     {
-        if (state != State.AvailableForPurchase)
-        {
-            return;
-        }
         Analytics.LogIAPBuyClicked(this);
         if (Singleton.IAPLoading != null)
         {
@@ -54,7 +37,6 @@ public class CurrencyShopItem : IAPShopConfigItem
 
     public override void Deliver()
     {
-        base.Deliver();
         if (IsHardCurrency)
         {
             Singleton.Player.AddHardCurrency(amount, Player.CurrencySource.None, "CREDIT_IN_APP_PURCHASE", nameId, this);

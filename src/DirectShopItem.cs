@@ -40,7 +40,6 @@ public class DirectShopItem : IAPShopConfigItem
 
     public override void Deliver()
     {
-        base.Deliver();
         InventoryShopItem item = Item;
         if (item == null)
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -6,57 +7,43 @@ public class IAPShopConfigItem : ShopConfigItem
 {
     public enum State
     {
-        AvailableForPurchase,
-        Purchasing
+        AvailableForPurchase
     }
 
     public string productId = string.Empty;
     public State state = State.AvailableForPurchase;
+    public float? defaultPrice;
 
     public override void Load(XmlNode node)
     {
         base.Load(node);
         productId = ReadString(node, "productId", string.Empty);
+        defaultPrice = ReadNullableFloat(node, "defaultPrice");
     }
 
-    private string Sku
+    public float GetPrice()
     {
-        get { return productId.Trim().ToLower(); }
+        return defaultPrice.HasValue ? defaultPrice.Value : 0f;
+    }
+
+    public string GetPriceAsString()
+    {
+        return "$" + GetPrice().ToString("0.00", CultureInfo.InvariantCulture);
     }
 
     public virtual void Buy()
     {
-        if (state != State.AvailableForPurchase)
-        {
-            return;
-        }
         RequestPurchase();
     }
 
     protected void RequestPurchase()
     {
-        state = State.Purchasing;
-        AInAppPurchase.PurchasePending += OnPurchaseResolved;
-        AInAppPurchase.PurchaseFailed += OnPurchaseResolved;
-        AInAppPurchase.PurchaseCancelled += OnPurchaseResolved;
-        Debug.Log("Store: purchase requested " + Sku);
-        AInAppPurchase.RequestPurchase(Sku, ItemType.Consumable);
-    }
-
-    private void OnPurchaseResolved(object sender, ReceiptReceivedEventArgs e)
-    {
-        if (e != null && e.Receipt != null && e.Receipt.SKU != null && !Sku.Equals(e.Receipt.SKU.Trim().ToLower()))
-        {
-            return;
-        }
-        AInAppPurchase.PurchasePending -= OnPurchaseResolved;
-        AInAppPurchase.PurchaseFailed -= OnPurchaseResolved;
-        AInAppPurchase.PurchaseCancelled -= OnPurchaseResolved;
-        state = State.AvailableForPurchase;
+        string sku = productId.Trim().ToLower();
+        Debug.Log("Store: purchase requested " + sku);
+        AInAppPurchase.RequestPurchase(sku, ItemType.Consumable);
     }
 
     public virtual void Deliver()
     {
-        state = State.AvailableForPurchase;
     }
 }

@@ -43,10 +43,11 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
 
         Cleanup();
         _configItem = item;
-        SetName(item.nameId);
 
         CurrencyShopItem currencyItem = item as CurrencyShopItem;
         DirectShopItem directItem = item as DirectShopItem;
+        SetText("ShopPlateName", directItem != null ? directItem.Name : Strings.GetString(item.nameId));
+        SetText("ShopPlatePrice", ((IAPShopConfigItem)item).GetPriceAsString());
         if (currencyItem != null && Singleton.Player != null)
         {
             SpawnIcon(Singleton.Player.FindCurrencyInfo(currencyItem.id).FullPrefab);
@@ -251,10 +252,15 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
 
     private void SetName(string nameId)
     {
-        SpriteText name = Utils.FindComponent<SpriteText>(transform, "ShopPlateName");
-        if (name != null)
+        SetText("ShopPlateName", Strings.GetString(nameId));
+    }
+
+    private void SetText(string part, string text)
+    {
+        SpriteText sprite = Utils.FindComponent<SpriteText>(transform, part);
+        if (sprite != null)
         {
-            name.Text = Strings.GetString(nameId);
+            sprite.Text = text;
         }
     }
 

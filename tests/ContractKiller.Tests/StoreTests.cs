@@ -182,7 +182,7 @@ namespace ContractKiller.Tests
             Assert.Equal("OK", confirmation.OkButton);
             Assert.Empty(AInAppPurchase.RequestedPurchases);
             GameObject.Find(confirmation.GameObjectName).SendMessage(confirmation.CallbackMethod, "-1");
-            EngineLoop.Frame();
+            RunSeconds(0.2f);
 
             Assert.Equal(new[] { "ck2_credits_2" }, AInAppPurchase.RequestedPurchases);
             Assert.Equal(0, player.HardCurrency);
@@ -197,6 +197,16 @@ namespace ContractKiller.Tests
             Assert.Contains(Kontagent.Events, e => e.St2 == "IAP_SUCCESS" && e.Name == "POUCH_OF_CREDITS");
             Assert.Contains("iap:ck2_credits_2:Buy", PlayHaven.PlayHavenManager.Requests);
             Assert.Contains("SUCCESS", PopupTitles());
+
+            InventoryStoreFrontItemPlate starter = Plate(OpenStore("bundles"), "direct_starter_pack");
+            Assert.Equal("STARTER PACK", starter.transform.FindTransform("ShopPlateName").GetComponent<SpriteText>().Text);
+            Assert.Equal("$1.99", starter.transform.FindTransform("ShopPlatePrice").GetComponent<SpriteText>().Text);
+            Tap(Button(starter, "BuyButton"));
+            Assert.Contains("LOADING...", PopupTitles());
+            RunSeconds(0.2f);
+            Assert.DoesNotContain("LOADING...", PopupTitles());
+            Tap(Button(starter, "BuyButton"));
+            Assert.Equal(2, AInAppPurchase.RequestedPurchases.Count(p => p == "ck2_direct_starter_pack"));
             }
             finally
             {

@@ -1,5 +1,6 @@
-// Stand-in for Zenmetor.Plugins.AInAppPurchase.AInAppPurchase (store billing): answers unpaid; a purchase completes only through CompletePurchaseForTest.
+// Stand-in for Zenmetor.Plugins.AInAppPurchase.AInAppPurchase (store billing): answers unpaid, on the next frame as a store answers later; a purchase completes only through CompletePurchaseForTest.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,14 +42,28 @@ namespace Zenmetor.Plugins.AInAppPurchase
             }
         }
 
+        private sealed class Answer : MonoBehaviour
+        {
+        }
+
         public static void RequestPurchase(string sku, ItemType type)
         {
             RequestedPurchases.Add(sku);
-            Debug.Log("AInAppPurchase: purchase of " + sku + " not paid, cancelled");
+            GameObject go = new GameObject("AInAppPurchase");
+            go.hideFlags = HideFlags.HideAndDontSave;
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.AddComponent<Answer>().StartCoroutine(AnswerUnpaid(go, new Receipt(sku, type, string.Empty, string.Empty)));
+        }
+
+        private static IEnumerator AnswerUnpaid(GameObject go, Receipt receipt)
+        {
+            yield return null;
+            UnityEngine.Object.Destroy(go);
+            Debug.Log("AInAppPurchase: purchase of " + receipt.SKU + " not paid, cancelled");
             EventHandler<ReceiptReceivedEventArgs> handler = PurchaseCancelled;
             if (handler != null)
             {
-                handler(null, new ReceiptReceivedEventArgs(new Receipt(sku, type, string.Empty, string.Empty), false));
+                handler(null, new ReceiptReceivedEventArgs(receipt, false));
             }
         }
 
