@@ -138,7 +138,11 @@ namespace ContractKiller.Tests
             string[] packs = new[] { "Offer", "Offer1", "Offer2" }.Select(o => popup.transform.FindTransform(o))
                 .Where(o => o.gameObject.activeSelf).Select(o => o.FindTransform("NCurrency").GetComponent<SpriteText>().Text).ToArray();
             Assert.Equal(new[] { "5,000", "30,000", "70,000" }, packs);
-            Assert.True(popup.transform.FindTransform("GetFreeButton").gameObject.activeSelf);
+            Transform free = popup.transform.FindTransform("GetFreeButton");
+            Assert.True(free.gameObject.activeSelf);
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Tap(free.Find("ButtonOffset/Button").GetComponent<UIButton>());
+            Assert.Contains("NO NETWORK CONNECTION", PopupTitles());
 
             player.AddSoftCurrency(1500, Player.CurrencySource.None, "test", "test", null);
             RunSeconds(0.2f);
