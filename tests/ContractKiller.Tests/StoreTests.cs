@@ -372,7 +372,7 @@ namespace ContractKiller.Tests
 
             InMissionStore store = Find<InMissionStore>();
             Transform Offer(int offer) => Utils.FindObject(store.gameObject, "Offer" + offer).transform;
-            Assert.Equal(new[] { "FLASHBANG", "FLASHBANG", "FLASHBANG" }, Enumerable.Range(0, 3).Select(i => Offer(i).FindTransform("Name").GetComponent<SpriteText>().Text));
+            Assert.Equal(new[] { "3 FLASHBANGS", "5 FLASHBANGS", "10 FLASHBANGS" }, Enumerable.Range(0, 3).Select(i => Offer(i).FindTransform("Name").GetComponent<SpriteText>().Text));
             Tap(Offer(0).FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
             Assert.Equal(3, player.GetCurrentGrenadesCount());
             Assert.Equal("0", player.CurrentGrenade.ID);
