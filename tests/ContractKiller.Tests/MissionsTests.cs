@@ -102,6 +102,24 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
+        public void WithTheKnucklersBoughtAStoryContractRecommendsAWeaponTheStoryStoreSells()
+        {
+            BootToMenu();
+            Singleton.Player.AddSoftCurrency(500, Player.CurrencySource.None, "test", "test", null);
+            ScreensManager.Instance.SwitchScreen<StoreScreen>(s => ((StoreScreen)s).Init("melee"));
+            EngineLoop.Frame();
+            InventoryStoreFrontItemPlate knucklers = ScreensManager.Instance.CurrentScreen.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Single(p => p.GetItemId() == "knucklers");
+            knucklers.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton.Press();
+            EngineLoop.Frame();
+
+            RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), "c1_m2");
+            InventoryStoreFrontItemPlate plate = Utils.FindTransform(dialog.transform, "PlateOffset").GetComponentInChildren<InventoryStoreFrontItemPlate>();
+            WeaponShopItem weapon = Assert.IsType<WeaponShopItem>(plate.Item);
+            Assert.False(weapon.endlessModeOnly);
+            Assert.NotNull(plate.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
+        }
+
+        [Fact]
         public void ANewBonusContractWaitsOutItsCooldownAndIgnoresATap()
         {
             BootToMenu();
