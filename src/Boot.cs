@@ -11,6 +11,7 @@ public class Boot : MonoBehaviour
             Singleton.Create();
         }
         SocialHelper.Login();
+        Singleton.FrequentKillerClub.RankBeforeGameplay = Singleton.FrequentKillerClub.GetCurrentRank();
         Loading.Load(TutorialSequence.TutorialInProgress ? "TutorialSequence" : DailyBonusManager.HasPlayerABonus() ? "PostGameplayEvents" : "GUI");
     }
 }

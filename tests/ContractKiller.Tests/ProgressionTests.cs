@@ -207,6 +207,15 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
             Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(DailyBonusReward)));
             Assert.Equal(sc, Singleton.Player.SoftCurrency);
+
+            StorageManagerCached.WriteCached("DailyBonus.ConsecutiveDays", 4);
+            Singleton.FrequentKillerClub.AddStars(7);
+            Singleton.MissionManager.LastMissionObjectiveResult = ObjectiveResult.NONE;
+            EngineLoop.LoadLevel(0);
+            RunUntilLevel("PostGameplayEvents", 200);
+            RunSeconds(0.2f);
+            Assert.Equal(1, Singleton.FrequentKillerClub.GetCurrentRank());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(FKCLevelUpWindow)));
         }
 
         [Fact]
