@@ -94,6 +94,7 @@ namespace ContractKiller.Tests
             Assert.True(Singleton.WeaponManager.GetObtainedWeaponsList()[0].Equiped);
             Assert.Null(Button(plate, "BuyButton"));
             Assert.True(plate.transform.FindTransform("EquipButton").FindTransform("Button").gameObject.activeSelf);
+            Assert.Single(Parts<UpgradeButtonHandler>(plate));
 
             Tap(plate.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>());
             Assert.NotNull(Find<WeaponEquipSelect>());
@@ -137,7 +138,11 @@ namespace ContractKiller.Tests
             string[] packs = new[] { "Offer", "Offer1", "Offer2" }.Select(o => popup.transform.FindTransform(o))
                 .Where(o => o.gameObject.activeSelf).Select(o => o.FindTransform("NCurrency").GetComponent<SpriteText>().Text).ToArray();
             Assert.Equal(new[] { "5,000", "30,000", "70,000" }, packs);
-            Assert.True(popup.transform.FindTransform("GetFreeButton").gameObject.activeSelf);
+            Transform free = popup.transform.FindTransform("GetFreeButton");
+            Assert.True(free.gameObject.activeSelf);
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Tap(free.Find("ButtonOffset/Button").GetComponent<UIButton>());
+            Assert.Contains("NO NETWORK CONNECTION", PopupTitles());
 
             player.AddSoftCurrency(1500, Player.CurrencySource.None, "test", "test", null);
             RunSeconds(0.2f);
@@ -181,7 +186,7 @@ namespace ContractKiller.Tests
             Assert.Equal("OK", confirmation.OkButton);
             Assert.Empty(AInAppPurchase.RequestedPurchases);
             GameObject.Find(confirmation.GameObjectName).SendMessage(confirmation.CallbackMethod, "-1");
-            EngineLoop.Frame();
+            RunSeconds(0.2f);
 
             Assert.Equal(new[] { "ck2_credits_2" }, AInAppPurchase.RequestedPurchases);
             Assert.Equal(0, player.HardCurrency);
@@ -196,6 +201,16 @@ namespace ContractKiller.Tests
             Assert.Contains(Kontagent.Events, e => e.St2 == "IAP_SUCCESS" && e.Name == "POUCH_OF_CREDITS");
             Assert.Contains("iap:ck2_credits_2:Buy", PlayHaven.PlayHavenManager.Requests);
             Assert.Contains("SUCCESS", PopupTitles());
+
+            InventoryStoreFrontItemPlate starter = Plate(OpenStore("bundles"), "direct_starter_pack");
+            Assert.Equal("STARTER PACK", starter.transform.FindTransform("ShopPlateName").GetComponent<SpriteText>().Text);
+            Assert.Equal("$1.99", starter.transform.FindTransform("ShopPlatePrice").GetComponent<SpriteText>().Text);
+            Tap(Button(starter, "BuyButton"));
+            Assert.Contains("LOADING...", PopupTitles());
+            RunSeconds(0.2f);
+            Assert.DoesNotContain("LOADING...", PopupTitles());
+            Tap(Button(starter, "BuyButton"));
+            Assert.Equal(2, AInAppPurchase.RequestedPurchases.Count(p => p == "ck2_direct_starter_pack"));
             }
             finally
             {
@@ -265,10 +280,14 @@ namespace ContractKiller.Tests
             Assert.Null(Button(armor, "BuyButton"));
             Assert.True(bar.gameObject.activeSelf);
             Assert.Equal(100f, bar.transform.FindTransform("Fill").GetComponent<PackedSprite>().width);
-            Assert.False(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+            Tap(store.transform.Find("GroupButtons/armor").GetComponent<UIButton>());
+            Assert.Null(Button(Plate(store, "armor_light"), "BuyButton"));
 
             player.CurrArmor.UsesCount--;
-            Assert.True(((InventoryShopItem)armor.Item).IsAvailableForPurchase());
+            Tap(store.transform.Find("GroupButtons/armor").GetComponent<UIButton>());
+            Tap(Button(Plate(store, "armor_light"), "BuyButton"));
+            Assert.Equal(700, player.SoftCurrency);
+            Assert.Equal(player.CurrArmor.MaxUsesCount, player.CurrArmor.UsesCount);
         }
 
         [Fact]
@@ -353,7 +372,7 @@ namespace ContractKiller.Tests
 
             InMissionStore store = Find<InMissionStore>();
             Transform Offer(int offer) => Utils.FindObject(store.gameObject, "Offer" + offer).transform;
-            Assert.Equal(new[] { "FLASHBANG", "FLASHBANG", "FLASHBANG" }, Enumerable.Range(0, 3).Select(i => Offer(i).FindTransform("Name").GetComponent<SpriteText>().Text));
+            Assert.Equal(new[] { "3 FLASHBANGS", "5 FLASHBANGS", "10 FLASHBANGS" }, Enumerable.Range(0, 3).Select(i => Offer(i).FindTransform("Name").GetComponent<SpriteText>().Text));
             Tap(Offer(0).FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
             Assert.Equal(3, player.GetCurrentGrenadesCount());
             Assert.Equal("0", player.CurrentGrenade.ID);
