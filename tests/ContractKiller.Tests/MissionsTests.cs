@@ -71,12 +71,12 @@ namespace ContractKiller.Tests
                 missions.MakeConsistent();
             }
             Assert.Contains("16", MissionContainer.GetAvailableMissions().Select(m => m.ID));
-            Assert.DoesNotContain("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.DoesNotContain("tbb1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
 
             MissionContainer.GetAvailableMissions().Single(m => m.ID == "16").IsCompleted = true;
             missions.MakeConsistent();
 
-            Assert.Contains("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.Contains("tbb1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
         }
 
         [Fact]
@@ -340,9 +340,9 @@ namespace ContractKiller.Tests
         public void ATrialMissionHandsTheTrialWeaponAndAForfeitedTrialCountsAsCompletedWithTheWeaponsBack()
         {
             int own = Player.DEFAULT_PRIMARY_WEAPON_ID;
-            StartMission("tbb_m390");
+            StartMission("tbb1");
             SkipIntro();
-            Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb_m390").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
+            Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb1").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
             Assert.NotEqual(own, World.PlayerController.ActiveWeapon.Id);
 
             Forfeit();
@@ -350,9 +350,9 @@ namespace ContractKiller.Tests
             Assert.Equal(own, World.PlayerController.ActiveWeapon.Id);
             Assert.Equal(own, Singleton.Player.PrimaryWeapon.Id);
             Assert.True(Singleton.Objective.ActiveMissionForResult.IsCompleted);
-            Assert.Contains("tbb_m390", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
-            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "START");
-            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "FAIL");
+            Assert.Contains("tbb1", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "START" && e.Level == 1);
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "FAIL" && e.Level == 1);
         }
 
         static void Forfeit()
