@@ -268,6 +268,7 @@ namespace UnityEngine
             Resources.ClearCache();
             Random.seed = Random.DefaultSeed;
             Time.Reset();
+            Input.touchCount = 0;
         }
 
         private static void TickAnimations()

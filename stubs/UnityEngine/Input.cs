@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input, Screen, SystemInfo and Handheld: a 1280x720 device with nothing pressed and no movie player.
+// Stand-in for UnityEngine.Input, Screen, SystemInfo and Handheld: a 1280x720 device with no movie player, nothing pressed but the touches the host or a test hands it.
 using System;
 
 namespace UnityEngine
@@ -6,7 +6,7 @@ namespace UnityEngine
     public static class Input
     {
         public static bool multiTouchEnabled { get; set; } = true;
-        public static int touchCount { get { return 0; } }
+        public static int touchCount { get; set; }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyDown(string name) { return false; }

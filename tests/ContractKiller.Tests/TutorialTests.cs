@@ -328,6 +328,39 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
+        public void ATapSkipsABriefingCallThatMayBeAbortedButNotOneThatMustBeHeard()
+        {
+            const string line = "Assets/Story/Sounds/ck2_sm_1_2_pre_sammy_angela_2.wav";
+            Resources.ClipLengths[line] = 3f;
+            try
+            {
+                Boot();
+                Skype.Show("Skype_Mission1", Skype.SkypeAbortPermission.NEEDCHECK);
+                RunSeconds(0.5f);
+                Input.touchCount = 1;
+                EngineLoop.Frame();
+                Input.touchCount = 0;
+                RunSeconds(1.5f);
+                Assert.Equal("Skype", Application.loadedLevelName);
+                RunUntilLevel("GUI", 5);
+
+                RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), "1");
+                Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
+                RunSeconds(0.5f);
+                Assert.Equal("Skype", Application.loadedLevelName);
+                Input.touchCount = 1;
+                EngineLoop.Frame();
+                Input.touchCount = 0;
+                RunSeconds(1.5f);
+                Assert.True(HeadedTo("Chinatown"));
+            }
+            finally
+            {
+                Resources.ClipLengths.Remove(line);
+            }
+        }
+
+        [Fact]
         public void TutorialBriefingShowsTheSlidesAndGoesOnToTheMission()
         {
             Boot();
