@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 public class GameOptions
@@ -13,11 +14,11 @@ public class GameOptions
 
     public class VolumeOption
     {
-        private const float QUIET_COEF = 0.3f;
-
         private readonly string _key;
         private float _value;
         private bool _quiet;
+        private float _quietCoef = 1.0f;
+        private int _quietFades;
 
         public event Action<float> ChangeEvent;
         public event Action<float> ChangeEventSpecial;
@@ -30,7 +31,7 @@ public class GameOptions
 
         public float Get()
         {
-            return _quiet ? _value * QUIET_COEF : _value;
+            return _value * _quietCoef;
         }
 
         public float GetBaseValue()
@@ -54,6 +55,25 @@ public class GameOptions
             if (_quiet != quiet)
             {
                 _quiet = quiet;
+                Singleton.Instance.StartCoroutine(FadeQuiet());
+            }
+        }
+
+        private IEnumerator FadeQuiet()
+        {
+            int fade = ++_quietFades;
+            float from = _quietCoef;
+            float to = _quiet ? Singleton.CommonConfig.SoundQuietMultiplier : 1.0f;
+            float fadeTime = Singleton.CommonConfig.SoundQuietFadeTime;
+            for (float time = 0.0f; time < fadeTime && fade == _quietFades; time += Singleton.RealTime.Delta)
+            {
+                _quietCoef = Mathf.Lerp(from, to, time / fadeTime);
+                RaiseChange();
+                yield return null;
+            }
+            if (fade == _quietFades)
+            {
+                _quietCoef = to;
                 RaiseChange();
             }
         }

@@ -293,15 +293,43 @@ namespace ContractKiller.Tests
 
             sound.Play(new[] { "Assets/Sounds/a.wav", "", "Assets/Sounds/b.wav" });
             Assert.Equal("Assets/Sounds/a.wav", sound.PlayingFilename);
-            Assert.Equal(volume * 0.3f, Singleton.GameOptions.SoundVolume.Get(), 3);
             sound.SetPause(true);
             EngineLoop.Frame();
             Assert.Equal("Assets/Sounds/a.wav", sound.PlayingFilename);
             EngineLoop.Frame();
             Assert.Equal("Assets/Sounds/b.wav", sound.PlayingFilename);
-            RunSeconds(0.1f);
+            RunSeconds(0.6f);
             Assert.Null(sound.PlayingFilename);
             Assert.Equal(volume, Singleton.GameOptions.SoundVolume.Get());
+        }
+
+        [Fact]
+        public void AMissionsVoiceOverQuietsTheGameByTheDownloadedMultiplierAndShowsTheHudPhone()
+        {
+            const string intro = "Assets/Story/Sounds/ck2_sm_1_2_pre_sammy_angela_1.wav";
+            Resources.ClipLengths[intro] = 2f;
+            try
+            {
+                StartMission("1", null, () =>
+                {
+                    string common = Utils.GetConfigsCachePath("CommonConfigs");
+                    File.WriteAllText(common, File.ReadAllText(common).Replace("<soundQuietMultiplier value=\"0.3\"/>", "<soundQuietMultiplier value=\"0.5\"/>"));
+                    Singleton.CommonConfig.Awake();
+                });
+                GameOptions.VolumeOption music = Singleton.GameOptions.GameMusicVolume;
+                GameObject phone = World.HUD.transform.Find("Phone").gameObject;
+                RunSeconds(0.6f);
+                Assert.Equal(intro, Singleton.GlobalSound.PlayingFilename);
+                Assert.Equal(0.5f * music.GetBaseValue(), music.Get(), 3);
+                Assert.True(phone.activeSelf);
+                RunSeconds(2f);
+                Assert.Equal(music.GetBaseValue(), music.Get());
+                Assert.False(phone.activeSelf);
+            }
+            finally
+            {
+                Resources.ClipLengths.Remove(intro);
+            }
         }
 
         static Options OpenMenuSettings()
