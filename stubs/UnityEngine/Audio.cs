@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine audio: clips carry name and length; a source knows its clip, volume, loop and whether it plays (nothing is heard).
+// Stand-in for UnityEngine audio: clips carry name and length (a placeholder's, the one Resources.ClipLengths holds for its path when asked); a source knows its clip, volume, loop and whether it plays (nothing is heard).
 using System;
 
 namespace UnityEngine
@@ -8,6 +8,7 @@ namespace UnityEngine
         private int _samples;
         private int _channels = 1;
         private int _frequency = 44100;
+        internal string _placeholderPath;
 
         internal AudioClip()
         {
@@ -23,7 +24,14 @@ namespace UnityEngine
             return clip;
         }
 
-        public float length { get { return (float)_samples / _frequency; } }
+        public float length
+        {
+            get
+            {
+                float seconds;
+                return _placeholderPath != null && Resources.ClipLengths.TryGetValue(_placeholderPath, out seconds) ? seconds : (float)_samples / _frequency;
+            }
+        }
         public int frequency { get { return _frequency; } }
 
         public bool GetData(float[] data, int offsetSamples)

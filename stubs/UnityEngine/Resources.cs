@@ -37,7 +37,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         private static string _assetsFolder;
 
-        // Lengths in seconds of the sound clips that the art would hold, by path; the host fills it.
+        // Lengths in seconds of the sound clips that the art would hold, by path; the host (or a test) fills it, and a placeholder clip reads it.
         public static readonly Dictionary<string, float> ClipLengths = new Dictionary<string, float>();
 
         public static string AssetsFolder
@@ -123,9 +123,9 @@ namespace UnityEngine
             }
             if (type == typeof(AudioClip))
             {
-                float seconds;
-                ClipLengths.TryGetValue(path, out seconds);
-                return AudioClip.Create(path, (int)(seconds * 44100), 1, 44100, false, false);
+                AudioClip clip = AudioClip.Create(path, 0, 1, 44100, false, false);
+                clip._placeholderPath = path;
+                return clip;
             }
             if (type == typeof(Texture) || type == typeof(Texture2D))
             {
