@@ -165,8 +165,16 @@ namespace ContractKillerHost
                         Transform player = ((GameObject)Resources.Load("PlayerController")).transform;
                         foreach (string camera in new[] { "1stPersonCamera", "3rdPersonCamera", "SeatLeftCamera", "SeatRightCamera", "SeatCenterCamera", "StandLeftCamera", "StandRightCamera" })
                         {
-                            player.Find("CameraContainer/" + camera).GetComponent<Camera>();
+                            Transform cameraTransform = player.Find("CameraContainer/" + camera);
+                            cameraTransform.GetComponent<Camera>();
+                            if (camera != "1stPersonCamera")
+                            {
+                                bool run = camera == "3rdPersonCamera";
+                                cameraTransform.localPosition = new Vector3(camera.Contains("Right") ? -0.5f : 0.5f, 1.5f, run ? -1.5f : 1.5f);
+                                cameraTransform.localRotation = Quaternion.Euler(0f, run ? 0f : 180f, 0f);
+                            }
                         }
+                        ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Player/Player.fbx")).transform.Find("Bip01 Head").localPosition = new Vector3(0f, 1.6f, 0f);
                         Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
                         rocket.Speed = 15f;
                         rocket.ExplosiveObject = (GameObject)Resources.Load("Particles/Explosion_big");
@@ -373,10 +381,18 @@ namespace ContractKillerHost
         {
             return new Root(name, "PlayerPoint")
             {
-                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") { Fields = camera => camera.transform.localPosition = new Vector3(0f, 1.6f, 0f) } },
+                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour")
+                {
+                    Fields = camera =>
+                    {
+                        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+                        camera.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+                    }
+                } },
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
                     PlayerPoint point = go.GetComponent<PlayerPoint>();
                     point.Type = type;
                     point.Front = front;

@@ -269,7 +269,7 @@ namespace UnityEngine
 
         public void RotateAround(Vector3 axis, float angle)
         {
-            rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+            rotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * rotation;
         }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)

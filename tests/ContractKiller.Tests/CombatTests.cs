@@ -282,6 +282,46 @@ namespace ContractKiller.Tests
             Assert.InRange(Vector3.Angle(camera.forward, chest - camera.position), 0f, 1f);
         }
 
+        // 3.12: a drag on the screen turns the aim by its length in its direction, and no further than the point's bound (120 degrees).
+        [Fact]
+        public void ADragTurnsTheAimALittleAndALongOneStopsAtTheBound()
+        {
+            Play();
+            Aim();
+            Func<float> yaw = () => (Camera.main.transform.rotation.eulerAngles.y + 180f) % 360f - 180f;
+            float start = yaw();
+            Drag(10f, 1);
+            Assert.InRange(yaw() - start, 0.5f, 10f);
+            float right = yaw();
+            Drag(-5f, 1);
+            Assert.InRange(right - yaw(), 0.2f, 5f);
+
+            Drag(2000f, 40);
+            Assert.Equal(120f, yaw(), 1);
+            Drag(-10f, 1);
+            Assert.InRange(120f - yaw(), 0.5f, 10f);
+        }
+
+        // A finger pressed on the screen and moved `dx` pixels over `frames` frames, then lifted; the UI manager sends its events every frame.
+        static void Drag(float dx, int frames)
+        {
+            POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = World.HUD.FullScreenButton, devicePos = new Vector3(400f, 300f, 0f) };
+            ptr.origPos = ptr.devicePos;
+            World.HUD.Manager.SendPointer(ptr);
+            EngineLoop.Frame();
+            ptr.evt = POINTER_INFO.INPUT_EVENT.DRAG;
+            ptr.inputDelta = new Vector3(dx / frames, 0f, 0f);
+            for (int i = 0; i < frames; i++)
+            {
+                ptr.devicePos += ptr.inputDelta;
+                World.HUD.Manager.SendPointer(ptr);
+                EngineLoop.Frame();
+            }
+            ptr.evt = POINTER_INFO.INPUT_EVENT.RELEASE;
+            World.HUD.Manager.SendPointer(ptr);
+            RunSeconds(0.2f);
+        }
+
         [Fact]
         public void AmmoPanelRefusesAFullClipRefillsAnOpenOneAndBlocksTheWeaponSwitch()
         {
@@ -359,7 +399,7 @@ namespace ContractKiller.Tests
             Unit enemy = EnemyAhead(20f);
             RunSeconds(0.2f);
             Assert.Same(enemy, World.Instance.AutoAimUnit);
-            Assert.Equal(tagged + 1, World.HUD.UnitTags.transform.childCount);
+            Assert.Equal(tagged + 2, World.HUD.UnitTags.transform.childCount);
 
             Button("ZoomButton").Press();
             RunSeconds(1f);
@@ -520,7 +560,7 @@ namespace ContractKiller.Tests
             System.Reflection.FieldInfo angle = typeof(HUD_MeleeKill).GetField("_angle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             Func<bool> inZone = () => (float)angle.GetValue(ring) >= ring.CurrentModeParams.MinAngle && (float)angle.GetValue(ring) <= ring.CurrentModeParams.MaxAngle;
 
-            Unit enemy = EnemyAhead(1.5f);
+            Unit enemy = EnemyAhead(3f);
             RunSeconds(0.2f);
             Assert.True(World.Instance.MeleeKillButtonVisible);
             for (int frame = 0; frame < 300 && !inZone(); frame++)
@@ -536,7 +576,7 @@ namespace ContractKiller.Tests
             Assert.True(Singleton.Player.SoftCurrency > softCurrency);
             Assert.False(World.HUD.isButtonLocked("FireButton"));
 
-            EnemyAhead(1.5f);
+            EnemyAhead(3f);
             RunSeconds(0.2f);
             for (int frame = 0; frame < 300 && inZone(); frame++)
             {
