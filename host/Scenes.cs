@@ -230,9 +230,9 @@ namespace ContractKillerHost
                         Children = new[]
                         {
                             Node("Fire_1a", fire, 1, -4, 12, intro: true), Node("Fire_1b", fire, 1, 4, 12),
-                            Node("Fire_2a", fire, 2, -4, 22), Node("Fire_2b", fire, 2, 4, 22),
+                            Node("Fire_2a", fire, 2, -7, 22), Node("Fire_2b", fire, 2, 7, 22),
                             Node("Fire_3a", fire, 3, -4, 32), Node("Fire_3b", fire, 3, 4, 32),
-                            Node("Fire_4a", fire, 4, -4, 42), Node("Fire_4b", fire, 4, 4, 42),
+                            Node("Fire_4a", fire, 4, -7, 42), Node("Fire_4b", fire, 4, 7, 42),
                             Node("Exit", NavigationNode.NodeType.Exit, 4, 0, 55),
                         }.Concat(sniper ? new Root[0] : new[]
                         {

@@ -13,7 +13,9 @@ public class EnemyFragGrenade : HandGrenade
 
     public override GrenadePoolItem LoadGrenade()
     {
-        return World.Grenades.GetGrenade(GrenadesPool.GrenadeType.Fragmentation);
+        GrenadePoolItem grenade = World.Grenades.GetGrenade(GrenadesPool.GrenadeType.Fragmentation);
+        grenade.GrenadeObject.rigidbody.useGravity = false;
+        return grenade;
     }
 
     public override AudioClip LoadBlowUpSound()
@@ -23,6 +25,7 @@ public class EnemyFragGrenade : HandGrenade
 
     public override void OnBlowUp()
     {
+        transform.rigidbody.useGravity = true;
         World.Shaker.Shake();
 
         PlayerController player = World.PlayerController;

@@ -53,7 +53,7 @@ namespace ContractKiller.Tests
             return unit;
         }
 
-        static void Tap(Vector3 world)
+        internal static void Tap(Vector3 world)
         {
             UIButton screen = World.HUD.FullScreenButton;
             POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP, targetObj = screen, devicePos = Camera.main.WorldToScreenPoint(world) };

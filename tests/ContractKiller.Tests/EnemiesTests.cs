@@ -419,7 +419,7 @@ namespace ContractKiller.Tests
             Assert.False(StorageHelper.ReadBool("Endless.FirstOrbitalStrike", true));
         }
 
-        // 3.11 / 4.3: the thrower, brought 6 m ahead, throws its frag at the player's head; it falls on the ground short of the player and hurts him.
+        // 3.11 / 4.3: a thrower on its wave's node throws its frag straight at the player's head, where it blows up and hurts him.
         [Fact]
         public void InKillingSpreeEnemiesThrowFragsAtAPlayerLongInCoverAndTheFirstOneShowsItsPopup()
         {
@@ -434,7 +434,7 @@ namespace ContractKiller.Tests
             Assert.True(World.PlayerController.GetInCoverTimeSec() >= Singleton.CommonConfig.InCoverTimerGrenadeSec);
             Unit thrower = Live().Find(u => !u.GetBodyHuman().CanPlayThrowGrenadeAnimation());
             Assert.Contains(thrower.GetProp().MindType, new[] { UnitMindType.Grunt, UnitMindType.Sergeant });
-            thrower.transform.position = World.PlayerControllerTransform.position + new Vector3(0f, 0f, 6f);
+            Assert.True((thrower.transform.position - World.PlayerControllerTransform.position).magnitude > 10f);
             Assert.False(Live().Exists(u => u.CanUseGrenade()));
             Assert.Equal(Zenmetor.Localization.Strings.GetString("Enemy Frag Grenades"), ClosePopup());
             Assert.False(World.IsPaused);

@@ -77,6 +77,16 @@ namespace ContractKiller.Tests
         }
 
         // Skips the intro, starts the war and kills one live unit every two seconds (the given zone) until the stage has a result.
+        // A player long in one cover runs to the other one before the enemies' frags come at him.
+        static void ChangeCoverIfLongInIt()
+        {
+            if (!Singleton.Objective.WasMissionResultSetted && !World.PlayerController.IsMoving && World.PlayerController.GetInCoverTimeSec() > Singleton.CommonConfig.InCoverTimerGrenadeSec - 3f)
+            {
+                string cover = World.PlayerController.CurrentPlayerPoint.name == "Cover_1a" ? "Cover_1b" : "Cover_1a";
+                CombatTests.Tap(World.PlayerPointsController.GetPointWithName(cover).transform.position);
+            }
+        }
+
         static int KillEveryone(HitTargetHuman.HitZone zone, float seconds = 120, int untilScore = int.MaxValue)
         {
             World.HUD.Manager.SendPointer(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
@@ -86,6 +96,7 @@ namespace ContractKiller.Tests
             for (int i = 0; i < seconds / 2 && !Singleton.Objective.WasMissionResultSetted && World.UnitScore.GetTotalScore() < untilScore; i++)
             {
                 RunSeconds(2);
+                ChangeCoverIfLongInIt();
                 Unit unit = World.EnemiesManager.LiveUnits.FirstOrDefault();
                 if (unit != null && !World.IsBulletCameraActive())
                 {
@@ -385,6 +396,7 @@ namespace ContractKiller.Tests
         public void TheSpecialStageEndsWhenItsTimeRunsOutWithItsPrizesAndResultsAndTryAgainStartsItAgain()
         {
             Boot(level: 3);
+            Singleton.Player.AddMedkits(5);
             int medkits = Singleton.Player.MedkitsAmount;
             OpenEndlessScreen();
             Last<EndlessSpecialPopup>().transform.Find("OKButton").GetComponent<UIButton>().Press();
@@ -395,8 +407,18 @@ namespace ContractKiller.Tests
             KillEveryone(HitTargetHuman.HitZone.Vital, 120, 15000);
             int score = World.UnitScore.GetTotalScore();
             object F(object o, string n) => o.GetType().GetField(n, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+            // Waiting for the time to run out, the player changes cover before frags come and heals with a medkit when low.
             for (int frame = 0; frame < 30 * 300 && Application.loadedLevelName != "PostGameplayEvents"; frame++)
             {
+                if (frame % 30 == 0 && !Singleton.Objective.WasMissionResultSetted)
+                {
+                    ChangeCoverIfLongInIt();
+                    if (Singleton.Player.HP < 50f)
+                    {
+                        CombatTests.Button("MedkitButton").Press();
+                        medkits = Singleton.Player.MedkitsAmount;
+                    }
+                }
                 EngineLoop.Frame();
             }
             RunSeconds(1);
@@ -419,7 +441,7 @@ namespace ContractKiller.Tests
             }
             Assert.True(World.Ready && Singleton.MissionManager.ActiveMission.IsEndlessSpecial);
             Assert.Equal(2, StorageHelper.ReadInt("Special.TriesCount", 0));
-            Assert.Equal(new[] { "START", "PRIZE", "PRIZE", "FAIL", "COMPLETE", "START" }, Zenmetor.Kontagent.Kontagent.Events.Where(e => e.St1 == "SPECIAL_EVENT").Select(e => e.St2));
+            Assert.Equal(new[] { "START", "PRIZE", "PRIZE", "FAIL", "COMPLETE", "START" }, Zenmetor.Kontagent.Kontagent.Events.Where(e => e.St1 == "SPECIAL_EVENT" && e.St2 != "CONSUMABLE_USED").Select(e => e.St2));
             Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St2 == "FAIL" && e.Name == "Time_up" && e.Data["PrimaryGun"] != "None");
         }
 
