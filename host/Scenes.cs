@@ -105,6 +105,12 @@ namespace ContractKillerHost
                         tags.ScaredPrefab = Prefab("ScaredTag");
                         tags.LastUnitPrefab = Prefab("LastUnitTag");
                         tags.SymbolPrefab = Prefab("SymbolTag");
+                        foreach (string part in new[] { "Bar", "Panel" })
+                        {
+                            tags.SymbolPrefab.transform.Find("HealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                            hud.transform.Find("MissionObjectTags/EnemyHealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                        }
+                        hud.transform.Find("MissionObjectTags/EnemyHealthBar").gameObject.AddComponent<HUD_EnemyHealthBar>();
                         GameObject xpTag = new GameObject("XPSymbolTag", typeof(AutoTag));
                         new GameObject("Text", typeof(SpriteText)).transform.parent = xpTag.transform;
                         xpTag.transform.parent = holder.transform;

@@ -108,14 +108,16 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its health bar follows the Fire button's hits and goes with its death.
+        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits and the tag goes with its death.
         [Fact]
         public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
         {
             Play();
             Aim();
             Transform tags = World.HUD.UnitTags.transform;
-            tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().SetSize(64f, 8f);
+            float full = tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().width;
+            PackedSprite aimedBar = Utils.FindComponent<PackedSprite>(Utils.FindTransform(World.HUD.transform, "EnemyHealthBar", true), "Bar", true);
+            float aimedFull = aimedBar.width;
             int tagged = tags.childCount;
             Unit unit = EnemyAhead(12f);
             RunSeconds(0.2f);
@@ -125,7 +127,10 @@ namespace ContractKiller.Tests
             Fire(0.1f);
             float health = unit.HealthNormalized();
             Assert.InRange(health, 0.01f, 0.99f);
-            Assert.Equal(64f * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
+            Assert.Equal(full * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
+            Assert.True(aimedBar.gameObject.active);
+            Assert.Equal(aimedFull * health, aimedBar.width, 2);
+            Assert.True(full > 0f && aimedFull > 0f);
             Assert.True(tag.Find("SymbolRegular").gameObject.active);
             Assert.False(tag.Find("SymbolTarget").gameObject.active);
             Assert.False(tag.Find("UnitName").gameObject.active);
