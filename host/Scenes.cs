@@ -277,6 +277,14 @@ namespace ContractKillerHost
                             new Root("Shared", "NavigationPath") { Children = new[] { Node("Script_4", spawn, 4, 0, 50) } },
                         }
                     },
+                    new Root("HeliBossPoints")
+                    {
+                        Children = new[]
+                        {
+                            Node("HeliSpawn", spawn, 4, 0, 70, y: 15), Node("Heli_1", NavigationNode.NodeType.Walk, 3, -8, 30, y: 12),
+                            Node("Heli_2", NavigationNode.NodeType.Walk, 3, 8, 30, y: 12), Node("Heli_3", NavigationNode.NodeType.Walk, 4, 0, 40, y: 14),
+                        }
+                    },
                     new Root("BombTarget"),
                     new Root("BombExplosionPosition"),
                     new Root("PlayerPoints", "PlayerPointsTags")
@@ -363,13 +371,13 @@ namespace ContractKillerHost
             return zone;
         }
 
-        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false)
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false, float y = 0f)
         {
             return new Root(name, "NavigationNode")
             {
                 Fields = go =>
                 {
-                    go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.position = new Vector3(x, y, z);
                     go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     NavigationNode node = go.GetComponent<NavigationNode>();
                     node.m_nodeType = type;

@@ -27,7 +27,7 @@ namespace ContractKiller.Tests
             button.OnInput(ref ptr);
         }
 
-        static void Fire(float seconds)
+        internal static void Fire(float seconds)
         {
             Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             RunSeconds(seconds);
@@ -35,7 +35,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
         }
 
-        static void Aim()
+        internal static void Aim()
         {
             Button("SwitchCoverButton").Press();
             RunSeconds(1f);
@@ -307,15 +307,15 @@ namespace ContractKiller.Tests
             Assert.InRange(120f - yaw(), 0.5f, 10f);
         }
 
-        // A finger pressed on the screen and moved `dx` pixels over `frames` frames, then lifted; the UI manager sends its events every frame.
-        static void Drag(float dx, int frames)
+        // A finger pressed on the screen and moved `dx` (and `dy`) pixels over `frames` frames, then lifted; the UI manager sends its events every frame.
+        internal static void Drag(float dx, int frames, float dy = 0f)
         {
             POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = World.HUD.FullScreenButton, devicePos = new Vector3(400f, 300f, 0f) };
             ptr.origPos = ptr.devicePos;
             World.HUD.Manager.SendPointer(ptr);
             EngineLoop.Frame();
             ptr.evt = POINTER_INFO.INPUT_EVENT.DRAG;
-            ptr.inputDelta = new Vector3(dx / frames, 0f, 0f);
+            ptr.inputDelta = new Vector3(dx / frames, dy / frames, 0f);
             for (int i = 0; i < frames; i++)
             {
                 ptr.devicePos += ptr.inputDelta;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -227,39 +228,52 @@ namespace ContractKiller.Tests
             Assert.True(target.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>());
         }
 
+        // 4.5: The Don's last wave brings the helicopter onto the location's heli points; it flies between them and shoots, and the player, aiming by
+        // drags at it, brings it down with the Fire button.
         [Fact]
-        public void TheHelicopterFliesBetweenItsPointsShootsAndExplodesOnDeath()
+        public void TheHelicopterOfTheLastWaveFliesBetweenItsPointsShootsAndGoesDownUnderThePlayersFire()
         {
-            StartMission("c1_m2", null, () =>
+            StartMission("c1_choke", () => StorageManagerCached.WriteCached("Player.PrimaryWeaponId", 17));
+            SkipIntro();
+            World.Instance.AlertAllEnemies();
+            Unit heli = null;
+            for (int i = 0; i < 240 && heli == null; i++)
             {
-                Transform points = new GameObject("HeliBossPoints").transform;
-                points.parent = GameObject.Find("Zone01").transform;
-                for (int i = 0; i < 3; i++)
+                RunSeconds(0.5f);
+                heli = Live().Find(u => u.GetProp().MindType == UnitMindType.Heli);
+                if (heli == null && i % 4 == 3 && Live().Count > 0)
                 {
-                    GameObject point = new GameObject("Heli" + i);
-                    point.transform.parent = points;
-                    point.transform.position = new Vector3(i * 10 - 10, 15, 40);
-                    point.AddComponent<NavigationNode>().m_nodeType = i == 0 ? NavigationNode.NodeType.Spawn : NavigationNode.NodeType.Walk;
+                    Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
                 }
-            });
-            Unit heli = Spawn("Heli", "");
-            Assert.True(heli.GetMind().HasExecutorOfType<NAI.HeliExecutor>());
-            Assert.Equal(15, heli.transform.position.y);
-            Assert.True(heli.transform.position.x > -10);
-            RunSeconds(3);
-            Assert.True(heli.DidShot);
-            Assert.False(World.PeaceTime);
-
-            Hit(heli, HitTargetHuman.HitZone.Regular, 100000);
-            List<Transform> effects = new List<Transform>();
-            foreach (Transform effect in World.Explosions.transform)
-            {
-                effects.Add(effect);
             }
-            Assert.Contains(effects, e => e.gameObject.active);
+            Assert.Equal(3, World.EnemiesManager.WavesSpawned);
+            Assert.InRange((World.NavNodeManager.GetHeliBossSpawnNode().transform.position - heli.transform.position).magnitude, 0f, 3.1f);
+            RunSeconds(6);
+            Assert.Contains(World.NavNodeManager.GetHeliBossMoveNodes(), n => (n.transform.position - heli.transform.position).magnitude < 1f && n.Type != NavigationNode.NodeType.Spawn);
+            Assert.True(heli.DidShot);
+
+            Live().FindAll(u => u != heli && !u.IsTarget).ForEach(u => Hit(u, HitTargetHuman.HitZone.Killed, 1000));
+            CombatTests.Aim();
+            Transform body = heli.GetComponentInChildren<HitTargetHuman>().transform;
+            Vector3 shotAt = body.position;
+            // Each drag turns the aim toward the helicopter: 0.2 x frame time radians a pixel across (0.382 degrees at 30 frames a second), 0.2 degrees a pixel up.
+            for (int i = 0; i < 60 && !heli.IsNeutralized(); i++)
+            {
+                Vector3 to = (body.position - Camera.main.transform.position).normalized;
+                Vector3 forward = Camera.main.transform.forward;
+                double yaw = (System.Math.Atan2(to.x, to.z) - System.Math.Atan2(forward.x, forward.z)) * 180 / System.Math.PI;
+                double pitch = (System.Math.Asin(to.y) - System.Math.Asin(forward.y)) * 180 / System.Math.PI;
+                CombatTests.Drag((float)yaw / 0.382f, 3, (float)pitch / 0.2f);
+                if (World.Instance.HitTarget == (IHitTargetHuman)heli)
+                {
+                    shotAt = body.position;
+                    CombatTests.Fire(0.2f);
+                }
+            }
+            Assert.True(heli.IsNeutralized());
+            Assert.Contains(World.Explosions.transform.Cast<Transform>(), e => (e.position - shotAt).magnitude < 1f);
             RunSeconds(0.1f);
             Assert.DoesNotContain(heli, World.EnemiesManager.Units);
-            Assert.True(heli == null);
         }
 
         [Theory]
