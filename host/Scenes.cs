@@ -105,6 +105,12 @@ namespace ContractKillerHost
                         tags.ScaredPrefab = Prefab("ScaredTag");
                         tags.LastUnitPrefab = Prefab("LastUnitTag");
                         tags.SymbolPrefab = Prefab("SymbolTag");
+                        foreach (string part in new[] { "Bar", "Panel" })
+                        {
+                            tags.SymbolPrefab.transform.Find("HealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                            hud.transform.Find("MissionObjectTags/EnemyHealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                        }
+                        hud.transform.Find("MissionObjectTags/EnemyHealthBar").gameObject.AddComponent<HUD_EnemyHealthBar>();
                         GameObject xpTag = new GameObject("XPSymbolTag", typeof(AutoTag));
                         new GameObject("Text", typeof(SpriteText)).transform.parent = xpTag.transform;
                         xpTag.transform.parent = holder.transform;
@@ -168,8 +174,16 @@ namespace ContractKillerHost
                         Transform player = ((GameObject)Resources.Load("PlayerController")).transform;
                         foreach (string camera in new[] { "1stPersonCamera", "3rdPersonCamera", "SeatLeftCamera", "SeatRightCamera", "SeatCenterCamera", "StandLeftCamera", "StandRightCamera" })
                         {
-                            player.Find("CameraContainer/" + camera).GetComponent<Camera>();
+                            Transform cameraTransform = player.Find("CameraContainer/" + camera);
+                            cameraTransform.GetComponent<Camera>();
+                            if (camera != "1stPersonCamera")
+                            {
+                                bool run = camera == "3rdPersonCamera";
+                                cameraTransform.localPosition = new Vector3(camera.Contains("Right") ? -0.5f : 0.5f, 1.5f, run ? -1.5f : 1.5f);
+                                cameraTransform.localRotation = Quaternion.Euler(0f, run ? 0f : 180f, 0f);
+                            }
                         }
+                        ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Player/Player.fbx")).transform.Find("Bip01 Head").localPosition = new Vector3(0f, 1.6f, 0f);
                         Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
                         rocket.Speed = 15f;
                         rocket.ExplosiveObject = (GameObject)Resources.Load("Particles/Explosion_big");
@@ -225,9 +239,9 @@ namespace ContractKillerHost
                         Children = new[]
                         {
                             Node("Fire_1a", fire, 1, -4, 12, intro: true), Node("Fire_1b", fire, 1, 4, 12),
-                            Node("Fire_2a", fire, 2, -4, 22), Node("Fire_2b", fire, 2, 4, 22),
+                            Node("Fire_2a", fire, 2, -7, 22), Node("Fire_2b", fire, 2, 7, 22),
                             Node("Fire_3a", fire, 3, -4, 32), Node("Fire_3b", fire, 3, 4, 32),
-                            Node("Fire_4a", fire, 4, -4, 42), Node("Fire_4b", fire, 4, 4, 42),
+                            Node("Fire_4a", fire, 4, -7, 42), Node("Fire_4b", fire, 4, 7, 42),
                             Node("Exit", NavigationNode.NodeType.Exit, 4, 0, 55),
                         }.Concat(sniper ? new Root[0] : new[]
                         {
@@ -264,6 +278,14 @@ namespace ContractKillerHost
                                 }
                             },
                             new Root("Shared", "NavigationPath") { Children = new[] { Node("Script_4", spawn, 4, 0, 50) } },
+                        }
+                    },
+                    new Root("HeliBossPoints")
+                    {
+                        Children = new[]
+                        {
+                            Node("HeliSpawn", spawn, 4, 0, 70, y: 15), Node("Heli_1", NavigationNode.NodeType.Walk, 3, -8, 30, y: 12),
+                            Node("Heli_2", NavigationNode.NodeType.Walk, 3, 8, 30, y: 12), Node("Heli_3", NavigationNode.NodeType.Walk, 4, 0, 40, y: 14),
                         }
                     },
                     new Root("BombTarget"),
@@ -352,13 +374,13 @@ namespace ContractKillerHost
             return zone;
         }
 
-        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false)
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false, float y = 0f)
         {
             return new Root(name, "NavigationNode")
             {
                 Fields = go =>
                 {
-                    go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.position = new Vector3(x, y, z);
                     go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     NavigationNode node = go.GetComponent<NavigationNode>();
                     node.m_nodeType = type;
@@ -376,10 +398,18 @@ namespace ContractKillerHost
         {
             return new Root(name, "PlayerPoint")
             {
-                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") { Fields = camera => camera.transform.localPosition = new Vector3(0f, 1.6f, 0f) } },
+                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour")
+                {
+                    Fields = camera =>
+                    {
+                        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+                        camera.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+                    }
+                } },
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
                     PlayerPoint point = go.GetComponent<PlayerPoint>();
                     point.Type = type;
                     point.Front = front;
