@@ -140,7 +140,7 @@ namespace ContractKillerHost
                         HUD_ThrowAttack attack = hud.AddComponent<HUD_ThrowAttack>();
                         attack._knifeKillButton = Prefab("KnifeKillButton");
                         attack._grenadeKillButton = Prefab("GrenadeKillButton");
-                        hud.transform.Find("Phone");
+                        new GameObject("Phone").transform.parent = hud.transform;
                         HUD_Controls controls = hud.AddComponent<HUD_Controls>();
                         controls.ButtonPressSound = Clip("Assets/Sounds/HUD/button_press");
                         controls.CoverButtonSound = Clip("Assets/Sounds/HUD/cover_button");
