@@ -374,12 +374,7 @@ public static class GUIUtils
     {
         GUIManager.NeedCheckForNewContentAvailable = true;
 
-        UnityEngine.Object[] offers = UnityEngine.Object.FindObjectsOfType(typeof(OtOffer));
-        if (offers == null)
-        {
-            return;
-        }
-        foreach (UnityEngine.Object offer in offers)
+        foreach (UnityEngine.Object offer in UnityEngine.Object.FindObjectsOfType(typeof(OtOffer)))
         {
             ((OtOffer)offer).OnTutorialFinished();
         }

@@ -1,10 +1,43 @@
 public class MagazineShopItem : WeaponUpgradeShopItem
 {
-    public MagazineShopItem()
-        : base("Magazine", (weapon, id) => weapon.IsMagazineAviable(id), (weapon, id) => weapon.IsMagazinePurchased(id),
-            (weapon, id) => weapon.PurchaseMagazine(id), weapon => weapon.CurrentMagazineId, (weapon, id) => weapon.SetMagazine(id),
-            (weapon, handler) => weapon.OnMagazineEquipStateChanged += handler, (weapon, handler) => weapon.OnMagazineEquipStateChanged -= handler)
+    protected override string DefaultShortClassName
     {
+        get { return "Magazine"; }
+    }
+
+    protected override bool IsUpgradeAvailable(Weapon weapon, int id)
+    {
+        return weapon.IsMagazineAviable(id);
+    }
+
+    protected override bool IsUpgradePurchased(Weapon weapon, int id)
+    {
+        return weapon.IsMagazinePurchased(id);
+    }
+
+    protected override void PurchaseUpgrade(Weapon weapon, int id)
+    {
+        weapon.PurchaseMagazine(id);
+    }
+
+    protected override int CurrentUpgradeId(Weapon weapon)
+    {
+        return weapon.CurrentMagazineId;
+    }
+
+    protected override void EquipUpgrade(Weapon weapon, int id)
+    {
+        weapon.SetMagazine(id);
+    }
+
+    protected override void SubscribeEquipState(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
+    {
+        weapon.OnMagazineEquipStateChanged += handler;
+    }
+
+    protected override void UnsubscribeEquipState(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler)
+    {
+        weapon.OnMagazineEquipStateChanged -= handler;
     }
 
     protected override string DefaultNameId

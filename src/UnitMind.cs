@@ -363,7 +363,7 @@ public class UnitMind
                 return;
         }
 
-        if (_executor?.GetType() != typeof(IdleExecutor))
+        if (!(_executor is IdleExecutor))
         {
             StartExecutor(() => new IdleExecutor(this, -1, -1.0f));
         }

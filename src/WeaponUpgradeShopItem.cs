@@ -1,4 +1,3 @@
-using System;
 using System.Xml;
 
 public abstract class WeaponUpgradeShopItem : InventoryShopItem
@@ -6,28 +5,13 @@ public abstract class WeaponUpgradeShopItem : InventoryShopItem
     private int? _weaponId;
     private Weapon _weapon;
     private Weapon _hookedWeapon;
-    private readonly string _defaultShortClassName;
-    private readonly Func<Weapon, int, bool> _fits;
-    private readonly Func<Weapon, int, bool> _isPurchased;
-    private readonly Action<Weapon, int> _purchase;
-    private readonly Func<Weapon, int> _currentId;
-    private readonly Action<Weapon, int> _equip;
-    private readonly Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> _subscribe;
-    private readonly Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> _unsubscribe;
-
-    protected WeaponUpgradeShopItem(string defaultShortClassName, Func<Weapon, int, bool> fits, Func<Weapon, int, bool> isPurchased,
-        Action<Weapon, int> purchase, Func<Weapon, int> currentId, Action<Weapon, int> equip,
-        Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> subscribe, Action<Weapon, GUIUtils.UpgradeEquipStateChangedDelegate> unsubscribe)
-    {
-        _defaultShortClassName = defaultShortClassName;
-        _fits = fits;
-        _isPurchased = isPurchased;
-        _purchase = purchase;
-        _currentId = currentId;
-        _equip = equip;
-        _subscribe = subscribe;
-        _unsubscribe = unsubscribe;
-    }
+    protected abstract bool IsUpgradeAvailable(Weapon weapon, int id);
+    protected abstract bool IsUpgradePurchased(Weapon weapon, int id);
+    protected abstract void PurchaseUpgrade(Weapon weapon, int id);
+    protected abstract int CurrentUpgradeId(Weapon weapon);
+    protected abstract void EquipUpgrade(Weapon weapon, int id);
+    protected abstract void SubscribeEquipState(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler);
+    protected abstract void UnsubscribeEquipState(Weapon weapon, GUIUtils.UpgradeEquipStateChangedDelegate handler);
 
     public override void Load(XmlNode node)
     {
@@ -88,7 +72,7 @@ public abstract class WeaponUpgradeShopItem : InventoryShopItem
 
     public bool FitsWeapon(Weapon weapon)
     {
-        return _fits(weapon, UpgradeId);
+        return IsUpgradeAvailable(weapon, UpgradeId);
     }
 
     protected override bool HookEquipState()
@@ -104,14 +88,14 @@ public abstract class WeaponUpgradeShopItem : InventoryShopItem
     {
         if (_hookedWeapon != null)
         {
-            _unsubscribe(_hookedWeapon, OnUpgradeEquipStateChanged);
+            UnsubscribeEquipState(_hookedWeapon, OnUpgradeEquipStateChanged);
             _hookedWeapon = null;
         }
         Weapon weapon = Weapon;
         if (weapon != null)
         {
             _hookedWeapon = weapon;
-            _subscribe(weapon, OnUpgradeEquipStateChanged);
+            SubscribeEquipState(weapon, OnUpgradeEquipStateChanged);
         }
     }
 
@@ -123,21 +107,16 @@ public abstract class WeaponUpgradeShopItem : InventoryShopItem
         }
     }
 
-    protected override string DefaultShortClassName
-    {
-        get { return _defaultShortClassName; }
-    }
-
     public override bool IsPurchaised()
     {
         Weapon weapon = Weapon;
-        return weapon != null && _isPurchased(weapon, UpgradeId);
+        return weapon != null && IsUpgradePurchased(weapon, UpgradeId);
     }
 
     public override bool IsEquipped()
     {
         Weapon weapon = Weapon;
-        return weapon != null && _isPurchased(weapon, UpgradeId) && _currentId(weapon) == UpgradeId;
+        return weapon != null && IsUpgradePurchased(weapon, UpgradeId) && CurrentUpgradeId(weapon) == UpgradeId;
     }
 
     public override bool IsAvailableForEquipment()
@@ -156,16 +135,16 @@ public abstract class WeaponUpgradeShopItem : InventoryShopItem
         Weapon weapon = Weapon;
         if (weapon != null)
         {
-            _purchase(weapon, UpgradeId);
+            PurchaseUpgrade(weapon, UpgradeId);
         }
     }
 
     public override void Equip()
     {
         Weapon weapon = Weapon;
-        if (weapon != null && _isPurchased(weapon, UpgradeId))
+        if (weapon != null && IsUpgradePurchased(weapon, UpgradeId))
         {
-            _equip(weapon, UpgradeId);
+            EquipUpgrade(weapon, UpgradeId);
         }
     }
 

@@ -31,7 +31,6 @@ public class ChapterManager
 
     public void MakeConsistent(MissionManager misManager)
     {
-        FindActiveChapter();
         foreach(Chapter chapter in _container.Chapter)
         {
             chapter.MakeConsistent(misManager, _chapterTemplate);

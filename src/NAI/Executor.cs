@@ -15,6 +15,23 @@ namespace NAI
             _mind.OnExecutorFinished(this, result);
         }
 
+        protected void PlayIdle()
+        {
+            _activeAnimation = _mind.GetUnit().GetBodyHuman().PlayIdleAnimation();
+        }
+
+        protected void TickTimeLimit(ref float timeLeftSec, float deltaTimeSec)
+        {
+            if (timeLeftSec < 0.0f)
+                return;
+
+            timeLeftSec -= deltaTimeSec;
+            if (timeLeftSec <= 0.0f)
+            {
+                Finish(ExecutorResult.OK);
+            }
+        }
+
         public virtual void OnStart()
         {
         }

@@ -23,14 +23,7 @@ namespace NAI
 
         public override void OnTick(float deltaTimeSec)
         {
-            if (_timeLeftSec < 0.0f)
-                return;
-
-            _timeLeftSec -= deltaTimeSec;
-            if (_timeLeftSec <= 0.0f)
-            {
-                Finish(ExecutorResult.OK);
-            }
+            TickTimeLimit(ref _timeLeftSec, deltaTimeSec);
         }
 
         public override void OnAnimationComplete(bool isReverse, string animName)
@@ -48,11 +41,6 @@ namespace NAI
                 }
             }
             PlayIdle();
-        }
-
-        private void PlayIdle()
-        {
-            _activeAnimation = _mind.GetUnit().GetBodyHuman().PlayIdleAnimation();
         }
 
         public override string GetName()

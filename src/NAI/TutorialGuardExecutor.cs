@@ -1,15 +1,31 @@
 namespace NAI
 {
-    public class TutorialGuardExecutor : IdleExecutor
+    public class TutorialGuardExecutor : Executor
     {
-        public TutorialGuardExecutor(UnitMind mind, float timeSec) : base(mind, -1, timeSec)
+        private float _timeLeftSec;
+
+        public TutorialGuardExecutor(UnitMind mind, float timeSec) : base(mind)
         {
+            _timeLeftSec = timeSec;
         }
 
         public override void OnStart()
         {
             _mind.GetUnit().GetNavi().Stop();
-            base.OnStart();
+            PlayIdle();
+        }
+
+        public override void OnTick(float deltaTimeSec)
+        {
+            TickTimeLimit(ref _timeLeftSec, deltaTimeSec);
+        }
+
+        public override void OnAnimationComplete(bool isReverse, string animName)
+        {
+            if (_activeAnimation != animName)
+                return;
+
+            PlayIdle();
         }
 
         public override string GetName()
