@@ -20,7 +20,6 @@ public class SpriteText : MonoBehaviour
     public float maxWidth;
     public Anchor_Pos anchor = Anchor_Pos.Middle_Center;
 
-    private bool _hidden;
     private string[] _lines = new string[0];
     private string _laidOutText;
     private float _laidOutMaxWidth;
@@ -71,7 +70,6 @@ public class SpriteText : MonoBehaviour
 
     public void Hide(bool tf)
     {
-        _hidden = tf;
         Renderer meshRenderer = GetComponent<Renderer>();
         if (meshRenderer != null)
         {

@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         private int _samples;
-        private int _channels = 1;
         private int _frequency = 44100;
 
         internal AudioClip()
@@ -18,7 +17,6 @@ namespace UnityEngine
             AudioClip clip = new AudioClip();
             clip.name = name;
             clip._samples = Math.Max(0, lengthSamples);
-            clip._channels = Math.Max(1, channels);
             clip._frequency = Math.Max(1, frequency);
             return clip;
         }

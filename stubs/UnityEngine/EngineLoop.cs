@@ -56,7 +56,6 @@ namespace UnityEngine
 
         public static float FrameStep { get; set; } = 1f / 30f;
         public static string LastOpenedUrl { get; set; }
-        public static int LoadedLevel { get; private set; } = -1;
         public static string LoadedLevelName { get; private set; } = "";
 
         public static string PersistentDataPath
@@ -141,7 +140,6 @@ namespace UnityEngine
                         DestroyNow(go);
                     }
                 }
-                LoadedLevel = request.Index;
                 LoadedLevelName = scene.Name;
                 Time._levelLoadTime = Time._time;
             }
@@ -191,7 +189,6 @@ namespace UnityEngine
             _inFrame = true;
             try
             {
-                Time._unscaledDeltaTime = FrameStep;
                 Time._deltaTime = FrameStep * Time.timeScale;
                 Time._time += Time._deltaTime;
                 Time._realtime += FrameStep;
@@ -263,7 +260,6 @@ namespace UnityEngine
             _scriptDepth = 0;
             _inFrame = false;
             LastOpenedUrl = null;
-            LoadedLevel = -1;
             LoadedLevelName = "";
             Resources.ClearCache();
             Random.seed = Random.DefaultSeed;

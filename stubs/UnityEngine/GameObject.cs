@@ -132,7 +132,7 @@ namespace UnityEngine
             foreach (object attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 RequireComponent require = (RequireComponent)attribute;
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
                 {
                     if (required != null && GetComponent(required) == null)
                     {
@@ -335,16 +335,6 @@ namespace UnityEngine
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-        }
-
-        private static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            bool received = EngineLoop.SendMessageTo(go, methodName, parameter);
-            foreach (Transform child in go._transform._children.ToArray())
-            {
-                received |= Broadcast(child._gameObject, methodName, parameter);
-            }
-            return received;
         }
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }

@@ -226,9 +226,6 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        private static readonly HashSet<string> _keywords = new HashSet<string>();
-        private static readonly Dictionary<string, float> _globalFloats = new Dictionary<string, float>();
-
         public static Shader Find(string name)
         {
             return new Shader { name = name };
@@ -236,17 +233,14 @@ namespace UnityEngine
 
         public static void EnableKeyword(string keyword)
         {
-            _keywords.Add(keyword);
         }
 
         public static void DisableKeyword(string keyword)
         {
-            _keywords.Remove(keyword);
         }
 
         public static void SetGlobalFloat(string propertyName, float value)
         {
-            _globalFloats[propertyName] = value;
         }
     }
 
@@ -257,7 +251,6 @@ namespace UnityEngine
         private readonly Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
         private readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
         private readonly Dictionary<string, Vector2> _offsets = new Dictionary<string, Vector2>();
-        private readonly Dictionary<string, Vector2> _scales = new Dictionary<string, Vector2>();
 
         public Shader shader;
         public int renderQueue = 2000;
@@ -302,7 +295,6 @@ namespace UnityEngine
             Copy(mat._vectors, _vectors);
             Copy(mat._textures, _textures);
             Copy(mat._offsets, _offsets);
-            Copy(mat._scales, _scales);
         }
 
         private static void Copy<T>(Dictionary<string, T> from, Dictionary<string, T> to)

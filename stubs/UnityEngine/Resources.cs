@@ -8,17 +8,15 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         private readonly string _text;
-        private readonly byte[] _bytes;
 
         public TextAsset()
-            : this("", new byte[0])
+            : this("")
         {
         }
 
-        public TextAsset(string text, byte[] bytes)
+        public TextAsset(string text)
         {
             _text = text ?? "";
-            _bytes = bytes ?? new byte[0];
         }
 
         public string text { get { return _text; } }
@@ -97,8 +95,7 @@ namespace UnityEngine
             bool isText = file != null && Array.IndexOf(_textExtensions, Path.GetExtension(file).ToLowerInvariant()) >= 0;
             if (type.IsAssignableFrom(typeof(TextAsset)) && isText)
             {
-                byte[] bytes = File.ReadAllBytes(file);
-                return new TextAsset(File.ReadAllText(file), bytes) { name = Path.GetFileNameWithoutExtension(file) };
+                return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
             }
             if (type == typeof(TextAsset) || typeof(TextAsset).IsAssignableFrom(type))
             {

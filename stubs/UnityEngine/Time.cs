@@ -9,7 +9,6 @@ namespace UnityEngine
         internal static double _realtime;
         internal static double _levelLoadTime;
         internal static float _deltaTime = 1f / 30f;
-        internal static float _unscaledDeltaTime = 1f / 30f;
         internal static int _frameCount;
         private static float _timeScale = 1f;
 
@@ -40,7 +39,6 @@ namespace UnityEngine
             _levelLoadTime = 0.0;
             _timeScale = 1f;
             _frameCount = 0;
-            _unscaledDeltaTime = EngineLoop.FrameStep;
             _deltaTime = EngineLoop.FrameStep;
             fixedDeltaTime = 0.02f;
         }

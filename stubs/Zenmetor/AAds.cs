@@ -1,5 +1,4 @@
 // Stand-in for the AAds ads plug-in (KInvite, ChartBoost, Tapjoy): no ad network here; logs Tapjoy actions; no offer wall to show.
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class AAds

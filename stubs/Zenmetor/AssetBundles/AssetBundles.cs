@@ -92,7 +92,7 @@ namespace Zenmetor.AssetBundles
                 Debug.Log("AssetBundles: no asset at " + path);
                 return null;
             }
-            return new TextAsset(File.ReadAllText(file), File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+            return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
         }
 
         private static UnityEngine.Object GetPlaceholder(string path, Type type)

@@ -129,7 +129,7 @@ namespace Zenmetor.DynamicContentPipeline
                     Directory.CreateDirectory(directory);
                 }
                 File.Copy(defaultPath, cachePath, true);
-                info.assetBundle = new TextAsset(File.ReadAllText(cachePath), File.ReadAllBytes(cachePath)) { name = file.AbKey };
+                info.assetBundle = new TextAsset(File.ReadAllText(cachePath)) { name = file.AbKey };
             }
             AssetBundlesIndexInfo = new ContentIndexInfo(source, infos);
             return error;

@@ -1,5 +1,4 @@
 // Stand-in for Zenmetor.Plugins.AInAppPurchase.GWallet: subscription registration; logs what it is given.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Zenmetor.Plugins.AInAppPurchase
