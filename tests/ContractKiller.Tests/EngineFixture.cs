@@ -78,6 +78,15 @@ namespace ContractKiller.Tests
             }
         }
 
+        internal static void RunUntilLevel(string level, int frames = 60)
+        {
+            for (int frame = 0; frame < frames && Application.loadedLevelName != level; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Equal(level, Application.loadedLevelName);
+        }
+
         // This test's own save, reloaded and optionally seeded, booted through the host's scenes; true once at the main menu.
         internal static bool BootToMenu(Action seed = null)
         {
@@ -102,20 +111,35 @@ namespace ContractKiller.Tests
             return (MissionsScreen)ScreensManager.Instance.CurrentScreen;
         }
 
+        internal static void TapContract(MissionsScreen screen, string id)
+        {
+            MissionItem item = UnityEngine.Object.FindObjectsOfType(typeof(MissionItem)).Cast<MissionItem>().Single(i => i.GetMission().ID == id);
+            Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+        }
+
         // The contract `id`'s item tapped, then Play; the recommended-item dialog that comes up (none for a trial, which starts at once).
         internal static RecommendedWeaponDialog TapPlay(MissionsScreen screen, string id = null)
         {
             if (id != null)
             {
-                MissionItem item = UnityEngine.Object.FindObjectsOfType(typeof(MissionItem)).Cast<MissionItem>().Single(i => i.GetMission().ID == id);
-                Utils.FindComponent<UIButton>(item.transform, "ContractUnselected").Press();
+                TapContract(screen, id);
             }
             Utils.FindComponent<UIButton>(screen.transform, "RegularPlayButton").Press();
             RunSeconds(1);
             return (RecommendedWeaponDialog)UnityEngine.Object.FindObjectOfType(typeof(RecommendedWeaponDialog));
         }
 
-        // Contract `id` started as a player does on a (seeded) profile: a contract not listed yet is reached by completing the listed ones, optional ones first;
+        // A contract not listed yet on this profile is reached by completing the listed ones, optional ones first.
+        internal static void ListContract(string id)
+        {
+            for (int i = 0; i < 20 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == id); i++)
+            {
+                MissionContainer.GetAvailableMissions().Where(m => m.ID != id && m.GetRemainingCooldownTime() <= 0).OrderBy(m => m.IsStory).First().IsCompleted = true;
+                Singleton.MissionManager.MakeConsistent();
+            }
+        }
+
+        // Contract `id` started as a player does on a (seeded) profile, listed as ListContract does;
         // it is tapped on the Missions screen and started from the recommended-item dialog; a tutorial part is started by the TutorialSequence
         // scene, as the game does. `beforeWorld` runs once the location is loaded; returns when World is ready.
         internal static void StartMission(string id = "c1_m2", Action seed = null, Action beforeWorld = null)
@@ -128,11 +152,7 @@ namespace ContractKiller.Tests
             }
             else
             {
-                for (int i = 0; i < 20 && !MissionContainer.GetAvailableMissions().Any(m => m.ID == id); i++)
-                {
-                    MissionContainer.GetAvailableMissions().Where(m => m.ID != id && m.GetRemainingCooldownTime() <= 0).OrderBy(m => m.IsStory).First().IsCompleted = true;
-                    Singleton.MissionManager.MakeConsistent();
-                }
+                ListContract(id);
                 RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), id);
                 if (dialog != null)
                 {

@@ -244,15 +244,6 @@ namespace ContractKiller.Tests
             Singleton.Objective.End();
         }
 
-        static void RunUntilLevel(string level, int frames = 60)
-        {
-            for (int frame = 0; frame < frames && Application.loadedLevelName != level; frame++)
-            {
-                EngineLoop.Frame();
-            }
-            Assert.Equal(level, Application.loadedLevelName);
-        }
-
         [Fact]
         public void ALevelReachedPaysItsRewardShowsTheUnlocksAndCheckItOutOpensTheUnlockedItemsScreen()
         {

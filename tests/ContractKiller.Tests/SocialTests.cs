@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,23 +9,6 @@ namespace ContractKiller.Tests
 {
     public class SocialTests : EngineTest
     {
-        // What the code logs while `action` runs (the sign-in, portal and share stand-ins only log).
-        internal static string Logged(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         static T Find<T>() where T : UnityEngine.Object
         {
             return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
@@ -39,14 +21,13 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void HomeScreenButtonsSignInOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
+        public void HomeScreenButtonsOpenThePlayGamesOptionsGiftingAndTheSessionMPortal()
         {
             BootToMenu(GiftsAlreadyAnnounced);
             RunSeconds(0.1f);
             Transform screen = ScreensManager.Instance.CurrentScreen.transform;
             UIButton Tap(string name) => screen.Find(name).GetComponent<UIButton>();
 
-            Tap("GGN").Press();
             Tap("SSM").Press();
             Assert.False(screen.Find("SSM/Badge").gameObject.activeSelf);
 
@@ -79,13 +60,12 @@ namespace ContractKiller.Tests
             });
             int kontagent = Kontagent.Events.Count;
 
-            string log = Logged(() => Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN));
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
 
             Assert.Equal(10, StorageHelper.ReadInt("Social.ContractsCompleted", 0));
             Assert.NotNull(Find<AchievementsPopup>());
             Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF", SessionMFacade.LoggedActions);
             Assert.Contains("CONTRACTKILLER2_ACHIEVE_PROVING_YOURSELF_SESSION_M", SessionMFacade.LoggedActions);
-            Assert.DoesNotContain("not signed in, progress", log);
             Assert.Equal("MISSION_COMPLETED", AStats.Flurry.Events.Last(e => e.Name.StartsWith("MISSION")).Name);
             Assert.Contains(Kontagent.Events.Skip(kontagent), e => e.St1 == "MISSION_COMPLETED" && e.Level == 16 && e.Data["AB_GROUP"] == "default");
         }

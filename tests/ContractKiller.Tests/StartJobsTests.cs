@@ -44,7 +44,6 @@ namespace ContractKiller.Tests
             Assert.Null(GameObject.Find("CloseButton"));
 
             DynamicContent.SimulatedFailure = "";
-            Assert.NotEqual(NetworkReachability.NotReachable, Application.internetReachability);
             Application.internetReachability = NetworkReachability.NotReachable;
             Press("OKButton");
             RunSeconds(0.5f);

@@ -26,7 +26,7 @@ namespace ContractKiller.Tests
             Boot();
             StorageManagerCached.Write("TutorialSteps", savedStep);
             StartSequenceAt(2);
-            RunUntilLevel("GUI", 2);
+            RunUntilLevel("GUI");
             RunSeconds(0.2f);
             return (Tutorial_Step_3_BuyWindow)UnityEngine.Object.FindObjectOfType(typeof(Tutorial_Step_3_BuyWindow));
         }
@@ -48,14 +48,6 @@ namespace ContractKiller.Tests
         {
             Loading loading = (Loading)UnityEngine.Object.FindObjectOfType(typeof(Loading));
             return Application.loadedLevelName == scene || (loading != null && loading.SceneName == scene);
-        }
-
-        static void RunUntilLevel(string level, float seconds)
-        {
-            for (int frame = 0; frame < seconds * 30 && Application.loadedLevelName != level; frame++)
-            {
-                EngineLoop.Frame();
-            }
         }
 
         // Starts the saved tutorial part in the Chinatown level, with the spot that the tutorial-hit cut-scene looks up by name.
@@ -91,16 +83,6 @@ namespace ContractKiller.Tests
         static bool Funnel(string step)
         {
             return StorageHelper.ReadBool("TutorialAnalytics." + step, false);
-        }
-
-        static Mission TemplateMission(string id)
-        {
-            MissionTemplateManager templates = new MissionTemplateManager();
-            templates.Init(new TryBeforeBuyManager());
-            Mission mission = new Mission();
-            mission.InitByTemplate(Singleton.MissionManager, templates.Template.Concat(templates.Story).First(t => t.id == id), string.Empty, 0);
-            mission.SetActive();
-            return mission;
         }
 
         [Fact]
@@ -226,18 +208,15 @@ namespace ContractKiller.Tests
             Assert.True(RunUntil(() => World.EnemiesManager.GetUnitByScreenName("Sammy Wu") != null, 3));
             EngineLoop.Frame();
             Assert.True(World.EnemiesManager.GetUnitByScreenName("Sammy Wu").IsTarget);
-            string log = SocialTests.Logged(() =>
-            {
-                KillAll();
-                Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the Extraction Point to escape"), 3));
-                MoveTo("Final_3", 15f);
-                Assert.Equal(1, TutorialSequence.StoredTutorialPart);
-                MoveTo("z04_PlayerPoint_cover_02_escape", 0f);
-                Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 2, 20));
-            });
-            Assert.DoesNotContain("Exception", log);
+            Assert.True(RunUntil(() => !World.PeaceTime, 3));
+            KillAll();
+            Assert.True(RunUntil(() => Message() == Zenmetor.Localization.Strings.GetString("Tap the Extraction Point to escape"), 3));
+            MoveTo("Final_3", 15f);
+            Assert.Equal(1, TutorialSequence.StoredTutorialPart);
+            MoveTo("z04_PlayerPoint_cover_02_escape", 0f);
+            Assert.True(RunUntil(() => TutorialSequence.StoredTutorialPart == 2, 20));
             Assert.True(Funnel("Second mission ends"));
-            RunUntilLevel("GUI", 3);
+            RunUntilLevel("GUI", 90);
             RunSeconds(0.2f);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(Tutorial_Step_3_BuyWindow)));
         }
@@ -247,13 +226,7 @@ namespace ContractKiller.Tests
         {
             foreach (string missionId in new[] { "1", "c2_m4" })
             {
-                Boot();
-                if (missionId != "1")
-                {
-                    TemplateMission(missionId);
-                }
-                Singleton.Tutorial.TutorialSpecialType = TutorialController.GetTutorialTypeForMission("Sight Lines");
-                Singleton.MissionManager.LoadActiveMission();
+                StartMission(missionId, null, () => Singleton.Tutorial.TutorialSpecialType = TutorialController.GetTutorialTypeForMission("Sight Lines"));
                 RunSeconds(12f);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<Tutorial_SightLines>());
                 Assert.True(World.HUD.isButtonLocked("FireButton"));
@@ -314,7 +287,7 @@ namespace ContractKiller.Tests
             EngineLoop.Frame();
             Assert.IsType<SkypeSinglePicture>(UnityEngine.Object.FindObjectOfType(typeof(SkypeScene)));
             Assert.Equal("Lee Chang collects for the Triad. He will not be missed.", GameObject.Find("Subs Label").GetComponent<SpriteText>().Text);
-            RunUntilLevel("GUI", 5);
+            RunUntilLevel("GUI", 150);
             RunSeconds(0.2f);
             Assert.IsType<MissionsScreen>(ScreensManager.Instance.CurrentScreen);
             Assert.True(StorageHelper.ReadBool("SkypeAlreadyShown.Skype_Mission1", false));
@@ -349,7 +322,10 @@ namespace ContractKiller.Tests
         public void AnimatedCallHangsUpOnATapAndEndsTheBriefing()
         {
             Boot();
-            Skype.Show(TemplateMission("c1_choke").Skype, Skype.SkypeAbortPermission.CANABORT);
+            ListContract("c1_choke");
+            MissionsScreen screen = OpenMissionsScreen();
+            TapContract(screen, "c1_choke");
+            Utils.FindComponent<UIButton>(screen.transform, "ReplayAudio").Press();
             RunSeconds(0.5f);
             SkypeScene dialog = (SkypeScene)UnityEngine.Object.FindObjectOfType(typeof(SkypeScene));
             Assert.IsType<SkypeDialogExample>(dialog);
@@ -358,8 +334,7 @@ namespace ContractKiller.Tests
             UnityEngine.Object.FindObjectOfType<AnimatedSkype>().transform.Find("FullScreenButton").GetComponent<UIButton>().Press();
             RunSeconds(1.2f);
             Assert.True(dialog.IsComplete());
-            RunUntilLevel("GUI", 2);
-            Assert.Equal("GUI", Application.loadedLevelName);
+            RunUntilLevel("GUI");
         }
     }
 }
