@@ -1,4 +1,3 @@
-#define KONTAGENT_ENABLED
 public static class KillingSpreeAnalyticsKontagent
 {
 	public static void LogCollectExclusiveWeapon()

@@ -1,4 +1,3 @@
-#define KONTAGENT_ENABLED
 using UnityEngine;
 
 public static class TBBAnalyticsKontagent
