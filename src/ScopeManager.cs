@@ -37,7 +37,7 @@ public class ScopeManager : MonoBehaviour
 	
 	public Scope CreateScope(int id)
 	{
-		XmlNode scopeDescription = _scopesDesc.ContainsKey(id) ? _scopesDesc[id] : null;
+		XmlNode scopeDescription = _scopesDesc[id];
 		if(scopeDescription == null) 
 		{
 			return null;

@@ -20,7 +20,7 @@ public class SilencerManager : MonoBehaviour
 	
 	public Silencer CreateSilencer(int id)
 	{
-		XmlNode silencerDescription = _silencersDesc.ContainsKey(id) ? _silencersDesc[id] : null;
+		XmlNode silencerDescription = _silencersDesc[id];
 		if(silencerDescription == null) 
 		{
 			return null;

@@ -122,9 +122,9 @@ public static class SpecialAnalyticsKontagent
 			return "None";
 		}
 
-		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine?.NameId,
-		                            weapon.CurrentScope?.NameId,
-		                            weapon.CurrentSilencer?.NameId);
+		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine.NameId,
+		                            weapon.CurrentScope.NameId,
+		                            weapon.CurrentSilencer.NameId);
 
 		return data;
 	}
