@@ -105,6 +105,12 @@ namespace ContractKillerHost
                         tags.ScaredPrefab = Prefab("ScaredTag");
                         tags.LastUnitPrefab = Prefab("LastUnitTag");
                         tags.SymbolPrefab = Prefab("SymbolTag");
+                        foreach (string part in new[] { "Bar", "Panel" })
+                        {
+                            tags.SymbolPrefab.transform.Find("HealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                            hud.transform.Find("MissionObjectTags/EnemyHealthBar/" + part).GetComponent<PackedSprite>().SetSize(64f, 8f);
+                        }
+                        hud.transform.Find("MissionObjectTags/EnemyHealthBar").gameObject.AddComponent<HUD_EnemyHealthBar>();
                         GameObject xpTag = new GameObject("XPSymbolTag", typeof(AutoTag));
                         new GameObject("Text", typeof(SpriteText)).transform.parent = xpTag.transform;
                         xpTag.transform.parent = holder.transform;
@@ -124,6 +130,8 @@ namespace ContractKillerHost
                             }
                         }
                         hud.transform.Find("MissionObjectTags").GetComponent<HUD_MissionObjects>().MissionTagPrefab = Prefab("MissionTag");
+                        hud.transform.Find("PlantBombButton").gameObject.SetActive(false);
+                        hud.transform.Find("DefuseButton").gameObject.SetActive(false);
                         hud.transform.Find("HealthBar").GetComponent<PackedSprite>().SetSize(128f, 16f);
                         hud.transform.Find("ArmorBar").GetComponent<PackedSprite>().SetSize(128f, 8f);
                         hud.AddComponent<Camera>();
@@ -132,6 +140,7 @@ namespace ContractKillerHost
                         HUD_ThrowAttack attack = hud.AddComponent<HUD_ThrowAttack>();
                         attack._knifeKillButton = Prefab("KnifeKillButton");
                         attack._grenadeKillButton = Prefab("GrenadeKillButton");
+                        hud.transform.Find("Phone");
                         HUD_Controls controls = hud.AddComponent<HUD_Controls>();
                         controls.ButtonPressSound = Clip("Assets/Sounds/HUD/button_press");
                         controls.CoverButtonSound = Clip("Assets/Sounds/HUD/cover_button");
@@ -165,8 +174,16 @@ namespace ContractKillerHost
                         Transform player = ((GameObject)Resources.Load("PlayerController")).transform;
                         foreach (string camera in new[] { "1stPersonCamera", "3rdPersonCamera", "SeatLeftCamera", "SeatRightCamera", "SeatCenterCamera", "StandLeftCamera", "StandRightCamera" })
                         {
-                            player.Find("CameraContainer/" + camera).GetComponent<Camera>();
+                            Transform cameraTransform = player.Find("CameraContainer/" + camera);
+                            cameraTransform.GetComponent<Camera>();
+                            if (camera != "1stPersonCamera")
+                            {
+                                bool run = camera == "3rdPersonCamera";
+                                cameraTransform.localPosition = new Vector3(camera.Contains("Right") ? -0.5f : 0.5f, 1.5f, run ? -1.5f : 1.5f);
+                                cameraTransform.localRotation = Quaternion.Euler(0f, run ? 0f : 180f, 0f);
+                            }
                         }
+                        ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Player/Player.fbx")).transform.Find("Bip01 Head").localPosition = new Vector3(0f, 1.6f, 0f);
                         Missile rocket = ((GameObject)Zenmetor.AssetBundles.AssetBundles.Load("Assets/Characters/Weapons/Rocket/Rocket.prefab")).GetComponent<Missile>();
                         rocket.Speed = 15f;
                         rocket.ExplosiveObject = (GameObject)Resources.Load("Particles/Explosion_big");
@@ -195,7 +212,7 @@ namespace ContractKillerHost
             return roots.ToArray();
         }
 
-        // A zone: enemy fire nodes on fronts 1-4 (left ones behind cover, right ones open) and the exit, two spawn sets and the shared scripted set, player points on fronts 1-3
+        // A zone: enemy fire nodes on fronts 1-4 (left ones behind cover, right ones open) and the exit, two spawn sets (their stealth guards face the exit, backs to the player's way in) and the shared scripted set, player points on fronts 1-3
         // (spawn, covers and the objective points: Bomb, Cover, Defuse, Final, FinalGhost), or a single sniper point.
         static Root Zone(int number, bool sniper = false)
         {
@@ -222,9 +239,9 @@ namespace ContractKillerHost
                         Children = new[]
                         {
                             Node("Fire_1a", fire, 1, -4, 12, intro: true), Node("Fire_1b", fire, 1, 4, 12),
-                            Node("Fire_2a", fire, 2, -4, 22), Node("Fire_2b", fire, 2, 4, 22),
+                            Node("Fire_2a", fire, 2, -7, 22), Node("Fire_2b", fire, 2, 7, 22),
                             Node("Fire_3a", fire, 3, -4, 32), Node("Fire_3b", fire, 3, 4, 32),
-                            Node("Fire_4a", fire, 4, -4, 42), Node("Fire_4b", fire, 4, 4, 42),
+                            Node("Fire_4a", fire, 4, -7, 42), Node("Fire_4b", fire, 4, 7, 42),
                             Node("Exit", NavigationNode.NodeType.Exit, 4, 0, 55),
                         }.Concat(sniper ? new Root[0] : new[]
                         {
@@ -240,9 +257,9 @@ namespace ContractKillerHost
                             {
                                 Children = new[]
                                 {
-                                    Node("Stealth_2", spawn, 2, -6, 24, stealth: true), Node("Stealth_3", spawn, 3, 6, 34, stealth: true),
-                                    Node("Stealth_2b", spawn, 2, 6, 26, stealth: true), Node("Stealth_3b", spawn, 3, -6, 36, stealth: true),
-                                    Node("Stealth_4", spawn, 4, 0, 44, stealth: true),
+                                    Node("Stealth_2", spawn, 2, -6, 24, stealth: true, yaw: 0f), Node("Stealth_3", spawn, 3, 6, 34, stealth: true, yaw: 0f),
+                                    Node("Stealth_2b", spawn, 2, 6, 26, stealth: true, yaw: 0f), Node("Stealth_3b", spawn, 3, -6, 36, stealth: true, yaw: 0f),
+                                    Node("Stealth_4", spawn, 4, 0, 44, stealth: true, yaw: 0f),
                                     Node("Target_3", spawn, 3, 0, 36, stealth: true, assassinate: true),
                                     Node("Target_3b", spawn, 3, -3, 38, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 38, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -8, 50), Node("Attack_4b", spawn, 4, 8, 50),
@@ -252,15 +269,23 @@ namespace ContractKillerHost
                             {
                                 Children = new[]
                                 {
-                                    Node("Stealth_2", spawn, 2, 6, 24, stealth: true), Node("Stealth_3", spawn, 3, -6, 34, stealth: true),
-                                    Node("Stealth_2b", spawn, 2, -6, 26, stealth: true), Node("Stealth_3b", spawn, 3, 6, 36, stealth: true),
-                                    Node("Stealth_4", spawn, 4, 0, 46, stealth: true),
+                                    Node("Stealth_2", spawn, 2, 6, 24, stealth: true, yaw: 0f), Node("Stealth_3", spawn, 3, -6, 34, stealth: true, yaw: 0f),
+                                    Node("Stealth_2b", spawn, 2, -6, 26, stealth: true, yaw: 0f), Node("Stealth_3b", spawn, 3, 6, 36, stealth: true, yaw: 0f),
+                                    Node("Stealth_4", spawn, 4, 0, 46, stealth: true, yaw: 0f),
                                     Node("Target_3", spawn, 3, 0, 38, stealth: true, assassinate: true),
                                     Node("Target_3b", spawn, 3, -3, 40, stealth: true, assassinate: true), Node("Target_3c", spawn, 3, 3, 40, stealth: true, assassinate: true),
                                     Node("Attack_4a", spawn, 4, -6, 52), Node("Attack_4b", spawn, 4, 6, 52),
                                 }
                             },
                             new Root("Shared", "NavigationPath") { Children = new[] { Node("Script_4", spawn, 4, 0, 50) } },
+                        }
+                    },
+                    new Root("HeliBossPoints")
+                    {
+                        Children = new[]
+                        {
+                            Node("HeliSpawn", spawn, 4, 0, 70, y: 15), Node("Heli_1", NavigationNode.NodeType.Walk, 3, -8, 30, y: 12),
+                            Node("Heli_2", NavigationNode.NodeType.Walk, 3, 8, 30, y: 12), Node("Heli_3", NavigationNode.NodeType.Walk, 4, 0, 40, y: 14),
                         }
                     },
                     new Root("BombTarget"),
@@ -349,13 +374,13 @@ namespace ContractKillerHost
             return zone;
         }
 
-        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false)
+        static Root Node(string name, NavigationNode.NodeType type, int front, float x, float z, bool stealth = false, bool assassinate = false, bool intro = false, float yaw = 180f, bool sniper = false, float y = 0f)
         {
             return new Root(name, "NavigationNode")
             {
                 Fields = go =>
                 {
-                    go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.position = new Vector3(x, y, z);
                     go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     NavigationNode node = go.GetComponent<NavigationNode>();
                     node.m_nodeType = type;
@@ -373,10 +398,18 @@ namespace ContractKillerHost
         {
             return new Root(name, "PlayerPoint")
             {
-                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour") { Fields = camera => camera.transform.localPosition = new Vector3(0f, 1.6f, 0f) } },
+                Children = new[] { new Root("Camera", "Camera", "CameraBehaviour")
+                {
+                    Fields = camera =>
+                    {
+                        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+                        camera.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+                    }
+                } },
                 Fields = go =>
                 {
                     go.transform.position = new Vector3(x, 0f, z);
+                    go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
                     PlayerPoint point = go.GetComponent<PlayerPoint>();
                     point.Type = type;
                     point.Front = front;

@@ -43,10 +43,11 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
 
         Cleanup();
         _configItem = item;
-        SetName(item.nameId);
 
         CurrencyShopItem currencyItem = item as CurrencyShopItem;
         DirectShopItem directItem = item as DirectShopItem;
+        SetText("ShopPlateName", directItem != null ? directItem.Name : Strings.GetString(item.nameId));
+        SetText("ShopPlatePrice", ((IAPShopConfigItem)item).GetPriceAsString());
         if (currencyItem != null && Singleton.Player != null)
         {
             SpawnIcon(Singleton.Player.FindCurrencyInfo(currencyItem.id).FullPrefab);
@@ -117,10 +118,10 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
             WeaponShopItem weaponItem = item as WeaponShopItem;
             if (weaponItem != null && weaponItem.Weapon != null)
             {
-                UpgradeButtonHandler upgrade = SpawnPartComponent<UpgradeButtonHandler>("UpgradeButton");
-                if (upgrade != null)
+                SpawnUpgradeButton(weaponItem.Weapon);
+                if (buyButton != null)
                 {
-                    upgrade.Init(weaponItem.Weapon);
+                    buyButton.AddItemPurchaisedAction(() => SpawnUpgradeButton(weaponItem.Weapon));
                 }
             }
         }
@@ -155,6 +156,11 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
         {
             stats.Init(weapon);
         }
+        SpawnUpgradeButton(weapon);
+    }
+
+    private void SpawnUpgradeButton(Weapon weapon)
+    {
         UpgradeButtonHandler upgrade = SpawnPartComponent<UpgradeButtonHandler>("UpgradeButton");
         if (upgrade != null)
         {
@@ -246,10 +252,15 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
 
     private void SetName(string nameId)
     {
-        SpriteText name = Utils.FindComponent<SpriteText>(transform, "ShopPlateName");
-        if (name != null)
+        SetText("ShopPlateName", Strings.GetString(nameId));
+    }
+
+    private void SetText(string part, string text)
+    {
+        SpriteText sprite = Utils.FindComponent<SpriteText>(transform, part);
+        if (sprite != null)
         {
-            name.Text = Strings.GetString(nameId);
+            sprite.Text = text;
         }
     }
 

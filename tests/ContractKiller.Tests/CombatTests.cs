@@ -27,7 +27,7 @@ namespace ContractKiller.Tests
             button.OnInput(ref ptr);
         }
 
-        static void Fire(float seconds)
+        internal static void Fire(float seconds)
         {
             Send(Button("FireButton"), POINTER_INFO.INPUT_EVENT.PRESS);
             RunSeconds(seconds);
@@ -35,7 +35,7 @@ namespace ContractKiller.Tests
             RunSeconds(0.2f);
         }
 
-        static void Aim()
+        internal static void Aim()
         {
             Button("SwitchCoverButton").Press();
             RunSeconds(1f);
@@ -43,7 +43,7 @@ namespace ContractKiller.Tests
         }
 
         // An enemy brought onto the crosshair line `distance` ahead of the camera, as an aim would place it: its chest (or head) on the line.
-        static Unit EnemyAhead(float distance, bool head = false, int index = 0)
+        internal static Unit EnemyAhead(float distance, bool head = false, int index = 0)
         {
             Unit unit = World.EnemiesManager.LiveUnits.Where(u => !u.IsNeutralized() && !u.IsTarget).ElementAt(index);
             Transform camera = Camera.main.transform;
@@ -53,7 +53,7 @@ namespace ContractKiller.Tests
             return unit;
         }
 
-        static void Tap(Vector3 world)
+        internal static void Tap(Vector3 world)
         {
             UIButton screen = World.HUD.FullScreenButton;
             POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP, targetObj = screen, devicePos = Camera.main.WorldToScreenPoint(world) };
@@ -108,14 +108,16 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its health bar follows the Fire button's hits and goes with its death.
+        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits and the tag goes with its death.
         [Fact]
         public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
         {
             Play();
             Aim();
             Transform tags = World.HUD.UnitTags.transform;
-            tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().SetSize(64f, 8f);
+            float full = tags.GetComponent<HUD_UnitTags>().SymbolPrefab.transform.Find("HealthBar/Bar").GetComponent<PackedSprite>().width;
+            PackedSprite aimedBar = Utils.FindComponent<PackedSprite>(Utils.FindTransform(World.HUD.transform, "EnemyHealthBar", true), "Bar", true);
+            float aimedFull = aimedBar.width;
             int tagged = tags.childCount;
             Unit unit = EnemyAhead(12f);
             RunSeconds(0.2f);
@@ -125,7 +127,10 @@ namespace ContractKiller.Tests
             Fire(0.1f);
             float health = unit.HealthNormalized();
             Assert.InRange(health, 0.01f, 0.99f);
-            Assert.Equal(64f * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
+            Assert.Equal(full * health, tag.Find("HealthBar/Bar").GetComponent<PackedSprite>().width, 2);
+            Assert.True(aimedBar.gameObject.active);
+            Assert.Equal(aimedFull * health, aimedBar.width, 2);
+            Assert.True(full > 0f && aimedFull > 0f);
             Assert.True(tag.Find("SymbolRegular").gameObject.active);
             Assert.False(tag.Find("SymbolTarget").gameObject.active);
             Assert.False(tag.Find("UnitName").gameObject.active);
@@ -282,6 +287,46 @@ namespace ContractKiller.Tests
             Assert.InRange(Vector3.Angle(camera.forward, chest - camera.position), 0f, 1f);
         }
 
+        // 3.12: a drag on the screen turns the aim by its length in its direction, and no further than the point's bound (120 degrees).
+        [Fact]
+        public void ADragTurnsTheAimALittleAndALongOneStopsAtTheBound()
+        {
+            Play();
+            Aim();
+            Func<float> yaw = () => (Camera.main.transform.rotation.eulerAngles.y + 180f) % 360f - 180f;
+            float start = yaw();
+            Drag(10f, 1);
+            Assert.InRange(yaw() - start, 0.5f, 10f);
+            float right = yaw();
+            Drag(-5f, 1);
+            Assert.InRange(right - yaw(), 0.2f, 5f);
+
+            Drag(2000f, 40);
+            Assert.Equal(120f, yaw(), 1);
+            Drag(-10f, 1);
+            Assert.InRange(120f - yaw(), 0.5f, 10f);
+        }
+
+        // A finger pressed on the screen and moved `dx` (and `dy`) pixels over `frames` frames, then lifted; the UI manager sends its events every frame.
+        internal static void Drag(float dx, int frames, float dy = 0f)
+        {
+            POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = World.HUD.FullScreenButton, devicePos = new Vector3(400f, 300f, 0f) };
+            ptr.origPos = ptr.devicePos;
+            World.HUD.Manager.SendPointer(ptr);
+            EngineLoop.Frame();
+            ptr.evt = POINTER_INFO.INPUT_EVENT.DRAG;
+            ptr.inputDelta = new Vector3(dx / frames, dy / frames, 0f);
+            for (int i = 0; i < frames; i++)
+            {
+                ptr.devicePos += ptr.inputDelta;
+                World.HUD.Manager.SendPointer(ptr);
+                EngineLoop.Frame();
+            }
+            ptr.evt = POINTER_INFO.INPUT_EVENT.RELEASE;
+            World.HUD.Manager.SendPointer(ptr);
+            RunSeconds(0.2f);
+        }
+
         [Fact]
         public void AmmoPanelRefusesAFullClipRefillsAnOpenOneAndBlocksTheWeaponSwitch()
         {
@@ -359,7 +404,7 @@ namespace ContractKiller.Tests
             Unit enemy = EnemyAhead(20f);
             RunSeconds(0.2f);
             Assert.Same(enemy, World.Instance.AutoAimUnit);
-            Assert.Equal(tagged + 1, World.HUD.UnitTags.transform.childCount);
+            Assert.Equal(tagged + 2, World.HUD.UnitTags.transform.childCount);
 
             Button("ZoomButton").Press();
             RunSeconds(1f);
@@ -520,7 +565,7 @@ namespace ContractKiller.Tests
             System.Reflection.FieldInfo angle = typeof(HUD_MeleeKill).GetField("_angle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             Func<bool> inZone = () => (float)angle.GetValue(ring) >= ring.CurrentModeParams.MinAngle && (float)angle.GetValue(ring) <= ring.CurrentModeParams.MaxAngle;
 
-            Unit enemy = EnemyAhead(1.5f);
+            Unit enemy = EnemyAhead(3f);
             RunSeconds(0.2f);
             Assert.True(World.Instance.MeleeKillButtonVisible);
             for (int frame = 0; frame < 300 && !inZone(); frame++)
@@ -536,7 +581,7 @@ namespace ContractKiller.Tests
             Assert.True(Singleton.Player.SoftCurrency > softCurrency);
             Assert.False(World.HUD.isButtonLocked("FireButton"));
 
-            EnemyAhead(1.5f);
+            EnemyAhead(3f);
             RunSeconds(0.2f);
             for (int frame = 0; frame < 300 && inZone(); frame++)
             {
@@ -546,6 +591,34 @@ namespace ContractKiller.Tests
             Assert.True(player.MeleeFailInProgress);
             RunSeconds(5f);
             Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.MeleeFailPlayerDamage, Singleton.Player.HP, 3);
+        }
+
+        // 2.10/3.7: each enemy of c1_m2 shot as it appears; only the kill that ends the mission gets the bullet camera, then the WIN.
+        [Fact]
+        public void KillingEachEnemyAsItAppearsLeavesTheBulletCameraToTheLastAndWins()
+        {
+            Play();
+            for (int i = 0; i < 600 && !World.IsBulletCameraActive(); i++)
+            {
+                if (!World.PlayerController.InFirstPersonView)
+                {
+                    Button("SwitchCoverButton").Press();
+                    RunSeconds(1f);
+                }
+                else if (World.EnemiesManager.LiveUnits.Count > 0)
+                {
+                    EnemyAhead(10f, true);
+                    Fire(0.1f);
+                }
+                else
+                {
+                    RunSeconds(0.2f);
+                }
+            }
+            Assert.True(World.IsBulletCameraActive());
+            Assert.True(World.EnemiesManager.IsSpawnQueueEmpty());
+            RunSeconds(10f);
+            Assert.Equal(ObjectiveResult.WIN, Singleton.MissionManager.LastMissionObjectiveResult);
         }
 
         // Mission "1": the first (stealth) wave killed in peace time brings the target's special wave; the target is then shot with

@@ -71,12 +71,12 @@ namespace ContractKiller.Tests
                 missions.MakeConsistent();
             }
             Assert.Contains("16", MissionContainer.GetAvailableMissions().Select(m => m.ID));
-            Assert.DoesNotContain("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.DoesNotContain("tbb1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
 
             MissionContainer.GetAvailableMissions().Single(m => m.ID == "16").IsCompleted = true;
             missions.MakeConsistent();
 
-            Assert.Contains("tbb_m390", MissionContainer.GetAvailableMissions().Select(m => m.ID));
+            Assert.Contains("tbb1", MissionContainer.GetAvailableMissions().Select(m => m.ID));
         }
 
         [Fact]
@@ -99,6 +99,24 @@ namespace ContractKiller.Tests
 
             Assert.Equal("Docks", Application.loadedLevelName);
             Assert.Equal("Zone01", World.Gameplay.Zone.name);
+        }
+
+        [Fact]
+        public void WithTheKnucklersBoughtAStoryContractRecommendsAWeaponTheStoryStoreSells()
+        {
+            BootToMenu();
+            Singleton.Player.AddSoftCurrency(500, Player.CurrencySource.None, "test", "test", null);
+            ScreensManager.Instance.SwitchScreen<StoreScreen>(s => ((StoreScreen)s).Init("melee"));
+            EngineLoop.Frame();
+            InventoryStoreFrontItemPlate knucklers = ScreensManager.Instance.CurrentScreen.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Single(p => p.GetItemId() == "knucklers");
+            knucklers.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton.Press();
+            EngineLoop.Frame();
+
+            RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), "c1_m2");
+            InventoryStoreFrontItemPlate plate = Utils.FindTransform(dialog.transform, "PlateOffset").GetComponentInChildren<InventoryStoreFrontItemPlate>();
+            WeaponShopItem weapon = Assert.IsType<WeaponShopItem>(plate.Item);
+            Assert.False(weapon.endlessModeOnly);
+            Assert.NotNull(plate.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
         }
 
         [Fact]
@@ -237,6 +255,36 @@ namespace ContractKiller.Tests
             Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
         }
 
+        // 2.15: from Cover_1b the silenced rifle takes the guards one by one, nearest first, with their backs to the player; then the tags lead to the Ghost point.
+        [Fact]
+        public void TakingTheGuardsUnseenWithASilencerAndReachingTheGhostPointWinsGhost()
+        {
+            StartMission("c2_m3", Silenced);
+            SkipIntro();
+            CombatTests.Tap(World.PlayerPointsController.GetPointWithName("Cover_1b").transform.position);
+            RunSeconds(8);
+            Assert.Equal("Cover_1b", World.PlayerController.CurrentPlayerPoint.name);
+            CombatTests.Aim();
+            for (int shot = 0; shot < 40 && World.EnemiesManager.LiveUnits.Count > 0; shot++)
+            {
+                Vector3 eye = Camera.main.transform.position;
+                Unit guard = World.EnemiesManager.LiveUnits.OrderBy(u => (u.transform.position - eye).sqrMagnitude).First();
+                CombatTests.EnemyAhead(Vector3.Distance(eye, guard.GetBody().HeadTransform.position), true, World.EnemiesManager.LiveUnits.IndexOf(guard));
+                CombatTests.Fire(0.1f);
+            }
+            Assert.Empty(World.EnemiesManager.LiveUnits);
+            Assert.True(World.PeaceTime);
+
+            CombatTests.Button("SwitchCoverButton").Press();
+            RunSeconds(1);
+            foreach (string point in new[] { "Defuse_2", "Ghost_3" })
+            {
+                CombatTests.Tap(World.PlayerPointsController.GetPointWithName(point).transform.position);
+                RunSeconds(8);
+            }
+            Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
+        }
+
         [Theory]
         [InlineData("c2_m3", ObjectiveResult.PLAYER_DETECTED)]
         [InlineData("c1_m2", ObjectiveResult.TIME_UP)]
@@ -340,9 +388,9 @@ namespace ContractKiller.Tests
         public void ATrialMissionHandsTheTrialWeaponAndAForfeitedTrialCountsAsCompletedWithTheWeaponsBack()
         {
             int own = Player.DEFAULT_PRIMARY_WEAPON_ID;
-            StartMission("tbb_m390");
+            StartMission("tbb1");
             SkipIntro();
-            Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb_m390").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
+            Assert.Equal(Singleton.MissionManager.TryBeforeBuy.GetTryingWeapon("tbb1").Weapon.Id, World.PlayerController.ActiveWeapon.Id);
             Assert.NotEqual(own, World.PlayerController.ActiveWeapon.Id);
 
             Forfeit();
@@ -350,9 +398,9 @@ namespace ContractKiller.Tests
             Assert.Equal(own, World.PlayerController.ActiveWeapon.Id);
             Assert.Equal(own, Singleton.Player.PrimaryWeapon.Id);
             Assert.True(Singleton.Objective.ActiveMissionForResult.IsCompleted);
-            Assert.Contains("tbb_m390", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
-            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "START");
-            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "FAIL");
+            Assert.Contains("tbb1", StorageHelper.ReadXml<System.Collections.Generic.List<string>>("TryBeforeBuy.Completed"));
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "START" && e.Level == 1);
+            Assert.Contains(Zenmetor.Kontagent.Kontagent.Events, e => e.St1 == "TBB" && e.Name == "FAIL" && e.Level == 1);
         }
 
         static void Forfeit()
