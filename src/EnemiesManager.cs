@@ -661,8 +661,6 @@ public class EnemiesManager
 				spawnNode = sequence.GetSpawnNode();
 				break;
 		}
-		if (null == spawnNode)
-			return false;
 
 		Unit unit = CreateUnitOnNode(gr, prop, sequence, spawnNode, true);
 		if ( sequence.UnitName != null )

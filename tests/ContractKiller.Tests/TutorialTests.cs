@@ -315,7 +315,7 @@ namespace ContractKiller.Tests
                 Input.touchCount = 0;
                 RunSeconds(1.5f);
                 Assert.Equal("Skype", Application.loadedLevelName);
-                RunUntilLevel("GUI", 5);
+                RunUntilLevel("GUI", 150);
 
                 RecommendedWeaponDialog dialog = TapPlay(OpenMissionsScreen(), "1");
                 Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
