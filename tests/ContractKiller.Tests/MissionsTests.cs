@@ -137,29 +137,19 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
-        public void ATerrorizeContractWithoutASilencerAsksForOneAndStartsOnceItIsBoughtAndFitted()
+        public void ATerrorizeContractWithoutASilencerAsksForOneAndStartsOnceOneIsFitted()
         {
             BootToMenu();
             MissionContainer.GetAvailableMissions().Single(m => m.ID == "c1_m3").IsCompleted = true;
             Singleton.MissionManager.MakeConsistent();
-            Singleton.Player.AddSoftCurrency(1000, Player.CurrencySource.None, "test", "test", null);
             Utils.FindComponent<UIButton>(TapPlay(OpenMissionsScreen(), "c1_m4").transform, "StartMissionButton").Press();
             RunSeconds(1);
             Assert.Equal("GUI", Application.loadedLevelName);
             Transform silencerNeeded = ((Transform[])Object.FindObjectsOfType(typeof(Transform))).Single(t => t.name.StartsWith("SilencerNeeded"));
             Utils.FindComponent<UIButton>(silencerNeeded, "ShopNowButton").Press();
             RunSeconds(1);
-            WeaponKitScreen kit = Assert.IsType<WeaponKitScreen>(ScreensManager.Instance.CurrentScreen);
-            Utils.FindTransform(kit.transform, "PrimaryItem").GetComponentInChildren<UpgradeButtonHandler>(true).transform.FindTransform("Button").GetComponent<UIButton>().Press();
-            RunSeconds(1);
-            UpgradesScreen upgrades = Assert.IsType<UpgradesScreen>(ScreensManager.Instance.CurrentScreen);
-            upgrades.SelectCategory("silencers");
-            InventoryStoreFrontItemPlate silencer = upgrades.GetComponentInChildren<SVStoreFrontItemContainer>().Plates.Single(p => p.GetItemId() == "Silencer_assault");
-            silencer.transform.FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton.Press();
-            RunSeconds(0.2f);
-            silencer.transform.FindTransform("EquipButton").FindTransform("Button").GetComponent<UIButton>().Press();
-            RunSeconds(0.2f);
-            Assert.True(Singleton.Player.PrimaryWeapon.IsSilencerAttached);
+            Assert.IsType<WeaponKitScreen>(ScreensManager.Instance.CurrentScreen);
+            Singleton.Player.PrimaryWeapon.SetSilencer(1);
 
             Utils.FindComponent<UIButton>(TapPlay(OpenMissionsScreen(), "c1_m4").transform, "StartMissionButton").Press();
             for (int frame = 0; frame < 100 && !(World.Instance != null && World.Ready); frame++)

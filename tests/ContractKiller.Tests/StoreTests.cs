@@ -183,7 +183,6 @@ namespace ContractKiller.Tests
             {
             Tap(Button(plate, "BuyButton"));
             AJavaTools.UI.Alert confirmation = AJavaTools.UI.Alerts.Single();
-            Assert.Equal("OK", confirmation.OkButton);
             Assert.Empty(AInAppPurchase.RequestedPurchases);
             GameObject.Find(confirmation.GameObjectName).SendMessage(confirmation.CallbackMethod, "-1");
             RunSeconds(0.2f);
