@@ -27,14 +27,6 @@ public class IAPLoading : MonoBehaviour
         AInAppPurchase.StoreItemsReceived += HandleStoreItemsReceived;
 	}
 	
-	private void OnDestroy()
-	{
-        AInAppPurchase.PurchasePending -= HandlePurchasePending;
-        AInAppPurchase.PurchaseFailed -= HandlePurchaseFailed;
-        AInAppPurchase.PurchaseCancelled -= HandlePurchaseCancelled;
-        AInAppPurchase.StoreItemsReceived -= HandleStoreItemsReceived;
-	}
-
 	private bool WasProductListReceived()
 	{
         return ICInAppPurchase.GetInstance().GetAvailableProducts() != null;
