@@ -1,4 +1,3 @@
-#define KONTAGENT_ENABLED
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -123,9 +122,9 @@ public static class SpecialAnalyticsKontagent
 			return "None";
 		}
 
-		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine?.NameId,
-		                            weapon.CurrentScope?.NameId,
-		                            weapon.CurrentSilencer?.NameId);
+		string data = string.Format("{0}, {1}, {2}", weapon.CurrentMagazine.NameId,
+		                            weapon.CurrentScope.NameId,
+		                            weapon.CurrentSilencer.NameId);
 
 		return data;
 	}
