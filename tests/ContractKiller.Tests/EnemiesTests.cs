@@ -228,6 +228,22 @@ namespace ContractKiller.Tests
             Assert.True(target.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>());
         }
 
+        // The waves run, the first live unit killed every 2 s, until a unit of `type` is up.
+        static Unit KillUntilUp(UnitMindType type)
+        {
+            Unit unit = null;
+            for (int i = 0; i < 240 && unit == null; i++)
+            {
+                RunSeconds(0.5f);
+                unit = Live().Find(u => u.GetProp().MindType == type);
+                if (unit == null && i % 4 == 3 && Live().Count > 0)
+                {
+                    Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
+                }
+            }
+            return unit;
+        }
+
         // 4.5: The Don's last wave brings the helicopter onto the location's heli points; it flies between them and shoots, and the player, aiming by
         // drags at it, brings it down with the Fire button.
         [Fact]
@@ -236,16 +252,7 @@ namespace ContractKiller.Tests
             StartMission("c1_choke", () => StorageManagerCached.WriteCached("Player.PrimaryWeaponId", 17));
             SkipIntro();
             World.Instance.AlertAllEnemies();
-            Unit heli = null;
-            for (int i = 0; i < 240 && heli == null; i++)
-            {
-                RunSeconds(0.5f);
-                heli = Live().Find(u => u.GetProp().MindType == UnitMindType.Heli);
-                if (heli == null && i % 4 == 3 && Live().Count > 0)
-                {
-                    Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
-                }
-            }
+            Unit heli = KillUntilUp(UnitMindType.Heli);
             Assert.Equal(3, World.EnemiesManager.WavesSpawned);
             Assert.InRange((World.NavNodeManager.GetHeliBossSpawnNode().transform.position - heli.transform.position).magnitude, 0f, 3.1f);
             RunSeconds(6);
@@ -349,16 +356,7 @@ namespace ContractKiller.Tests
         {
             StartMission("c1_choke");
             World.Instance.AlertAllEnemies();
-            Unit commando = null;
-            for (int i = 0; i < 240 && commando == null; i++)
-            {
-                RunSeconds(0.5f);
-                commando = Live().Find(u => u.GetProp().MindType == UnitMindType.Commando);
-                if (commando == null && i % 4 == 3 && Live().Count > 0)
-                {
-                    Hit(Live()[0], HitTargetHuman.HitZone.Killed, 1000);
-                }
-            }
+            Unit commando = KillUntilUp(UnitMindType.Commando);
             Assert.Equal("Sniper_4", commando.GetNavi().CurrentNode.name);
             Assert.Equal(2, World.EnemiesManager.WavesSpawned);
             for (int i = 0; i < 600 && !commando.GetMind().HasExecutorOfType<NAI.AttackSniperExecutor>(); i++)
