@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -7,6 +8,7 @@ public class CurrencyShopItem : IAPShopConfigItem
     public string currency = InventoryShopItem.CURRENCY_SOFT;
     public string badgeType = string.Empty;
     public string saleDescription = string.Empty;
+    public float? defaultPrice;
 
     public override void Load(XmlNode node)
     {
@@ -15,11 +17,22 @@ public class CurrencyShopItem : IAPShopConfigItem
         currency = ReadString(node, "currency", InventoryShopItem.CURRENCY_SOFT);
         badgeType = ReadString(node, "badgeType", string.Empty);
         saleDescription = ReadString(node, "saleDescription", string.Empty);
+        defaultPrice = ReadNullableFloat(node, "defaultPrice");
     }
 
     public bool IsHardCurrency
     {
         get { return InventoryShopItem.CURRENCY_HARD.Equals(currency); }
+    }
+
+    public float GetPrice()
+    {
+        return defaultPrice.HasValue ? defaultPrice.Value : 0f;
+    }
+
+    public string GetPriceAsString()
+    {
+        return "$" + GetPrice().ToString("0.00", CultureInfo.InvariantCulture);
     }
 
     public override void Buy()

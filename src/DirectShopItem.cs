@@ -2,7 +2,7 @@ using System.Xml;
 using UnityEngine;
 using Zenmetor.Localization;
 
-public class DirectShopItem : IAPShopConfigItem
+public class DirectShopItem : CurrencyShopItem
 {
     public string itemId = string.Empty;
     private string _fullPrefab = string.Empty;
@@ -36,6 +36,11 @@ public class DirectShopItem : IAPShopConfigItem
             InventoryShopItem item = Item;
             return string.IsNullOrEmpty(_fullPrefab) && item != null ? item.FullPrefab : _fullPrefab;
         }
+    }
+
+    public override void Buy()
+    {
+        RequestPurchase();
     }
 
     public override void Deliver()

@@ -47,26 +47,26 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
         CurrencyShopItem currencyItem = item as CurrencyShopItem;
         DirectShopItem directItem = item as DirectShopItem;
         SetText("ShopPlateName", directItem != null ? directItem.Name : Strings.GetString(item.nameId));
-        SetText("ShopPlatePrice", ((IAPShopConfigItem)item).GetPriceAsString());
-        if (currencyItem != null && Singleton.Player != null)
-        {
-            SpawnIcon(Singleton.Player.FindCurrencyInfo(currencyItem.id).FullPrefab);
-        }
-        else if (directItem != null)
+        SetText("ShopPlatePrice", currencyItem.GetPriceAsString());
+        if (directItem != null)
         {
             SpawnIcon(directItem.FullPrefab);
+        }
+        else if (Singleton.Player != null)
+        {
+            SpawnIcon(Singleton.Player.FindCurrencyInfo(currencyItem.id).FullPrefab);
         }
 
         BuyEquipEquippedHandler buyButton = SpawnBuyButton();
         if (buyButton != null)
         {
-            if (currencyItem != null)
-            {
-                buyButton.Init(currencyItem);
-            }
-            else if (directItem != null)
+            if (directItem != null)
             {
                 buyButton.Init(directItem);
+            }
+            else
+            {
+                buyButton.Init(currencyItem);
             }
         }
         SpawnSaleBadge(item, currencyItem != null && !string.IsNullOrEmpty(currencyItem.badgeType));
