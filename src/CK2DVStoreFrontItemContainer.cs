@@ -8,7 +8,7 @@ public class CK2DVStoreFrontItemContainer : SVStoreFrontItemContainer
     {
         if (string.IsNullOrEmpty(GroupId))
         {
-            StoreScreen store = ScreensManager.Instance != null ? ScreensManager.Instance.FindScreen<StoreScreen>() : null;
+            StoreScreen store = ScreensManager.Instance.FindScreen<StoreScreen>();
             if (store != null)
             {
                 GroupId = store.GetSelectedGroupId();

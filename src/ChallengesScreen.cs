@@ -23,10 +23,7 @@ public class ChallengesScreen : ScreenBase
 
     public static void InitializationDelegate()
     {
-        if (ScreensManager.Instance != null)
-        {
-            ScreensManager.Instance.InitScreen<ChallengesScreen, SafehouseScreen>();
-        }
+        ScreensManager.Instance.InitScreen<ChallengesScreen, SafehouseScreen>();
     }
 
     public static List<string> GetNewChallenges()

@@ -66,7 +66,7 @@ public class Donates : OtOffer
     }
     else
     {
-      StoreScreen storeScreen = GUIUtils.IsInGUI ? ScreensManager.Instance.FindScreen<StoreScreen>() : null;
+      StoreScreen storeScreen = ScreensManager.Instance.FindScreen<StoreScreen>();
       if ( null != storeScreen 
           && storeScreen == ScreensManager.Instance.CurrentScreen 
           && !storeScreen.GetSelectedGroupId().Equals( "gifts" ) )
@@ -299,7 +299,7 @@ public class Donates : OtOffer
 
   private void CheckGiftsStoreScreenAfterGiftPurchasing()
   {
-    StoreScreen screen = GUIUtils.IsInGUI ? ScreensManager.Instance.FindScreen<StoreScreen>() : null;
+    StoreScreen screen = ScreensManager.Instance.FindScreen<StoreScreen>();
     if ( null != screen && screen.GetSelectedGroupId().Equals( "gifts" ) )
     {
       CK2DVStoreFrontItemContainer container = UnityEngine.Object.FindObjectOfType( typeof( CK2DVStoreFrontItemContainer ) ) as CK2DVStoreFrontItemContainer;

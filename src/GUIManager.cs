@@ -23,14 +23,11 @@ public class GUIManager : MonoBehaviour
     {
         Instance = this;
 
-        if (ScreensManager.Instance == null)
-        {
-            GameObject screens = new GameObject("ScreensManager");
-            screens.transform.parent = transform;
-            screens.transform.localPosition = Vector3.zero;
-            screens.layer = gameObject.layer;
-            screens.AddComponent<ScreensManager>();
-        }
+        ScreensManager screens = ScreensManager.Instance;
+        screens.transform.parent = transform;
+        screens.transform.localPosition = Vector3.zero;
+        screens.gameObject.layer = gameObject.layer;
+        screens.AddCommonGUI();
     }
 
     void Start()
@@ -42,7 +39,7 @@ public class GUIManager : MonoBehaviour
         {
             initialization();
         }
-        else if (ScreensManager.Instance != null && ScreensManager.Instance.CurrentScreen == null)
+        else if (ScreensManager.Instance.CurrentScreen == null)
         {
             ScreensManager.Instance.InitScreen<SafehouseScreen>();
         }

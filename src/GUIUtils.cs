@@ -23,7 +23,7 @@ public static class GUIUtils
 
     public static bool IsInGUI
     {
-        get { return ScreensManager.Instance != null; }
+        get { return GUIManager.Instance != null; }
     }
 
     public static bool IsInMission
@@ -90,10 +90,7 @@ public static class GUIUtils
     {
         HookButton(button, () =>
         {
-            if (ScreensManager.Instance != null)
-            {
-                ScreensManager.Instance.SwitchScreen<T>(onSwitch);
-            }
+            ScreensManager.Instance.SwitchScreen<T>(onSwitch);
         });
     }
 
@@ -357,13 +354,10 @@ public static class GUIUtils
 
     public static void InitTutorialStore()
     {
-        if (ScreensManager.Instance != null)
+        Transform commonGUI = ScreensManager.Instance.transform.FindChild("CommonGUI");
+        if (commonGUI != null)
         {
-            Transform commonGUI = ScreensManager.Instance.transform.FindChild("CommonGUI");
-            if (commonGUI != null)
-            {
-                commonGUI.localPosition -= new Vector3(0, 0, TUTORIAL_STORE_GUI_SHIFT);
-            }
+            commonGUI.localPosition -= new Vector3(0, 0, TUTORIAL_STORE_GUI_SHIFT);
         }
 
         TutorialStore tutorialStore = new GameObject("TutorialStore").AddComponent<TutorialStore>();

@@ -8,7 +8,19 @@ public class ScreensManager : MonoBehaviour
     private const string COMMON_GUI_NAME = "CommonGUI";
     private const string BACK_BUTTON_NAME = "BackButton";
 
-    public static ScreensManager Instance { get; private set; }
+    private static ScreensManager _instance;
+
+    public static ScreensManager Instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = new GameObject("ScreensManager").AddComponent<ScreensManager>();
+            }
+            return _instance;
+        }
+    }
 
     private readonly List<ScreenBase> _screens = new List<ScreenBase>();
     private readonly Stack<ScreenBase> _history = new Stack<ScreenBase>();
@@ -17,24 +29,16 @@ public class ScreensManager : MonoBehaviour
 
     void Awake()
     {
-        Instance = this;
-
-        if (transform.FindChild(COMMON_GUI_NAME) == null)
-        {
-            GameObject commonGUI = Utils.LoadAndInstantiateFromAssetBundles(SCREENS_PATH + COMMON_GUI_NAME + ".prefab");
-            commonGUI.name = COMMON_GUI_NAME;
-            commonGUI.transform.parent = transform;
-            commonGUI.transform.localPosition = Vector3.zero;
-            GUIUtils.HookButton(Utils.FindComponent<UIButton>(commonGUI, BACK_BUTTON_NAME), Back);
-        }
+        _instance = this;
     }
 
-    void OnDestroy()
+    public void AddCommonGUI()
     {
-        if (Instance == this)
-        {
-            Instance = null;
-        }
+        GameObject commonGUI = Utils.LoadAndInstantiateFromAssetBundles(SCREENS_PATH + COMMON_GUI_NAME + ".prefab");
+        commonGUI.name = COMMON_GUI_NAME;
+        commonGUI.transform.parent = transform;
+        commonGUI.transform.localPosition = Vector3.zero;
+        GUIUtils.HookButton(Utils.FindComponent<UIButton>(commonGUI, BACK_BUTTON_NAME), Back);
     }
 
     void Update()

@@ -405,6 +405,9 @@ namespace ContractKiller.Tests
             Assert.NotNull(Find<InsufficientFunds>());
             Assert.Equal(3, player.MedkitsAmount);
             Assert.Equal(0, player.HardCurrency);
+            AJavaTools.UI.Alerts.Clear();
+            Tap(Utils.FindTransform(Find<InsufficientFunds>().transform, "Offer").FindTransform("BuyButton").GetComponent<BuyEquipEquippedHandler>().BuyButton);
+            Assert.Single(AJavaTools.UI.Alerts);
 
             Tap(Utils.FindComponent<UIButton>(store.transform.parent.gameObject, "CloseButton"));
             RunSeconds(0.2f);
