@@ -4,6 +4,7 @@ namespace NAI
     {
         protected UnitMind _mind;
         protected string _activeAnimation;
+        protected float _timeLeftSec = -1.0f;
 
         protected Executor(UnitMind mind)
         {
@@ -20,24 +21,20 @@ namespace NAI
             _activeAnimation = _mind.GetUnit().GetBodyHuman().PlayIdleAnimation();
         }
 
-        protected void TickTimeLimit(ref float timeLeftSec, float deltaTimeSec)
-        {
-            if (timeLeftSec < 0.0f)
-                return;
-
-            timeLeftSec -= deltaTimeSec;
-            if (timeLeftSec <= 0.0f)
-            {
-                Finish(ExecutorResult.OK);
-            }
-        }
-
         public virtual void OnStart()
         {
         }
 
         public virtual void OnTick(float deltaTimeSec)
         {
+            if (_timeLeftSec < 0.0f)
+                return;
+
+            _timeLeftSec -= deltaTimeSec;
+            if (_timeLeftSec <= 0.0f)
+            {
+                Finish(ExecutorResult.OK);
+            }
         }
 
         public virtual void OnAnimationComplete(bool isReverse, string animName)

@@ -3,7 +3,6 @@ namespace NAI
     public class IdleExecutor : Executor
     {
         private int _cyclesLeft;
-        private float _timeLeftSec;
 
         public IdleExecutor(UnitMind mind, int cycles, float timeSec) : base(mind)
         {
@@ -19,11 +18,6 @@ namespace NAI
                 return;
             }
             PlayIdle();
-        }
-
-        public override void OnTick(float deltaTimeSec)
-        {
-            TickTimeLimit(ref _timeLeftSec, deltaTimeSec);
         }
 
         public override void OnAnimationComplete(bool isReverse, string animName)

@@ -2,8 +2,6 @@ namespace NAI
 {
     public class TutorialGuardExecutor : Executor
     {
-        private float _timeLeftSec;
-
         public TutorialGuardExecutor(UnitMind mind, float timeSec) : base(mind)
         {
             _timeLeftSec = timeSec;
@@ -15,17 +13,10 @@ namespace NAI
             PlayIdle();
         }
 
-        public override void OnTick(float deltaTimeSec)
-        {
-            TickTimeLimit(ref _timeLeftSec, deltaTimeSec);
-        }
-
         public override void OnAnimationComplete(bool isReverse, string animName)
         {
-            if (_activeAnimation != animName)
-                return;
-
-            PlayIdle();
+            if (_activeAnimation == animName)
+                PlayIdle();
         }
 
         public override string GetName()
