@@ -69,7 +69,7 @@ public class InventoryStoreFrontItemPlate : MonoBehaviour
                 buyButton.Init(currencyItem);
             }
         }
-        SpawnSaleBadge(item, currencyItem != null && !string.IsNullOrEmpty(currencyItem.badgeType));
+        SpawnSaleBadge(item, !string.IsNullOrEmpty(currencyItem.badgeType));
     }
 
     public void Init(InventoryShopItem item, bool inStore, bool forTutorial)

@@ -361,10 +361,15 @@ namespace ContractKiller.Tests
             Assert.True(weapon.IsZooming);
             World.PlayerController.TryToShotPlayer(20f, Vector3.forward * 10f, true);
             Assert.Equal(Player.MAX_HP, Singleton.Player.HP);
+            ZoomedToThenBack(weapon, 45f);
+        }
+
+        // The zoom pressed a second ago: the camera holds `fov` until the zoom button turns it back to the default 60.
+        static void ZoomedToThenBack(Weapon weapon, float fov)
+        {
             RunSeconds(1f);
             Assert.True(weapon.Zoomed);
-            Assert.Equal(45f, Camera.main.fieldOfView);
-
+            Assert.Equal(fov, Camera.main.fieldOfView);
             Button("ZoomButton").Press();
             RunSeconds(1f);
             Assert.False(weapon.Zoomed);
@@ -383,13 +388,7 @@ namespace ContractKiller.Tests
             Assert.True(weapon.IsLaserScope);
             Aim();
             Button("ZoomButton").Press();
-            RunSeconds(1f);
-            Assert.True(weapon.Zoomed);
-            Assert.Equal(40f, Camera.main.fieldOfView);
-            Button("ZoomButton").Press();
-            RunSeconds(1f);
-            Assert.False(weapon.Zoomed);
-            Assert.Equal(60f, Camera.main.fieldOfView);
+            ZoomedToThenBack(weapon, 40f);
         }
 
         // 3.4: an auto-aim scope marks the enemy the crosshair ray finds, and the shot goes to that enemy's chest.

@@ -305,15 +305,19 @@ namespace ContractKiller.Tests
         {
             const string line = "Assets/Story/Sounds/ck2_sm_1_2_pre_sammy_angela_2.wav";
             Resources.ClipLengths[line] = 3f;
+            void TapThenWait()
+            {
+                Input.touchCount = 1;
+                EngineLoop.Frame();
+                Input.touchCount = 0;
+                RunSeconds(1.5f);
+            }
             try
             {
                 Boot();
                 Skype.Show("Skype_Mission1", Skype.SkypeAbortPermission.NEEDCHECK);
                 RunSeconds(0.5f);
-                Input.touchCount = 1;
-                EngineLoop.Frame();
-                Input.touchCount = 0;
-                RunSeconds(1.5f);
+                TapThenWait();
                 Assert.Equal("Skype", Application.loadedLevelName);
                 RunUntilLevel("GUI", 150);
 
@@ -321,10 +325,7 @@ namespace ContractKiller.Tests
                 Utils.FindComponent<UIButton>(dialog.transform, "StartMissionButton").Press();
                 RunSeconds(0.5f);
                 Assert.Equal("Skype", Application.loadedLevelName);
-                Input.touchCount = 1;
-                EngineLoop.Frame();
-                Input.touchCount = 0;
-                RunSeconds(1.5f);
+                TapThenWait();
                 Assert.True(HeadedTo("Chinatown"));
             }
             finally
