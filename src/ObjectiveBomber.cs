@@ -102,7 +102,7 @@ class ObjectiveBomber : Objective
 			}
 
 			float extentionTime = ALERT_TIME_SECONDS;
-			if (!World.IsPaused )
+			if (!World.IsPaused && _coverTimer != null)
 			{
 				if (extentionTime >= _coverTimer.RemainTime && !World.HUD.MissionTime.IsTimerSoundPlayed() && 
 					(BombState.DetonatingBomb != _bombState) && (BombState.ShowExplosion != _bombState))

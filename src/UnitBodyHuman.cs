@@ -669,6 +669,11 @@ public class UnitBodyHuman : UnitBody
         _chestAngle = 0.0f;
         _animation.Stop();
 
+        foreach (HitTargetHuman hitTarget in _model.GetComponentsInChildren<HitTargetHuman>(true))
+        {
+            hitTarget.gameObject.layer = 0;
+        }
+
         Rigidbody closest = null;
         float minDistSqr = float.MaxValue;
         foreach (Rigidbody body in _model.GetComponentsInChildren<Rigidbody>())

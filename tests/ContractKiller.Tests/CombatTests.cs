@@ -45,7 +45,11 @@ namespace ContractKiller.Tests
         // An enemy brought onto the crosshair line `distance` ahead of the camera, as an aim would place it: its chest (or head) on the line.
         internal static Unit EnemyAhead(float distance, bool head = false, int index = 0)
         {
-            Unit unit = World.EnemiesManager.LiveUnits.Where(u => !u.IsNeutralized() && !u.IsTarget).ElementAt(index);
+            return OnLine(World.EnemiesManager.LiveUnits.Where(u => !u.IsNeutralized() && !u.IsTarget).ElementAt(index), distance, head);
+        }
+
+        internal static Unit OnLine(Unit unit, float distance, bool head = false)
+        {
             Transform camera = Camera.main.transform;
             Vector3 aimed = head ? unit.GetBody().HeadTransform.position : unit.GetBody().ChestPosition;
             unit.transform.rotation = Quaternion.identity;
@@ -108,7 +112,7 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits and the tag goes with its death.
+        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits, the tag goes with its death, and the corpse held on the line past its removal raises no error.
         [Fact]
         public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
         {
@@ -139,6 +143,8 @@ namespace ContractKiller.Tests
             Assert.True(unit.IsNeutralized());
             RunSeconds(0.5f);
             Assert.Equal(tagged, tags.Cast<Transform>().Count(t => t.Find("HealthBar") != null));
+            OnLine(unit, 12f);
+            Assert.DoesNotContain("Error:", LogOf(() => RunSeconds(6f)));
         }
 
         [Fact]

@@ -69,6 +69,23 @@ namespace ContractKiller.Tests
             }
         }
 
+        // What the engine logs while the action runs.
+        protected static string LogOf(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
         protected static void RunSeconds(float seconds)
         {
             int frames = Mathf.CeilToInt(seconds / EngineLoop.FrameStep);

@@ -231,7 +231,9 @@ namespace ContractKiller.Tests
                 Assert.False(Singleton.Objective.WasMissionResultSetted);
             }
 
-            Assert.Equal(expected, RunToResult());
+            ObjectiveResult result = ObjectiveResult.NONE;
+            Assert.DoesNotContain("Error:", LogOf(() => result = RunToResult()));
+            Assert.Equal(expected, result);
             Assert.Equal(!detonate, target.activeSelf);
         }
 

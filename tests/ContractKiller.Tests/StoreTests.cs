@@ -398,6 +398,7 @@ namespace ContractKiller.Tests
             Tap(Buy(0));
             Assert.Equal(3, player.MedkitsAmount);
             Assert.Equal(700, player.SoftCurrency);
+            Assert.Equal(700, Assert.Single(store.transform.parent.GetComponentsInChildren<MulticurrencyWidget>(true)).Soft);
             Assert.Equal("3", Text(2, "AmountCount"));
             Assert.Contains(AStats.Flurry.Events, e => e.Name == "INGAME_STORE_CONSUMABLE_PURCHASED" && (string)e.Parameters["Item name"] == "MEDKITS");
 
