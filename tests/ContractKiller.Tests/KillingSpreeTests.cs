@@ -406,7 +406,6 @@ namespace ContractKiller.Tests
             }
             KillEveryone(HitTargetHuman.HitZone.Vital, 120, 15000);
             int score = World.UnitScore.GetTotalScore();
-            object F(object o, string n) => o.GetType().GetField(n, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
             // Waiting for the time to run out, the player changes cover before frags come and heals with a medkit when low.
             for (int frame = 0; frame < 30 * 300 && Application.loadedLevelName != "PostGameplayEvents"; frame++)
             {
