@@ -671,7 +671,7 @@ public class UnitBodyHuman : UnitBody
 
         foreach (HitTargetHuman hitTarget in _model.GetComponentsInChildren<HitTargetHuman>(true))
         {
-            hitTarget.gameObject.layer = 0;
+            hitTarget.gameObject.layer = LayerMask.NameToLayer("Default");
         }
 
         Rigidbody closest = null;
