@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Zenmetor.AssetBundles;
 using UnityEngine;
@@ -319,8 +320,8 @@ public class AchievementsPopup : MonoBehaviour
         XmlNode settingsValueNode = listOfValuesNode.SelectNodes("values")[0];
       
         IconsPath = settingsValueNode.Attributes["iconsPath"].Value;   
-        ShowSpeed = float.Parse(settingsValueNode.Attributes["showSpeed"].Value);
-        HideSpeed = float.Parse(settingsValueNode.Attributes["hideSpeed"].Value);
-        ShowingDuration = float.Parse(settingsValueNode.Attributes["showingDuration"].Value);
+        ShowSpeed = float.Parse(settingsValueNode.Attributes["showSpeed"].Value, CultureInfo.InvariantCulture);
+        HideSpeed = float.Parse(settingsValueNode.Attributes["hideSpeed"].Value, CultureInfo.InvariantCulture);
+        ShowingDuration = float.Parse(settingsValueNode.Attributes["showingDuration"].Value, CultureInfo.InvariantCulture);
   }  
 }
