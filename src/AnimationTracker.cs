@@ -135,5 +135,9 @@ public class AnimationTracker
         state.speed = (track._isReverse ? -1.0f : 1.0f) * Mathf.Abs(track._speed);
         _animation.Stop();
         _animation.Play(track._animName);
+        if (track._isReverse)
+        {
+            state.time = state.length;
+        }
     }
 }
