@@ -69,6 +69,10 @@ public class BulletTrailManager
     {
         foreach (GameObject prefab in _trailsPrefabs)
         {
+            if (null == prefab)
+            {
+                continue;
+            }
             GameObject instance = (GameObject)GameObject.Instantiate(prefab);
             TexturesPreloader.Preload(instance);
             GameObject.Destroy(instance, 0.01f);
