@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class ByEventOffer : OtOffer
 {
@@ -20,7 +21,8 @@ public class ByEventOffer : OtOffer
     {
       _offerID                = TryToGetAttribute( node, "offerId" );
       _inStoreId              = TryToGetAttribute( node, "inStoreId" );
-      _sale                   = float.Parse( TryToGetAttribute( node, "sale" ) );
+      string saleStr          = TryToGetAttribute( node, "sale" );
+      _sale                   = string.IsNullOrEmpty( saleStr ) ? 0f : float.Parse( saleStr, CultureInfo.InvariantCulture );
 
       _localizationTitle      = TryToGetAttribute( node, "localizationTitleId" );
       if ( !_localizationTitle.Equals( String.Empty ) )
