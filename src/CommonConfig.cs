@@ -219,8 +219,8 @@ public class CommonConfig : MonoBehaviour
 		BonusTargetIndexMax = ReadInt(node, "bonusTargetIndexMax");
 		SpecialBonusTargetIndexMax = ReadInt(node, "specialBonusTargetIndexMax");
 		BonusScoreModifierMax = ReadInt(node, "bonusScoreModifierMax");
-		SpecialBonusScoreModifierMax = ReadInt(node, "bonusScoreModifierMax");
-		BonusScoreModifierTime = ReadFloat(node, "specialBonusScoreModifierTime");
+		SpecialBonusScoreModifierMax = ReadInt(node, "specialBonusScoreModifierMax");
+		BonusScoreModifierTime = ReadFloat(node, "bonusScoreModifierTime");
 		SpecialBonusScoreModifierTime = ReadFloat(node, "specialBonusScoreModifierTime");
 
 		// Grenades
