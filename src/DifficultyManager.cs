@@ -1,6 +1,7 @@
 using System.Xml;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class DifficultyManager : UnityEngine.MonoBehaviour
 {
@@ -28,11 +29,11 @@ public class DifficultyManager : UnityEngine.MonoBehaviour
     private void CreateDifficulty(XmlNode node)
     {
         DiffData data = new DiffData();
-        data.survivalWaveCoef = float.Parse(node.Attributes["survivalWaveCoef"].Value);
-        data.assasinateWaveCount = int.Parse(node.Attributes["assasinateWaveCount"].Value);
-        data.killAllWaveCount = int.Parse(node.Attributes["killAllWaveCount"].Value);
-        data.baseVisualConeRange = float.Parse(node.Attributes["baseVisualConeRange"].Value);
-        data.unlockLevel = int.Parse(node.Attributes["unlockLevel"].Value);
+        data.survivalWaveCoef = float.Parse(node.Attributes["survivalWaveCoef"].Value, CultureInfo.InvariantCulture);
+        data.assasinateWaveCount = int.Parse(node.Attributes["assasinateWaveCount"].Value, CultureInfo.InvariantCulture);
+        data.killAllWaveCount = int.Parse(node.Attributes["killAllWaveCount"].Value, CultureInfo.InvariantCulture);
+        data.baseVisualConeRange = float.Parse(node.Attributes["baseVisualConeRange"].Value, CultureInfo.InvariantCulture);
+        data.unlockLevel = int.Parse(node.Attributes["unlockLevel"].Value, CultureInfo.InvariantCulture);
         _difficulty.Add(data);
     }
 
