@@ -1,5 +1,6 @@
 using System.Xml;
 using System;
+using System.Globalization;
 
 public class EndLessMissionTemplate
 {
@@ -18,7 +19,7 @@ public class EndLessMissionTemplate
         waveSet = (node.Attributes["waveSet"].Value).ToString();
         type = ((EndLessMissionType)Enum.Parse(typeof(EndLessMissionType), (node.Attributes["type"].Value)));
         storeItemId = (node.Attributes["StoreItemId"].Value);
-        missionTime = float.Parse(node.Attributes["missionTime"].Value);
+        missionTime = float.Parse(node.Attributes["missionTime"].Value, CultureInfo.InvariantCulture);
         playHavenName = node.Attributes["PlayHavenName"].Value;
     }
 }
