@@ -307,10 +307,11 @@ public static class EndlessSpecial
 								{
 										bool shouldApplyDiscount = true;
 
-										for (int j = i + 1; j < Rewards.Count; ++j)
+										for (int j = 0; j < Rewards.Count; ++j)
 										{
+												if (j == i) continue;
 												Reward other = Rewards.GetItem(j);
-												if (other.Obtained && other.ItemId == current.ItemId && other.Discount > current.Discount)
+												if (other.Obtained && other.ItemId == current.ItemId && (other.Discount > current.Discount || (other.Discount == current.Discount && j > i)))
 												{
 														shouldApplyDiscount = false;
 														break;
@@ -382,9 +383,9 @@ public static class EndlessSpecial
 
 				public void ApplyExtraEnd(XmlNode node)
 				{
-						for (int i = 0; i < Rewards.Count; ++i)
+						for (int i = 0; i < StepsRewards.Count; ++i)
 						{
-								Reward current = Rewards.GetItem(i);
+								Reward current = StepsRewards[i];
 								current.ApplyExtraEnd(node);
 						}
 				}
