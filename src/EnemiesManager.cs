@@ -510,7 +510,7 @@ public class EnemiesManager
 		if (World.PeaceTime && undeadCount == 0)
 		{
 			Singleton.ObjectiveManager.OnAllUnitKilledSilent();
-			if (Singleton.Tutorial.InProgress){
+			if (Singleton.Tutorial.InProgress && _wavesSpawned < _enemiesWaves.Waves.Count){
 				SpawnWave(_enemiesWaves.Waves[_wavesSpawned]);
 			}
 		}
