@@ -72,7 +72,7 @@ public class EnemiesWaves
             string objectives = XmlHelper.GetStringAttribute(node, "objectiveType");
             if (objectives.Length > 0)
             {
-                string[] objectiveTypes = objectives.Split(new[] {' ', ','});
+                string[] objectiveTypes = objectives.Split(new[] {' ', ','}, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string objectiveType in objectiveTypes)
                 {
                     Objectives.Add((ObjectiveType)Enum.Parse(typeof(ObjectiveType), objectiveType));
@@ -183,7 +183,7 @@ public class EnemiesWaves
                 continue;
             if (!w.ContainObjectiveType(Singleton.Objective.Type))
                 continue;
-            if (Singleton.MissionManager.ActiveMission.DifficultyValue != w.difficulty)
+            if (Singleton.MissionManager.ActiveMission != null && Singleton.MissionManager.ActiveMission.DifficultyValue != w.difficulty)
                 continue;
             if (hasBoss && !w.HasBoss())
                 continue;
