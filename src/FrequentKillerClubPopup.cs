@@ -173,7 +173,10 @@ public class FrequentKillerClubPopup : MonoBehaviour
 
     private void OnCloseTimer()
     {
-        _onOKPressed();
+        if (null != _onOKPressed)
+        {
+            _onOKPressed();
+        }
     }
 
     private void Update()
