@@ -134,7 +134,7 @@ public class GameZone : MonoBehaviour
 		}
 		int randomIndex = UnityEngine.Random.Range(0, setPoints.Count);
 		setPoints[randomIndex].MovePointsToPath(EnemyPoints, floor);
-		if (sharedSet != null && Singleton.MissionManager.ActiveMission.Script.Length > 0)
+		if (sharedSet != null && Singleton.MissionManager.ActiveMission != null && Singleton.MissionManager.ActiveMission.Script.Length > 0)
 		{
 			sharedSet.MovePointsToPath(EnemyPoints, floor);
 		}
