@@ -104,11 +104,13 @@ public class HUD_Crosshair : MonoBehaviour
 
 		if (World.Instance.HitTarget != null)
 		{
-			if (World.Instance.HitInfo.distance > World.PlayerController.ActiveWeapon.Range)
+			if (weapon != null && World.Instance.HitInfo.distance > weapon.Range)
 			{
 				if (_currentColor != Color.red)
 					SetColor( Color.red );
 			}
+			else if (_currentColor != Color.white)
+				SetColor( Color.white );
 		}
 		else
 		{

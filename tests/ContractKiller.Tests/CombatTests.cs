@@ -234,6 +234,21 @@ namespace ContractKiller.Tests
         }
 
         [Fact]
+        public void TheCrosshairTurnsRedOnAnEnemyOutOfRangeAndWhiteAgainOnOneInRange()
+        {
+            Play();
+            Aim();
+            PackedSprite left = Utils.FindComponent<PackedSprite>(UnityEngine.Object.FindObjectOfType<HUD_Crosshair>().transform, "Left");
+            Unit unit = EnemyAhead(World.PlayerController.ActiveWeapon.Range + 10f);
+            RunSeconds(0.2f);
+            Assert.Equal(Color.red, left.Color);
+
+            OnLine(unit, 8f);
+            RunSeconds(0.2f);
+            Assert.Equal(Color.white, left.Color);
+        }
+
+        [Fact]
         public void FireButtonSpendsTheClipEndsPeaceTimeAndAnEmptyClipReloadsItself()
         {
             Play();
