@@ -31,7 +31,7 @@ public abstract class HandGrenade : Grenade
     {
         _timeToExplosionLeft = GetExplosionDelay();
 
-        Vector3 velocity = from.TransformDirection(to - from.position);
+        Vector3 velocity = to - from.position;
         StartFlying(velocity);
     }
 
