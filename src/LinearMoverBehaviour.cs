@@ -25,6 +25,6 @@ public class LinearMoverBehaviour : MonoBehaviour
 
 	void Update ()
 	{
-		_linearMover.Update(Time.deltaTime/Time.timeScale);
+		_linearMover.Update(Time.deltaTime);
 	}
 }
