@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -47,31 +48,31 @@ public class MeleeKillRewardManager : MonoBehaviour
 		rewards.Add( Type.SoftCurrency, new Reward() );
 		rewards[ Type.SoftCurrency ].amount = int.Parse( node.Attributes["scAmountMin"].Value );
 		rewards[ Type.SoftCurrency ].amountMax = int.Parse( node.Attributes["scAmountMax"].Value );
-		rewards[ Type.SoftCurrency ].probability = float.Parse( node.Attributes["scProbability"].Value );
+		rewards[ Type.SoftCurrency ].probability = float.Parse( node.Attributes["scProbability"].Value, CultureInfo.InvariantCulture );
 		//Medkit
 		rewards.Add( Type.MedKit, new Reward() );
 		rewards[ Type.MedKit ].amount = int.Parse( node.Attributes["medKitAmount"].Value );
-		rewards[ Type.MedKit ].probability = float.Parse( node.Attributes["medKitProbability"].Value );
+		rewards[ Type.MedKit ].probability = float.Parse( node.Attributes["medKitProbability"].Value, CultureInfo.InvariantCulture );
 		//Reactix
 		rewards.Add( Type.Reactix, new Reward() );
 		rewards[ Type.Reactix ].amount = int.Parse( node.Attributes["reactixAmount"].Value );
-		rewards[ Type.Reactix ].probability = float.Parse( node.Attributes["reactixProbability"].Value );
+		rewards[ Type.Reactix ].probability = float.Parse( node.Attributes["reactixProbability"].Value, CultureInfo.InvariantCulture );
 		//FlashBang
 		rewards.Add( Type.FlashBang, new Reward() );
 		rewards[ Type.FlashBang ].amount = int.Parse( node.Attributes["flashBangAmount"].Value );
-		rewards[ Type.FlashBang ].probability = float.Parse( node.Attributes["flashBangProbability"].Value );
+		rewards[ Type.FlashBang ].probability = float.Parse( node.Attributes["flashBangProbability"].Value, CultureInfo.InvariantCulture );
 		//FragGrenade
 		rewards.Add( Type.FragGrenade, new Reward() );
 		rewards[ Type.FragGrenade ].amount = int.Parse( node.Attributes["fragGrenadeAmount"].Value );
-		rewards[ Type.FragGrenade ].probability = float.Parse( node.Attributes["fragGrenadeProbability"].Value );
+		rewards[ Type.FragGrenade ].probability = float.Parse( node.Attributes["fragGrenadeProbability"].Value, CultureInfo.InvariantCulture );
 		//ThrowingKnife
 		rewards.Add( Type.ThrowingKnife, new Reward() );
 		rewards[ Type.ThrowingKnife ].amount = int.Parse( node.Attributes["throwingKnifeAmount"].Value );
-		rewards[ Type.ThrowingKnife ].probability = float.Parse( node.Attributes["throwingKnifeProbability"].Value );
+		rewards[ Type.ThrowingKnife ].probability = float.Parse( node.Attributes["throwingKnifeProbability"].Value, CultureInfo.InvariantCulture );
 		//Nothing
 		rewards.Add( Type.Nothing, new Reward() );
 		rewards[ Type.Nothing ].amount = 0;
-		rewards[ Type.Nothing ].probability = float.Parse( node.Attributes["nothingProbability"].Value );
+		rewards[ Type.Nothing ].probability = float.Parse( node.Attributes["nothingProbability"].Value, CultureInfo.InvariantCulture );
 	}
 	
 	public string GetCurrentMeleeWeapon()
@@ -107,6 +108,10 @@ public class MeleeKillRewardManager : MonoBehaviour
 	public int GetRewardItemCount( Type type )
 	{
 		string weaponId = GetCurrentMeleeWeapon();
+		if( !_rewards.ContainsKey( weaponId ) )
+		{
+			return 0;
+		}
 		Dictionary< Type, Reward > rewards = _rewards[ weaponId ];
 		if( !rewards.ContainsKey( type ) )
 		{
@@ -128,6 +133,10 @@ public class MeleeKillRewardManager : MonoBehaviour
 	public int ImplementReward( Type type )
 	{
 		string weaponId = GetCurrentMeleeWeapon();
+		if( !_rewards.ContainsKey( weaponId ) )
+		{
+			return 0;
+		}
 		Dictionary< Type, Reward > rewards = _rewards[ weaponId ];
 		Singleton.Player.AddSoftCurrency( rewards[ Type.SoftCurrency ].amount, Player.CurrencySource.MeleeKill, "MeleeKill Reward", "CREDIT_SC", null );
 		if( !rewards.ContainsKey( type ) )
