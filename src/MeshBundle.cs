@@ -185,11 +185,11 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 					tangents.asList[k] = matrix4x.MultiplyVector(tangents.asList[k]).normalized;
 				}
 			}
-			mesh.bundleToObjMatrix = goMesh.transform.worldToLocalMatrix * mbTransform.localToWorldMatrix;
 		}
-		if (lightmapIndex > -1 && uv.Length > 0 && (bundleFlags & BundleFlags.UseSkinning) != BundleFlags.UseSkinning)
+		mesh.bundleToObjMatrix = goMesh.transform.worldToLocalMatrix * mbTransform.localToWorldMatrix;
+		if (lightmapIndex > -1 && lightmapIndex < 255 && uv.Length > 0 && (bundleFlags & BundleFlags.UseSkinning) != BundleFlags.UseSkinning)
 		{
-			mbMeshRenderer.lightmapIndex = 0;
+			mbMeshRenderer.lightmapIndex = lightmapIndex;
 			mbMeshRenderer.lightmapTilingOffset = new Vector4(1f, 1f, 0f, 0f);
 			float z = lightmapTilingOffset.z;
 			float w = lightmapTilingOffset.w;
@@ -311,6 +311,7 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 		{
 			vertices.asArray[i + mesh.mbVertexIndex] = new Vector3(0f, 0f, 0f);
 		}
+		bundleFlags |= BundleFlags.ArraysChanged;
 		commitFlags |= CommitFlags.RequireVerticesCommit;
 	}
 
