@@ -157,7 +157,7 @@ public class MissionsScreen : ScreenBase
 				SetSpawnMessageAlpha(1f);
 				
 				MissionContainer container = FindObjectOfType(typeof(MissionContainer)) as MissionContainer;
-				string firstNewMissionId = container.FindFirstAvailableMissionId();
+				string firstNewMissionId = container != null ? container.FindFirstAvailableMissionId() : null;
 				if (firstNewMissionId != null)
 				{
 					Singleton.MissionManager.SelectActiveMission( firstNewMissionId );
