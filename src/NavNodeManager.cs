@@ -483,14 +483,14 @@ public class NavNodeManager
 
     public void RemoveFromFront(Unit unit, NavigationNode node)
     {
+        if (node == null)
+            node = unit.GetNavi().TargetNode;
+
         if (unit.GetProp().MindType == UnitMindType.Commando)
         {
             node.RemoveOccupant(unit.GetNavi());
             return;
         }
-
-        if (node == null)
-            node = unit.GetNavi().TargetNode;
 
         int front = node.Front;
         int floor = node.Floor;
@@ -518,6 +518,8 @@ public class NavNodeManager
         int typesSet = 1;
 
         _frontNumByType[0] = 0;
+        _frontNumByType[1] = 0;
+        _frontNumByType[2] = 0;
 
         int floorCount = _fronts.Count;
         for (int i = 0; i < floorCount; i++)
