@@ -175,15 +175,6 @@ public class NavigationPath : MonoBehaviour
 					++pos;
 				}
 
-				if (pos < priorityQueue.Count)
-				{
-					pos += -1;
-					if (pos < 0) 
-					{
-						pos = 0;
-					}
-				}
-
 				nextNode.m_pathParentNode = currNode;
 				priorityQueue.Insert(pos, nextNode);
 
