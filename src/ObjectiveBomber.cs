@@ -75,7 +75,8 @@ class ObjectiveBomber : Objective
 			if (points.Count > 0)
 			{
 				List<PlayerPoint> filteredPoints = points.FindAll(p => p.Front > _bombPoint.Front);
-				_detonatePoint = filteredPoints[Random.Range(0, filteredPoints.Count)];
+				if (filteredPoints.Count > 0)
+					_detonatePoint = filteredPoints[Random.Range(0, filteredPoints.Count)];
 			}
 		}
 
