@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -53,14 +54,14 @@ public class ObjectiveParameters
         TemplateName = Utils.LoadStringAttributeFromNode(node, "name");
         Type = (ObjectiveType)(Enum.Parse(typeof(ObjectiveType),node.Attributes["type"].Value));
        
-        coefRewardWinSC = float.Parse(node.Attributes["coefRewardWinSC"].Value);
-        coefRewardWinXP = float.Parse(node.Attributes["coefRewardWinXP"].Value);
-        coefRewardLoseSC = float.Parse(node.Attributes["coefRewardLoseSC"].Value);
-        coefTimeBonus = float.Parse(node.Attributes["coefTimeBonus"].Value);
-        coefStealthBonus = float.Parse(node.Attributes["coefStealthBonus"].Value);
-        timeBonusSmall = float.Parse(node.Attributes["timeBonusSmall"].Value);
-        timeBonusMedium = float.Parse(node.Attributes["timeBonusMedium"].Value);
-        timeBonusLarge = float.Parse(node.Attributes["timeBonusLarge"].Value);
+        coefRewardWinSC = float.Parse(node.Attributes["coefRewardWinSC"].Value, CultureInfo.InvariantCulture);
+        coefRewardWinXP = float.Parse(node.Attributes["coefRewardWinXP"].Value, CultureInfo.InvariantCulture);
+        coefRewardLoseSC = float.Parse(node.Attributes["coefRewardLoseSC"].Value, CultureInfo.InvariantCulture);
+        coefTimeBonus = float.Parse(node.Attributes["coefTimeBonus"].Value, CultureInfo.InvariantCulture);
+        coefStealthBonus = float.Parse(node.Attributes["coefStealthBonus"].Value, CultureInfo.InvariantCulture);
+        timeBonusSmall = float.Parse(node.Attributes["timeBonusSmall"].Value, CultureInfo.InvariantCulture);
+        timeBonusMedium = float.Parse(node.Attributes["timeBonusMedium"].Value, CultureInfo.InvariantCulture);
+        timeBonusLarge = float.Parse(node.Attributes["timeBonusLarge"].Value, CultureInfo.InvariantCulture);
         
         if (Type == ObjectiveType.Assassinate)
         {
@@ -76,9 +77,9 @@ public class ObjectiveParameters
             BombPoint       = Utils.LoadStringAttributeFromNode(node, "defusePoint");
         }
         
-        TimerEasy       = float.Parse(node.Attributes["timerEasy"].Value);
-        TimerVeteran    = float.Parse(node.Attributes["timerVeteran"].Value);
-        TimerExpert     = float.Parse(node.Attributes["timerExpert"].Value);
+        TimerEasy       = float.Parse(node.Attributes["timerEasy"].Value, CultureInfo.InvariantCulture);
+        TimerVeteran    = float.Parse(node.Attributes["timerVeteran"].Value, CultureInfo.InvariantCulture);
+        TimerExpert     = float.Parse(node.Attributes["timerExpert"].Value, CultureInfo.InvariantCulture);
         TimerSpecialEasy = LoadNullableFloat(node, "timerSpecialEasy");
         TimerSpecialVeteran = LoadNullableFloat(node, "timerSpecialVeteran");
         TimerSpecialExpert = LoadNullableFloat(node, "timerSpecialExpert");
@@ -130,7 +131,7 @@ public class ObjectiveParameters
             string value = node.Attributes[attribute].Value;
             if (value != string.Empty)
             {
-                return float.Parse(value);
+                return float.Parse(value, CultureInfo.InvariantCulture);
             }
         }
         return null;
@@ -169,7 +170,7 @@ public class ObjectiveParameters
                 if (node.Attributes[attributeName] != null)
                 {
                     int waveValue = int.Parse(node.Attributes[attributeName].Value);
-                    TargetWaves[waveValue - 1] = true;
+                    TargetWaves[waveValue] = true;
                     remainingForRandom -= 1;
                 }
             }
@@ -177,7 +178,7 @@ public class ObjectiveParameters
             if (remainingForRandom > 0)
             {
                 List<int> randomIndexes = new List<int>();
-                for (int i = 0; i < AssassinateMaxTargets; ++i)
+                for (int i = 1; i <= AssassinateMaxTargets; ++i)
                 {
                     if (!TargetWaves[i])
                     {
