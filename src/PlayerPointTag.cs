@@ -250,6 +250,8 @@ public class PlayerPointTag : MonoBehaviour
 	{
 		if (_point == Singleton.Objective.GetTargetPoint())
 			_normalColor = World.Instance.ObjevtiveCoverColor;
+		else
+			_normalColor = World.Instance.NormalCoverColor;
 
 		Color arrowColor = _normalColor;
 		Color arrowDamageColor = _normalColor;
