@@ -463,7 +463,7 @@ public class PlayerView
         {
             // additional rotation of camera around x axis to have possibility shoot from behind cover
             RotateCameraAroundPlayer(camAngleMaxX - ADDITIONAL_ROTATION_ANGLE, pointAngleY, true, headPosition);
-            RotateCameraAroundPlayer(ADDITIONAL_ROTATION_ANGLE, pointAngleY, true, headPosition);
+            RotateCameraAroundPlayer(ADDITIONAL_ROTATION_ANGLE, 0.0f, true, headPosition);
         }
 
         int camAngleMinX = _currentCameraBehaviour.minAngleX;
@@ -471,7 +471,7 @@ public class PlayerView
         {
             // additional rotation of camera around x axis to have possibility shoot from behind cover
             RotateCameraAroundPlayer(camAngleMinX + ADDITIONAL_ROTATION_ANGLE, pointAngleY, true, headPosition);
-            RotateCameraAroundPlayer(-ADDITIONAL_ROTATION_ANGLE, pointAngleY, true, headPosition);
+            RotateCameraAroundPlayer(-ADDITIONAL_ROTATION_ANGLE, 0.0f, true, headPosition);
         }
 
         if (camAngleMinX <= pointAngleX && pointAngleX <= camAngleMaxX)
