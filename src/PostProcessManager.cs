@@ -22,6 +22,7 @@ public class PostProcessManager
             if (!Singleton.Quality.ChromaticAberrations)
                 return;
             target = camera.gameObject.AddComponent<ChromaticAberrationWithVignetting>();
+            target.enabled = false;
         }
 
         _current = new PostEffectsProcess(effect, target);
