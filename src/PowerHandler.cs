@@ -147,6 +147,8 @@ public class PowerHandler : MonoBehaviour
 	private void OnUpgradeChanged( int id )
 	{
 		Init((float)_weapon.Power, _shouldShowArrows, _shouldInverseArrows);
+		if (_shouldShowArrows)
+			OnPrimaryWeaponChanged();
 	}
 	
 	void OnDestroy()
