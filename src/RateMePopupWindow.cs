@@ -25,6 +25,10 @@ public class RateMePopupWindow : MonoBehaviour
         {
             return false;
         }
+        if (StorageHelper.ReadInt(RATE_ME_TIMES_SHOWED_VAR_NAME, 0) >= RATE_ME_MAX_SHOW_COUNT)
+        {
+            return false;
+        }
         return true;
     }
 

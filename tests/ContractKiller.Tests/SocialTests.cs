@@ -117,5 +117,18 @@ namespace ContractKiller.Tests
             Assert.Equal("GUI", Application.loadedLevelName);
             Assert.False(RateMePopupWindow.ShouldShow());
         }
+
+        [Fact]
+        public void NeverAskOnTheRatePromptKeepsItFromComingBack()
+        {
+            StartMission("16");
+            Singleton.Objective.SetObjectiveResult(ObjectiveResult.WIN);
+            Utils.FindComponent<UIButton>(Find<MissionResult>().transform.parent, "OKButton").Press();
+            RunSeconds(0.2f);
+
+            Utils.FindComponent<UIButton>(Find<RateMePopupWindow>().transform.parent, "NeverAskButton").Press();
+            Assert.False(Singleton.GameOptions.GameRated.Get());
+            Assert.False(RateMePopupWindow.ShouldShow());
+        }
     }
 }
