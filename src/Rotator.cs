@@ -60,6 +60,6 @@ public class Rotator
                 _transformToRotate.rotation = Quaternion.Lerp(_startRotation, _endRotation, _t);
             }
         }
-        _timeElapsed += Time.deltaTime / Time.timeScale;
+        _timeElapsed += Time.unscaledDeltaTime;
     }
 }
