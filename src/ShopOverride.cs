@@ -44,9 +44,9 @@ public class ShopOverride
 
             public TimeRange GetCloseRange(DateTime now)
             {
-                DateTime start;
-                DateTime end;
-                if (!TryParse(strStart, out start) || !TryParse(strEnd, out end) || end < start)
+                DateTime start = DateTime.MinValue;
+                DateTime end = DateTime.MaxValue;
+                if ((!string.IsNullOrEmpty(strStart) && !TryParse(strStart, out start)) || (!string.IsNullOrEmpty(strEnd) && !TryParse(strEnd, out end)) || end < start)
                 {
                     return null;
                 }
