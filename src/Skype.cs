@@ -82,6 +82,10 @@ public class Skype : MonoBehaviour
 		}
 		if (_abortPermition == SkypeAbortPermission.NEEDABORT)
 		{
+			if (_needMisionAfterSkype)
+			{
+				ProcessToMission();
+			}
 			return;
 		}
 
