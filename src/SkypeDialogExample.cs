@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -27,10 +28,10 @@ public class SkypeDialogExample : SkypeScene
 
 		eneparams.Name = XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/EnemyName")[0], "value");
 		eneparams.PictureName = XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/EnemyPhotoName")[0], "value");
-		eneparams.Inituvw_left = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Left")[0], "value"));
-		eneparams.Inituvw_top = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Top")[0], "value"));
-		eneparams.Inituvw_width = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Width")[0], "value"));
-		eneparams.Inituvw_height = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Height")[0], "value"));
+		eneparams.Inituvw_left = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Left")[0], "value"), CultureInfo.InvariantCulture);
+		eneparams.Inituvw_top = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Top")[0], "value"), CultureInfo.InvariantCulture);
+		eneparams.Inituvw_width = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Width")[0], "value"), CultureInfo.InvariantCulture);
+		eneparams.Inituvw_height = float.Parse(XmlHelper.GetStringAttribute(xmlDoc.SelectNodes("intro/sequence/InitUVW_Height")[0], "value"), CultureInfo.InvariantCulture);
 		
 		AnimatedSkype _animskype = SkypeDialog.GetComponent<AnimatedSkype>();
 		_animskype.InitAndStart(voicefiles, 
