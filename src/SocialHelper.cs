@@ -132,8 +132,8 @@ public class SocialHelper
         int intValue = IncrementIntValue(CONTRACTS_VAR);
         ProcessIntAchievement(CONTRACTS, intValue);		
 
-        IncrementIntValue(CONTRACTS_VAR_SESSION_M);
-        ProcessSessionMAchievement();
+        int contractsValue = IncrementIntValue(CONTRACTS_VAR_SESSION_M);
+        ProcessSessionMValue(CONTRACTS_SESSION_M, contractsValue);
     }
 
     public static void ProcessSessionMAchievement()
@@ -157,13 +157,21 @@ public class SocialHelper
     }
     
 
+    private static void ProcessSessionMValue(AchievementPair pair, int value)
+    {
+        if (value > 0 && value % pair.intValue == 0)
+        {
+            ReportBooleanAchievement(pair.id);
+        }
+    }
+
     public static void ChallengeCompleted()
     {
         int intValue = IncrementIntValue(CHALLENGES_VAR);
         ProcessIntAchievement(CHALLENGES, intValue);
 
-        IncrementIntValue(CHALLENGES_VAR_SESSION_M);
-        ProcessSessionMAchievement();
+        int challengesValue = IncrementIntValue(CHALLENGES_VAR_SESSION_M);
+        ProcessSessionMValue(CHALLENGES_SESSION_M, challengesValue);
     }
 
     public static void LevelReached(int level)
@@ -316,6 +324,11 @@ public class SocialHelper
         }
 
         PlayGameServices.UpdateProgress(achievementID, progress);
+
+        if (progress >= 100f)
+        {
+            StorageManagerCached.WriteCached(reportedKey, true);
+        }
     }
 
     protected static void ReportBooleanAchievement(String achievementID)
