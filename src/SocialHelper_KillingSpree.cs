@@ -157,7 +157,7 @@ public sealed class SocialHelper_KillingSpree : SocialHelper
 
         int value = IncrementIntValue(GetSaveName(achievement));
         ProcessIntAchievement(achievement, value);
-        ProcessSessionMSpreeAchievement();
+        if (achievement.id == WORTHY_TARGETS.id) ProcessSessionMSpreeAchievement();
     }
 
     public static void ProcessSessionMSpreeAchievement()
