@@ -107,7 +107,7 @@ public class StarLineController : MonoBehaviour
 		_lines.Clear();
 
 		int linesCount   = 1 + (count - 1) / MAX_STAR_IN_LINE;
-		int groupsCount  = count / StarGroup.STARS_COUNT;
+		int groupsCount  = (count + StarGroup.STARS_COUNT - 1) / StarGroup.STARS_COUNT;
 
 		for( int i = 0; i < linesCount; ++i )
 		{
