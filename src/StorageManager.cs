@@ -28,7 +28,14 @@ public static class StorageManager
         {
             File.Copy(path, backupPath, true);
         }
-        File.Move(tempPath, path, true);
+        if (File.Exists(path))
+        {
+            File.Replace(tempPath, path, null);
+        }
+        else
+        {
+            File.Move(tempPath, path);
+        }
     }
 
     public static byte[] ReadFromLocation(string path)
