@@ -1090,7 +1090,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	private void PlayCutSceneAnimation(GameObject animObject, string animationName, Action OnFinishAnimatonDelegate)
 	{
-		animObject.animation[animationName].speed /= Time.timeScale;
+		animObject.animation[animationName].speed = 1f / Time.timeScale;
 		animObject.animation.Play(animationName);
 		this._currentAnimationBip = Utils.FindTransform(animObject.transform, "Bip01");
 		this._currentAnimationObject = animObject;
