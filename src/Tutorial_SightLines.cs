@@ -88,6 +88,8 @@ public class Tutorial_SightLines : MonoBehaviour {
 		
 		if ((_needRememberToCover == 1 ) && (_coverRememberTimer < Time.time)) {
 			Singleton.Tutorial.View.HideArrow(1);
+			World.HUD.SetInGameMessageTimeLimited(true);
+			_needRememberToCover = 2;
            	World.HUD.ClearInGameMessageQueue();
         }
 			
