@@ -15,7 +15,7 @@ public class Tutorial_Step_2_7_WaitForEnemy : TutorialStep {
     }
 
     public override bool StepComplete() {
-		return _enemy.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>();
+		return _enemy != null && _enemy.GetMind().HasExecutorOfType<NAI.TutorialGuardExecutor>();
     }
 
     public override void OnFinish() {
