@@ -238,7 +238,11 @@ public partial class Unit
             eventName.functionName = "OnAnimationEvent";
             eventName.time = 0.1f;
             eventName.intParameter = (int)UnitAnimEvent.MoveBackShot;
-            clip.AddEvent(eventName);
+            if (!World.UnitModelsCache.IsAnimationEventInCache(clip, "move_back_event"))
+            {
+                clip.AddEvent(eventName);
+                World.UnitModelsCache.CacheAnimationEvent(clip, "move_back_event");
+            }
         }
 
 
@@ -284,6 +288,9 @@ public partial class Unit
     private void SpecialInitForMinigunner()
     {
         AnimationClip clip = GetBodyHuman().GetClip("stand_shot");
+        if (World.UnitModelsCache.IsAnimationEventInCache(clip, "stand_shot_event"))
+            return;
+        World.UnitModelsCache.CacheAnimationEvent(clip, "stand_shot_event");
         AnimationEvent[] shotEvents = new AnimationEvent[20];
         for (int i = 0; i < 20; ++i)
         {
@@ -299,6 +306,9 @@ public partial class Unit
     private void SpecialinitForRocketer()
     {
         AnimationClip clip = GetBodyHuman().GetClip("walk0");
+        if (World.UnitModelsCache.IsAnimationEventInCache(clip, "walk0_event"))
+            return;
+        World.UnitModelsCache.CacheAnimationEvent(clip, "walk0_event");
         AnimationEvent rocketEvent0 = new AnimationEvent();
         AnimationEvent rocketEvent1 = new AnimationEvent();
         rocketEvent0.functionName = "OnAnimationEvent";
