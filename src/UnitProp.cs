@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
 public class UnitProp
 {
     private const string EMPTY_WEAPON_NAME = "none";
@@ -102,16 +103,16 @@ public class UnitProp
         string visualName = node.Attributes["visualCharacter"].Value;
         _character = World.VisualCharacterManager.GetByName(visualName);
 
-        _hp = float.Parse(node.Attributes["hp"].Value);
+        _hp = float.Parse(node.Attributes["hp"].Value, CultureInfo.InvariantCulture);
         _mindType = (UnitMindType)System.Enum.Parse(typeof(UnitMindType), node.Attributes["mindType"].Value);
         _xpReward = int.Parse(node.Attributes["xpReward"].Value);
-        _visualConeAngle = float.Parse(node.Attributes["visionConeAngle"].Value);
+        _visualConeAngle = float.Parse(node.Attributes["visionConeAngle"].Value, CultureInfo.InvariantCulture);
 
         _immediateAttackCount = int.Parse(node.Attributes["immediateAttackCount"].Value);
         _fireAttackCountMin = int.Parse(node.Attributes["fireAttackCountMin"].Value);
         _fireAttackCountMax = int.Parse(node.Attributes["fireAttackCountMax"].Value);
         _shotsInSeries = int.Parse(node.Attributes["shotsInSeries"].Value);
-        _shotRate = float.Parse(node.Attributes["shotRate"].Value);
+        _shotRate = float.Parse(node.Attributes["shotRate"].Value, CultureInfo.InvariantCulture);
         _idleInAttackCount = int.Parse(node.Attributes["idleInAttackCount"].Value);
 
         _frontIdleRangeMin = int.Parse(node.Attributes["frontIdleRangeMin"].Value);
@@ -121,16 +122,16 @@ public class UnitProp
 
         _stunCycleCount = int.Parse(node.Attributes["stunCycleCount"].Value);
 
-        _endlessKillScore = float.Parse(node.Attributes["endlessKillScore"].Value);
-        _endlessSpecialKillScoreMin = float.Parse(node.Attributes["endlessSpecialKillScoreMin"].Value);
-        _endlessSpecialKillScoreMax = float.Parse(node.Attributes["endlessSpecialKillScoreMax"].Value);
+        _endlessKillScore = float.Parse(node.Attributes["endlessKillScore"].Value, CultureInfo.InvariantCulture);
+        _endlessSpecialKillScoreMin = float.Parse(node.Attributes["endlessSpecialKillScoreMin"].Value, CultureInfo.InvariantCulture);
+        _endlessSpecialKillScoreMax = float.Parse(node.Attributes["endlessSpecialKillScoreMax"].Value, CultureInfo.InvariantCulture);
         
-        _endlessAddTime = float.Parse(node.Attributes["endlessAddTime"].Value);
-        _endlessSpecialAddTime = float.Parse(node.Attributes["endlessSpecialAddTime"].Value);
-        _endlessAddTimeChance = float.Parse(node.Attributes["endlessAddTimeChance"].Value);
+        _endlessAddTime = float.Parse(node.Attributes["endlessAddTime"].Value, CultureInfo.InvariantCulture);
+        _endlessSpecialAddTime = float.Parse(node.Attributes["endlessSpecialAddTime"].Value, CultureInfo.InvariantCulture);
+        _endlessAddTimeChance = float.Parse(node.Attributes["endlessAddTimeChance"].Value, CultureInfo.InvariantCulture);
 
-        _fragGrenadeDamageCoef = float.Parse(node.Attributes["fragGrenadeDamageCoef"].Value);
-        _directDamage = float.Parse(node.Attributes["directDamage"].Value);
+        _fragGrenadeDamageCoef = float.Parse(node.Attributes["fragGrenadeDamageCoef"].Value, CultureInfo.InvariantCulture);
+        _directDamage = float.Parse(node.Attributes["directDamage"].Value, CultureInfo.InvariantCulture);
         _canBeKilledByMelee = bool.Parse(node.Attributes["canBeKilledByMelee"].Value);
         _canBeKilledByKnife = bool.Parse(node.Attributes["canBeKilledByKnife"].Value);
         
