@@ -1384,6 +1384,20 @@ public class Weapon
     {
         _firstPersonModel.RemoveSilencer();
         _thirdPersonModel.RemoveSilencer();
+
+        if (CurrentSilencerId != -1)
+        {
+            var oldSilencerId = CurrentSilencerId;
+            CurrentSilencerId = -1;
+
+            if (OnSilencerEquipStateChanged != null)
+            {
+                OnSilencerEquipStateChanged.Invoke(oldSilencerId);
+                OnSilencerEquipStateChanged.Invoke(CurrentSilencerId);
+            }
+
+            StorageManagerCached.Write("Weapon" + Id + ".CurrentSilencerId", CurrentSilencerId);
+        }
     }
 
     public void RemoveScope()
@@ -1543,7 +1557,7 @@ public class Weapon
             return;
         }
 
-        if (anim == WeaponModel.EAnimation.RELOAD)
+        if (anim == WeaponModel.EAnimation.RELOAD && _state.IsInState((int)EState.SPECIAL_RELOADING))
         {
             if (RestoreZoomAfterReloading)
                 ZoomIn();
