@@ -353,7 +353,7 @@ public class WeaponModel
 
 		_scopeAttachment = LoadAndPlaceScope(id);
 
-		if (_model != null)
+		if (_model != null && _scopeAttachment != null)
 		{
 			if (_animation["shoot"] != null)
 			{
@@ -368,7 +368,7 @@ public class WeaponModel
 			}	
 		}
 
-		if(sightParent != null)
+		if(sightParent != null && _scopeAttachment != null)
 			_scopeAttachment.BindSightTo(sightParent);
 	}
 
@@ -719,11 +719,20 @@ public class WeaponModel
 	
 	public bool IsAnimationPlaying(EAnimation anim)
 	{
-		if(anim == EAnimation.SHOT || anim == EAnimation.ZOOM_SHOT)
+		if(anim == EAnimation.SHOT)
 		{
 			if(_animation["shoot_start"] != null)
 			{
 				bool r = _animation.IsPlaying("shoot_start") || _animation.IsPlaying("shoot_stop") || _animation.IsPlaying("shoot");
+				return r;
+			}
+		}
+
+		if(anim == EAnimation.ZOOM_SHOT)
+		{
+			if(_animation["zoom_shoot_start"] != null)
+			{
+				bool r = _animation.IsPlaying("zoom_shoot_start") || _animation.IsPlaying("zoom_shoot_stop") || _animation.IsPlaying("zoom_shoot");
 				return r;
 			}
 		}
