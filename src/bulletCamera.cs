@@ -53,7 +53,7 @@ public class BulletCamera
 
     public void Start(Unit target, HitParams info)
     {
-        _needBulletEffects = HitParams.Type.Default == info.HitType;
+        _needBulletEffects = info != null && HitParams.Type.Default == info.HitType;
 
         if (_isActive)
             return;
