@@ -163,7 +163,7 @@ public class Chapter
     
     private void FillVacancyPlace(MissionManager misManager)
     {	
-		activeRequired.RemoveAll(item => _template.allRegularMissionTemplate[item.missionTemplateID].missionType == MissionType.TryBeforeBuy);
+		activeRequired.RemoveAll(item => item.missionTemplateID >= 0 && item.missionTemplateID < _template.allRegularMissionTemplate.Count && _template.allRegularMissionTemplate[item.missionTemplateID].missionType == MissionType.TryBeforeBuy);
 
         int acceptedMissionCount = activeRequired.Count + activeOptional.Count;
         int remainVacancyCount = _template.missionContainerSize - acceptedMissionCount;
