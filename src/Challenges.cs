@@ -71,6 +71,6 @@ public class DoSomethingXTimesForYSeconds : Challenge
         }
 
         action = (GameStats.ETimedAction)Enum.Parse(typeof(GameStats.ETimedAction), splitter[0]);
-        timeForAction = Convert.ToSingle(splitter[1]);
+        timeForAction = Convert.ToSingle(splitter[1], System.Globalization.CultureInfo.InvariantCulture);
     }
 }

@@ -24,6 +24,6 @@ public class CompleteContractInXSeconds : Challenge
     //-------------------------------------------------
     protected override void SetSpecificData(string data)
     {
-        time = Convert.ToSingle(data);       
+        time = Convert.ToSingle(data, System.Globalization.CultureInfo.InvariantCulture);       
     }
 }

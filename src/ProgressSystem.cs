@@ -119,7 +119,7 @@ public class ProgressSystem : MonoBehaviour
             scReward                 = int.Parse(node.Attributes["scReward"].Value),
             unlockLocation           = node.Attributes["unlockLocation"].Value,
             unlockObjective          = node.Attributes["unlockObjective"].Value,
-            rewardCoef               = float.Parse(node.Attributes["rewardCoef"].Value),
+            rewardCoef               = float.Parse(node.Attributes["rewardCoef"].Value, System.Globalization.CultureInfo.InvariantCulture),
             availableMissionCount    = int.Parse(node.Attributes["availableMissionCount"].Value),
             challengeCoef            = XmlHelper.GetFloatAttribute(node, "challengeCoef"),
             visualConeMultiplier     = XmlHelper.GetFloatAttribute(node, "visualConeMultiplier")

@@ -56,7 +56,7 @@ public class SafeHouseScene : MonoBehaviour {
         if (Nodes.Count > 0) {
             retDat.enable = XmlHelper.GetStringAttribute(Nodes[0], "enable").ToLower().Equals("true");
             if (retDat.enable) {
-                retDat.speed = float.Parse(XmlHelper.GetStringAttribute(Nodes[0], "info"));
+                retDat.speed = float.Parse(XmlHelper.GetStringAttribute(Nodes[0], "info"), System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         return retDat;

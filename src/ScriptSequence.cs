@@ -177,7 +177,7 @@ public class ScriptSequence
             
             if (Value != null)
             {
-                angle += float.Parse(Value);
+                angle += float.Parse(Value, System.Globalization.CultureInfo.InvariantCulture);
                 angle = AngleController.CorrectAngle(angle);
             } 
             

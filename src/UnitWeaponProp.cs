@@ -32,9 +32,9 @@ public class UnitWeaponProp
         _name = node.Attributes["name"].Value;
         _model = node.Attributes["model"].Value;
         _shotSoundName = node.Attributes["shotSoundName"].Value;
-        _damage = float.Parse(node.Attributes["damage"].Value);
-        _rateOfFire = float.Parse(node.Attributes["rate_of_fire"].Value);
-        _reloadSpeed = float.Parse(node.Attributes["reload_speed"].Value);
+        _damage = float.Parse(node.Attributes["damage"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        _rateOfFire = float.Parse(node.Attributes["rate_of_fire"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        _reloadSpeed = float.Parse(node.Attributes["reload_speed"].Value, System.Globalization.CultureInfo.InvariantCulture);
         _clipSize = int.Parse(node.Attributes["clip_size"].Value);
         _shotsCount = int.Parse(node.Attributes["shots_count"].Value);
         _isProjectile = bool.Parse(node.Attributes["isProjectile"].Value);
