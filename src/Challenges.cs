@@ -63,7 +63,7 @@ public class DoSomethingXTimesForYSeconds : Challenge
 
     protected override void SetSpecificData(string data)
     {
-        string[] splitter = data.Split(new char[] { ' ', ',' });
+        string[] splitter = data.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
         
         if(splitter.Length < 2)
         {

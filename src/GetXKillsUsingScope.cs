@@ -22,7 +22,7 @@ public class GetXKillsUsingScope : Challenge
 	protected override void SetSpecificData(string data)
 	{
 		ScopeIds = new List<int>();
-		string[] array = data.Split(' ', ',');
+		string[] array = data.Split(new[] {' ', ','}, StringSplitOptions.RemoveEmptyEntries);
 		foreach (string str in array)
 		{
 			ScopeIds.Add(Convert.ToInt32(str));

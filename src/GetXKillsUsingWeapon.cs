@@ -22,7 +22,7 @@ public class GetXKillsUsingWeapon : Challenge
 	protected override void SetSpecificData(string data)
 	{
 		WeaponIds = new List<int>();
-		string[] array = data.Split(' ', ',');
+		string[] array = data.Split(new[] {' ', ','}, StringSplitOptions.RemoveEmptyEntries);
 		foreach (string str in array)
 		{
 			WeaponIds.Add(Convert.ToInt32(str));
