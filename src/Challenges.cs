@@ -63,7 +63,7 @@ public class DoSomethingXTimesForYSeconds : Challenge
 
     protected override void SetSpecificData(string data)
     {
-        string[] splitter = data.Split(new char[] { ' ', ',' });
+        string[] splitter = data.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
         
         if(splitter.Length < 2)
         {
@@ -71,6 +71,6 @@ public class DoSomethingXTimesForYSeconds : Challenge
         }
 
         action = (GameStats.ETimedAction)Enum.Parse(typeof(GameStats.ETimedAction), splitter[0]);
-        timeForAction = Convert.ToSingle(splitter[1]);
+        timeForAction = Convert.ToSingle(splitter[1], System.Globalization.CultureInfo.InvariantCulture);
     }
 }
