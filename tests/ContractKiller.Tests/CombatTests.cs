@@ -112,7 +112,7 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // 3.13 / 3.14: the crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits, the tag goes with its death, and the corpse held on the line past its removal raises no error.
+        // The crosshair ray finds the enemy on its line; its tag's health bar and the aimed enemy's bar follow the Fire button's hits, the tag goes with its death, and the corpse held on the line past its removal raises no error.
         [Fact]
         public void ATaggedEnemyGetsARegularIconAndAHealthBarThatFollowsItsHealth()
         {
@@ -198,7 +198,7 @@ namespace ContractKiller.Tests
             Assert.Equal(0f, Singleton.Player.HP);
         }
 
-        // 3.1: a tap on a cover's tag runs the player there, but not while shooting.
+        // A tap on a cover's tag runs the player there, but not while shooting.
         [Fact]
         public void CoverRunReachesTheChosenCoverButNotWhileShooting()
         {
@@ -267,7 +267,7 @@ namespace ContractKiller.Tests
             Assert.Equal(weapon.ClipSize, weapon.BulletsRemain);
         }
 
-        // 3.2 / 4.7: a single shot through the head takes the head-shot share more than one through the chest; a shot that crosses no one is a miss.
+        // A single shot through the head takes the head-shot share more than one through the chest; a shot that crosses no one is a miss.
         [Fact]
         public void AShotThroughTheHeadHurtsMoreThanOneThroughTheChest()
         {
@@ -296,7 +296,7 @@ namespace ContractKiller.Tests
             Assert.Equal(1, Singleton.Stats.MissesCountInMission);
         }
 
-        // 3.12: stepping out of cover, the first-person camera turns to what the cover view's centre ray finds.
+        // Stepping out of cover, the first-person camera turns to what the cover view's centre ray finds.
         [Fact]
         public void TheFirstPersonCameraLooksAtTheEnemyTheCoverViewCentres()
         {
@@ -308,7 +308,7 @@ namespace ContractKiller.Tests
             Assert.InRange(Vector3.Angle(camera.forward, chest - camera.position), 0f, 1f);
         }
 
-        // 3.12: a drag on the screen turns the aim by its length in its direction, and no further than the point's bound (120 degrees).
+        // A drag on the screen turns the aim by its length in its direction, and no further than the point's bound (120 degrees).
         [Fact]
         public void ADragTurnsTheAimALittleAndALongOneStopsAtTheBound()
         {
@@ -412,7 +412,7 @@ namespace ContractKiller.Tests
             ZoomedToThenBack(weapon, 40f);
         }
 
-        // 3.4: an auto-aim scope marks the enemy the crosshair ray finds, and the shot goes to that enemy's chest.
+        // An auto-aim scope marks the enemy the crosshair ray finds, and the shot goes to that enemy's chest.
         [Fact]
         public void AnAutoAimScopeMarksTheEnemyOnTheCrosshairAndTheShotFindsIt()
         {
@@ -455,7 +455,7 @@ namespace ContractKiller.Tests
             Assert.Equal(0, Singleton.Stats.MissesCountInMission);
         }
 
-        // 3.2 / 4.8: the rocket flies by its rigidbody, blows up on the enemy it meets and hurts those around; one that meets only the ground is a miss.
+        // The rocket flies by its rigidbody, blows up on the enemy it meets and hurts those around; one that meets only the ground is a miss.
         [Fact]
         public void TheGrenadeLauncherFiresOneRocketThatBlowsUpOnTheEnemyItMeets()
         {
@@ -514,7 +514,7 @@ namespace ContractKiller.Tests
             Assert.Same(Singleton.Player.PrimaryWeapon, World.PlayerController.ActiveWeapon);
         }
 
-        // 3.8: the knife button opens knife mode only with an enemy in sight; its kill button on that enemy throws the knife.
+        // The knife button opens knife mode only with an enemy in sight; its kill button on that enemy throws the knife.
         [Fact]
         public void AThrownKnifeKillsTheEnemyAndItsXpLabelFlies()
         {
@@ -539,7 +539,7 @@ namespace ContractKiller.Tests
             Assert.Equal("+" + enemy.GetProp().XpReward + " XP", label.Text);
         }
 
-        // 3.9: the frag's kill button on an enemy in sight throws it; it flies by its rigidbody and blows where it lies after its delay.
+        // The frag's kill button on an enemy in sight throws it; it flies by its rigidbody and blows where it lies after its delay.
         [Fact]
         public void AFragIsSpentAndEndsPeaceAndAFlashbangStunsTheEnemies()
         {
@@ -613,7 +613,7 @@ namespace ContractKiller.Tests
             Assert.Equal(Player.MAX_HP - Singleton.CommonConfig.MeleeFailPlayerDamage, Singleton.Player.HP, 3);
         }
 
-        // 2.10/3.7: each enemy of c1_m2 shot as it appears; only the kill that ends the mission gets the bullet camera, then the WIN.
+        // Each enemy of c1_m2 shot as it appears; only the kill that ends the mission gets the bullet camera, then the WIN.
         [Fact]
         public void KillingEachEnemyAsItAppearsLeavesTheBulletCameraToTheLastAndWins()
         {

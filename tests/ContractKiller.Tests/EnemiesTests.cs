@@ -244,7 +244,7 @@ namespace ContractKiller.Tests
             return unit;
         }
 
-        // 4.5: The Don's last wave brings the helicopter onto the location's heli points; it flies between them and shoots, and the player, aiming by
+        // The Don's last wave brings the helicopter onto the location's heli points; it flies between them and shoots, and the player, aiming by
         // drags at it, brings it down with the Fire button.
         [Fact]
         public void TheHelicopterOfTheLastWaveFliesBetweenItsPointsShootsAndGoesDownUnderThePlayersFire()
@@ -431,7 +431,7 @@ namespace ContractKiller.Tests
             Assert.False(StorageHelper.ReadBool("Endless.FirstOrbitalStrike", true));
         }
 
-        // 3.11 / 4.3: a thrower on its wave's node throws its frag straight at the player's head, where it blows up and hurts him.
+        // A thrower on its wave's node throws its frag straight at the player's head, where it blows up and hurts him.
         [Fact]
         public void InKillingSpreeEnemiesThrowFragsAtAPlayerLongInCoverAndTheFirstOneShowsItsPopup()
         {

@@ -247,7 +247,7 @@ namespace ContractKiller.Tests
             Assert.Equal(ObjectiveResult.WIN, RunToResult(20));
         }
 
-        // 2.15: from Cover_1b the silenced rifle takes the guards one by one, nearest first, with their backs to the player; then the tags lead to the Ghost point.
+        // From Cover_1b the silenced rifle takes the guards one by one, nearest first, with their backs to the player; then the tags lead to the Ghost point.
         [Fact]
         public void TakingTheGuardsUnseenWithASilencerAndReachingTheGhostPointWinsGhost()
         {
