@@ -96,161 +96,153 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 			updateableMeshes.Add(mesh);
 		}
 		SyncVertexArraysToLists();
-		SkinnedMeshRenderer component = null;
-		MeshRenderer component2 = null;
-		MeshFilter component3 = null;
+		SkinnedMeshRenderer skinnedMeshRenderer = null;
+		MeshRenderer meshRenderer = null;
+		MeshFilter meshFilter = null;
 		int lightmapIndex = 255;
 		Vector4 lightmapTilingOffset;
-		UnityEngine.Mesh mesh2;
-		Material[] array;
+		UnityEngine.Mesh sourceMesh;
+		Material[] meshMaterials;
 		if ((bundleFlags & BundleFlags.UseSkinning) == BundleFlags.UseSkinning)
 		{
-			component = goMesh.GetComponent<SkinnedMeshRenderer>();
-			if (component == null)
+			skinnedMeshRenderer = goMesh.GetComponent<SkinnedMeshRenderer>();
+			if (skinnedMeshRenderer == null)
 			{
 				throw new Exception("Attempting to add game object without SkinnedMeshRenderer.");
 			}
-			mesh2 = component.sharedMesh;
-			array = component.sharedMaterials;
-			lightmapIndex = component.lightmapIndex;
-			lightmapTilingOffset = component.lightmapTilingOffset;
+			sourceMesh = skinnedMeshRenderer.sharedMesh;
+			meshMaterials = skinnedMeshRenderer.sharedMaterials;
+			lightmapIndex = skinnedMeshRenderer.lightmapIndex;
+			lightmapTilingOffset = skinnedMeshRenderer.lightmapTilingOffset;
 		}
 		else
 		{
-			component2 = goMesh.GetComponent<MeshRenderer>();
-			component3 = goMesh.GetComponent<MeshFilter>();
-			if (component2 == null || component3 == null)
+			meshRenderer = goMesh.GetComponent<MeshRenderer>();
+			meshFilter = goMesh.GetComponent<MeshFilter>();
+			if (meshRenderer == null || meshFilter == null)
 			{
 				throw new Exception("Attempting to add game object without MeshRenderer/MeshFilter.");
 			}
-			mesh2 = component3.sharedMesh;
-			array = component2.sharedMaterials;
-			lightmapIndex = component2.lightmapIndex;
-			lightmapTilingOffset = component2.lightmapTilingOffset;
+			sourceMesh = meshFilter.sharedMesh;
+			meshMaterials = meshRenderer.sharedMaterials;
+			lightmapIndex = meshRenderer.lightmapIndex;
+			lightmapTilingOffset = meshRenderer.lightmapTilingOffset;
 		}
-		if (mesh2.subMeshCount != array.Length)
+		if (sourceMesh.subMeshCount != meshMaterials.Length)
 		{
 			throw new Exception("Abnormal situation while merging mesh to mesh bundle. Number of materials in mesh doesn't match number of sub meshes");
 		}
-		mesh.submeshes = new Submesh[mesh2.subMeshCount];
-		vertices.AddDataToList(mesh2.vertices, mesh2.vertexCount, mbVerticesCount);
-		Vector3[] meshNormals = mesh2.normals;
-		VertexData<Vector3> vertexData = GetVertexData<Vector3>(VertexDataType.Normals);
-		vertexData.AddDataToList(meshNormals, mesh2.vertexCount, mbVerticesCount);
-		VertexData<Color> vertexData2 = GetVertexData<Color>(VertexDataType.Colors);
-		vertexData2.AddDataToList(mesh2.colors, mesh2.vertexCount, mbVerticesCount);
-		VertexData<Vector2> vertexData3 = GetVertexData<Vector2>(VertexDataType.UV);
-		vertexData3.AddDataToList(mesh2.uv, mesh2.vertexCount, mbVerticesCount);
-		VertexData<Vector2> vertexData4 = GetVertexData<Vector2>(VertexDataType.UV1);
-		vertexData4.AddDataToList(mesh2.uv1, mesh2.vertexCount, mbVerticesCount);
-		Vector2[] uv = mesh2.uv2;
-		VertexData<Vector2> vertexData5 = GetVertexData<Vector2>(VertexDataType.UV2);
-		vertexData5.AddDataToList(uv, mesh2.vertexCount, mbVerticesCount);
-		Vector4[] meshTangents = mesh2.tangents;
-		VertexData<Vector4> vertexData6 = GetVertexData<Vector4>(VertexDataType.Tangents);
-		vertexData6.AddDataToList(meshTangents, mesh2.vertexCount, mbVerticesCount);
+		mesh.submeshes = new Submesh[sourceMesh.subMeshCount];
+		vertices.AddDataToList(sourceMesh.vertices, sourceMesh.vertexCount, mbVerticesCount);
+		Vector3[] meshNormals = sourceMesh.normals;
+		VertexData<Vector3> normalsData = GetVertexData<Vector3>(VertexDataType.Normals);
+		normalsData.AddDataToList(meshNormals, sourceMesh.vertexCount, mbVerticesCount);
+		VertexData<Color> colorsData = GetVertexData<Color>(VertexDataType.Colors);
+		colorsData.AddDataToList(sourceMesh.colors, sourceMesh.vertexCount, mbVerticesCount);
+		VertexData<Vector2> uvData = GetVertexData<Vector2>(VertexDataType.UV);
+		uvData.AddDataToList(sourceMesh.uv, sourceMesh.vertexCount, mbVerticesCount);
+		VertexData<Vector2> uv1Data = GetVertexData<Vector2>(VertexDataType.UV1);
+		uv1Data.AddDataToList(sourceMesh.uv1, sourceMesh.vertexCount, mbVerticesCount);
+		Vector2[] meshUV2 = sourceMesh.uv2;
+		VertexData<Vector2> uv2Data = GetVertexData<Vector2>(VertexDataType.UV2);
+		uv2Data.AddDataToList(meshUV2, sourceMesh.vertexCount, mbVerticesCount);
+		Vector4[] meshTangents = sourceMesh.tangents;
+		VertexData<Vector4> tangentsData = GetVertexData<Vector4>(VertexDataType.Tangents);
+		tangentsData.AddDataToList(meshTangents, sourceMesh.vertexCount, mbVerticesCount);
 		mesh.mbVertexIndex = mbVerticesCount;
-		mesh.verticesCount = mesh2.vertexCount;
+		mesh.verticesCount = sourceMesh.vertexCount;
 		mesh.normalsCount = meshNormals.Length;
 		mesh.tangentsCount = meshTangents.Length;
-		for (int i = 0; i < mesh2.subMeshCount; i++)
+		for (int i = 0; i < sourceMesh.subMeshCount; i++)
 		{
-			Material material = array[i];
-			int[] triangles = mesh2.GetTriangles(i);
+			Material material = meshMaterials[i];
+			int[] triangles = sourceMesh.GetTriangles(i);
 			for (int j = 0; j < triangles.Length; j++)
 			{
 				triangles[j] += mbVerticesCount;
 			}
-			Material orCreateBundleMaterial = GetOrCreateBundleMaterial(material);
-			LangUtils.AddArray(materials[orCreateBundleMaterial], triangles);
+			Material bundleMaterial = GetOrCreateBundleMaterial(material);
+			LangUtils.AddArray(materials[bundleMaterial], triangles);
 			mesh.submeshes[i] = new Submesh
 			{
-				material = orCreateBundleMaterial,
-				mbTrianglesIndex = materials[orCreateBundleMaterial].Count,
+				material = bundleMaterial,
+				mbTrianglesIndex = materials[bundleMaterial].Count,
 				trianglesCount = triangles.Length
 			};
 		}
 		if ((bundleFlags & BundleFlags.UseSkinning) != BundleFlags.UseSkinning)
 		{
-			Matrix4x4 matrix4x = mbTransform.worldToLocalMatrix * goMesh.transform.localToWorldMatrix;
-			for (int k = mbVerticesCount; k < mbVerticesCount + mesh2.vertexCount; k++)
+			Matrix4x4 objToBundleMatrix = mbTransform.worldToLocalMatrix * goMesh.transform.localToWorldMatrix;
+			for (int k = mbVerticesCount; k < mbVerticesCount + sourceMesh.vertexCount; k++)
 			{
-				vertices.asList[k] = matrix4x.MultiplyPoint3x4(vertices.asList[k]);
+				vertices.asList[k] = objToBundleMatrix.MultiplyPoint3x4(vertices.asList[k]);
 				if (mesh.normalsCount > 0)
 				{
-					normals.asList[k] = matrix4x.MultiplyVector(normals.asList[k]).normalized;
+					normals.asList[k] = objToBundleMatrix.MultiplyVector(normals.asList[k]).normalized;
 				}
 				if (mesh.tangentsCount > 0)
 				{
-					tangents.asList[k] = matrix4x.MultiplyVector(tangents.asList[k]).normalized;
+					tangents.asList[k] = objToBundleMatrix.MultiplyVector(tangents.asList[k]).normalized;
 				}
 			}
 		}
 		mesh.bundleToObjMatrix = goMesh.transform.worldToLocalMatrix * mbTransform.localToWorldMatrix;
-		if (lightmapIndex > -1 && lightmapIndex < 255 && uv.Length > 0 && (bundleFlags & BundleFlags.UseSkinning) != BundleFlags.UseSkinning)
+		if (lightmapIndex > -1 && lightmapIndex < 255 && meshUV2.Length > 0 && (bundleFlags & BundleFlags.UseSkinning) != BundleFlags.UseSkinning)
 		{
 			mbMeshRenderer.lightmapIndex = lightmapIndex;
 			mbMeshRenderer.lightmapTilingOffset = new Vector4(1f, 1f, 0f, 0f);
-			float z = lightmapTilingOffset.z;
-			float w = lightmapTilingOffset.w;
-			float x = lightmapTilingOffset.x;
-			float y = lightmapTilingOffset.y;
-			for (int l = mbVerticesCount; l < mbVerticesCount + mesh2.vertexCount; l++)
+			for (int l = mbVerticesCount; l < mbVerticesCount + sourceMesh.vertexCount; l++)
 			{
-				Vector2 value = vertexData5.asList[l];
-				value.x = z + value.x * x;
-				value.y = w + value.y * y;
-				vertexData5.asList[l] = value;
+				Vector2 lightmapUV = uv2Data.asList[l];
+				lightmapUV.x = lightmapTilingOffset.z + lightmapUV.x * lightmapTilingOffset.x;
+				lightmapUV.y = lightmapTilingOffset.w + lightmapUV.y * lightmapTilingOffset.y;
+				uv2Data.asList[l] = lightmapUV;
 			}
 		}
-		if ((bundleFlags & BundleFlags.UseSkinning) == BundleFlags.UseSkinning && component.bones.Length != 0)
+		if ((bundleFlags & BundleFlags.UseSkinning) == BundleFlags.UseSkinning && skinnedMeshRenderer.bones.Length != 0)
 		{
-			List<Transform> list = component.bones.ToList();
-			Matrix4x4[] bindposes = mesh2.bindposes;
-			Dictionary<int, int> dictionary = new Dictionary<int, int>();
-			int num;
-			for (int m = 0; m < list.Count; m++)
+			List<Transform> bones = skinnedMeshRenderer.bones.ToList();
+			Matrix4x4[] bindposes = sourceMesh.bindposes;
+			Dictionary<int, int> bundleBoneIndices = new Dictionary<int, int>();
+			for (int m = 0; m < bones.Count; m++)
 			{
-				if (mbBones.Contains(list[m]))
+				if (mbBones.Contains(bones[m]))
 				{
-					int value2 = mbBones.IndexOf(list[m]);
-					dictionary[m] = value2;
+					bundleBoneIndices[m] = mbBones.IndexOf(bones[m]);
 					continue;
 				}
-				mbBones.Add(list[m]);
+				mbBones.Add(bones[m]);
 				mbBindposes.Add(bindposes[m]);
-				num = mbBones.Count - 1;
-				dictionary[m] = num;
+				bundleBoneIndices[m] = mbBones.Count - 1;
 			}
-			VertexData<BoneWeight> vertexData7 = GetVertexData<BoneWeight>(VertexDataType.BoneWeights);
-			vertexData7.AddDataToList(mesh2.boneWeights, mesh2.vertexCount, mbVerticesCount);
-			for (int n = 0; n < mesh2.vertexCount; n++)
+			VertexData<BoneWeight> boneWeightsData = GetVertexData<BoneWeight>(VertexDataType.BoneWeights);
+			boneWeightsData.AddDataToList(sourceMesh.boneWeights, sourceMesh.vertexCount, mbVerticesCount);
+			for (int n = 0; n < sourceMesh.vertexCount; n++)
 			{
-				num = mesh.mbVertexIndex;
-				BoneWeight value3 = vertexData7.asList[n + num];
-				value3.boneIndex0 = dictionary[value3.boneIndex0];
-				value3.boneIndex1 = dictionary[value3.boneIndex1];
-				value3.boneIndex2 = dictionary[value3.boneIndex2];
-				value3.boneIndex3 = dictionary[value3.boneIndex3];
-				vertexData7.asList[n + num] = value3;
+				BoneWeight boneWeight = boneWeightsData.asList[n + mesh.mbVertexIndex];
+				boneWeight.boneIndex0 = bundleBoneIndices[boneWeight.boneIndex0];
+				boneWeight.boneIndex1 = bundleBoneIndices[boneWeight.boneIndex1];
+				boneWeight.boneIndex2 = bundleBoneIndices[boneWeight.boneIndex2];
+				boneWeight.boneIndex3 = bundleBoneIndices[boneWeight.boneIndex3];
+				boneWeightsData.asList[n + mesh.mbVertexIndex] = boneWeight;
 			}
 			commitFlags |= CommitFlags.RequireBonesCommit;
 			commitFlags |= CommitFlags.RequireBindposesCommit;
 		}
 		if ((bundleFlags & BundleFlags.UseSkinning) == BundleFlags.UseSkinning)
 		{
-			UnityEngine.Object.Destroy(component);
+			UnityEngine.Object.Destroy(skinnedMeshRenderer);
 		}
 		else
 		{
-			UnityEngine.Object.Destroy(component2);
-			UnityEngine.Object.Destroy(component3);
+			UnityEngine.Object.Destroy(meshRenderer);
+			UnityEngine.Object.Destroy(meshFilter);
 		}
 		GC.Collect();
-		UnityEngine.Animation component4 = goMesh.GetComponent<UnityEngine.Animation>();
-		if (component4 != null)
+		UnityEngine.Animation meshAnimation = goMesh.GetComponent<UnityEngine.Animation>();
+		if (meshAnimation != null)
 		{
-			UnityEngine.Object.Destroy(component4);
+			UnityEngine.Object.Destroy(meshAnimation);
 		}
 		commitFlags |= CommitFlags.RequireMeshDataCommit;
 		bundleFlags |= BundleFlags.ListsChanged;
@@ -335,17 +327,17 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 	private void UpdateMesh(Mesh mesh)
 	{
 		SyncVertexListsToArrays();
-		Matrix4x4 matrix4x = mbTransform.worldToLocalMatrix * mesh.meshTransform.localToWorldMatrix * mesh.bundleToObjMatrix;
+		Matrix4x4 moveMatrix = mbTransform.worldToLocalMatrix * mesh.meshTransform.localToWorldMatrix * mesh.bundleToObjMatrix;
 		for (int i = mesh.mbVertexIndex; i < mesh.verticesCount + mesh.mbVertexIndex; i++)
 		{
-			vertices.asArray[i] = matrix4x.MultiplyPoint(vertices.asArray[i]);
+			vertices.asArray[i] = moveMatrix.MultiplyPoint(vertices.asArray[i]);
 			if (mesh.normalsCount > 0)
 			{
-				normals.asArray[i] = matrix4x.MultiplyVector(normals.asArray[i]);
+				normals.asArray[i] = moveMatrix.MultiplyVector(normals.asArray[i]);
 			}
 			if (mesh.tangentsCount > 0)
 			{
-				tangents.asArray[i] = matrix4x.MultiplyVector(tangents.asArray[i]);
+				tangents.asArray[i] = moveMatrix.MultiplyVector(tangents.asArray[i]);
 			}
 		}
 		mesh.bundleToObjMatrix = mesh.meshTransform.worldToLocalMatrix * mbTransform.localToWorldMatrix;
@@ -411,12 +403,12 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 
 	private bool MaterialsMatch(Material mat1, Material mat2)
 	{
-		bool flag = mat1.shader == mat2.shader && mat1.mainTexture == mat2.mainTexture;
+		bool match = mat1.shader == mat2.shader && mat1.mainTexture == mat2.mainTexture;
 		if (mat1.HasProperty("_Color") && mat2.HasProperty("_Color"))
 		{
-			flag = flag && mat1.GetColor("_Color") == mat2.GetColor("_Color");
+			match = match && mat1.GetColor("_Color") == mat2.GetColor("_Color");
 		}
-		return flag;
+		return match;
 	}
 
 	private void CommitChangesToMesh(CommitFlags commitFlags)
@@ -443,93 +435,93 @@ public abstract class MeshBundle : MonoBehaviour, IMeshBundle
 		{
 			int count = materials.Keys.Count;
 			mbMesh.subMeshCount = count;
-			int num = 0;
+			int submeshIndex = 0;
 			foreach (Material key in materials.Keys)
 			{
-				mbMesh.SetTriangles(materials[key].ToArray(), num++);
+				mbMesh.SetTriangles(materials[key].ToArray(), submeshIndex++);
 			}
 			mbMesh.RecalculateBounds();
 		}
 		if ((commitFlags & CommitFlags.RequireMaterialsCommit) == CommitFlags.RequireMaterialsCommit || (commitFlags & CommitFlags.RequireMaterialsUpdate) == CommitFlags.RequireMaterialsUpdate)
 		{
-			int count2 = materials.Keys.Count;
-			int num2 = 0;
-			Material[] array = new Material[count2];
-			foreach (Material key2 in materials.Keys)
+			int materialsCount = materials.Keys.Count;
+			int materialIndex = 0;
+			Material[] bundleMaterials = new Material[materialsCount];
+			foreach (Material bundleMaterial in materials.Keys)
 			{
-				if (key2.Equals(nullMaterial))
+				if (bundleMaterial.Equals(nullMaterial))
 				{
-					array[num2] = null;
+					bundleMaterials[materialIndex] = null;
 				}
 				else
 				{
-					array[num2] = key2;
+					bundleMaterials[materialIndex] = bundleMaterial;
 				}
-				num2++;
+				materialIndex++;
 			}
 			if ((bundleFlags & BundleFlags.UseSkinning) == BundleFlags.UseSkinning)
 			{
-				mbSkinnedMeshRenderer.materials = array;
+				mbSkinnedMeshRenderer.materials = bundleMaterials;
 			}
 			else
 			{
-				mbMeshRenderer.materials = array;
+				mbMeshRenderer.materials = bundleMaterials;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireColorsCommit) == CommitFlags.RequireColorsCommit)
 		{
-			VertexData<Color> vertexData = GetVertexData<Color>(VertexDataType.Colors);
-			if (vertexData.dataUsedBySomeMaterial)
+			VertexData<Color> colorsData = GetVertexData<Color>(VertexDataType.Colors);
+			if (colorsData.dataUsedBySomeMaterial)
 			{
-				mbMesh.colors = vertexData.asArray;
+				mbMesh.colors = colorsData.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireUVsCommit) == CommitFlags.RequireUVsCommit)
 		{
-			VertexData<Vector2> vertexData2 = GetVertexData<Vector2>(VertexDataType.UV);
-			if (vertexData2.dataUsedBySomeMaterial)
+			VertexData<Vector2> uvData = GetVertexData<Vector2>(VertexDataType.UV);
+			if (uvData.dataUsedBySomeMaterial)
 			{
-				mbMesh.uv = vertexData2.asArray;
+				mbMesh.uv = uvData.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireUVs1Commit) == CommitFlags.RequireUVs1Commit)
 		{
-			VertexData<Vector2> vertexData3 = GetVertexData<Vector2>(VertexDataType.UV1);
-			if (vertexData3.dataUsedBySomeMaterial)
+			VertexData<Vector2> uv1Data = GetVertexData<Vector2>(VertexDataType.UV1);
+			if (uv1Data.dataUsedBySomeMaterial)
 			{
-				mbMesh.uv1 = vertexData3.asArray;
+				mbMesh.uv1 = uv1Data.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireUVs2Commit) == CommitFlags.RequireUVs2Commit)
 		{
-			VertexData<Vector2> vertexData4 = GetVertexData<Vector2>(VertexDataType.UV2);
-			if (vertexData4.dataUsedBySomeMaterial)
+			VertexData<Vector2> uv2Data = GetVertexData<Vector2>(VertexDataType.UV2);
+			if (uv2Data.dataUsedBySomeMaterial)
 			{
-				mbMesh.uv2 = vertexData4.asArray;
+				mbMesh.uv2 = uv2Data.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireNormalsCommit) == CommitFlags.RequireNormalsCommit)
 		{
-			VertexData<Vector3> vertexData5 = GetVertexData<Vector3>(VertexDataType.Normals);
-			if (vertexData5.dataUsedBySomeMaterial)
+			VertexData<Vector3> normalsData = GetVertexData<Vector3>(VertexDataType.Normals);
+			if (normalsData.dataUsedBySomeMaterial)
 			{
-				mbMesh.normals = vertexData5.asArray;
+				mbMesh.normals = normalsData.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireTangentsCommit) == CommitFlags.RequireTangentsCommit)
 		{
-			VertexData<Vector4> vertexData6 = GetVertexData<Vector4>(VertexDataType.Tangents);
-			if (vertexData6.dataUsedBySomeMaterial)
+			VertexData<Vector4> tangentsData = GetVertexData<Vector4>(VertexDataType.Tangents);
+			if (tangentsData.dataUsedBySomeMaterial)
 			{
-				mbMesh.tangents = vertexData6.asArray;
+				mbMesh.tangents = tangentsData.asArray;
 			}
 		}
 		if ((commitFlags & CommitFlags.RequireBoneWeightsCommit) == CommitFlags.RequireBoneWeightsCommit)
 		{
-			VertexData<BoneWeight> vertexData7 = GetVertexData<BoneWeight>(VertexDataType.BoneWeights);
-			if (vertexData7.dataUsedBySomeMaterial)
+			VertexData<BoneWeight> boneWeightsData = GetVertexData<BoneWeight>(VertexDataType.BoneWeights);
+			if (boneWeightsData.dataUsedBySomeMaterial)
 			{
-				mbMesh.boneWeights = vertexData7.asArray;
+				mbMesh.boneWeights = boneWeightsData.asArray;
 			}
 		}
 		mbMesh.Optimize();
