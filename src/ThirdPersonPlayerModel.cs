@@ -180,7 +180,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(4);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW);
 		}
 	}
 
@@ -188,7 +188,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(64);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.FETCH_GRENADE);
 		}
 	}
 
@@ -196,7 +196,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(128);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.UNFETCH_GRENADE);
 		}
 	}
 
@@ -204,7 +204,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(32);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.KNIFE_THROW);
 		}
 	}
 
@@ -212,7 +212,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(8);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE);
 		}
 	}
 
@@ -220,7 +220,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		get
 		{
-			return this._state.IsInState(16);
+			return this._state.IsInState((int)ThirdPersonPlayerModel.EState.UNFETCH_KNIFE);
 		}
 	}
 
@@ -289,15 +289,15 @@ public class ThirdPersonPlayerModel : PlayerModel
 		{
 			GameObject gameObject = GameObject.Find("TutorialHittingCutScene");
 			UnityEngine.Object.Destroy(gameObject);
-			GameObject gameObject2 = GameObject.Find("TutorialBossCamera");
-			UnityEngine.Object.Destroy(gameObject2);
+			GameObject tutorialBossCamera = GameObject.Find("TutorialBossCamera");
+			UnityEngine.Object.Destroy(tutorialBossCamera);
 		}
 		if (!Singleton.Tutorial.InProgress)
 		{
 			this._playerDeathAnimationObject = Utils.LoadAndInstantiateFromAssetBundles("Assets/Characters/Models/PlayerDeath/PlayerDeath.fbx");
 			this._playerDeathAnimationObject.SetActiveRecursively(false);
-			bool flag = Singleton.Objective.Type == ObjectiveType.EndLess;
-			string path = "Assets/Characters/Models/implement_player_knock" + ((!flag) ? string.Empty : "_endless") + "/";
+			bool isEndless = Singleton.Objective.Type == ObjectiveType.EndLess;
+			string path = "Assets/Characters/Models/implement_player_knock" + ((!isEndless) ? string.Empty : "_endless") + "/";
 			this._timerExpiredAnimationObject = Utils.LoadAndInstantiateFromAssetBundles(path + "player.fbx");
 			this._timerExpiredAnimationObject.SetActiveRecursively(false);
 			this._timerExpiredAnimationObjectEnemy = Utils.LoadAndInstantiateFromAssetBundles(path + "enemy.fbx");
@@ -327,10 +327,10 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	public void Reload(ThirdPersonPlayerModel.AnimationType type)
 	{
-		string text = "reload";
-		this.AppendAnimationSuffix(type, ref text);
-		AnimationState animationState = this._animation[text];
-		this._at.Play(text, animationState.length / this._currentWeapon.ReloadTime, false);
+		string animationName = "reload";
+		this.AppendAnimationSuffix(type, ref animationName);
+		AnimationState animationState = this._animation[animationName];
+		this._at.Play(animationName, animationState.length / this._currentWeapon.ReloadTime, false);
 		this.PlayAnimation(ThirdPersonPlayerModel.EAnimation.IDLE, type, true);
 		this._isReloading = true;
 		this._currentWeapon.Reload();
@@ -417,8 +417,8 @@ public class ThirdPersonPlayerModel : PlayerModel
 		Camera.main.transform.Rotate(0f, 180f, 0f);
 		if (this._mirrorCutSceneCamera)
 		{
-			float num = 2f * Vector3.Angle(Camera.main.transform.forward, this._cutScenePlayerForward);
-			Camera.main.transform.RotateAround(this._currentAnimationBip.position, Vector3.up, num);
+			float turnAngle = 2f * Vector3.Angle(Camera.main.transform.forward, this._cutScenePlayerForward);
+			Camera.main.transform.RotateAround(this._currentAnimationBip.position, Vector3.up, turnAngle);
 		}
 	}
 
@@ -525,12 +525,12 @@ public class ThirdPersonPlayerModel : PlayerModel
 		{
 			return false;
 		}
-		string text = animationDesc.name;
+		string animationName = animationDesc.name;
 		if (animation != ThirdPersonPlayerModel.EAnimation.RUN)
 		{
-			this.AppendAnimationSuffix(type, ref text);
+			this.AppendAnimationSuffix(type, ref animationName);
 		}
-		return this._animation.IsPlaying(text);
+		return this._animation.IsPlaying(animationName);
 	}
 
 	public void PlayAnimation(ThirdPersonPlayerModel.EAnimation animation, ThirdPersonPlayerModel.AnimationType type, bool queue)
@@ -555,14 +555,14 @@ public class ThirdPersonPlayerModel : PlayerModel
 		{
 			return;
 		}
-		string text = animationDesc.name;
+		string animationName = animationDesc.name;
 		this._animType = type;
 		if (animation != ThirdPersonPlayerModel.EAnimation.RUN)
 		{
-			this.AppendAnimationSuffix(type, ref text);
+			this.AppendAnimationSuffix(type, ref animationName);
 		}
 		bool crossfade = animation == ThirdPersonPlayerModel.EAnimation.RUN;
-		this.PlayAnimation(text, queue, animationDesc.isReverse, crossfade);
+		this.PlayAnimation(animationName, queue, animationDesc.isReverse, crossfade);
 	}
 
 	private void PlayAnimation(string animationName, bool queue, bool isReverse, bool crossfade)
@@ -604,22 +604,22 @@ public class ThirdPersonPlayerModel : PlayerModel
 	private void OnModelAnimationComplete(AnimationTracker.Track track)
 	{
 		string animName = track._animName;
-		if (this._state.IsInState(2))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_OUT))
 		{
 			this.SetWeapon(this._nextWeapon);
 			this._nextWeapon = null;
 			this.GetWeapon();
-			this._state.ClearState(2);
+			this._state.ClearState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_OUT);
 			return;
 		}
-		if (this._state.IsInState(1))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_IN))
 		{
 			this.PlayAnimation(ThirdPersonPlayerModel.EAnimation.IDLE, this._animType, false);
-			this._state.ClearState(1);
+			this._state.ClearState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_IN);
 			this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.SWITCH_WEAPON);
 			return;
 		}
-		if (this._state.IsInState(4))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW))
 		{
 			if (animName.Contains("grenade_throw_in"))
 			{
@@ -629,7 +629,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 			{
 				this.UnfetchGrenade(this._animType);
 				this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.THROW_GRENADE);
-				this._state.ClearState(4);
+				this._state.ClearState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW);
 			}
 			else if (animName.Contains("switch_in"))
 			{
@@ -637,12 +637,12 @@ public class ThirdPersonPlayerModel : PlayerModel
 			}
 			else if (animName.Contains("switch_out"))
 			{
-				this._state.ClearState(4);
+				this._state.ClearState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW);
 				this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.THROW_GRENADE);
 			}
 			return;
 		}
-		if (this._state.IsInState(64))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.FETCH_GRENADE))
 		{
 			if (animName.Contains("switch_in"))
 			{
@@ -654,13 +654,13 @@ public class ThirdPersonPlayerModel : PlayerModel
 			{
 				if (animName.Contains("grenade_fetch_end"))
 				{
-					this._state.ClearState(64);
+					this._state.ClearState((int)ThirdPersonPlayerModel.EState.FETCH_GRENADE);
 					this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.FETCH_GRENADE);
 				}
 			}
 			return;
 		}
-		if (this._state.IsInState(128))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.UNFETCH_GRENADE))
 		{
 			if (animName.Contains("grenade_unfetch"))
 			{
@@ -674,9 +674,9 @@ public class ThirdPersonPlayerModel : PlayerModel
 				else
 				{
 					this.SetAnimation(this._tutorialAnimationObject);
-					string text = "switch_in";
-					this.AppendAnimationSuffix(this._animType, ref text);
-					this._at.Play(text, 1f, true);
+					string animationName = "switch_in";
+					this.AppendAnimationSuffix(this._animType, ref animationName);
+					this._at.Play(animationName, 1f, true);
 				}
 				if (this._knife != null)
 				{
@@ -687,12 +687,12 @@ public class ThirdPersonPlayerModel : PlayerModel
 			}
 			if (animName.Contains("switch_out") || animName.Contains("switch_in"))
 			{
-				this._state.ClearState(128);
+				this._state.ClearState((int)ThirdPersonPlayerModel.EState.UNFETCH_GRENADE);
 				this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.UNFETCH_GRENADE);
 			}
 			return;
 		}
-		if (this._state.IsInState(8))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE))
 		{
 			if (animName.Contains("switch_in"))
 			{
@@ -705,12 +705,12 @@ public class ThirdPersonPlayerModel : PlayerModel
 			}
 			else if (animName.Contains("knife_fetch_end"))
 			{
-				this._state.ClearState(8);
+				this._state.ClearState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE);
 				this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.FETCH_KNIFE);
 			}
 			return;
 		}
-		if (this._state.IsInState(16))
+		if (this._state.IsInState((int)ThirdPersonPlayerModel.EState.UNFETCH_KNIFE))
 		{
 			if (animName.Contains("knife_unfetch"))
 			{
@@ -723,9 +723,9 @@ public class ThirdPersonPlayerModel : PlayerModel
 				else
 				{
 					this.SetAnimation(this._tutorialAnimationObject);
-					string text2 = "switch_in";
-					this.AppendAnimationSuffix(this._animType, ref text2);
-					this._at.Play(text2, 1f, true);
+					string animationName = "switch_in";
+					this.AppendAnimationSuffix(this._animType, ref animationName);
+					this._at.Play(animationName, 1f, true);
 				}
 				if (this._knife != null)
 				{
@@ -736,7 +736,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 			}
 			if (animName.Contains("switch_out") || animName.Contains("switch_in"))
 			{
-				this._state.ClearState(16);
+				this._state.ClearState((int)ThirdPersonPlayerModel.EState.UNFETCH_KNIFE);
 				this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.UNFETCH_KNIFE);
 			}
 			return;
@@ -761,15 +761,15 @@ public class ThirdPersonPlayerModel : PlayerModel
 			}
 			this.PlayAnimation(ThirdPersonPlayerModel.EAnimation.IDLE, this._animType, true);
 			this.OnAnimationComplete(ThirdPersonPlayerModel.EAnimation.THROW_KNIFE);
-			this._state.ClearState(32);
+			this._state.ClearState((int)ThirdPersonPlayerModel.EState.KNIFE_THROW);
 			return;
 		}
 		if (this.OnAnimationComplete != null)
 		{
 			string suffix = string.Empty;
 			this.AppendAnimationSuffix(this._animType, ref suffix);
-			string text3 = animName.Replace(suffix, string.Empty);
-			AnimationDesc animationDesc = this._animationList.GetAnimationDesc(text3, this._animation[animName].speed < 0f);
+			string baseAnimationName = animName.Replace(suffix, string.Empty);
+			AnimationDesc animationDesc = this._animationList.GetAnimationDesc(baseAnimationName, this._animation[animName].speed < 0f);
 			if (animationDesc != null)
 			{
 				this.OnAnimationComplete((ThirdPersonPlayerModel.EAnimation)animationDesc.id);
@@ -1047,9 +1047,9 @@ public class ThirdPersonPlayerModel : PlayerModel
 		}
 		if (playerNewPosDummy != null)
 		{
-			Transform transform2 = Utils.FindTransform(gameObject.transform, playerNewPosDummy, true);
-			gameObject.transform.position = transform2.position;
-			gameObject.transform.rotation = transform2.rotation;
+			Transform playerNewPos = Utils.FindTransform(gameObject.transform, playerNewPosDummy, true);
+			gameObject.transform.position = playerNewPos.position;
+			gameObject.transform.rotation = playerNewPos.rotation;
 		}
 		this.PlayCutSceneAnimation(gameObject, animationName, new Action(this.OnBombCutSceneComplete));
 	}
@@ -1110,18 +1110,18 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	private void GetWeapon()
 	{
-		string text = "switch_out";
-		this.AppendAnimationSuffix(this._animType, ref text);
-		this._at.Play(text, 1f, false);
-		this._state.SetState(1);
+		string animationName = "switch_out";
+		this.AppendAnimationSuffix(this._animType, ref animationName);
+		this._at.Play(animationName, 1f, false);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_IN);
 	}
 
 	private void RemoveWeapon()
 	{
-		string text = "switch_in";
-		this.AppendAnimationSuffix(this._animType, ref text);
-		this._at.Play(text, 1f, false);
-		this._state.SetState(2);
+		string animationName = "switch_in";
+		this.AppendAnimationSuffix(this._animType, ref animationName);
+		this._at.Play(animationName, 1f, false);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.SWITCH_WEAPON_OUT);
 	}
 
 	public Transform GetHeadTransform()
@@ -1155,47 +1155,47 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	private void PlayShowWeaponAnimation(ThirdPersonPlayerModel.AnimationType type)
 	{
-		string text = "switch_out";
-		this.AppendAnimationSuffix(type, ref text);
-		this._at.Play(text, 1f, false);
+		string animationName = "switch_out";
+		this.AppendAnimationSuffix(type, ref animationName);
+		this._at.Play(animationName, 1f, false);
 	}
 
 	private void FetchGrenade(ThirdPersonPlayerModel.AnimationType type)
 	{
-		this._state.ClearState(128);
-		this._state.ClearState(4);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.UNFETCH_GRENADE);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW);
 		this._animType = type;
 		this.PlayAnimation(ThirdPersonPlayerModel.EAnimation.HIDE_WEAPON, type, false);
-		this._state.SetState(64);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.FETCH_GRENADE);
 	}
 
 	private void UnfetchGrenade(ThirdPersonPlayerModel.AnimationType type)
 	{
-		this._state.ClearState(64);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.FETCH_GRENADE);
 		this._animType = type;
 		string animationName = "grenade_unfetch";
 		this.AppendAnimationSuffix(type, ref animationName);
 		this.PlayAnimation(animationName, false, false);
-		this._state.SetState(128);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.UNFETCH_GRENADE);
 	}
 
 	private void FetchKnife(ThirdPersonPlayerModel.AnimationType type)
 	{
-		this._state.ClearState(16);
-		this._state.ClearState(32);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.UNFETCH_KNIFE);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.KNIFE_THROW);
 		this._animType = type;
 		this.PlayAnimation(ThirdPersonPlayerModel.EAnimation.HIDE_WEAPON, type, false);
-		this._state.SetState(8);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE);
 	}
 
 	private void UnfetchKnife(ThirdPersonPlayerModel.AnimationType type)
 	{
-		this._state.ClearState(8);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE);
 		this._animType = type;
 		string animationName = "knife_unfetch";
 		this.AppendAnimationSuffix(type, ref animationName);
 		this.PlayAnimation(animationName, false, false);
-		this._state.SetState(16);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.UNFETCH_KNIFE);
 	}
 
 	public void ThrowKnife(ThirdPersonPlayerModel.AnimationType type, Unit target)
@@ -1204,15 +1204,15 @@ public class ThirdPersonPlayerModel : PlayerModel
 		{
 			return;
 		}
-		this._state.ClearState(8);
-		this._state.SetState(32);
+		this._state.ClearState((int)ThirdPersonPlayerModel.EState.FETCH_KNIFE);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.KNIFE_THROW);
 		this._animType = type;
-		string text = "knife_throw_in";
-		this.AppendAnimationSuffix(type, ref text);
-		this.PlayAnimation(text, false, false);
-		string text2 = "knife_throw_out";
-		this.AppendAnimationSuffix(type, ref text2);
-		this.PlayAnimation(text2, true, false);
+		string inAnimationName = "knife_throw_in";
+		this.AppendAnimationSuffix(type, ref inAnimationName);
+		this.PlayAnimation(inAnimationName, false, false);
+		string outAnimationName = "knife_throw_out";
+		this.AppendAnimationSuffix(type, ref outAnimationName);
+		this.PlayAnimation(outAnimationName, true, false);
 		this._knifeDest = target;
 	}
 
@@ -1220,7 +1220,7 @@ public class ThirdPersonPlayerModel : PlayerModel
 	{
 		this._animType = type;
 		this.OnStartGrenageThrow();
-		this._state.SetState(4);
+		this._state.SetState((int)ThirdPersonPlayerModel.EState.GRENADE_THROW);
 		this._grenadeDest = throwDest;
 	}
 
@@ -1286,12 +1286,12 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	private void OnStartGrenageThrow()
 	{
-		string text = "grenade_throw_in";
-		this.AppendAnimationSuffix(this._animType, ref text);
-		this.PlayAnimation(text, false, false);
-		string text2 = "grenade_throw_out";
-		this.AppendAnimationSuffix(this._animType, ref text2);
-		this.PlayAnimation(text2, true, false);
+		string inAnimationName = "grenade_throw_in";
+		this.AppendAnimationSuffix(this._animType, ref inAnimationName);
+		this.PlayAnimation(inAnimationName, false, false);
+		string outAnimationName = "grenade_throw_out";
+		this.AppendAnimationSuffix(this._animType, ref outAnimationName);
+		this.PlayAnimation(outAnimationName, true, false);
 	}
 
 	private void ThrowGrenade()
@@ -1303,16 +1303,16 @@ public class ThirdPersonPlayerModel : PlayerModel
 
 	private static Vector3 CalcThrowVelocity(Vector3 p1, Vector3 p2, float alpha)
 	{
-		float num = p1.y - p2.y;
+		float height = p1.y - p2.y;
 		p1.y = (p2.y = 0f);
 		Vector3 vector = p2 - p1;
-		float magnitude = vector.magnitude;
+		float distance = vector.magnitude;
 		Vector3 axis = Vector3.Cross(Vector3.up, vector);
 		vector = Quaternion.AngleAxis(-alpha, axis) * vector;
-		float magnitude2 = Physics.gravity.magnitude;
-		float num2 = Mathf.Sin(alpha * 0.0174532924f);
-		float num3 = Mathf.Cos(alpha * 0.0174532924f);
-		float d = Mathf.Sqrt(magnitude2 * magnitude * magnitude / (2f * num * num3 * num3 + 2f * magnitude * num2 * num3));
+		float gravity = Physics.gravity.magnitude;
+		float sinAlpha = Mathf.Sin(alpha * Mathf.Deg2Rad);
+		float cosAlpha = Mathf.Cos(alpha * Mathf.Deg2Rad);
+		float d = Mathf.Sqrt(gravity * distance * distance / (2f * height * cosAlpha * cosAlpha + 2f * distance * sinAlpha * cosAlpha));
 		return d * Vector3.Normalize(vector);
 	}
 
