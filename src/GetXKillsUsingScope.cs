@@ -7,16 +7,16 @@ public class GetXKillsUsingScope : Challenge
 
 	public override int GetProgress()
 	{
-		int num = 0;
+		int kills = 0;
 		using (List<int>.Enumerator enumerator = ScopeIds.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				int current = enumerator.Current;
-				num += Singleton.Stats.GetKillsWithScope(current);
+				int scopeId = enumerator.Current;
+				kills += Singleton.Stats.GetKillsWithScope(scopeId);
 			}
 		}
-		return num - InitialValue;
+		return kills - InitialValue;
 	}
 
 	protected override void SetSpecificData(string data)

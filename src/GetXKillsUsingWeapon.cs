@@ -7,16 +7,16 @@ public class GetXKillsUsingWeapon : Challenge
 
 	public override int GetProgress()
 	{
-		int num = 0;
+		int kills = 0;
 		using (List<int>.Enumerator enumerator = WeaponIds.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				int current = enumerator.Current;
-				num += Singleton.Stats.GetWeaponKills(current);
+				int weaponId = enumerator.Current;
+				kills += Singleton.Stats.GetWeaponKills(weaponId);
 			}
 		}
-		return num - InitialValue;
+		return kills - InitialValue;
 	}
 
 	protected override void SetSpecificData(string data)

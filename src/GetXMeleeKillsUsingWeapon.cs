@@ -6,16 +6,16 @@ public class GetXMeleeKillsUsingWeapon : Challenge
 
 	public override int GetProgress()
 	{
-		int num = 0;
+		int kills = 0;
 		using (List<string>.Enumerator enumerator = WeaponIds.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				num += Singleton.Stats.GetMeleeKills(current);
+				string weaponId = enumerator.Current;
+				kills += Singleton.Stats.GetMeleeKills(weaponId);
 			}
 		}
-		return num - InitialValue;
+		return kills - InitialValue;
 	}
 
 	protected override void SetSpecificData(string data)

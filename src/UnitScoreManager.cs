@@ -77,12 +77,12 @@ public class UnitScoreManager
         int reward = 0;
         foreach(EnemiesWaves.Wave wave in _waves)
         {
-            bool flag = true;
+            bool waveKilled = true;
             foreach(EnemiesWaves.WaveGroup waveGroup in wave.WaveGroups)
             {
-                flag &= waveGroup.IsWaveGroupTotallyKilled();
+                waveKilled &= waveGroup.IsWaveGroupTotallyKilled();
             }
-            if(flag)
+            if(waveKilled)
             {
                 reward += wave.SCReward;
             }
