@@ -189,7 +189,6 @@ namespace UnityEngine
             _inFrame = true;
             try
             {
-                Time._unscaledDeltaTime = FrameStep;
                 Time._deltaTime = FrameStep * Time.timeScale;
                 Time._time += Time._deltaTime;
                 Time._realtime += FrameStep;

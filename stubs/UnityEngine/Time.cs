@@ -9,13 +9,12 @@ namespace UnityEngine
         internal static double _realtime;
         internal static double _levelLoadTime;
         internal static float _deltaTime = 1f / 30f;
-        internal static float _unscaledDeltaTime = 1f / 30f;
         internal static int _frameCount;
         private static float _timeScale = 1f;
 
         public static float time { get { return (float)_time; } }
         public static float deltaTime { get { return _deltaTime; } }
-        public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
+        public static float unscaledDeltaTime { get { return EngineLoop.FrameStep; } }
         public static float realtimeSinceStartup { get { return (float)_realtime; } }
         public static float timeSinceLevelLoad { get { return (float)(_time - _levelLoadTime); } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -42,7 +41,6 @@ namespace UnityEngine
             _timeScale = 1f;
             _frameCount = 0;
             _deltaTime = EngineLoop.FrameStep;
-            _unscaledDeltaTime = EngineLoop.FrameStep;
             fixedDeltaTime = 0.02f;
         }
     }
