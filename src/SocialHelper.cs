@@ -138,26 +138,12 @@ public class SocialHelper
 
     public static void ProcessSessionMAchievement()
     {
-        int contractsValue = StorageHelper.ReadInt(CONTRACTS_VAR_SESSION_M, 0);
-        int challengesValue = StorageHelper.ReadInt(CHALLENGES_VAR_SESSION_M, 0);
-        if (contractsValue > 0)
-        {
-            if (contractsValue % CONTRACTS_SESSION_M.intValue == 0)
-            {
-                ReportBooleanAchievement(CONTRACTS_SESSION_M.id);
-            }
-        }
-        if (challengesValue > 0)
-        {
-            if (challengesValue % CHALLENGES_SESSION_M.intValue == 0)
-            {
-                ReportBooleanAchievement(CHALLENGES_SESSION_M.id);
-            }
-        }
+        ProcessSessionMValue(CONTRACTS_SESSION_M, StorageHelper.ReadInt(CONTRACTS_VAR_SESSION_M, 0));
+        ProcessSessionMValue(CHALLENGES_SESSION_M, StorageHelper.ReadInt(CHALLENGES_VAR_SESSION_M, 0));
     }
     
 
-    private static void ProcessSessionMValue(AchievementPair pair, int value)
+    protected static void ProcessSessionMValue(AchievementPair pair, int value)
     {
         if (value > 0 && value % pair.intValue == 0)
         {

@@ -162,14 +162,7 @@ public sealed class SocialHelper_KillingSpree : SocialHelper
 
     public static void ProcessSessionMSpreeAchievement()
     {
-        int worthyValue = StorageHelper.ReadInt(GetSaveName(WORTHY_TARGETS_SESSION_M.id), 0);
-        if (worthyValue > 0)
-        {
-            if (worthyValue % WORTHY_TARGETS_SESSION_M.intValue == 0)
-            {
-                ReportBooleanAchievement(WORTHY_TARGETS_SESSION_M.id);
-            }
-        }
+        ProcessSessionMValue(WORTHY_TARGETS_SESSION_M, StorageHelper.ReadInt(GetSaveName(WORTHY_TARGETS_SESSION_M.id), 0));
     }
 
 
