@@ -74,7 +74,7 @@ public class HUD_MeleeKillReward : MonoBehaviour {
             }
         }
 
-        Singleton.MeleeKill.ImplementReward(rewardType);
+        Singleton.MeleeKill.ImplementReward(rewardType, scCount);
     }
 
     private void InitForTutorial() {

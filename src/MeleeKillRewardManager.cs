@@ -130,7 +130,7 @@ public class MeleeKillRewardManager : MonoBehaviour
 		}
 	}
 	
-	public int ImplementReward( Type type )
+	public int ImplementReward( Type type, int softCurrencyAmount )
 	{
 		string weaponId = GetCurrentMeleeWeapon();
 		if( !_rewards.ContainsKey( weaponId ) )
@@ -138,7 +138,7 @@ public class MeleeKillRewardManager : MonoBehaviour
 			return 0;
 		}
 		Dictionary< Type, Reward > rewards = _rewards[ weaponId ];
-		Singleton.Player.AddSoftCurrency( rewards[ Type.SoftCurrency ].amount, Player.CurrencySource.MeleeKill, "MeleeKill Reward", "CREDIT_SC", null );
+		Singleton.Player.AddSoftCurrency( softCurrencyAmount, Player.CurrencySource.MeleeKill, "MeleeKill Reward", "CREDIT_SC", null );
 		if( !rewards.ContainsKey( type ) )
 		{
 			return 0;

@@ -598,7 +598,7 @@ namespace ContractKiller.Tests
             Assert.True(World.HUD.isButtonLocked("FireButton"));
             RunSeconds(4f);
             Assert.True(enemy.IsNeutralized());
-            Assert.True(Singleton.Player.SoftCurrency > softCurrency);
+            Assert.Equal("+" + (Singleton.Player.SoftCurrency - softCurrency), World.HUD.GetComponentInChildren<HUD_MeleeKillReward>(true).transform.Find("SCValue").GetComponent<SpriteText>().Text);
             Assert.False(World.HUD.isButtonLocked("FireButton"));
 
             EnemyAhead(3f);
