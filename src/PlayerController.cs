@@ -2394,7 +2394,9 @@ public class PlayerController : MonoBehaviour, WeaponActionListener {
             SwitchWeapon();
         }
 
-        CurrentAction = Actions.NONE;
+        if (CurrentAction != Actions.SWITCH_WEAPON) {
+            CurrentAction = Actions.NONE;
+        }
         _state.ClearState((int)EState.ZOOMED);
     }
 

@@ -514,6 +514,24 @@ namespace ContractKiller.Tests
             Assert.Same(Singleton.Player.PrimaryWeapon, World.PlayerController.ActiveWeapon);
         }
 
+        // A switch pressed while zoomed zooms out first, then switches; a zoom pressed while the new weapon is drawn is ignored.
+        [Fact]
+        public void ASwitchWhileZoomedZoomsOutThenSwitchesAndHoldsTheZoomUntilTheWeaponIsDrawn()
+        {
+            Play();
+            Aim();
+            Button("ZoomButton").Press();
+            RunSeconds(1f);
+            Button("SwitchWeaponButton").Press();
+            for (int frame = 0; frame < 300 && World.PlayerController.ActiveWeapon != Singleton.Player.SecondaryWeapon; frame++)
+            {
+                EngineLoop.Frame();
+            }
+            Assert.Same(Singleton.Player.SecondaryWeapon, World.PlayerController.ActiveWeapon);
+            Button("ZoomButton").Press();
+            Assert.False(World.PlayerController.ActiveWeapon.IsZooming);
+        }
+
         // The knife button opens knife mode only with an enemy in sight; its kill button on that enemy throws the knife.
         [Fact]
         public void AThrownKnifeKillsTheEnemyAndItsXpLabelFlies()
