@@ -119,9 +119,9 @@ public class ICloudPopup : MonoBehaviour
 
 		StorageManagerCached.Flush();
 
-		PlayGameServices.SaveToCloud(StorageManagerCached.getByteArray());
+		bool saved = PlayGameServices.SaveToCloud(StorageManagerCached.getByteArray());
 
-		OnSaveComplete("save", true);
+		OnSaveComplete("save", saved);
 	}
 	
 	private void OnLoadConfirmed()

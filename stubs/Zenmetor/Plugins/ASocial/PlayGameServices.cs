@@ -78,9 +78,11 @@ namespace Zenmetor.Plugins.ASocial
             Debug.Log("PlayGameServices: not signed in, no top scores for " + leaderboardId);
         }
 
-        public static void SaveToCloud(byte[] data)
+        // Whether the data was saved to the cloud.
+        public static bool SaveToCloud(byte[] data)
         {
             Debug.Log("PlayGameServices: not signed in, " + (data != null ? data.Length : 0) + " bytes not saved to the cloud");
+            return false;
         }
     }
 }
