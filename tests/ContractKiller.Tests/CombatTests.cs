@@ -616,7 +616,7 @@ namespace ContractKiller.Tests
             Assert.True(World.HUD.isButtonLocked("FireButton"));
             RunSeconds(4f);
             Assert.True(enemy.IsNeutralized());
-            Assert.Equal("+" + (Singleton.Player.SoftCurrency - softCurrency), World.HUD.GetComponentInChildren<HUD_MeleeKillReward>(true).transform.Find("SCValue").GetComponent<SpriteText>().Text);
+            Assert.Equal("+" + (Singleton.Player.SoftCurrency - softCurrency), Utils.FindComponent<SpriteText>(World.HUD.GetComponentInChildren<HUD_MeleeKillReward>(true).transform, "SCValue").Text);
             Assert.False(World.HUD.isButtonLocked("FireButton"));
 
             EnemyAhead(3f);
